@@ -1,0 +1,9 @@
+namespace Dratavo.Radium.Html.Providers
+{
+	public interface IHtmlProvider
+	{
+		void Initialize();
+		
+	}
+	
+}

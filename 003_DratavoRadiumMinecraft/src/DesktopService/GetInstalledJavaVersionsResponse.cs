@@ -1,0 +1,14 @@
+using Dratavo.Radium.DesktopService.Framework;
+using Dratavo.Radium.Minecraft.DesktopService.Models;
+
+namespace Dratavo.Radium.Minecraft.DesktopService
+{
+	public class GetInstalledJavaVersionsResponse : DesktopServiceResponse
+	{
+		private MinecraftJavaInfoModel MinecraftJavaVersions { get; set; }
+
+		public GetInstalledJavaVersionsResponse()
+		{
+		}
+	}
+} //end namespace Dratavo.Radium.Minecraft.DesktopService

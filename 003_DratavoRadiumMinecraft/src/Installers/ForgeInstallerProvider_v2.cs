@@ -1,0 +1,428 @@
+namespace Dratavo.Radium.Minecraft.Installers
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Diagnostics;
+	using System.IO;
+	using System.Linq;
+	using System.Text.RegularExpressions;
+	using Dratavo.AddonService.DataModels.Client;
+	using Dratavo.FenlaLia.Localization;
+	using Dratavo.Common.Extensions;
+	using Dratavo.Radium.InstallManagement;
+	using Dratavo.Radium.Minecraft.Models;
+	using Dratavo.Radium.Minecraft.Utility;
+	using Newtonsoft.Json;
+	using Dratavo.Radium.Minecraft.DesktopService.Extensions;
+	using Dratavo.Radium.Minecraft.InstallTasks;
+
+	/// <summary>
+	/// Provider for the v2 'installer' forge style
+	/// </summary>
+	public class ForgeInstallerProvider_v2 : ForgeProviderBase
+	{
+		
+		#region Fields
+
+		private readonly MinecraftVersionJson _versionJson;
+		private readonly ForgeInstallProfile_v2 _installProfile;
+		private readonly string _jarDestinationPath;
+		private List<string> _installCommands;
+		
+	    #endregion
+
+		#region Properties
+
+		private string ClientDataMavenName => _installProfile.Path + ":clientdata@lzma";
+
+	    #endregion
+
+		public ForgeInstallerProvider_v2(IInstallTask rootInstallTask, Dratavo.AddonService.DataModels.Client.MinecraftModLoaderVersion modLoader, MinecraftGameInstance instance)
+			: base(rootInstallTask, modLoader, instance)
+		{
+			if (modLoader.VersionJson.IsNullOrEmpty())
+				throw new ArgumentNullException("modLoader.VersionJson");
+
+			var materializedJson = modLoader.VersionJson.FixBadCdnDomain();
+			_versionJson = JsonConvert.DeserializeObject<MinecraftVersionJson>(materializedJson);
+
+			var materializedInstallProfile = modLoader.InstallProfileJson.FixBadCdnDomain();
+            _installProfile = JsonConvert.DeserializeObject<ForgeInstallProfile_v2>(materializedInstallProfile);
+
+			_jarDestinationPath = Path.Combine(modLoader.LibrariesInstallLocation.FormatWith(ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.InstallRoot)), modLoader.Filename);
+		}
+
+		#region Implementation of IInstallTask
+
+		/// <inheritdoc />
+		public override object Run()
+		{
+			DoInstallModLoader();
+			DoInstallLibs();
+			DoInstallProcessorLibs();
+			DoGenerateInstallCommands();
+			DoExecuteInstallProcessors();
+			DoPostInstallTasks();
+			return null;
+		}
+
+		/// <summary>If Process Arguments should reference the original download file.</summary>
+		/// <returns>True, if process args should use original renamed file.</returns>
+		public override bool ShouldClearJarLocation()
+		{
+			if (!Version.TryParse(_modloader.ForgeVersion, out var version))
+			{
+				return false;
+			}
+
+			return version.Major >= 37;
+		}
+
+		private void DoInstallModLoader()
+		{
+			if (File.Exists(_jarDestinationPath))
+				return;
+
+			SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallStep_Downloading_Modloader.FormatWith(_modloader.Name), "Downloading modloader...");
+
+			var modLoaderUrl = _modloader.DownloadUrl.FixBadCdnDomain();
+
+			Download(new Uri(modLoaderUrl, UriKind.Absolute), DownloadFilePath);
+
+			var downloadedInfo = new FileInfo(DownloadFilePath);
+			var destinationInfo = new FileInfo(_jarDestinationPath);
+
+			if (!destinationInfo.Exists)
+			{
+				if ((destinationInfo.Directory != null) && !destinationInfo.Directory.Exists)
+					destinationInfo.Directory.Create();
+
+				SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_InstallingMask.FormatWith(_modloader.Name), "Installing modloader...");
+				downloadedInfo.MoveTo(destinationInfo.FullName);
+			}
+		}
+
+		private void DoInstallLibs()
+		{
+			var forgeLib = _versionJson.Libraries.Where(l => l.Name == _installProfile.Path).FirstOrDefault();
+			var libs = _versionJson.Libraries.Where(l => !l.Downloads.Artifact.Url.IsNullOrEmpty() && l != forgeLib).ToList();
+
+			var total = libs.Count;
+			var count = 0;
+
+			foreach (var lib in libs)
+			{
+				var mavenPackage = new MavenPackageString(lib.Name, type: "jar");
+				var libFilename = Path.GetFileName(lib.Downloads.Artifact.Path);
+				var url = new Uri(lib.Downloads.Artifact.Url, UriKind.Absolute);
+				var dest = Path.Combine(mavenPackage.LibPath, (string) libFilename);
+
+				SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_InstallLibraryMask.FormatWith(_modloader.Name, ++count, total, libFilename), "Installing libraries...");
+
+				if (File.Exists(dest))
+				{
+					Logger.Debug("Library exists, skipping", dest);
+				}
+				else
+				{
+					Download(url, dest);
+				}
+			}
+
+			SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_FinalizingMask.FormatWith(_modloader.Name), "Finalizing...");
+
+			File.WriteAllText(_instance.MinecraftVersionJson, Modloader.VersionJson);
+		}
+
+		/// <summary>Downloads remote libaries referenced in processors, not already install in version data jsons.</summary>
+		/// <remarks>Forge 1.18.x+.requires a few jars not installed by `DoInstallLibs()`, and post-install must happen after normal libs are installed.</remarks>
+		public void DoInstallProcessorLibs()
+		{
+			var forgeLib = _installProfile.Libraries.Where(l => l.Name == _installProfile.Path).FirstOrDefault();
+			var libs = _installProfile.Libraries.Where(l => !l.Downloads.Artifact.Url.IsNullOrEmpty() && l != forgeLib).ToList();
+
+			var total = libs.Count;
+			var count = 0;
+
+			foreach (var lib in libs)
+			{
+				var mavenPackage = new MavenPackageString(lib.Name, type: "jar");
+				var libFilename = Path.GetFileName(lib.Downloads.Artifact.Path);
+				var url = new Uri(lib.Downloads.Artifact.Url, UriKind.Absolute);
+				var dest = Path.Combine(mavenPackage.LibPath, (string)libFilename);
+
+				SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_InstallLibraryMask.FormatWith(_modloader.Name, ++count, total, libFilename), "Installer setup...");
+
+				if (File.Exists(dest))
+				{
+					Logger.Debug("Installer Library exists, skipping", dest);
+				}
+				else
+				{
+					Download(url, dest);
+				}
+			}
+
+		}
+
+		public void DoGenerateInstallCommands()
+		{
+			var commands = new List<string>();
+
+			try
+			{
+				foreach (var processor in _installProfile.Processors)
+				{
+					var jar = new MavenPackageString(processor.Jar, type: "jar").RelativeFullPath;
+
+					processor.Classpath.Insert(0, processor.Jar);
+					var classpath = string.Join(";", processor.Classpath.Select(c => new MavenPackageString(c, type: "jar").RelativeFullPath).ToArray());
+
+					var args = string.Join(" ", processor.Args?.ToArray());
+
+					args = ReplaceDataTokens(args);
+					args = ReplaceLibTokens(args);
+
+					var mainClass = JarHelper.GetMainClass(jar).TrimEnd('\r');
+
+					//java -classpath "/<install root>/libraries/net/minecraftforge/forge/1.13.1-25.0.35//forge-1.13.1-25.0.35-universal.jar;/<install root>/libraries/net/minecraftforge/installertools/1.1.2/installertools-1.1.2.jar;/<install root>/libraries/net/minecraft/mappings/snapshot_20180402-1.13-pre2/mappings-snapshot_20180402-1.13-pre2.tsrg;/<install root>/libraries/net/minecraftforge/as/1.0.4/as-1.0.4.jar;/<install root>/libraries/com/opencsv/opencsv/3.8/opencsv-3.8.jar" net.minecraftforge.installertools.ConsoleTool --task MCP_DATA --input "/<install root>/libraries/net/minecraft/client/1.12.2/client-1.12.2-srg.jar" --output "/<install root>/libraries/net/minecraftforge/forge/1.13.1-25.0.35/" --mcversion 1.13.1
+					var command = "-classpath \"" + classpath + "\" " + mainClass + " " + args;
+					commands.Add(command);
+				}
+			}
+			catch (Exception ex)
+			{
+				throw new InstallTaskFailedException(ex, "ForgeInstallProvider_v2: Error parsing install processor commands");
+			}
+
+			_installCommands = commands;
+		}
+
+		public void DoExecuteInstallProcessors()
+		{
+			if (!_installCommands.Any())
+			{
+				Logger.Info("No install processors defined for this forge version, skipping...");
+				return;
+			}
+
+			if (IsClientBinaryPatched)
+			{
+				Logger.Info("Client patch is already applied, skipping.");
+				return;
+			}
+
+			AssureJavaRuntimeInstalled();
+			var javaInfo = Dratavo.Radium.Minecraft.Utility.JavaFinder.GetSelectedJavaInfo();
+			if (javaInfo == null || javaInfo.Path.IsNullOrEmpty())
+			{
+				Logger.Error("No Java executable found. Cannot execute post-installation tasks for forge.");
+
+				var noJavaEx = new Exception("No Java executable found. Cannot execute post-installation tasks for forge.");
+				throw new InstallTaskFailedException(noJavaEx, InstallTaskErrorReason.JavaExecutableNotFound, noJavaEx.Message);
+			}
+
+			Logger.Info("Using Java version " + javaInfo.VersionToString() + " for post installation forge tasks");
+
+			SetStatus("Applying binary patches", "Installing patches...");
+
+			var workdir = ElectronSettingsManager.Instance.GetSetting(c => c.MinecraftSettings)
+				.InstallRoot;
+
+			var i = 0;
+			foreach (var installCommand in _installCommands)
+			{
+				var proc = GetInstallerProcess(javaInfo.Path, installCommand, workdir);
+
+				SetStatus($"Applying patch {++i} of {_installCommands.Count}", "Installing patches...");
+
+				var commandString = proc.StartInfo.FileName + " " + proc.StartInfo.Arguments;
+				Logger.Info("Executing shell process: \"" + commandString + "\"");
+
+				proc.OutputDataReceived += (sender, args) =>
+				                           {
+					                           if (String.IsNullOrEmpty(args.Data))
+						                           return;
+				                           };
+
+				proc.ErrorDataReceived += (sender, args) =>
+				                          {
+					                          if (String.IsNullOrEmpty(args.Data))
+						                          return;
+
+					                          Logger.Error("Executing shell error: " + args.Data);
+				                          };
+
+				try
+				{
+					proc.Start();
+				}
+				catch (Exception ex)
+				{
+					throw new InstallTaskFailedException(ex, InstallTaskErrorReason.PostInstallProcess, "Install error: " + ex.Message);
+				}
+
+				proc.BeginOutputReadLine();
+				proc.BeginErrorReadLine();
+				// This won't return until process exit - which is intended
+				proc.WaitForExit();
+
+				proc.Dispose();
+			}
+		}
+
+		private Process GetInstallerProcess(string jre, string args, string workdir)
+		{
+			var proc = new Process
+			{
+				StartInfo =
+				{
+					FileName = jre,
+					Arguments = args,
+					WorkingDirectory = workdir,
+					UseShellExecute = false,
+					RedirectStandardOutput = true,
+					RedirectStandardError = true,
+					RedirectStandardInput = false,
+					CreateNoWindow = true
+				}
+			};
+
+			DoRemoveJavaEnvironment(ref proc);
+
+			return proc;
+		}
+
+		private static void DoRemoveJavaEnvironment(ref Process proc)
+		{
+			var environment = proc.StartInfo.EnvironmentVariables;
+			environment.Remove("_JAVA_OPTIONS");
+			environment.Remove("JAVA_OPTIONS");
+			environment.Remove("JAVA_TOOL_OPTIONS");
+		}
+
+		#endregion
+
+		#region Helpers
+
+		private string ReplaceDataTokens(string input)
+		{
+			return Regex.Replace(input, @"{(\w+)}", m =>
+			                                       {
+				                                       var dataToken = GetDataTokenValue(m.Groups[1].Value);
+				                                       if (string.IsNullOrEmpty(dataToken))
+				                                       {
+					                                       return m.Groups[0].Value;
+				                                       }
+
+				                                       return dataToken;
+			                                       });
+		}
+
+		private string GetDataTokenValue(string token)
+		{
+			switch (token)
+			{
+				case "BINPATCH":
+					return " \"" + new MavenPackageString(ClientDataMavenName, type: "jar").RelativeFullPath + "\"";
+				case "MINECRAFT_JAR":
+					return " " + Path.Combine(".", "versions", _installProfile.Minecraft, $"{_installProfile.Minecraft}.jar");
+				default:
+					return " " + _installProfile.Data[token]?.Client;
+			}
+		}
+
+		private string ReplaceLibTokens(string input)
+		{
+			return Regex.Replace(input, @"\[(\S+)\]", m =>
+			                                          {
+				                                          var libToken = GetLibTokenValue(m.Groups[1].Value);
+				                                          if (string.IsNullOrEmpty(libToken))
+				                                          {
+					                                          return m.Groups[0].Value;
+				                                          }
+
+				                                          return libToken;
+			                                          });
+		}
+
+		private string GetLibTokenValue(string token)
+		{
+			var mavenString = new MavenPackageString(token, type: "jar");
+
+			return "\"" + mavenString?.RelativeFullPath + "\"";
+		}
+
+		private bool IsClientBinaryPatched
+		{
+			get
+			{
+				try
+				{
+					//	These should be present if patch is still needed
+					_installProfile.Data.TryGetValue("PATCHED", out var patchedObj);
+                    _installProfile.Data.TryGetValue("PATCHED_SHA", out var patchedShaObj);
+
+					if (patchedObj == null)
+					{
+						Logger.Warn("PATCHED value is unavailable. Unable to verify local client package hash.  " + _installProfile.Path);
+						return false;;
+					}
+
+					var localClientMinecraftHash = CalculatePatchedClientPackageHash(patchedObj?.Client);
+
+                    // If we have a hash, check it.
+                    // Fallback logic to user local side download location if one is not provided
+					if (patchedShaObj != null && !string.IsNullOrEmpty(patchedShaObj.Client))
+						return localClientMinecraftHash == patchedShaObj.Client.ToUpper().Trim('\'');
+					else
+						return !string.IsNullOrEmpty(localClientMinecraftHash);
+				}
+				catch (Exception ex)
+				{
+					Logger.Warn(ex,"Error determining binary patch state for Forge Version " + _installProfile.Path);
+					return false;
+				}
+				
+            }
+		}
+
+		private string CalculatePatchedClientPackageHash(string packageName)
+		{
+			var libPackageName = packageName.Trim('[', ']');
+			var libPackage = new MavenPackageString(libPackageName, type: "jar");
+
+			using (var mySHA1 = System.Security.Cryptography.SHA1.Create())
+			{
+				using (var fileStream = File.OpenRead(libPackage.FullPath))
+				{
+					return mySHA1.ComputeHash(fileStream).ToHexString();
+				}
+			}
+		}
+
+		private void AssureJavaRuntimeInstalled()
+		{
+			var javaInfo = Dratavo.Radium.Minecraft.Utility.JavaFinder.GetSelectedJavaInfo();
+			if (javaInfo == null || javaInfo.Path.IsNullOrEmpty())
+			{
+				var oldStatus = Token.StatusTitle;
+				try
+				{
+					var installTask = new MinecraftJavaRuntimeInstallTask(this);
+					RunChild(installTask);
+				}
+				catch (Exception e)
+				{
+					Logger.Error("Failed to install runtime", e);
+				}
+				finally
+				{
+					Token.StatusTitle = oldStatus;
+				}
+			}
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,18 @@
+using Dratavo.Domain.Modpacks;
+using MediatR;
+
+namespace Dratavo.Domain.Events.Mods
+{
+    /// <summary>
+    /// Raised once a project finishes installing; carries only the instance, with no result code.
+    /// </summary>
+    public class ProjectInstallationCompletedEvent : IEvent, INotification
+    {
+        public ProjectInstallationCompletedEvent(ProjectInstance projectInstance)
+        {
+            ProjectInstance = projectInstance;
+        }
+
+        public ProjectInstance ProjectInstance { get; }
+    }
+}

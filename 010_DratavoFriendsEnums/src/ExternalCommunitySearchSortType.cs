@@ -1,0 +1,12 @@
+namespace Dratavo.Friends.Enums
+{
+    public enum ExternalCommunitySearchSortType
+    {
+        /// <summary>
+        /// Default is 0 and is used when no sort is given.
+        /// </summary>
+        Default = 0,
+        Title,
+        DateLive
+    }
+}

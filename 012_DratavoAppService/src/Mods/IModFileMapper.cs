@@ -1,0 +1,16 @@
+using FenlaLia.Contract.Project;
+using Dratavo.Domain.Projects.Files;
+using Dratavo.Domain.Projects;
+using Dratavo.Radium.Addons;
+using Dratavo.Radium.Addons.Files;
+
+namespace Dratavo.AppService.Mods
+{
+	/// <summary>
+	/// gameVersionTypeId may be null when no game version type is known for the mapping.
+	/// </summary>
+	internal interface IModFileMapper
+	{
+		AddonFileModel Map(ProjectFile modFile, int? gameVersionTypeId);
+	}
+}

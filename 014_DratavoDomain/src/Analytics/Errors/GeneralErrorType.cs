@@ -1,0 +1,16 @@
+namespace Dratavo.Domain.Analytics.Errors
+{
+    public enum GeneralErrorType
+    {
+        /// <summary>
+        /// FileDownloadFailedAnalyticsEvent sends this member's name as error_id, so renaming it
+        /// changes the sent data.
+        /// </summary>
+        FileDownloadTimeout,
+        FileDownloadFailed,
+
+        DatabaseInitializationError,
+        DatabaseStartupError,
+        DatabaseSaveOperationError
+    }
+}

@@ -1,0 +1,12 @@
+using Dratavo.Domain.Configuration;
+
+namespace Dratavo.Domain.Games.Detection.GamePrerequisite
+{
+    public interface IGamePrerequisiteDetectorFactory
+    {
+        /// <summary>
+        /// Returns the detector for the given game.
+        /// </summary>
+        IGamePrerequisiteDetector Create(GameId gameId);
+    }
+}

@@ -1,0 +1,15 @@
+namespace FenlaLia.Contract.Modpack
+{
+    /// <summary>
+    /// Argument for reading a modpack archive; it has no JSON attributes, so its serialized name
+    /// follows the property name.
+    /// </summary>
+    public class GetModpackZipInfoArgs
+    {
+        public string SourceZipPath { get; set; }
+
+        public GetModpackZipInfoArgs()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Reflection;
+
+namespace Dratavo.Games.Minecraft.Launcher.Profiles
+{
+    [Obfuscation(ApplyToMembers = true)]
+    public enum AllowedReleaseType
+    {
+        snapshot,
+        release,
+        old_beta,
+        old_alpha
+    }
+}

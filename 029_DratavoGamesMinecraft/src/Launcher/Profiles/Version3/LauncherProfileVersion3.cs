@@ -1,0 +1,43 @@
+using Newtonsoft.Json;
+using System;
+using System.Reflection;
+
+namespace Dratavo.Games.Minecraft.Launcher.Profiles.Version3
+{
+    /// <summary>
+    /// One entry of the format 3 "profiles" map; the helper keys it by Name.
+    /// </summary>
+    [Obfuscation(ApplyToMembers = true)]
+    public class LauncherProfileVersion3
+    {
+        [JsonProperty(PropertyName = "name")]
+        public string Name { get; set; }
+
+        [JsonProperty(PropertyName = "gameDir")]
+        public string GameDir { get; set; }
+
+        [JsonProperty(PropertyName = "javaDir")]
+        public string JavaDir { get; set; }
+
+        [JsonProperty(PropertyName = "lastVersionId")]
+        public string LastVersionId { get; set; }
+
+        [JsonProperty(PropertyName = "javaArgs")]
+        public string JavaArgs { get; set; }
+
+        [JsonProperty(PropertyName = "resolution")]
+        public Resolution Resolution { get; set; }
+
+        [JsonProperty(PropertyName = "type")]
+        public string Type { get; set; }
+
+        /// <summary>
+        /// Set to the current UTC time on each insert, so the value changes on every launch.
+        /// </summary>
+        [JsonProperty(PropertyName = "created")]
+        public DateTime Created { get; set; }
+
+        [JsonProperty(PropertyName = "lastUsed")]
+        public DateTime LastUsed { get; set; }
+    }
+}

@@ -1,0 +1,36 @@
+using System.Reflection;
+using Autofac;
+using MediatR;
+using MediatR.Pipeline;
+
+namespace Dratavo.Domain.Events.Handling
+{
+    /// <summary>
+    /// Registers every MediatR handler, exception handler and exception action that this assembly
+    /// defines, so new handlers are picked up without any edits here.
+    /// </summary>
+    public class DomainHandlersModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            var handlers = new[]
+            {
+                typeof(IRequestHandler<,>),
+                typeof(IRequestExceptionHandler<,,>),
+                typeof(IRequestExceptionAction<,>),
+                typeof(INotificationHandler<>),
+            };
+
+            // Each open generic is scanned separately, so a type that implements several handler
+            // interfaces is registered under each one.
+            foreach (var handler in handlers)
+            {
+                // The assembly is located through a type it contains. Moving that handler to
+                // another assembly would change which handlers get registered.
+                builder.RegisterAssemblyTypes(typeof(Projects.Installed.InstalledProjectLatestFileChangedEventHandler).GetTypeInfo().Assembly)
+                        .AsClosedTypesOf(handler)
+                        .AsImplementedInterfaces();   
+            }
+        }
+    }
+}

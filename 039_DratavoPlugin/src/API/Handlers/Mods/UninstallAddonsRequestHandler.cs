@@ -1,0 +1,34 @@
+using Dratavo.AppService.Mods;
+using Dratavo.Plugin.API.Requests.Mods;
+using Dratavo.Plugin.App.Services;
+using Dratavo.Plugin.Models;
+using System.Linq;
+
+namespace Dratavo.Plugin.API.Handlers.Mods
+{
+	internal class UninstallAddonsRequestHandler : AsyncApiRequestHandlerBase<UninstallAddonsRequest>
+	{
+		private readonly IInstalledModsAppService _installedModsAppService;
+
+		public UninstallAddonsRequestHandler(IRequestExecutor requestExecutor, IInitializationService initializationService, IInstalledModsAppService installedModsAppService)
+            : base(requestExecutor, initializationService, true)
+        {
+			_installedModsAppService = installedModsAppService;
+		}
+
+		protected override Task HandleRequest(UninstallAddonsRequest request, CancellationToken cancellationToken)
+		{
+			// The result enumerable is materialized with ToArray before sending, so each per-mod
+			// response is produced once.
+			var uninstallMods = _installedModsAppService.UninstallMods(request.GameInstanceID, request.InstalledModsIDs);
+
+			// Overall success is always true; per-mod outcomes live inside the returned responses.
+			request.Callback(new CallbackResult<Radium.DesktopService.Features.Mods.Contracts.UninstallAddonResponse[]>(true, "", "")
+			{
+				data = uninstallMods.ToArray()
+			});
+
+			return Task.CompletedTask;
+		}
+	}
+}

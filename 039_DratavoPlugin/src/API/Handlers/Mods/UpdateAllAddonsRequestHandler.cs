@@ -1,0 +1,30 @@
+using Dratavo.AppService.Mods;
+using Dratavo.Plugin.API.Requests.Mods;
+using Dratavo.Plugin.App.Services;
+using Dratavo.Plugin.Models;
+using Dratavo.Radium.Addons.Models;
+
+namespace Dratavo.Plugin.API.Handlers.Mods
+{
+    internal class UpdateAllAddonsRequestHandler : AsyncApiRequestHandlerBase<UpdateAllAddonsRequest>
+    {
+        private readonly IInstalledModsAppService _installedModsAppService;
+
+        public UpdateAllAddonsRequestHandler(IRequestExecutor requestExecutor, IInitializationService initializationService, IInstalledModsAppService installedModsAppService)
+            : base(requestExecutor, initializationService, true)
+        {
+            _installedModsAppService = installedModsAppService;
+        }
+
+        protected override Task HandleRequest(UpdateAllAddonsRequest request, CancellationToken cancellationToken)
+        {
+            // Updates every mod in the instance in one call; the result's error code is wrapped in
+            // AddonTaskResult instead of being stringified.
+            var updateResult = _installedModsAppService.UpdateAllMods(request.GameInstanceID);
+
+            request.Callback(new CallbackResult<AddonTaskResult>(updateResult.Success, updateResult.Error, new AddonTaskResult(updateResult.ErrorCode)));
+
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Dratavo.Plugin.API.Requests.IO
+{
+    internal class MoveFolderRequest : ApiRequestBase
+    {
+        /// <summary>
+        /// Both paths are stored unchecked.
+        /// </summary>
+        internal MoveFolderRequest(string source, string destination, Action<object> callback) : base(callback)
+        {
+            Source = source;
+            Destination = destination;
+        }
+
+        public string Source { get; }
+
+        public string Destination { get; }
+    }
+}

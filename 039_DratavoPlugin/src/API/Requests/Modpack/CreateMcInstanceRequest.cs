@@ -1,0 +1,18 @@
+using System;
+
+namespace Dratavo.Plugin.API.Requests.Modpack
+{
+    /// <summary>
+    /// Asks to create an instance; the arguments come as an object from the host.
+    /// </summary>
+    internal class CreateMcInstanceRequest : ApiRequestBase
+    {
+        public object Args { get; }
+
+        internal CreateMcInstanceRequest(object args, Action<object> callback)
+            : base(callback)
+        {
+            Args = args;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Reflection;
+using Autofac;
+using Dratavo.Plugin.API.Handlers;
+using MediatR;
+using MediatR.Pipeline;
+
+namespace Dratavo.Plugin.App
+{
+    /// <summary>
+    /// Modular for MediatR's core functionality.
+    /// </summary>
+    internal class MediatorModule : Module
+    {
+        /// <summary>
+        /// Registers the MediatR handlers of this assembly.
+        /// </summary>
+        protected override void Load(ContainerBuilder builder)
+        {
+            // Every concrete type in the handler assembly that closes one of these open generics
+            // is registered under all of its interfaces. Handlers must live in the same assembly
+            // as InitRequestHandler to be found.
+            foreach (var handlerType in new[] { typeof(IRequestHandler<,>), typeof(IRequestExceptionHandler<,,>), typeof(IRequestExceptionAction<,>), typeof(INotificationHandler<>)})
+            {
+                builder.RegisterAssemblyTypes(typeof(InitRequestHandler).GetTypeInfo().Assembly)
+                    .AsClosedTypesOf(handlerType)
+                    .AsImplementedInterfaces();
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.ClientService.Models
+{
+    public class BugReportResponse
+    {
+        public BugReportStatus Status { get; set; }
+    }
+}

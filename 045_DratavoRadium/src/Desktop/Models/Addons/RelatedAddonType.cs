@@ -1,0 +1,12 @@
+namespace Dratavo.Radium.Desktop.Models.Addons
+{
+	// ==================================================
+
+	public enum RelatedAddonType
+	{
+		Normal,
+		Ignored,
+		Unmanaged,
+		Unused
+	}
+}

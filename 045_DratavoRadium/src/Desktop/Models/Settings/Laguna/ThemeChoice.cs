@@ -1,0 +1,12 @@
+namespace Dratavo.Radium.Desktop.Models.Settings.Laguna
+{
+	public enum ThemeChoice
+	{
+		DratavoLight,
+		DratavoDark,
+		WowHordeLight,
+		WowHordeDark,
+		WowAllianceLight,
+		WowAllianceDark,
+	}
+}

@@ -1,0 +1,8 @@
+namespace Dratavo.Radium.Desktop.Models.Toasts
+{
+    public enum ToastDisplayOptionsChangedReason
+    {
+        Initialized,
+        Refresh
+    }
+}

@@ -1,0 +1,20 @@
+using Dratavo.Domain.Projects.Operation;
+using Newtonsoft.Json;
+
+namespace Dratavo.Radium.DesktopService.Features.Mods.Contracts
+{
+    public class CommonAddonResponse
+    {
+        public CommonAddonResponse(bool success = true)
+        {
+            Success = success;
+            // Unknown is the default even when the call succeeds, so callers should check Success
+            // first.
+            ErrorCode = OperationErrorReason.Unknown;
+        }
+        
+        public bool Success { get; set; }
+        public string Error { get; set; }
+        public OperationErrorReason ErrorCode { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.Radium.DesktopService.Framework
+{
+    /// <summary>
+    /// Empty base type for requests to the desktop service.
+    /// </summary>
+    public class DesktopServiceRequest : IDesktopServiceModel
+    {
+    }
+}

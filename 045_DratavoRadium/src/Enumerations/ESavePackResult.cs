@@ -1,0 +1,14 @@
+namespace Dratavo.Radium.Enumerations
+{
+	// ==================================================
+
+	public enum ESavePackResult
+	{
+		Successful,
+		TooManyAddons,
+		FileAlreadyExists,
+		Failed
+	}
+
+	// ==================================================
+}

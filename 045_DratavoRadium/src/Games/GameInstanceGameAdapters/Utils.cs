@@ -1,0 +1,12 @@
+namespace Dratavo.Radium.Games.GameInstanceGameAdapters
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class Utils
+    {
+        public Utils()
+        {
+        }
+    }
+}

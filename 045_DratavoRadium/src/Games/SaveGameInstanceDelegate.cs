@@ -1,0 +1,4 @@
+namespace Dratavo.Radium.Games
+{
+    public delegate void SaveGameInstanceDelegate();
+}

@@ -1,0 +1,13 @@
+namespace Dratavo.Radium.InstallManagement
+{
+    /// <summary>
+    /// What the user is asked for during an install, or how they answered.
+    /// </summary>
+    public enum InstallTokenUserInputType
+    {
+        LicenseAgreement,
+        SelectValue,
+        Cancel,
+        Ok
+    }
+}

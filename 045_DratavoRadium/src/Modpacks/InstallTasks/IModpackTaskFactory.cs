@@ -1,0 +1,21 @@
+using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Modpacks.Projects;
+using Dratavo.Radium.InstallManagement;
+
+namespace Dratavo.Radium.Modpacks.InstallTasks
+{
+    /// <summary>
+    /// Creates tasks that add projects to a modpack or delete a modpack.
+    /// </summary>
+    public interface IModpackTaskFactory
+    {
+        /// <summary>
+        /// Pass progressOnly as true for a task that reports progress only.
+        /// </summary>
+        IInstallTask CreateInstallProjectsToModpackTask(IInstallTask parentInstallTask, string operationId, ModpackInstance modpackInstance, ProjectToIntallInfo[] projectsToInstall, bool progressOnly = false);
+        /// <summary>
+        /// Deletes the modpack under the parent task.
+        /// </summary>
+        IInstallTask DeleteModpackTask(IInstallTask parentInstallTask, string modpackId, string operationId);
+    }
+}

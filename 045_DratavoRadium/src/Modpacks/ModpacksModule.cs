@@ -1,0 +1,31 @@
+using Autofac;
+using Dratavo.Radium.Modpacks.Delete;
+using Dratavo.Radium.Modpacks.InstallTasks;
+using Dratavo.Domain.Modpacks;
+
+namespace Dratavo.Radium.Modpacks
+{
+  /// <summary>
+  /// Autofac module for Modpacks
+  /// </summary>
+  internal class ModpacksModule : Module
+  {
+    protected override void Load(ContainerBuilder builder)
+    {
+      // Factories and services are shared singletons.
+      builder.RegisterType<ModpackTaskFactory>().As<IModpackTaskFactory>().SingleInstance();
+      builder.RegisterType<LaunchModpackTaskFactory>().As<ILaunchModpackTaskFactory>().SingleInstance();
+      // Tasks get a new instance per resolve, since each carries its own run state.
+      builder.RegisterType<DeleteModpackInstallTask>();
+      builder.RegisterType<InstallProjectsToModpackTask>();
+      builder.RegisterType<LaunchModpackTask>();
+      builder.RegisterType<ModpacksDeletionService>().As<IModpacksDeletionService>().SingleInstance();
+
+      builder.RegisterType<ProjectInstallService>().As<IProjectInstallService>().SingleInstance();
+      builder.RegisterType<ProjectStatusService>().As<IProjectStatusService>().SingleInstance();
+
+      // Shared because it keeps no per-call state beyond its injected dependencies.
+      builder.RegisterType<ModpackPropertiesService>().As<IModpackPropertiesService>().SingleInstance();
+    }
+  }
+}

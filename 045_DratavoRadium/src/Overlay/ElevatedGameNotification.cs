@@ -1,0 +1,49 @@
+using Dratavo.Common;
+using Dratavo.Radium.Preferences;
+using Dratavo.Radium.Utilities;
+using Dratavo.Radium.Notifications;
+using Dratavo.AddOns;
+
+namespace Dratavo.Radium.Overlay
+{
+    /// <summary>
+    /// Toast and list notice raised when a game is running with elevated rights.
+    /// </summary>
+    public class ElevatedGameNotification : BaseNotification
+    {
+        [MirroredProperty]
+        public Game Game { get; private set; }
+
+        public ElevatedGameNotification(Game game)
+        {
+            Game = game;
+        }
+
+        public override string DataType
+        {
+            get { return typeof(ElevatedGameNotification).Name; }
+        }
+
+        public override string ID
+        {
+            get { return this.ToString(); }
+        }
+
+        public override NotificationCategory Category
+        {
+            get { return NotificationCategory.Toast | NotificationCategory.NotificationList; }
+        }
+
+        public override bool RemoveOnTimeout
+        {
+            // The notice stays listed after its toast times out, as it is also shown in the
+            // notification list.
+            get { return false; }
+        }
+
+        public override int ToastTimeout
+        {
+            get { return 15; }
+        }
+    }
+}

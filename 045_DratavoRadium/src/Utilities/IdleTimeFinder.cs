@@ -1,0 +1,9 @@
+namespace Dratavo.Radium.Utilities
+{
+    /// <summary>
+    /// Idle Time Finder
+    /// </summary>
+    public class IdleTimeFinder
+    {
+    }
+}
