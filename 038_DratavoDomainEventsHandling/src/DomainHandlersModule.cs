@@ -9,7 +9,7 @@ namespace Dratavo.Domain.Events.Handling
     /// Registers every MediatR handler, exception handler and exception action that this assembly
     /// defines, so new handlers are picked up without any edits here.
     /// </summary>
-    public class DomainHandlersModule : Module
+    public class DomainHandlersModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
@@ -28,6 +28,7 @@ namespace Dratavo.Domain.Events.Handling
                 // The assembly is located through a type it contains. Moving that handler to
                 // another assembly would change which handlers get registered.
                 builder.RegisterAssemblyTypes(typeof(Projects.Installed.InstalledProjectLatestFileChangedEventHandler).GetTypeInfo().Assembly)
+                        .Where(t => t.Namespace != null && t.Namespace.StartsWith(typeof(DomainHandlersModule).Namespace))
                         .AsClosedTypesOf(handler)
                         .AsImplementedInterfaces();   
             }

@@ -6,10 +6,10 @@ namespace Dratavo.Domain.Events.Modpacks
     public class ModpackInstanceInstallCompletedEventArgs : EventArgs
     {
         /// <summary>
-        /// Omitting code yields Failure, so a caller reporting success must pass it explicitly;
+        /// Omitting code yields GeneralFailure, so a caller reporting success must pass it explicitly;
         /// failureMessage may stay null.
         /// </summary>
-        public ModpackInstanceInstallCompletedEventArgs(ModpackInstance instance, ModpackInstallCode code = ModpackInstallCode.Failure, string failureMessage = null)
+        public ModpackInstanceInstallCompletedEventArgs(ModpackInstance instance, ModpackInstallCode code = ModpackInstallCode.GeneralFailure, string failureMessage = null)
         {
             ModpackInstallCode = code;
             InstallFailureMessage = failureMessage;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dratavo.Domain.Games;
-using Dratavo.Domain.Minecraft.Instances;
 using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Mods.Files;
 using Dratavo.Domain.Mods.Files.Models;

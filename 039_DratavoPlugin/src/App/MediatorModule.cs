@@ -22,6 +22,7 @@ namespace Dratavo.Plugin.App
             foreach (var handlerType in new[] { typeof(IRequestHandler<,>), typeof(IRequestExceptionHandler<,,>), typeof(IRequestExceptionAction<,>), typeof(INotificationHandler<>)})
             {
                 builder.RegisterAssemblyTypes(typeof(InitRequestHandler).GetTypeInfo().Assembly)
+                    .Where(t => t.Namespace == null || !t.Namespace.StartsWith(typeof(Dratavo.Domain.Events.Handling.DomainHandlersModule).Namespace))
                     .AsClosedTypesOf(handlerType)
                     .AsImplementedInterfaces();
             }

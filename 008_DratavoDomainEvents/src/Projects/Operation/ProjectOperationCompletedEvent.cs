@@ -25,8 +25,8 @@ namespace Dratavo.Domain.Events.Projects.Operation
             Error = error;
             ErrorReason = errorReason;
             // Error and ErrorReason are carried as given and do not affect Success.
-            Success = status == OperationCompletionReason.Success;
-            Canceled = status != OperationCompletionReason.Success;
+            Success = status == OperationCompletionReason.Successful;
+            Canceled = status != OperationCompletionReason.Successful;
         }
     }
 }

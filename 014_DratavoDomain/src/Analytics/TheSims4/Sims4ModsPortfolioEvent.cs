@@ -7,7 +7,7 @@ namespace Dratavo.Domain.Analytics.TheSims4
     /// <summary>
     /// Reports the mod counts as two named groups, each flattened through its own ToPropertyPairs.
     /// </summary>
-    public class Sims4ModsPortfolioEvent : AnalyticsEvent
+    public class Sims4ModsPortfolioEvent : Dratavo.Plugin.Analytics.AnalyticsEvent
     {
         public Sims4ModsTypeCount CFMods { get; set; }
         public Sims4ModsTypeCount LocalMods { get; set; }

@@ -1,5 +1,3 @@
-using Dratavo.Domain.Configuration;
-using Dratavo.Domain.Facades;
 
 namespace Dratavo.Domain.Games.Detection.GamePrerequisite
 {

@@ -1,4 +1,3 @@
-using Dratavo.Domain.Configuration;
 
 namespace Dratavo.Domain.Games.Detection.GamePrerequisite
 {
