@@ -1,6 +1,7 @@
 using System;
 using FenlaLia.Contract.Games.Instance;
 using FenlaLia.Contract.Games.Sync;
+using Dratavo.Domain.Games.Instance;
 
 namespace FenlaLia.Contract.Games {
 	/// <summary>

@@ -1,4 +1,3 @@
-using FenlaLia.Contract.Http;
 using System.Collections.Generic;
 using FenlaLia.Contract.Settings.Minecraft;
 

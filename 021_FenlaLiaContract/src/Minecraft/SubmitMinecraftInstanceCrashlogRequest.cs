@@ -1,4 +1,3 @@
-using FenlaLia.Contract.Http;
 
 namespace FenlaLia.Contract.Minecraft
 {

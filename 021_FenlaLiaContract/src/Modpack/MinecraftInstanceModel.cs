@@ -1,6 +1,7 @@
 using FenlaLia.Contract.Games;
 using FenlaLia.Contract.Games.Instance;
 using FenlaLia.Contract.Games.Sync;
+using Dratavo.Domain.Games.Instance;
 using FenlaLia.Contract.IO;
 using FenlaLia.Contract.Mods.Files;
 using FenlaLia.Contract.Modpack;

@@ -1,0 +1,21 @@
+using FenlaLia.Contract.Collection;
+
+namespace FenlaLia.Contract.Instance
+{
+    /// <summary>
+    /// Identifies the collection (game instance or modpack) a project belongs to.
+    /// </summary>
+    public class ProjectCollectionModel
+    {
+        public ProjectCollectionModel() { }
+
+        public ProjectCollectionModel(string id, ProjectCollectionType type)
+        {
+            this.id = id;
+            this.type = type;
+        }
+
+        public string id { get; set; }
+        public ProjectCollectionType type { get; set; }
+    }
+}
