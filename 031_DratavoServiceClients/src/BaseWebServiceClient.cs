@@ -5,6 +5,7 @@ using System.Net;
 using System.Text;
 using System.Collections.Specialized;
 using Newtonsoft.Json;
+using Dratavo.Server.Communication;
 
 namespace Dratavo.ServiceClients
 {

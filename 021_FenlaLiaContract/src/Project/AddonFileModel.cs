@@ -1,5 +1,6 @@
 using FenlaLia.Contract;
 using FenlaLia.Contract.Mods.Files;
+using FenlaLia.Contract.Modpacks;
 using Newtonsoft.Json;
 
 namespace FenlaLia.Contract.Project

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Dratavo.Domain.Games;
 
 namespace Dratavo.Server.Contract.Games
 {

@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using Dratavo.Domain.Minecraft.ModLoader;
 
 namespace Dratavo.Server.Contract.Minecraft
 {

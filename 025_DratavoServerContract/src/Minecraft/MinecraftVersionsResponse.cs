@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Dratavo.Domain.Minecraft.Version;
 
 namespace Dratavo.Server.Contract.Minecraft
 {

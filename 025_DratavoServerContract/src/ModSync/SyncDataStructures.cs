@@ -1,5 +1,6 @@
 using System.CodeDom.Compiler;
 using Newtonsoft.Json;
+using Dratavo.Domain.ModSync;
 
 namespace Dratavo.Server.Contract.ModSync 
 {

@@ -1,5 +1,7 @@
 using Dratavo.Server.Contract.Minecraft;
 using Newtonsoft.Json;
+using Dratavo.Domain.Projects.Files;
+using Dratavo.Domain.Minecraft.ModLoader;
 
 namespace Dratavo.Server.Contract.Mods
 {

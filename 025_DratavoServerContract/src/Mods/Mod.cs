@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using Dratavo.Domain.Projects;
 
 namespace Dratavo.Server.Contract.Mods
 {

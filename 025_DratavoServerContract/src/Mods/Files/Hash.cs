@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using HashType = Dratavo.Domain.Projects.Files.Integrity.FileHashType;
 
 namespace Dratavo.Server.Contract.Mods.Files
 {

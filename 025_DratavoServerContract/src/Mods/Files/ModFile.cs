@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Dratavo.Domain.Projects.Files;
 
 namespace Dratavo.Server.Contract.Mods.Files
 {

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Dratavo.Domain.Projects.Files;
 
 namespace Dratavo.Server.Contract.Mods.Files
 {
