@@ -1,0 +1,161 @@
+// Stand-in for the mods web service (not the maker's code): a small HTTP server on 127.0.0.1 that
+// answers the routes the agent's IAddonServiceClient calls, computed from a JSON catalogue
+// ({"games":[],"mods":[],"files":[],"minecraftVersions":[],"modloaders":[]}, objects in the
+// service's JSON shape). The timestamps are the catalogue file's last write time.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace AddonService
+{
+    public class AddonServiceStub
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly string _cataloguePath;
+
+        public AddonServiceStub(int port, string cataloguePath)
+        {
+            _cataloguePath = cataloguePath;
+            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        }
+
+        public static void Main(string[] args)
+        {
+            int port = 5071;
+            string catalogue = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalogue.json");
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--port") port = int.Parse(args[i + 1]);
+                if (args[i] == "--catalogue") catalogue = args[i + 1];
+            }
+            var stub = new AddonServiceStub(port, catalogue);
+            stub.Start();
+            Console.WriteLine($"Addon service stand-in on http://127.0.0.1:{port} serving {catalogue}");
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        public void Start()
+        {
+            _listener.Start();
+            new Thread(Loop) { IsBackground = true }.Start();
+        }
+
+        public void Stop() => _listener.Close();
+
+        private void Loop()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = _listener.GetContext(); }
+                catch (Exception) { return; }
+                ThreadPool.QueueUserWorkItem(_ => Serve(context));
+            }
+        }
+
+        private void Serve(HttpListenerContext context)
+        {
+            var response = context.Response;
+            try
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    body = reader.ReadToEnd();
+                // The catalogue is read on each request, so a run can change it while the stand-in runs.
+                var catalogue = JObject.Parse(File.ReadAllText(_cataloguePath));
+                var path = context.Request.Url.AbsolutePath.Trim('/');
+                var result = Answer(context.Request.HttpMethod, path, context.Request.QueryString["supportsAddons"], body, catalogue);
+                response.StatusCode = result == null ? 404 : 200;
+                var bytes = Encoding.UTF8.GetBytes(result == null ? "" : result.ToString(Formatting.None));
+                response.ContentType = "application/json";
+                response.ContentLength64 = bytes.Length;
+                response.OutputStream.Write(bytes, 0, bytes.Length);
+            }
+            catch (Exception)
+            {
+                response.StatusCode = 400;
+            }
+            finally
+            {
+                response.Close();
+            }
+        }
+
+        private JToken Answer(string method, string path, string supportsAddons, string body, JObject catalogue)
+        {
+            var games = Items(catalogue, "games");
+            var mods = Items(catalogue, "mods");
+            var files = Items(catalogue, "files");
+            var loaders = Items(catalogue, "modloaders");
+            var timestamp = new JValue(File.GetLastWriteTimeUtc(_cataloguePath));
+            Match m;
+
+            if (method == "GET")
+            {
+                if (path == "legacy/game")
+                    return new JArray(games.Where(g => supportsAddons != "true" || (bool?)g["supportsAddons"] == true));
+                if (path == "legacy/game/timestamp" || path == "v1/minecraft/version/timestamp" || path == "v1/minecraft/modloader/timestamp")
+                    return timestamp;
+                if (path == "v1/minecraft/version")
+                    return Data(new JArray(Items(catalogue, "minecraftVersions")));
+                if (path == "v1/minecraft/modloader")
+                    return Data(new JArray(loaders));
+                if ((m = Regex.Match(path, @"^v1/minecraft/modloader/(.+)$")).Success)
+                    return Data(loaders.FirstOrDefault(l => (string)l["name"] == Uri.UnescapeDataString(m.Groups[1].Value)));
+                if ((m = Regex.Match(path, @"^v2/mods/(\d+)$")).Success)
+                    return Data(mods.FirstOrDefault(x => (int)x["id"] == int.Parse(m.Groups[1].Value)));
+                if ((m = Regex.Match(path, @"^v1/mods/(\d+)/files$")).Success)
+                    return new JObject { ["data"] = new JArray(files.Where(f => (int)f["modId"] == int.Parse(m.Groups[1].Value))) };
+                if ((m = Regex.Match(path, @"^v1/mods/(\d+)/files/(\d+)(/download-info)?$")).Success)
+                {
+                    var file = files.FirstOrDefault(f => (int)f["modId"] == int.Parse(m.Groups[1].Value) && (int)f["id"] == int.Parse(m.Groups[2].Value));
+                    if (file == null || !m.Groups[3].Success)
+                        return Data(file);
+                    // A plain download of the file itself: type 1 (Default), from its downloadUrl.
+                    return Data(new JArray(new JObject
+                    {
+                        ["type"] = 1, ["fileLength"] = file["fileLength"], ["fileSizeOnDisk"] = file["fileLength"],
+                        ["downloadUrl"] = file["downloadUrl"], ["hashes"] = file["hashes"]
+                    }));
+                }
+            }
+            else if (method == "POST")
+            {
+                var request = string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body);
+                if (path == "v2/mods/get-mods-by-ids")
+                    return Data(new JArray(mods.Where(x => Ids(request, "modIds").Contains((long)x["id"]))));
+                if (path == "v1/mods/files")
+                    return Data(new JArray(files.Where(f => Ids(request, "fileIds").Contains((long)f["id"]))));
+                if ((m = Regex.Match(path, @"^v1/fingerprints/(\d+)$")).Success)
+                {
+                    // Exact matches: files of the game's mods whose fingerprint was asked for.
+                    var gameId = int.Parse(m.Groups[1].Value);
+                    var asked = Ids(request, "fingerprints");
+                    var matches = files
+                        .Where(f => asked.Contains((long)f["fileFingerprint"]))
+                        .Select(f => new { File = f, Mod = mods.FirstOrDefault(x => (int)x["id"] == (int)f["modId"]) })
+                        .Where(x => x.Mod != null && (int)x.Mod["gameId"] == gameId)
+                        .Select(x => new JObject
+                        {
+                            ["id"] = x.Mod["id"], ["file"] = x.File,
+                            ["latestFiles"] = new JArray(files.Where(f => (int)f["modId"] == (int)x.Mod["id"]))
+                        });
+                    return Data(new JObject { ["isCacheBuilt"] = true, ["exactMatches"] = new JArray(matches), ["partialMatches"] = new JArray() });
+                }
+            }
+            return null;
+        }
+
+        private static JToken[] Items(JObject catalogue, string name) => (catalogue[name] as JArray)?.ToArray() ?? new JToken[0];
+
+        private static long[] Ids(JObject request, string name) => (request[name] as JArray)?.Select(x => (long)x).ToArray() ?? new long[0];
+
+        private static JToken Data(JToken data) => data == null ? null : new JObject { ["data"] = data };
+    }
+}
