@@ -42,10 +42,10 @@ public class ProjectOperationChangedEventHandler : INotificationHandler<ProjectO
         {
             //since it already has values, we need to update them on save.
 
-            var project = await _projectRepository.GetProjectByIdAsync(item.ProjectId, loadModpack: true, fetchClientData: false);
+            var project = await _projectRepository.GetProjectByIdAsync(item.ProjectId, fetchFromService: true, forceUpdate: false);
             // Only the file name is taken from the addon file. When no file is found, the saved
             // file name is null.
-            var addonFile = _projectRepository.GetAddonFileById(item.ProjectId, item.FileId, fetchChangelog: true);
+            var addonFile = _projectRepository.GetAddonFileById(item.ProjectId, item.FileId, searchInCache: true);
 
             // Thumbnail precedence is the attachment thumbnail, then the attachment url, then the
             // item's own thumbnail. Empty strings are treated as missing.
