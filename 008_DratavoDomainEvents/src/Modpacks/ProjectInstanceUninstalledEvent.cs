@@ -1,4 +1,5 @@
 using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Projects;
 using MediatR;
 
 namespace Dratavo.Domain.Events.Modpacks

@@ -1,6 +1,7 @@
 namespace Dratavo.Domain.Events.Mods
 {
     using Dratavo.Domain.Modpacks;
+    using Dratavo.Domain.Projects;
 
     /// <summary>
     /// Plain data holder with no EventArgs base; properties are set only by the constructor.

@@ -328,7 +328,7 @@ namespace Dratavo.Domain.Modpacks
         public ProjectInstance AddOrUpdateProject(ProjectInstance project)
         {
             // Ensure that the game id matches our target
-            if (project.GameID != Convert.ToInt32(this.GameId))
+            if (project.GameId != Convert.ToInt32(this.GameId))
             {
                 // Projects for another game are rejected and the dictionary is left unchanged.
                 // Callers must handle the null result.
