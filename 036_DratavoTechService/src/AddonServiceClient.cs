@@ -25,6 +25,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using DownloadDetails = Dratavo.Domain.Projects.Files.Download.DownloadDetails;
+using FingerprintMatchResult = Dratavo.Domain.Projects.Files.Fingerprint.FingerprintMatchResult;
+using FolderFingerprint = Dratavo.Domain.Projects.Files.Fingerprint.FolderFingerprint;
+using MinecraftModLoaderIndex = Dratavo.Domain.Minecraft.ModLoader.MinecraftModLoaderIndex;
+using MinecraftModLoaderVersion = Dratavo.Domain.Minecraft.ModLoader.MinecraftModLoaderVersion;
 
 namespace Dratavo.TechService
 {

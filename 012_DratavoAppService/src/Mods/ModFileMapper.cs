@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using FenlaLia.Contract.Mods.Files;
-using FenlaLia.Contract.Project;
+using global::FenlaLia.Contract.Mods.Files;
+using global::FenlaLia.Contract.Project;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Logging;
 using Dratavo.Model.Mapping;

@@ -1,5 +1,4 @@
 using Autofac;
-using Dratavo.Common.Services;
 using Dratavo.Domain.Events;
 using MediatR;
 

@@ -9,12 +9,12 @@ using System.Threading.Tasks;
 
 using Dratavo.Common.IO;
 using Dratavo.Domain.Analytics;
+using Errors = Dratavo.Domain.Analytics.Errors;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Settings;
 using Dratavo.Logging;
 using Dratavo.Radium.InstallManagement;
-using Dratavo.Radium.Settings.Electron;
 
 
 namespace Dratavo.TechService.IO

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Dratavo.Common.Sentry;
 using Dratavo.Db.Database;
 using Dratavo.Domain.Analytics;
+using Errors = Dratavo.Domain.Analytics.Errors;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Logging;

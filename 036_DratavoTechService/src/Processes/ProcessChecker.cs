@@ -3,10 +3,9 @@ namespace Dratavo.TechService.Processes;
 using System;
 using System.Diagnostics;
 using System.Linq;
-using FenlaLia.Contract.IO;
+using global::FenlaLia.Contract.IO;
 using Dratavo.Common.Extensions;
 using Dratavo.Common.Win.ProcessService;
-using Dratavo.Domain.Logging;
 using Dratavo.Domain.Platform;
 using Process = System.Diagnostics.Process;
 

@@ -5,11 +5,10 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using FenlaLia.Contract.Extensions;
+using global::FenlaLia.Contract.Extensions;
 using Dratavo.Common.Win;
 using Dratavo.Common.Win.ProcessService;
 using Dratavo.Domain.IO;
-using Dratavo.Domain.Logging;
 using Dratavo.Domain.Platform;
 using Newtonsoft.Json;
 

@@ -11,6 +11,12 @@ namespace Dratavo.Domain.Analytics.Errors
 
         DatabaseInitializationError,
         DatabaseStartupError,
-        DatabaseSaveOperationError
+        DatabaseSaveOperationError,
+
+        // Sent as error names by the tech services (036) and the host's startup (039).
+        Database,
+        Timeout,
+        SqliteInitializationFailed,
+        ProjectStartupServiceInitializationFailed
     }
 }

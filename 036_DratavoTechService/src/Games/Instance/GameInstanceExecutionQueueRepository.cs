@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using Dratavo.Common.Threading;
-using Dratavo.Common.Threading.SerialQueue;
+using static Dratavo.Common.Threading.SerialQueue;
 using Dratavo.Logging;
 using Dratavo.Radium.Games.Instance;
 using ILogger = Dratavo.Logging.ILogger;

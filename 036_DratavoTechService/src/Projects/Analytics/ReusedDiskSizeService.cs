@@ -3,7 +3,7 @@ namespace Dratavo.TechService.Projects.Analytics;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using FenlaLia.Contract.Extensions;
+using global::FenlaLia.Contract.Extensions;
 using Dratavo.Domain.Analytics;
 using Dratavo.Games.Minecraft;
 using Dratavo.Logging;

@@ -59,7 +59,7 @@ namespace Dratavo.TechService.Projects.Integrity
             VerificationStatus verificationStatus = VerificationStatus.CouldNotVerifyMissingHash;
 
             // Verify sha1 first
-            foreach (FileHashType hashType in new[] { FileHashType.Sha1, FileHashType.MD5 })
+            foreach (FileHashType hashType in new[] { FileHashType.SHA1, FileHashType.MD5 })
             {
                 verificationStatus = VerifyFileHashMatching(filePath, fileHashes, hashType);
                 if (verificationStatus == VerificationStatus.Verified)
@@ -109,7 +109,7 @@ namespace Dratavo.TechService.Projects.Integrity
         {
             switch (fileHashType)
             {
-                case FileHashType.Sha1:
+                case FileHashType.SHA1:
                     return _fileSystemService.GetFileSHA1Hash(filePath);
                 case FileHashType.MD5:
                     return _fileSystemService.GetFileMD5Hash(filePath);

@@ -14,6 +14,12 @@ namespace Dratavo.Domain.Projects.Files.Integrity
         MissingSpecificHash = 3,
         FileNotFound = 4,
         HashMismatch = 5,
-        HashGenerationError = 6
+        HashGenerationError = 6,
+        // Statuses that the verification service (036) and the modpack tasks (045) use.
+        NotVerified = 7,
+        CouldNotVerifyMissingHash = 8,
+        CouldNotVerifyHashUnavailable = 9,
+        CouldNotVerifyHashMismatch = 10,
+        Failed = 11
     }
 }

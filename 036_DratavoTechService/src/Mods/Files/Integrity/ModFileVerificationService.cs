@@ -70,7 +70,7 @@ namespace Dratavo.TechService.Mods.Files.Integrity
         private bool IsIntegrityVerified(string filePath, ModFile modFile)
         {
             // Verify the file using the SHA1 hash, and then if that fails, check the MD5 hash.
-            var hashesToVerify = new[] { FileHashType.Sha1, FileHashType.Md5 };
+            var hashesToVerify = new[] { FileHashType.SHA1, FileHashType.MD5 };
 
             // A match on either hash is enough; a mismatching SHA1 still gets a second chance with
             // MD5.
@@ -130,9 +130,9 @@ namespace Dratavo.TechService.Mods.Files.Integrity
         {
             switch (fileHashType)
             {
-                case FileHashType.Sha1:
+                case FileHashType.SHA1:
                     return _fileSystemService.GetFileSHA1Hash(filePath);
-                case FileHashType.Md5:
+                case FileHashType.MD5:
                     return _fileSystemService.GetFileMD5Hash(filePath);
                 default:
                     // Only SHA1 and MD5 are handled; other types throw, which IsFileHashMatching

@@ -9,6 +9,12 @@ namespace Dratavo.TechService.Mods.Files.Integrity
         Verified = 1,
         MissingHashes = 2,
         FileNotFound = 3,
-        IntegrityCheckFailed = 4
+        IntegrityCheckFailed = 4,
+        // Statuses that the mod file verification service (036 Mods) and its callers (045) use.
+        Valid = 5,
+        UnableToVerify = 6,
+        FileDoesNotExist = 7,
+        Corrupted = 8,
+        Success = 9
     }
 }
