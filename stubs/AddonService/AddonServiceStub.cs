@@ -1,7 +1,8 @@
 // Stand-in for the mods web service (not the maker's code): a small HTTP server on 127.0.0.1 that
 // answers the routes the agent's IAddonServiceClient calls, computed from a JSON catalogue
 // ({"games":[],"mods":[],"files":[],"minecraftVersions":[],"modloaders":[]}, objects in the
-// service's JSON shape). The timestamps are the catalogue file's last write time.
+// service's JSON shape). The timestamps are the catalogue file's last write time. Sync groups
+// (legacy/addonsync) are kept in memory from the requests that create and change them.
 using System;
 using System.IO;
 using System.Linq;
@@ -18,6 +19,8 @@ namespace AddonService
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _cataloguePath;
+        private readonly JArray _groups = new JArray();
+        private int _nextId = 1;
 
         public AddonServiceStub(int port, string cataloguePath)
         {
@@ -96,6 +99,10 @@ namespace AddonService
             var timestamp = new JValue(File.GetLastWriteTimeUtc(_cataloguePath));
             Match m;
 
+            if (path.StartsWith("legacy/addonsync"))
+                lock (_groups)
+                    return Sync(path, string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body));
+
             if (method == "GET")
             {
                 if (path == "legacy/game")
@@ -150,6 +157,75 @@ namespace AddonService
                 }
             }
             return null;
+        }
+
+        // Statuses are the service's enum values: 0 is Success; 2 is GroupNotFound (GroupAlreadyExists
+        // for create); 3 is AlreadyInGroup for join and ComputerNotFound for leave; a backup answers
+        // 1 (Failure) without a group and 4 (NoChangeDetected) for the fingerprint it already holds.
+        private JToken Sync(string path, JObject request)
+        {
+            var group = _groups.FirstOrDefault(g => (int)g["instanceId"] == ((int?)request["instanceId"] ?? 0));
+            switch (path)
+            {
+                case "legacy/addonsync":
+                    return _groups.DeepClone();
+                case "legacy/addonsync/group/create":
+                    var existing = _groups.FirstOrDefault(g => (string)g["instanceName"] == (string)request["instanceName"] && (int)g["gameId"] == (int)request["gameId"]);
+                    if (existing != null)
+                        return new JObject { ["instanceId"] = existing["instanceId"], ["status"] = 2 };
+                    group = new JObject
+                    {
+                        ["instanceId"] = _nextId++, ["instanceName"] = request["instanceName"], ["gameId"] = request["gameId"],
+                        ["computers"] = new JArray(), ["addons"] = new JArray()
+                    };
+                    _groups.Add(group);
+                    AddComputer(group, request);
+                    return new JObject { ["instanceId"] = group["instanceId"], ["status"] = 0 };
+                case "legacy/addonsync/group/join":
+                    if (group == null) return 2;
+                    if (group["computers"].Any(c => (string)c["instanceGuid"] == (string)request["instanceGuid"])) return 3;
+                    AddComputer(group, request);
+                    return 0;
+                case "legacy/addonsync/group/leave":
+                    if (group == null) return 2;
+                    var computer = group["computers"].FirstOrDefault(c => (int)c["computerId"] == (int)request["computerId"]);
+                    if (computer == null) return 3;
+                    computer.Remove();
+                    return 0;
+                case "legacy/addonsync/snapshot":
+                    if (group == null) return 2;
+                    group["addons"] = request["addons"] ?? new JArray();
+                    return 0;
+                case "legacy/addonsync/transactions":
+                    if (group == null) return 2;
+                    var addons = (JArray)group["addons"];
+                    foreach (var t in request["transactions"] ?? new JArray())
+                    {
+                        addons.Where(a => (int)a["addonId"] == (int)t["addonId"]).ToList().ForEach(a => a.Remove());
+                        // 1 is Delete; Install (0) and Update (2) leave the addon at the transaction's file.
+                        if ((int)t["type"] != 1)
+                            addons.Add(new JObject { ["addonId"] = t["addonId"], ["fileId"] = t["fileId"] });
+                    }
+                    return 0;
+                case "legacy/addonsync/backup":
+                    if (group == null) return 1;
+                    if ((long?)group["lastBackupFingerprint"] == (long)request["fingerprint"]) return 4;
+                    group["lastBackupFingerprint"] = request["fingerprint"];
+                    group["lastBackupScreenWidth"] = request["screenWidth"];
+                    group["lastBackupScreenHeight"] = request["screenHeight"];
+                    group["lastBackupDate"] = DateTime.UtcNow;
+                    return 0;
+            }
+            return null;
+        }
+
+        private void AddComputer(JToken group, JObject request)
+        {
+            ((JArray)group["computers"]).Add(new JObject
+            {
+                ["computerId"] = _nextId++, ["computerName"] = request["computerName"],
+                ["instanceGuid"] = request["instanceGuid"], ["instanceLabel"] = request["instanceLabel"]
+            });
         }
 
         private static JToken[] Items(JObject catalogue, string name) => (catalogue[name] as JArray)?.ToArray() ?? new JToken[0];

@@ -15,6 +15,14 @@ namespace FenlaLia.Contract.Instance
             this.type = type;
         }
 
+        /// <summary>
+        /// The domain's instance types have the same values: game instance 0, modpack 1.
+        /// </summary>
+        public ProjectCollectionModel(string id, Dratavo.Domain.Projects.InstanceType type)
+            : this(id, (ProjectCollectionType)type)
+        {
+        }
+
         public string id { get; set; }
         public ProjectCollectionType type { get; set; }
     }
