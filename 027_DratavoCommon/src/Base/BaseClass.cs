@@ -50,16 +50,4 @@ namespace Dratavo.Common.Base
             return true;
         }
     }
-
-    /// <summary>
-    /// How BaseModel forwards the changes of a registered entity: OptOut forwards unmapped names
-    /// as they are, OptIn forwards only mapped names, OneToMany forwards both and allows raising
-    /// all mapped names at once.
-    /// </summary>
-    public enum PropertyMapMode
-    {
-        OptOut,
-        OptIn,
-        OneToMany,
-    }
 }
