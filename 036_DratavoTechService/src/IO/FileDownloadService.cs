@@ -168,7 +168,7 @@ namespace Dratavo.TechService.IO
                         TryDelete(tempPath);
                         await _analyticsService.TrySendEventAsync(
                             "cf_error_v2",
-                            new ErrorAnalyticsEvent(gameId: null, errorName: $"{Errors.GeneralErrorType.Timeout}"));
+                            new ErrorAnalyticsEvent(gameId: null, errorMessage: $"{Errors.GeneralErrorType.Timeout}"));
                         throw new Exception($"Timeout attempting to download: {source.GetLeftPart(UriPartial.Path)}");
                     }
                     catch (Exception exception)

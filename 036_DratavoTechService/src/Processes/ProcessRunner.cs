@@ -5,7 +5,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using global::FenlaLia.Contract.Extensions;
 using Dratavo.Common.Win;
 using Dratavo.Common.Win.ProcessService;
 using Dratavo.Domain.IO;

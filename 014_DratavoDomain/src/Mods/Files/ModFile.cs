@@ -50,6 +50,11 @@ namespace Dratavo.Domain.Mods.Files
 
         public FileHash[] Hashes { get; private set; }
 
+        /// <summary>
+        /// The hash of the given kind among Hashes, or null when the file has none of that kind.
+        /// </summary>
+        public FileHash GetFileHash(FileHashType type) => Hashes?.FirstOrDefault(hash => hash?.Type == type);
+
         public string InstallMetadata { get; private set; }
 
         public bool HasInstallScript { get; private set; }

@@ -3,7 +3,6 @@ namespace Dratavo.TechService.Projects.Analytics;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using global::FenlaLia.Contract.Extensions;
 using Dratavo.Domain.Analytics;
 using Dratavo.Games.Minecraft;
 using Dratavo.Logging;
