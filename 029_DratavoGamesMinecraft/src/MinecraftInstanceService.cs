@@ -273,7 +273,7 @@ namespace Dratavo.Games.Minecraft
             }
         }
 
-        public async Task<(int ModProjectId, int FileId)?> ResolveModloaderApiModAsync(string instanceId, IReadOnlyCollection<int> existingProjectIds)
+        public async Task<(int modloaderApiProjectId, int modloaderApiFileId)?> ResolveModloaderApiModAsync(string instanceId, IReadOnlyCollection<int> existingProjectIds)
         {
             var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(instanceId);
             if (instance?.BaseModLoader == null)

@@ -241,7 +241,7 @@ namespace Dratavo.Games.Minecraft
 			}
 			catch (Exception ex)
 			{
-				throw new InstallTaskFailedException(ex, OperationErrorReason.UnknownError, ex.Message);
+				throw new InstallTaskFailedException(ex, OperationErrorReason.General, ex.Message);
 			}
 			finally
 			{

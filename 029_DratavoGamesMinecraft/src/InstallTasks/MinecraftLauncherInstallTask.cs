@@ -7,7 +7,6 @@ using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Domain.Settings;
 using Dratavo.Domain.Settings.Minecraft;
-using Dratavo.Games.Minecraft.Abstract;
 using Dratavo.Games.Minecraft.Events;
 using Dratavo.Logging;
 using Dratavo.Radium.DesktopService.Features.Mods.Events;

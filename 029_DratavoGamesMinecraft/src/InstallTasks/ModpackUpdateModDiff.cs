@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Dratavo.Games.Minecraft.DesktopService.Models;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {

@@ -12,7 +12,6 @@ using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Games.Minecraft.DesktopService.Extensions;
 using Dratavo.Games.Minecraft.Models;
 using Dratavo.Games.Minecraft.Models.ModLoader.Forge;
-using Dratavo.Games.Minecraft.Settings;
 using Dratavo.Radium.InstallManagement;
 
 namespace Dratavo.Games.Minecraft.Installers

@@ -148,7 +148,7 @@ namespace Dratavo.Games.Minecraft.Launcher
                 var c = path[i];
                 if (c.IsNonLatinChar())
                 {
-                    Result = new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.InvalidUnicodeChar, $"{c}");
+                    Result = new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.InvalidHasUnicodeChars, $"{c}");
                     return false;
                 }
             }
@@ -164,7 +164,7 @@ namespace Dratavo.Games.Minecraft.Launcher
                 var c = path[i];
                 if (invalidPathChars.Contains(c))
                 {
-                    Result = new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.HasInvalidPathChars, $"{c}");
+                    Result = new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.InvalidBadPathChars, $"{c}");
                     return false;
                 }
             }
@@ -229,7 +229,7 @@ namespace Dratavo.Games.Minecraft.Launcher
             if (!hasAccess)
             {
                 // For now anything that's not under the user's control is considered invalid.
-                Result = new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.HasInvalidPermissions, _directory.FullName);
+                Result = new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.NoWritePermissions, _directory.FullName);
             }
 
             return hasAccess;
@@ -239,8 +239,8 @@ namespace Dratavo.Games.Minecraft.Launcher
         {
             return new List<KeyValuePair<string, MinecraftLauncherFolderValidityCode>>
             {
-                new KeyValuePair<string, MinecraftLauncherFolderValidityCode>("onedrive", MinecraftLauncherFolderValidityCode.InvalidContainsBlockedWord),
-                new KeyValuePair<string, MinecraftLauncherFolderValidityCode>(".minecraft", MinecraftLauncherFolderValidityCode.InvalidContainsDotMinecraft),
+                new KeyValuePair<string, MinecraftLauncherFolderValidityCode>("onedrive", MinecraftLauncherFolderValidityCode.InvalidOneDrive),
+                new KeyValuePair<string, MinecraftLauncherFolderValidityCode>(".minecraft", MinecraftLauncherFolderValidityCode.InvalidVanillaMinecraftPath),
             };
         }
 
@@ -252,7 +252,7 @@ namespace Dratavo.Games.Minecraft.Launcher
             if (!string.IsNullOrWhiteSpace(_settingsRepository.AppProperties?.AppInstallPath) &&
                 System.IO.Directory.Exists(_settingsRepository.AppProperties?.AppInstallPath))
             {
-                forbiddenPathsList.Add(new KeyValuePair<string, MinecraftLauncherFolderValidityCode>(_settingsRepository.AppProperties.AppInstallPath?.ToLower(), MinecraftLauncherFolderValidityCode.InvalidInAppFolder));
+                forbiddenPathsList.Add(new KeyValuePair<string, MinecraftLauncherFolderValidityCode>(_settingsRepository.AppProperties.AppInstallPath?.ToLower(), MinecraftLauncherFolderValidityCode.InvalidAppInstallPath));
             }
 
             return forbiddenPathsList;

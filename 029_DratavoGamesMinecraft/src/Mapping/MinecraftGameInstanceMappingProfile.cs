@@ -4,7 +4,6 @@ using Dratavo.Radium.InstallManagement;
 using Dratavo.Games.Minecraft.Models;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.Minecraft.ModLoader;
-using Dratavo.Games.Minecraft.Core;
 
 namespace Dratavo.Games.Minecraft.Mapping
 {

@@ -9,6 +9,7 @@ namespace Dratavo.Domain.Modpacks.Export
         /// Zero is the default for a project with no specific reason.
         /// </summary>
         Unknown = 0,
-        CacheFolder = 1
+        CacheFolder = 1,
+        ExcludedByDefault = 2
     }
 }

@@ -24,7 +24,7 @@ namespace Dratavo.Games.Minecraft.DesktopService.Models {
         /// <summary>
         /// Name is optional and left null unless given.
         /// </summary>
-        public MinecraftInstanceTaskCompletedEventArgs(OperationCompletionReason reason, string message, string minecraftInstanceGuid, MinecraftGameInstance minecraftGameInstance, OperationErrorReason errorReason = OperationErrorReason.UnknownError, string name = null) {
+        public MinecraftInstanceTaskCompletedEventArgs(OperationCompletionReason reason, string message, string minecraftInstanceGuid, MinecraftGameInstance minecraftGameInstance, OperationErrorReason errorReason = OperationErrorReason.General, string name = null) {
             Reason = reason;
             Message = message;
             MinecraftInstanceGuid = minecraftInstanceGuid;

@@ -49,7 +49,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McInstall
                 return ex;
             }
 
-            if (Utility.IsExceptionIsDiskFull(ex))
+            if (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
                 return new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.HardDriveSpaceFull);
             }

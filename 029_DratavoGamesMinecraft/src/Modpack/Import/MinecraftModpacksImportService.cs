@@ -417,7 +417,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
                     return OperationErrorReason.ModpackFailedToResolveDependencies;
                 // Codes without a mapping, including GeneralFailure, are reported as UnknownError.
                 default:
-                    return OperationErrorReason.UnknownError;
+                    return OperationErrorReason.General;
             }
         }
 
