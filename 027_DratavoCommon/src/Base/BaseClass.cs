@@ -6,8 +6,7 @@ using System.Runtime.CompilerServices;
 namespace Dratavo.Common.Base
 {
     /// <summary>
-    /// Base of observable models: SetField stores a new value and raises PropertyChanged for the
-    /// property (and any further names given) only when the value changed.
+    /// Base of the observable models: raises PropertyChanged for the names a setter passes.
     /// </summary>
     [Serializable]
     public abstract class BaseClass : INotifyPropertyChanged
@@ -15,6 +14,9 @@ namespace Dratavo.Common.Base
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// The handlers attached to PropertyChanged, or null when there are none.
+        /// </summary>
         protected PropertyChangedEventHandler PropertyChangedHandler => PropertyChanged;
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -22,21 +24,26 @@ namespace Dratavo.Common.Base
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>
+        /// Stores value and raises PropertyChanged for the property when it differs from the
+        /// field; returns whether it did.
+        /// </summary>
         protected bool SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
-            return SetField(ref field, value, propertyName, new string[0]);
+            return SetField(ref field, value, new[] { propertyName });
         }
 
-        protected bool SetField<T>(ref T field, T value, string propertyName, params string[] otherPropertyNames)
+        /// <summary>
+        /// As above, raising PropertyChanged once for each name, in order.
+        /// </summary>
+        protected bool SetField<T>(ref T field, T value, params string[] propertyNames)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
                 return false;
             }
-
             field = value;
-            OnPropertyChanged(propertyName);
-            foreach (string name in otherPropertyNames)
+            foreach (var name in propertyNames)
             {
                 OnPropertyChanged(name);
             }

@@ -9,12 +9,12 @@ using System.Threading.Tasks;
 
 using Dratavo.Common.IO;
 using Dratavo.Domain.Analytics;
+using Errors = Dratavo.Domain.Analytics.Errors;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Settings;
 using Dratavo.Logging;
 using Dratavo.Radium.InstallManagement;
-using Dratavo.Radium.Settings.Electron;
 
 
 namespace Dratavo.TechService.IO
@@ -168,7 +168,7 @@ namespace Dratavo.TechService.IO
                         TryDelete(tempPath);
                         await _analyticsService.TrySendEventAsync(
                             "cf_error_v2",
-                            new ErrorAnalyticsEvent(gameId: null, errorName: $"{Errors.GeneralErrorType.Timeout}"));
+                            new ErrorAnalyticsEvent(gameId: null, errorMessage: $"{Errors.GeneralErrorType.Timeout}"));
                         throw new Exception($"Timeout attempting to download: {source.GetLeftPart(UriPartial.Path)}");
                     }
                     catch (Exception exception)
