@@ -88,7 +88,7 @@ namespace Dratavo.Radium.InstallManagement {
       if (reportsStatus.HasValue) {
         _reportsStatusType = reportsStatus.Value;
       } else if (IsRootTask) {
-        _reportsStatusType = ProgressReportType.Full;
+        _reportsStatusType = ProgressReportType.Always;
       } else {
         _reportsStatusType = _parentInstallTask.ReportsStatusType;
       }
@@ -120,7 +120,7 @@ namespace Dratavo.Radium.InstallManagement {
     public bool ReportsStatus => _reportsStatusType != ProgressReportType.None;
 
     /// <inheritdoc cref="IInstallTask.ReportsNumericProgress" />
-    public bool ReportsNumericProgress => _reportsStatusType == ProgressReportType.Full || _reportsStatusType == ProgressReportType.StatusAndProgress;
+    public bool ReportsNumericProgress => _reportsStatusType == ProgressReportType.Always || _reportsStatusType == ProgressReportType.NumericOnly;
 
     /// <inheritdoc cref="IInstallTask.IsRootTask" />
     public bool IsRootTask => RootInstallTask == this;
@@ -186,7 +186,7 @@ namespace Dratavo.Radium.InstallManagement {
         }
         var result = await RunAsync();
 
-        await SignalCompletedAsync(new InstallTaskCompletedEventArgs(this, OperationCompletionReason.Succeeded, result));
+        await SignalCompletedAsync(new InstallTaskCompletedEventArgs(this, OperationCompletionReason.Successful, result));
 
         return result;
       } catch (OperationCanceledException oce) {
@@ -194,10 +194,10 @@ namespace Dratavo.Radium.InstallManagement {
         throw;
       } catch (InstallTaskFailedException itfe) {
         // The failed task's partial result is carried into the completion args.
-        await SignalCompletedAsync(new InstallTaskCompletedEventArgs(this, OperationCompletionReason.Failed, itfe, itfe.Result));
+        await SignalCompletedAsync(new InstallTaskCompletedEventArgs(this, OperationCompletionReason.Error, itfe, itfe.Result));
         throw;
       } catch (Exception e) {
-        await SignalCompletedAsync(new InstallTaskCompletedEventArgs(this, OperationCompletionReason.Failed, e));
+        await SignalCompletedAsync(new InstallTaskCompletedEventArgs(this, OperationCompletionReason.Error, e));
         throw;
       } finally {
         if (IsRootTask) {

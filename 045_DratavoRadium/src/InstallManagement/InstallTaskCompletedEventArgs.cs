@@ -38,7 +38,7 @@ namespace Dratavo.Radium.InstallManagement
 		/// </summary>
 		public void Invalidate()
 		{
-			Reason = OperationCompletionReason.Failed;
+			Reason = OperationCompletionReason.Error;
 		}
 	}
 

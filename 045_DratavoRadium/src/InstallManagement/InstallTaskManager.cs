@@ -267,7 +267,7 @@ namespace Dratavo.Radium.InstallManagement
 
 				Logger.Info($"InstallTask cancelled by user {installTask.ID} {installTask.GetType().Name}");
 
-				await installTask.SignalCompletedAsync(new InstallTaskCompletedEventArgs(installTask, OperationCompletionReason.CanceledByUser));
+				await installTask.SignalCompletedAsync(new InstallTaskCompletedEventArgs(installTask, OperationCompletionReason.Cancelled));
 			}
 			finally
 			{
@@ -339,25 +339,25 @@ namespace Dratavo.Radium.InstallManagement
 								{
 									task.Token.Update(t => t.IsPending = false);
 									result = await task.RunAsync();
-									await task.SignalCompletedAsync(new InstallTaskCompletedEventArgs(task, OperationCompletionReason.Success, result));
+									await task.SignalCompletedAsync(new InstallTaskCompletedEventArgs(task, OperationCompletionReason.Successful, result));
 								}
 								catch (OperationCanceledException ex)
 								{
 									// A cancellation during shutdown counts as a system
 									// cancellation, otherwise as a user cancellation.
-									var reason = _isShuttingDown ? OperationCompletionReason.CanceledBySystem : OperationCompletionReason.CanceledByUser;
+									var reason = _isShuttingDown ? OperationCompletionReason.AppShutdown : OperationCompletionReason.Cancelled;
 									Logger.Info($"InstallTask cancelled ({reason}) {task.ID} {task.GetType().Name}");
 									await task.SignalCompletedAsync(new InstallTaskCompletedEventArgs(task, reason, ex));
 								}
 								catch (InstallTaskFailedException ex)
 								{
 									Logger.Error(ex, $"InstallTask failure {task.ID} {task.GetType().Name}");
-									await task.SignalCompletedAsync(new InstallTaskCompletedEventArgs(task, OperationCompletionReason.Failed, ex, ex.Result));
+									await task.SignalCompletedAsync(new InstallTaskCompletedEventArgs(task, OperationCompletionReason.Error, ex, ex.Result));
 								}
 								catch (Exception ex)
 								{
 									Logger.Error(ex, $"InstallTask unhandled exception {task.ID} {task.GetType().Name}");
-									await task.SignalCompletedAsync(new InstallTaskCompletedEventArgs(task, OperationCompletionReason.Failed, ex));
+									await task.SignalCompletedAsync(new InstallTaskCompletedEventArgs(task, OperationCompletionReason.Error, ex));
 								}
 							}
 							finally

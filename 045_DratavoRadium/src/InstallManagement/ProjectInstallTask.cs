@@ -315,7 +315,7 @@ namespace Dratavo.Radium.InstallManagement {
             }
 
             SetStatus(InstallTaskStatus.DeleteBeckupFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder);
-            await DeleteFolderAsync(new DirectoryInfo(_backupFolder), null, true, progressReportType: ProgressReportType.AsIndeterminate);
+            await DeleteFolderAsync(new DirectoryInfo(_backupFolder), null, true, progressReportType: ProgressReportType.NoNumericProgress);
         }
 
         private async Task DoCleanupUnzippedAsync() {
@@ -324,7 +324,7 @@ namespace Dratavo.Radium.InstallManagement {
             }
 
             SetStatus(InstallTaskStatus.DeletingTempFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingTempFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingTempFolder);
-            await DeleteFolderAsync(new DirectoryInfo(_unzippedFolder), null, true, progressReportType: ProgressReportType.AsIndeterminate);
+            await DeleteFolderAsync(new DirectoryInfo(_unzippedFolder), null, true, progressReportType: ProgressReportType.NoNumericProgress);
         }
 
         private void DoCleanupZip() {
@@ -511,13 +511,13 @@ namespace Dratavo.Radium.InstallManagement {
                         _modpackInstanceRepository.SaveToDisk();
                     }
                     break;
-                case OperationCompletionReason.Aborted:
+                case OperationCompletionReason.Cancelled:
                     SetStatus(InstallTaskStatus.Cancelling, "Cancelling...", "Cancelling...");
                     Token.IsActive = false;
-                    Token.CompletionResult = OperationCompletionReason.Aborted;
+                    Token.CompletionResult = OperationCompletionReason.Cancelled;
                     Token.IsComplete = true;
                     break;
-                case OperationCompletionReason.Failed:
+                case OperationCompletionReason.Error:
                     if (modpack != null) {
                         SetStatus(InstallTaskStatus.Cancelling, "Cancelling...", "Cancelling...");
                         Token.ErrorReason = OperationErrorReason.Generic;
@@ -542,7 +542,7 @@ namespace Dratavo.Radium.InstallManagement {
                         // is dereferenced by IsExceptionIsDiskFull above, so this line is reached
                         // with a null exception only if that extension accepts null.
                         Token.ErrorText = args.Exception == null ? "Addon installation failed" : args.Exception.Message;
-                        Token.CompletionResult = OperationCompletionReason.Failed;
+                        Token.CompletionResult = OperationCompletionReason.Error;
                         Token.IsComplete = true;
                     }
                     break;
@@ -616,7 +616,7 @@ namespace Dratavo.Radium.InstallManagement {
                 else {
                     // Other packages are copied from the unzipped folder into the modpack's mods
                     // directory, not into installFolder.
-                    var copiedFilenames = await CopyFolderAsync(new DirectoryInfo(_unzippedFolder), ModpackInstance.ModsDirectory, null, true, false, true, ProgressReportType.AsDeterminate);
+                    var copiedFilenames = await CopyFolderAsync(new DirectoryInfo(_unzippedFolder), ModpackInstance.ModsDirectory, null, true, false, true, ProgressReportType.Always);
                     copiedFiles.UnionWith(copiedFilenames);
                 }
             } catch (Exception ex) {

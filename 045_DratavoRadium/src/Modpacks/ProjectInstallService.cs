@@ -61,7 +61,7 @@ namespace Dratavo.Radium.Modpacks
       // before it is subscribed.
       installTask.Completed += (args) =>
       {
-        if (args.Reason == OperationCompletionReason.Success)
+        if (args.Reason == OperationCompletionReason.Successful)
         {
           // On success the result is cast directly; any other result type throws inside the
           // handler.

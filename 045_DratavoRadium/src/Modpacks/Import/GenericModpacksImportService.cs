@@ -263,11 +263,11 @@ namespace Dratavo.Radium.Modpacks.Import
                                            instance.InstallDirectory,
                                            Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CopyingOverrideMask,
                                            true, false, true,
-                                           ProgressReportType.Directory,
+                                           ProgressReportType.NoNumericProgress,
                                            excludedFiles: excludedFiles);
                 // The overrides folder is removed from the temp folder only after its contents
                 // have been copied into the instance.
-                await task.DeleteFolderAsync(overridesDirectory, null, false, false, ProgressReportType.Directory);
+                await task.DeleteFolderAsync(overridesDirectory, null, false, false, ProgressReportType.NoNumericProgress);
             }
             catch (Exception e)
             {
@@ -317,7 +317,7 @@ namespace Dratavo.Radium.Modpacks.Import
                     operationType: ProjectOperationType.Import
                 )));
             }
-            else if (args.Reason == OperationCompletionReason.Failed || instance == null)
+            else if (args.Reason == OperationCompletionReason.Error || instance == null)
             {
                 await _eventBusService.Publish(new ProjectOperationChangedEvent(new(
                     operationId: task.OperationContext.OperationId,

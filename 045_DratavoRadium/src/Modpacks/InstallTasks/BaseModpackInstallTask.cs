@@ -19,7 +19,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		protected string _profileNameOverride;
 
 		protected BaseModpackInstallTask(IInstallTask installTask, string operationId = null)
-			: base(installTask, operationId, ProgressReportType.BlockAllStepsFromReporting)
+			: base(installTask, operationId, ProgressReportType.None)
 		{
 		}
 	}

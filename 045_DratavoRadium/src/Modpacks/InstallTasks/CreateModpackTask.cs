@@ -176,7 +176,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 _operationRepository.Delete(createdModpackInstance.Id.ToString());
             }
 
-            if (args.Reason != OperationCompletionReason.Success)
+            if (args.Reason != OperationCompletionReason.Successful)
             {
                 // A failed folder delete is only logged, so the record is still removed and the
                 // failure event is still published.
@@ -201,7 +201,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                                                                               projectId: _projectId,
                                                                               fileId: _fileId,
                                                                               name: _modpackInstance?.Name,
-                                                                              status: args.Reason == OperationCompletionReason.UserCancel
+                                                                              status: args.Reason == OperationCompletionReason.Cancelled
                                                                                                       ? ProjectOperationStatus.Canceled
                                                                                                       : ProjectOperationStatus.Failed,
                                                                               author: _modpackInstance?.Authors.FirstOrDefault()?.Name,

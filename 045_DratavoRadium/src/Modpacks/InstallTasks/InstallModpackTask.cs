@@ -199,7 +199,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 // folder, however, is deleted only when the run neither completed nor was
                 // cancelled, so a cancelled install keeps what it had already written.
                 this._operationRepository.Delete(this._instance.Id.ToString());
-                if (args.Reason != OperationCompletionReason.Completed && args.Reason != OperationCompletionReason.OperationCanceled)
+                if (args.Reason != OperationCompletionReason.Successful && args.Reason != OperationCompletionReason.Cancelled)
                 {
                     try
                     {
@@ -215,7 +215,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
             }
 
             // Cancellation publishes no event at all.
-            if (args.Reason == OperationCompletionReason.OperationCanceled)
+            if (args.Reason == OperationCompletionReason.Cancelled)
             {
                 return;
             }
@@ -223,7 +223,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
             // A null instance also counts as failure, because without it there is no game id or
             // name to report as complete. The null-conditional accesses and the 0 game id cover
             // that case.
-            if (args.Reason == OperationCompletionReason.OperationFailed || this._instance == null)
+            if (args.Reason == OperationCompletionReason.Error || this._instance == null)
             {
                 await this._eventBusService.Publish(new ProjectOperationChangedEvent(new ProjectOperationItem(this.OperationContext.OperationId,
                     (int)(this._instance?.GameId ?? 0),
@@ -251,7 +251,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                     this._projectId,
                     this._fileId,
                     this._instance?.Name,
-                    args.Reason == OperationCompletionReason.UserCanceled ? Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Canceled : Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Complete,
+                    args.Reason == OperationCompletionReason.Cancelled ? Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Canceled : Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Complete,
                     this._instance?.Authors.FirstOrDefault()?.Name,
                     this._instance?.ProfileImagePath,
                     this._instance?.Id.ToString(),
@@ -260,7 +260,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                     false,
                     Dratavo.Domain.Projects.Operation.ProjectOperationType.Install)));
 
-                if (args.Reason == OperationCompletionReason.Completed)
+                if (args.Reason == OperationCompletionReason.Successful)
                 {
                     await this._eventBusService.Publish(new ModpackInstalledEvent(
                         (int)this._instance.GameId,
@@ -500,7 +500,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                         overridesDirectory,
                         this._instance.InstallDirectory,
                         Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CopyingOverrideMask,
-                        reportType: ProgressReportType.DeterminateWithId);
+                        reportType: ProgressReportType.Always);
                     // The relative paths gathered in this list are not read anywhere after the
                     // loop.
                     var filesInOverrides = new List<string>();
@@ -516,7 +516,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                     }
                     // The overrides are removed from the temp folder once they have been copied,
                     // before the general cleanup deletes the rest.
-                    await this.DeleteFolderAsync(overridesDirectory, null, false, false, ProgressReportType.DeterminateWithId);
+                    await this.DeleteFolderAsync(overridesDirectory, null, false, false, ProgressReportType.Always);
                 }
             }
             catch (Exception e)

@@ -26,7 +26,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 	/// </summary>
 	public class InstallProjectsToModpackTask : BaseInstallTask
 	{
-		public delegate InstallProjectsToModpackTask Factory(IInstallTask parentInstallTask, string operationId, ModpackInstance modpackInstance, ProjectToIntallInfo[] projectsToInstall, ProgressReportType reportsStatus = ProgressReportType.BlockAllStepsFromReporting, bool progressOnly = false);
+		public delegate InstallProjectsToModpackTask Factory(IInstallTask parentInstallTask, string operationId, ModpackInstance modpackInstance, ProjectToIntallInfo[] projectsToInstall, ProgressReportType reportsStatus = ProgressReportType.None, bool progressOnly = false);
 
 		private readonly IProjectRepository _projectRepository;
 
@@ -42,7 +42,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 
 		public string CustomProfileId => _modpackInstance.Id;
 
-		public InstallProjectsToModpackTask(ILogger logger, IProjectRepository projectRepository, IInstallTaskFactory installTaskFactory, IInstallTask parentInstallTask, IEventBusService eventBusService, string operationId, ModpackInstance modpackInstance, ProjectToIntallInfo[] projectsToInstall = null, ProgressReportType reportsStatus = ProgressReportType.BlockAllStepsFromReporting, bool progressOnly = false)
+		public InstallProjectsToModpackTask(ILogger logger, IProjectRepository projectRepository, IInstallTaskFactory installTaskFactory, IInstallTask parentInstallTask, IEventBusService eventBusService, string operationId, ModpackInstance modpackInstance, ProjectToIntallInfo[] projectsToInstall = null, ProgressReportType reportsStatus = ProgressReportType.None, bool progressOnly = false)
 			: base(parentInstallTask, operationId, reportsStatus)
 		{
 			_modpackInstance = modpackInstance;

@@ -28,7 +28,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		public IInstallTask CreateInstallProjectsToModpackTask(IInstallTask parentInstallTask, string operationId, ModpackInstance modpackInstance, ProjectToIntallInfo[] projectsToInstall, bool progressOnly = false)
 		{
 			// Reporting is always blocked here. Callers can choose only progressOnly.
-			return _installProjectsToModpackTaskFactory(parentInstallTask, operationId, modpackInstance, projectsToInstall, ProgressReportType.BlockAllStepsFromReporting, progressOnly);
+			return _installProjectsToModpackTaskFactory(parentInstallTask, operationId, modpackInstance, projectsToInstall, ProgressReportType.None, progressOnly);
 		}
 
 		public IInstallTask DeleteModpackTask(IInstallTask parentInstallTask, string modpackId, string operationId)

@@ -199,11 +199,11 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 _operationRepository.Delete(_modpackInstance.Id.ToString());
             }
 
-            if (args.Reason != OperationCompletionReason.Success)
+            if (args.Reason != OperationCompletionReason.Successful)
             {
                 await TryToRollback();
 
-                if (args.Reason == OperationCompletionReason.Failed)
+                if (args.Reason == OperationCompletionReason.Error)
                 {
                     await _eventBusService.Publish(new Domain.Events.Operation.ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, (int)_modpackInstance.GameId, _modpackInstance.ProjectId, _modpackInstance.FileId, _modpackInstance.Name, ProjectOperationStatus.Error, _modpackInstance.Authors.FirstOrDefault()?.Name, _modpackInstance.ProfileImagePath, _modpackInstance.Id.ToString(), ProjectType.Modpack, null, false, ProjectOperationType.Update)));
                     await _eventBusService.Publish(new ModpackInstallationFailedEvent($"Failed to update modpack {_modpackInstance}"));
@@ -216,7 +216,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 await ProjectOperationCompletedEvent(OperationCompletionReason.Removed);
             }
 
-            if (args.Reason == OperationCompletionReason.Success)
+            if (args.Reason == OperationCompletionReason.Successful)
             {
                 await _eventBusService.Publish(new Domain.Events.Operation.ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, (int)_modpackInstance.GameId, _modpackInstance.ProjectId, _modpackInstance.FileId, _modpackInstance.Name, ProjectOperationStatus.Completed, _modpackInstance.Authors.FirstOrDefault()?.Name, _modpackInstance.ProfileImagePath, _modpackInstance.Id.ToString(), ProjectType.Modpack, null, false, ProjectOperationType.Update)));
                 await _eventBusService.Publish(new ModpackInstalledEvent((int)_modpackInstance.GameId, OperationContext.OperationId, _modpackInstance.Id.ToString(), _modpackInstance.ProjectId, _fileId, _modpackInstance.Name, _modpackInstance.ProfileImagePath));

@@ -66,7 +66,7 @@ namespace Dratavo.Radium.Desktop.Models.Addons
             this.IsPending = token.IsPending;
 
             this.IsComplete = token.IsComplete;
-            this.CompletionResult = token.CompletionResult;
+            this.CompletionResult = (InstallTaskCompletionReason?)token.CompletionResult;
             this.ErrorReason = token.ErrorReason;
             this.ErrorText = token.ErrorText;
         }

@@ -108,7 +108,7 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
             var error = false;
             switch (args.Reason)
             {
-                case OperationCompletionReason.Complete:
+                case OperationCompletionReason.Successful:
                     statusMessageTitle = "Complete";
                     status = ProjectOperationStatus.Completed;
                     break;
