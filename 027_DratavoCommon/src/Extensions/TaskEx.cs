@@ -17,6 +17,13 @@ namespace Dratavo.Common.Extensions
 
         #endregion Fields
 
+        /// <summary>System.Threading.Timeout with the unsigned infinite of later frameworks.</summary>
+        private static class Timeout
+        {
+            public const int Infinite = System.Threading.Timeout.Infinite;
+            public const uint UnsignedInfinite = unchecked((uint)System.Threading.Timeout.Infinite);
+        }
+
         #region Methods
 
         /// <summary>Returns a Task that's already been completed successfully.</summary>
