@@ -11,7 +11,7 @@ namespace Dratavo.Games.Core
         {
             // Registered once as a singleton under the unchecked -1 game id, so every caller
             // resolving this service shares these default rules.
-            builder.RegisterInstance(new GameSpecificationsService(unchecked((GameId)(-1)), new DefaultGameSpecifications()))
+            builder.RegisterInstance(new Specifications.GameSpecificationsService(unchecked((GameId)(-1)), new DefaultGameSpecifications()))
                 .As<IConcreteGameSpecificationsService>().SingleInstance();
         }
     }

@@ -10,6 +10,10 @@ namespace Dratavo.Domain.Games
         SingleFile = 3,
         Cmod2 = 4,
         ModPack = 5,
-        Mod = 6
+        Mod = 6,
+        CopyFile = 7,
+        NoCopyDirectory = 8,
+        UnzipDirectory = 9,
+        OtherFile = 10
     }
 }

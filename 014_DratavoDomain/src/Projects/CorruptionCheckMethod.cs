@@ -13,6 +13,16 @@ namespace Dratavo.Domain.Projects
         /// <summary>
         /// Uses a file hash.
         /// </summary>
-        FilePaths
+        FilePaths,
+
+        /// <summary>
+        /// Opens the package as a zip archive.
+        /// </summary>
+        ZipArchvie,
+
+        /// <summary>
+        /// Reads the package file's own format (Sims 4 .package).
+        /// </summary>
+        PackageFile
     }
 }

@@ -16,7 +16,7 @@ namespace Dratavo.Common.Threading
 
         // A weak pointer to the last task is kept, so it can go out
         // of scope and get garbage collected instead of growing memory usage.
-        private readonly WeakReference<Task> _lastTask = new WeakReference<Task>(null);
+        private readonly System.WeakReference<Task> _lastTask = new System.WeakReference<Task>(null);
 
         /// <summary>
         /// Enqueue and run the given action

@@ -30,6 +30,13 @@ namespace Dratavo.Radium.Addons.PackageFormats
 
         public virtual bool EnforcePackageType { get { return true; } }
 
+        /// <summary>
+        /// A scanner only detects and fingerprints mods; installs go through the install tasks.
+        /// </summary>
+        public virtual void Install() { throw new NotSupportedException(); }
+
+        public virtual void Uninstall(IGameInstance gameInstance, IModInstance installedAddon) { throw new NotSupportedException(); }
+
         public virtual void DetectAddons(IGameInstance gameInstance, CategorySection section, bool hashEmptyFiles)
         {
             // Scan the folder
