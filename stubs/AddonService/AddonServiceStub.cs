@@ -139,6 +139,23 @@ namespace AddonService
                     return Data(new JArray(mods.Where(x => Ids(request, "modIds").Contains((long)x["id"]))));
                 if (path == "v1/mods/files")
                     return Data(new JArray(files.Where(f => Ids(request, "fileIds").Contains((long)f["id"]))));
+                if ((m = Regex.Match(path, @"^v1/fingerprints/fuzzy/(\d+)$")).Success)
+                {
+                    // A file matches a folder when one of its modules has the folder's name and one
+                    // of the folder's fingerprints.
+                    var folders = (request["fingerprints"] as JArray ?? new JArray()).ToArray();
+                    var matches = files
+                        .Where(f => (f["modules"] as JArray ?? new JArray()).Any(mod => folders.Any(d =>
+                            (string)d["foldername"] == (string)mod["name"] && Ids((JObject)d, "fingerprints").Contains((long)mod["fingerprint"]))))
+                        .Select(f => new { File = f, Mod = mods.FirstOrDefault(x => (int)x["id"] == (int)f["modId"]) })
+                        .Where(x => x.Mod != null && (int)x.Mod["gameId"] == int.Parse(m.Groups[1].Value))
+                        .Select(x => new JObject
+                        {
+                            ["id"] = x.Mod["id"], ["file"] = x.File,
+                            ["latestFiles"] = new JArray(files.Where(f => (int)f["modId"] == (int)x.Mod["id"]))
+                        });
+                    return Data(new JObject { ["fuzzyMatches"] = new JArray(matches) });
+                }
                 if ((m = Regex.Match(path, @"^v1/fingerprints/(\d+)$")).Success)
                 {
                     // Exact matches: files of the game's mods whose fingerprint was asked for.
