@@ -4,7 +4,7 @@ namespace Dratavo.Plugin.Host
     using System.Reflection;
     using System.Threading;
     using System.Threading.Tasks;
-    using Api;
+    using API;
     using Common.Threading;
     using Communication;
     using Newtonsoft.Json;
