@@ -76,7 +76,7 @@ namespace Dratavo.Plugin.Host
         {
             try
             {
-                var options = CommandLineOptions.Create(args);
+                var options = Dratavo.Agent.Service.CommandLineOptions.Create(args);
 
                 Init(options.ApplicationDataPath, options.ClientID);
 
@@ -93,7 +93,7 @@ namespace Dratavo.Plugin.Host
                 _server = new DratavoPluginWebSocketServer();
                 _server.OnDisconnected += OnDisconnected;
 
-                _apiAdapter = new ApiHostAdapter(_server, options.ApiKey,_shutdown);
+                _apiAdapter = new ApiHostAdapter(_server, options.ResolveApiKey(Console.In),_shutdown);
 
                 var serverStarted = false;
                 // Ports are tried in ascending order and the first that starts wins; without
