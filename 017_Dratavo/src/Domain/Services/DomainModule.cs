@@ -6,6 +6,7 @@ using Dratavo.Domain.Services.Operation;
 using Dratavo.Domain.Services.Projects;
 using Dratavo.Domain.Services.Projects.Enabler;
 using Dratavo.Domain.Services.Projects.Files;
+using Dratavo.TechService.Projects.Files;
 using Dratavo.Domain.Games.Prerequisites;
 using Dratavo.Domain.Games.Specifications;
 using Dratavo.Domain.Modpacks;

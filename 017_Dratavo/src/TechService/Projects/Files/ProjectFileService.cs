@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Dratavo.Common.IO;
@@ -119,9 +120,9 @@ namespace Dratavo.TechService.Projects.Files
             {
                 _logger.Error(exception, $"Delta diff attempt for project {fileQueryArgs.Project.Id}. Reason: {exception.Reason}. Falling back to full download. CurrentFile: {fileQueryArgs.CurrentProjectFile?.Id}, NewFile: {fileQueryArgs.NewProjectFile.Id}");
                 await _analyticsService.TrySendEventAsync("cf_app_file_apply_diff_patch_failed", new FileApplyDiffPatchFailedAnalyticsEvent(
+                    fileQueryArgs.Project.GameId,
                     exception.ProjectId,
                     exception.CurrentFileId,
-                    exception.DiffFileId,
                     exception.NewFileId,
                     exception.Reason.ToString()));
             }
@@ -129,11 +130,11 @@ namespace Dratavo.TechService.Projects.Files
             {
                 _logger.Error(exception, $"Delta diff attempt for project {fileQueryArgs.Project.Id}. Falling back to full download. CurrentFile: {fileQueryArgs.CurrentProjectFile?.Id}, NewFile: {fileQueryArgs.NewProjectFile.Id}");
                 await _analyticsService.TrySendEventAsync("cf_app_file_apply_diff_patch_failed", new FileApplyDiffPatchFailedAnalyticsEvent(
+                    fileQueryArgs.Project.GameId,
                     fileQueryArgs.Project.Id,
                     fileQueryArgs.CurrentProjectFile?.Id,
-                    null,
                     fileQueryArgs.NewProjectFile.Id,
-                    DeltaDiffErrorReason.Undefined.ToString()));
+                    DeltaDiffErrorReason.UnknownError.ToString()));
             }
 
             if (contentPath == null)
@@ -167,7 +168,7 @@ namespace Dratavo.TechService.Projects.Files
 
         private bool ShouldPerformDeltaDiff(FileQueryArgs fileQueryArgs)
         {
-            if (!_platformCapabilitiesService.HasCapability(PlatformCapability.DeltaDiff))
+            if (!_platformCapabilitiesService.HasCapability(PlatformCapability.FileDeltaDiff))
             {
                 return false;
             }
@@ -206,13 +207,13 @@ namespace Dratavo.TechService.Projects.Files
             catch (Exception exception)
             {
                 _logger.Error(exception, $"Failed to get delta diff for project {project.Name} - ({project.Id})");
-                throw new FileDeltaDiffException(project.Id, currentProjectFile?.Id, null, newProjectFile.Id, null, DeltaDiffErrorReason.GetDiffApiError);
+                throw new FileDeltaDiffException(project.Id, currentProjectFile?.Id, newProjectFile.Id, null, DeltaDiffErrorReason.UnableToGetDiffFileMetadata);
             }
 
             if (projectFileDeltaDiff == null)
             {
                 _logger.Warn($"Delta diff not found for project {project.Name} - ({project.Id}). CurrentFile: {currentProjectFile.Id}, New File: {newProjectFile?.Id}");
-                throw new FileDeltaDiffException(project.Id, currentProjectFile?.Id, null, newProjectFile.Id, null, DeltaDiffErrorReason.DeltaDiffNotFound);
+                throw new FileDeltaDiffException(project.Id, currentProjectFile?.Id, newProjectFile.Id, null, DeltaDiffErrorReason.DiffFileNotFound);
             }
 
             string downloadedFilePath;
@@ -226,7 +227,7 @@ namespace Dratavo.TechService.Projects.Files
             catch (Exception exception)
             {
                 _logger.Error(exception, $"Failed to download diff file for project {project.Name} - ({project.Id}). Diff file: {projectFileDeltaDiff.Id}");
-                throw new FileDeltaDiffException(fileQueryArgs.Project.Id, currentProjectFile?.Id, null, newProjectFile.Id, null, DeltaDiffErrorReason.DiffFileDownloadFailed);
+                throw new FileDeltaDiffException(fileQueryArgs.Project.Id, currentProjectFile?.Id, newProjectFile.Id, null, DeltaDiffErrorReason.DiffFileDownloadFailed);
             }
 
             var tempPatchFilePath = UnzipFile(downloadedFilePath, fileQueryArgs.OperationContext);
@@ -248,7 +249,7 @@ namespace Dratavo.TechService.Projects.Files
             catch (Exception exception)
             {
                 _logger.Error(exception, $"Failed to apply diff patch for project {project.Name} - ({project.Id}). Diff file: {projectFileDeltaDiff.Id}");
-                throw new FileDeltaDiffException(project.Id, currentProjectFile?.Id, projectFileDeltaDiff.Id, newProjectFile.Id, null, DeltaDiffErrorReason.ApplyDiffPatchFailed);
+                throw new FileDeltaDiffException(project.Id, currentProjectFile?.Id, newProjectFile.Id, null, DeltaDiffErrorReason.ApplyPatchFailed);
             }
 
             string content = UntarFile(patchTargetFile, fileQueryArgs.OperationContext);
@@ -339,7 +340,7 @@ namespace Dratavo.TechService.Projects.Files
             operationContext.CancellationToken.CheckCancellation();
 
             var verificationStatus = _modFileVerificationService.VerifyFile(filePath, fileHashes);
-            if (verificationStatus != VerificationStatus.Success)
+            if (verificationStatus != VerificationStatus.Verified)
             {
                 await _analyticsService.TrySendEventAsync(
                     "cf_app_file_missing_hash",
@@ -348,7 +349,7 @@ namespace Dratavo.TechService.Projects.Files
                         verificationStatus.ToString()));
             }
 
-            if (verificationStatus != VerificationStatus.Success &&
+            if (verificationStatus != VerificationStatus.Verified &&
                 verificationStatus != VerificationStatus.MissingHashes)
             {
                 _logger.Error($"File {filePath} failed the integrity check reason: {verificationStatus}. " +
@@ -389,7 +390,7 @@ namespace Dratavo.TechService.Projects.Files
             operationContext.CancellationToken.CheckCancellation();
 
             var tempFilename = Path.Combine(Utility.TempPath, Utility.UniqueNumber.ToString());
-            _fileArchiveService.UnTarFile(filePath, tempFilename);
+            _fileArchiveService.UntarFile(filePath, tempFilename);
 
             return tempFilename;
         }
@@ -413,13 +414,13 @@ namespace Dratavo.TechService.Projects.Files
 
             // we need to make a tar of the contents
             var tarFile = Path.ChangeExtension(tempPath, "tar");
-            _deltaDiffService.Tar(new DirectoryInfo(contentDir), new FileInfo(tarFile));
+            _fileArchiveService.TarFile(new FileInfo(tarFile), new DirectoryInfo(contentDir), new DirectoryInfo(contentDir).GetFileSystemInfos().Select(entry => entry.Name), null);
 
             // we need to create a zip of the tarred content in order to have compression
             fileQueryArgs.OperationContext.CancellationToken.CheckCancellation();
 
             var zipPath = Path.ChangeExtension(tempPath, "zip");
-            _fileArchiveService.ZipFiles(
+            _fileArchiveService.ZipEntries(
                 zipPath,
                 new[] { new ZipEntry(Path.GetFileName(tarFile), tarFile) });
 
