@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;
 using Mono.Posix;
 using Mono.Unix;
 using Mono.Unix.Native;
+using Syscall = Mono.Unix.Native.Syscall;
+using OpenFlags = Mono.Unix.Native.OpenFlags;
 
 namespace Dratavo.Tools.IPC
 {

@@ -40,6 +40,11 @@ namespace Dratavo.Common
             }
         }
 
+        public void SetTarget( T value )
+        {
+            _weak.Target = value;
+        }
+
         public bool TryGetTarget( out T target )
         {
             target = Target;

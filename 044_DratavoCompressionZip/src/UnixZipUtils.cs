@@ -141,6 +141,32 @@ namespace Dratavo.Compression.Zip
 						  ZipType.Zip);
 		}
 
+		/// <summary>
+		/// 7z archives go through the managed SharpCompress extractor: no 7z tool is assumed.
+		/// </summary>
+		public void Extract7Zip(FileInfo sevenZip, DirectoryInfo destination)
+		{
+			if (sevenZip == null) { throw new ArgumentNullException(nameof(sevenZip)); }
+			if (destination == null) { throw new ArgumentNullException(nameof(destination)); }
+			new Extract.SharpCompressExtractor().Extract(sevenZip.FullName, destination.FullName);
+		}
+
+		/// <summary>
+		/// Written with SharpZipLib, as the zip tool cannot give an entry a name other than its path.
+		/// </summary>
+		public void ZipFiles(string filename, System.Collections.Generic.IEnumerable<ZipItem> zipItems)
+		{
+			using (var zipFile = ICSharpCode.SharpZipLib.Zip.ZipFile.Create(filename))
+			{
+				zipFile.BeginUpdate();
+				foreach (var item in zipItems)
+				{
+					zipFile.Add(item.FullPath, item.Name);
+				}
+				zipFile.CommitUpdate();
+			}
+		}
+
 		#endregion IZipUtils
 
 		#region Private Helpers

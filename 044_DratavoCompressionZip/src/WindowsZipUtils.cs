@@ -183,6 +183,13 @@ namespace Dratavo.Compression.Zip
             zip.CreateZip(destination.FullName, source.FullName, true, null);
         }
 
+        public void Extract7Zip(FileInfo sevenZip, DirectoryInfo destination)
+        {
+            if (sevenZip == null) { throw new ArgumentNullException(nameof(sevenZip)); }
+            if (destination == null) { throw new ArgumentNullException(nameof(destination)); }
+            new Extract.SharpCompressExtractor().Extract(sevenZip.FullName, destination.FullName);
+        }
+
         public void ZipFiles(string filename, IEnumerable<ZipItem> zipItems)
         {
             using (ZipFile zipFile = ZipFile.Create(filename))
@@ -201,7 +208,7 @@ namespace Dratavo.Compression.Zip
             }
         }
 
-        public void Inject(FileInfo zip, DirectoryInfo dirToInject)
+        public void AddFolderContentsToZip(FileInfo zip, DirectoryInfo dirToInject)
         {
             if (zip == null)
             {
@@ -288,7 +295,7 @@ namespace Dratavo.Compression.Zip
 
                 // The long-path patch is applied only after the containment check, so the check
                 // always compares plain full paths.
-                zipEntryFullName = PathEx.PatchForLongPathSupport(zipEntryFullName);
+                zipEntryFullName = Dratavo.Extensions.PathExtensions.PatchForLongPathSupport(zipEntryFullName);
 
                 try
                 {

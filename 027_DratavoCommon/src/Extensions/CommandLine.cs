@@ -47,7 +47,7 @@ namespace Dratavo.Common.Extensions
 		/// <summary>
 		/// Parses a command line into an argument array.
 		/// </summary>
-		public static String[] Parse(String value)
+		public static String[] Parse(this String value)
 		{
 			// Null or blank input gives no arguments rather than one empty argument.
 			if (String.IsNullOrWhiteSpace(value)) { return EmptyArray; }

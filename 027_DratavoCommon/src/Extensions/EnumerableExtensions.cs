@@ -7,12 +7,12 @@ namespace Dratavo.Common.Extensions
 {
 	public static class EnumerableExtensions
 	{
-		public static bool Any(this IEnumerable items)
+		public static bool Any(IEnumerable items)
 		{
 			return items.Cast<object>().Any();
 		}
 
-		public static bool IsEmpty<T>(this IEnumerable<T> items)
+		public static bool IsEmpty<T>(IEnumerable<T> items)
 		{
 			return !items.Any();
 		}

@@ -10,6 +10,14 @@ namespace Dratavo.Common.Extensions
     [SuppressMessage("Maintainability", "", Justification = "This class is from within the framework")]
     public static class TaskEx
     {
+        /// <summary>
+        /// System.Threading.Timeout has no UnsignedInfinite on .NET Framework.
+        /// </summary>
+        private static class Timeout
+        {
+            public const uint UnsignedInfinite = uint.MaxValue;
+        }
+
         #region Fields
 
         // Cached commonly-used readonly Task constants.

@@ -134,7 +134,7 @@ namespace Dratavo.Common.IO
 		public DirectoryInfo CreateFolder(string folderPath)
 		{
 			// CreateDirectory returns the existing folder without error when it is already there.
-			return System.IO.Directory.CreateDirectory(PathEx.PatchForLongPathSupport(folderPath));
+			return System.IO.Directory.CreateDirectory(Dratavo.Extensions.PathExtensions.PatchForLongPathSupport(folderPath));
 		}
 
 		public void CreateFolderIfNotExist(string folderPath)

@@ -1,6 +1,7 @@
 namespace Dratavo.Common.Threading
 {
     using System;
+    using System.Collections.Generic;
     using System.Diagnostics;
     using System.Runtime.CompilerServices;
 
@@ -8,6 +9,17 @@ namespace Dratavo.Common.Threading
 
     public static class LockManager
     {
+        [ThreadStatic]
+        private static List<Lock> _heldLocks;
+
+        /// <summary>
+        /// The locks the calling thread holds, innermost last; null when it holds none.
+        /// </summary>
+        public static Lock[] GetHeldLocks()
+        {
+            return _heldLocks != null && _heldLocks.Count > 0 ? _heldLocks.ToArray() : null;
+        }
+
         public abstract class Lock : IDisposable
         {
             private readonly string _name;
@@ -61,6 +73,7 @@ namespace Dratavo.Common.Threading
                         // reports the current owner.
                         _currentCallerFilePath = callerFilePath;
                         _currentCallerLineNumber = callerLineNumber;
+                        (_heldLocks ?? (_heldLocks = new List<Lock>())).Add(this);
 
                         return this;
                     }
@@ -81,6 +94,7 @@ namespace Dratavo.Common.Threading
 
             void IDisposable.Dispose()
             {
+                _heldLocks?.Remove(this);
                 this.ExitImpl();
             }
 

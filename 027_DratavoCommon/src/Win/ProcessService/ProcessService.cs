@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Versioning;
-using Dratavo.Common.Win.ManagementContainer;
-using Dratavo.Common.Util;
+using System.Management;
 using Dratavo.Logging;
-using Dratavo.Radium.Win.Process;
 
 namespace Dratavo.Common.Win.ProcessService
 {
+    using Process = System.Diagnostics.Process;
+
     public class ProcessService : IProcessService
     {
         private readonly ILogger _logger;
@@ -47,7 +47,7 @@ namespace Dratavo.Common.Win.ProcessService
 
                 foreach (Process p in processes)
                 {
-                        String commandLine = null;
+                        String commandLine = GetProcessCommandLine(p.Id);
                         if (commandLine is not null)
                             results[p.Id] = commandLine;
                 }
@@ -63,9 +63,17 @@ namespace Dratavo.Common.Win.ProcessService
         }
 
 
+        /// <summary>
+        /// Reads the command line through CIM (Win32_Process); null when the process is gone or
+        /// its command line cannot be read.
+        /// </summary>
         public String GetProcessCommandLine(int pid)
         {
-            return null;
+            using (var searcher = new ManagementObjectSearcher("SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + pid))
+            using (var results = searcher.Get())
+            {
+                return results.Cast<ManagementBaseObject>().Select(o => o["CommandLine"] as string).FirstOrDefault();
+            }
         }
     }
 }
