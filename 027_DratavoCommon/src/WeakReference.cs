@@ -40,11 +40,6 @@ namespace Dratavo.Common
             }
         }
 
-        public void SetTarget( T value )
-        {
-            _weak.Target = value;
-        }
-
         public bool TryGetTarget( out T target )
         {
             target = Target;

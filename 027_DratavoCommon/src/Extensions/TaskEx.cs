@@ -10,20 +10,19 @@ namespace Dratavo.Common.Extensions
     [SuppressMessage("Maintainability", "", Justification = "This class is from within the framework")]
     public static class TaskEx
     {
-        /// <summary>
-        /// System.Threading.Timeout has no UnsignedInfinite on .NET Framework.
-        /// </summary>
-        private static class Timeout
-        {
-            public const uint UnsignedInfinite = uint.MaxValue;
-        }
-
         #region Fields
 
         // Cached commonly-used readonly Task constants.
         public static readonly Task CompletedTask = FromResult(false);
 
         #endregion Fields
+
+        /// <summary>System.Threading.Timeout with the unsigned infinite of later frameworks.</summary>
+        private static class Timeout
+        {
+            public const int Infinite = System.Threading.Timeout.Infinite;
+            public const uint UnsignedInfinite = unchecked((uint)System.Threading.Timeout.Infinite);
+        }
 
         #region Methods
 
