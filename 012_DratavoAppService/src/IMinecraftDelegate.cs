@@ -1,6 +1,8 @@
 using FenlaLia.Contract.Modpack;
 using FenlaLia.Contract.Project.Operation;
 using Dratavo.Domain.Projects.Operation;
+using OperationCompletionReason = Dratavo.Domain.Projects.Operation.OperationCompletionReason;
+using OperationErrorReason = Dratavo.Domain.Projects.Operation.OperationErrorReason;
 using Dratavo.Games.Minecraft.DesktopService.Models;
 using Dratavo.Radium.DesktopService.Features.Mods.Events;
 using Dratavo.Radium.DesktopService.Features.Mods.Models;

@@ -2,11 +2,11 @@ namespace Dratavo.AppService
 {
     #region Usings
     using Autofac;
-    using FenlaLia.Contract.Minecraft;
-    using FenlaLia.Contract.Modpack;
+    using global::FenlaLia.Contract.Minecraft;
+    using global::FenlaLia.Contract.Modpack;
     using Dratavo.Common.Extensions;
     using Dratavo.Common.Sentry;
-    using FenlaLia.Contract.Project.Operation;
+    using global::FenlaLia.Contract.Project.Operation;
     using Dratavo.FenlaLia.Localization;
     using Dratavo.Domain;
     using Dratavo.Domain.Minecraft.Launcher;
@@ -27,7 +27,6 @@ namespace Dratavo.AppService
     using Dratavo.Domain.Minecraft.ModLoader;
     using Dratavo.Radium.Games.Instance;
     using Dratavo.Radium.InstallManagement;
-    using Dratavo.Radium.Projects.Operation;
     using Dratavo.Radium.Utilities;
     using Dratavo.Radium.Minecraft;
     using System;
@@ -38,6 +37,8 @@ namespace Dratavo.AppService
     using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
     using L = Dratavo.FenlaLia.Localization.Dratavo_Radium_Localization_L;
+    using OperationCompletionReason = Dratavo.Domain.Projects.Operation.OperationCompletionReason;
+    using OperationErrorReason = Dratavo.Domain.Projects.Operation.OperationErrorReason;
     #endregion
     
     internal class MinecraftAppService : IDisposable, Minecraft.IMinecraftAppService

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Dratavo.AppService.Repositories.Addons;
 using FenlaLia.Contract.Minecraft;
 using Dratavo.Common.Extensions;
 using Dratavo.Domain.IO;

@@ -5,6 +5,7 @@ using FenlaLia.Contract.Project;
 using FenlaLia.Contract.Project.Operation;
 using Dratavo.Domain;
 using Dratavo.Domain.Games;
+using InstallSource = Dratavo.Domain.Games.InstallSource;
 using Dratavo.Games.Minecraft;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.DesktopService.Features.Mods.Contracts;

@@ -2,7 +2,6 @@ using FenlaLia.Contract.Project;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Domain.Projects;
 using Dratavo.Radium.Addons;
-using Dratavo.Radium.Addons.Files;
 
 namespace Dratavo.AppService.Mods
 {
@@ -11,6 +10,6 @@ namespace Dratavo.AppService.Mods
 	/// </summary>
 	internal interface IModFileMapper
 	{
-		AddonFileModel Map(ProjectFile modFile, int? gameVersionTypeId);
+		AddonFileModel Map(ProjectFile modFile, int? gameVersionTypeId = null);
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using Dratavo.Domain;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Projects;
-using Dratavo.Domain.Stores;
 using Dratavo.Games.Minecraft;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Radium.Utilities;
