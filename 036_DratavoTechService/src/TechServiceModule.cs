@@ -8,7 +8,9 @@ using Dratavo.TechService.Games.Instance;
 using Dratavo.TechService.IO;
 using Dratavo.TechService.Mappers;
 using Dratavo.TechService.Modpacks;
+using Dratavo.TechService.Modpacks.Journal;
 using Dratavo.TechService.Operation;
+using Dratavo.TechService.Platform;
 using Dratavo.TechService.Processes;
 using Dratavo.TechService.Projects;
 using Dratavo.TechService.Projects.Analytics;
@@ -23,6 +25,8 @@ using Dratavo.Domain.Application;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Modpacks.Journal;
+using Dratavo.Domain.Platform;
 using Dratavo.Domain.Games;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Domain.Projects;
@@ -90,6 +94,10 @@ namespace Dratavo.TechService
             // as separate singletons. They are resolved independently of it.
             builder.RegisterType<DeltaDiffPackager>().As<IDeltaDiffPackager>().SingleInstance();
             builder.RegisterType<DeltaDiffTarService>().As<IDeltaDiffTarService>().SingleInstance();
+            builder.RegisterType<InstallJournalMapper>().As<IInstallJournalMapper>().SingleInstance();
+            builder.RegisterType<InstallJournalService>().As<IInstallJournalService>().SingleInstance();
+            builder.RegisterType<PlatformResolver>().As<IPlatformResolver>().SingleInstance();
+            builder.RegisterType<EnvironmentService>().As<IEnvironmentService>().SingleInstance();
         }
     }
 }

@@ -1,0 +1,35 @@
+using System.Diagnostics;
+using Dratavo.Domain.IO;
+using Dratavo.TechService.Platform;
+using Dratavo.TechService.Processes;
+using Xunit;
+
+namespace Dratavo.Tests.Services
+{
+    public class ProcessTests
+    {
+        [Fact]
+        public void RunQuotesArgumentsWithSpacesAndReadsTheOutput()
+        {
+            var result = new ProcessRunner().Run(new RunProcessCommand(
+                "/bin/sh", new[] { "-c", "echo $# $1", "sh", "a b", "c" },
+                waitForExit: true, timeout: 10000, readStdout: true));
+
+            Assert.Equal(0, result.ExitCode);
+            Assert.Equal("2 a b\n", result.Stdout);
+        }
+
+        [Fact]
+        public void CheckerFindsRunningProcessesAndRefusesWindowsOnlyLookupsElsewhere()
+        {
+            var checker = new ProcessChecker(null, new PlatformResolver());
+            var self = Process.GetCurrentProcess();
+
+            Assert.True(checker.ProcessExists(self.Id));
+            Assert.False(checker.ProcessExists(-1));
+            Assert.Equal(self.Id, checker.GetProcessInfo(self.Id).Id);
+            Assert.Null(checker.GetProcessInfo(-1));
+            Assert.Throws<System.Exception>(() => checker.GetProcessWithCommandLineById(self.Id));
+        }
+    }
+}
