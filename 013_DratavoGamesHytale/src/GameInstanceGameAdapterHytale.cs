@@ -6,6 +6,7 @@ using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Platform;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 using Dratavo.Logging;
 using Dratavo.Radium;
 using Dratavo.Radium.Extensions;

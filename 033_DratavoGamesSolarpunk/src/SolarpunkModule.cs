@@ -2,6 +2,7 @@ using Autofac;
 using Dratavo.Domain.Games.Specifications;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Games.Solarpunk.Specifications;
+using GameSpecificationsService = Dratavo.Games.Solarpunk.Specifications.GameSpecificationsService;
 using Dratavo.Radium.Games.GameInstanceGameAdapters;
 
 namespace Dratavo.Games.Solarpunk

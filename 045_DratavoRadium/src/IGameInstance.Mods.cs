@@ -5,7 +5,6 @@ using Dratavo.Common;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Radium.Addons;
-using Dratavo.Radium.AddonSync;
 using Dratavo.Radium.InstallManagement;
 
 namespace Dratavo.Radium
@@ -19,7 +18,6 @@ namespace Dratavo.Radium
 		AddonInstance[] InstalledMods { get; }
 		AddonInstance[] InstalledAddons { get; }
 		AddonInstance[] InstalledAddonsByModID { get; }
-		CSyncProfile SyncProfile { get; }
 
 		event EventHandler<CEventArgs<AddonInstance>> AddonLoaded;
 		event EventHandler AddonUninstalled;

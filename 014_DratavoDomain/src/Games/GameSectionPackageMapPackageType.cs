@@ -14,6 +14,18 @@ namespace Dratavo.Domain.Games
         CopyFile = 7,
         NoCopyDirectory = 8,
         UnzipDirectory = 9,
-        OtherFile = 10
+        OtherFile = 10,
+        AddonDirectory = 11,
+        CmftMods = 12,
+        DedicatedModdingFolder = 13,
+        Directory = 14,
+        Modification = 15,
+        Mods = 16,
+        Nested = 17,
+        NonMinecraftAddon = 18,
+        NonMinecraftModClient = 19,
+        PatchPakMods = 20,
+        RootDirectory = 21,
+        Standard = 22
     }
 }

@@ -11,6 +11,8 @@ internal partial class GameSpecificationsService : IConcreteGameSpecificationsSe
 {
     public GameId GameId => (GameId)99704;
 
+    IGameSpecifications IConcreteGameSpecificationsService.GameSpecifications { get; } = new GameSpecifications();
+
     public ProjectSpecifications GetProjectSpecifications(Project project)
     {
         if (project == null)

@@ -17,7 +17,7 @@ namespace Dratavo.Games.StardewValley.Services {
             _platformResolver = platformResolver;
         }
 
-        public GameId GameId => GameId.Stardew;
+        public GameId GameId => GameId.StardewValley;
 
         /// <summary>
         /// Throws PrerequisiteFailedException unless both the loader executable and its internal

@@ -15,7 +15,7 @@ namespace Dratavo.Games.StardewValley.Services {
         private readonly IGameInstanceRepository _gameInstanceRepository;
         private readonly IPlatformResolver _platformResolver;
         private readonly ILogger _logger;
-        public GameId GameId { get; set; } = GameId.Stardew;
+        public GameId GameId { get; set; } = GameId.StardewValley;
 
         public IEnumerable<int> GamePrerequisites { get; set; } = new[] { StardewValleyConstants.kSmapiProjectId };
 

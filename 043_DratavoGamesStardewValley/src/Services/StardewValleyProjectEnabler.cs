@@ -12,7 +12,7 @@ namespace Dratavo.Games.StardewValley.Services {
         private readonly ILogger _logger;
         private readonly IModpackInstanceRepository _modpackInstanceRepository;
 
-        public GameId GameId => GameId.Stardew;
+        public GameId GameId => GameId.StardewValley;
         public StardewValleyProjectEnabler(ILogger logger, IModpackInstanceRepository modpackInstanceRepository) {
             _logger = logger;
             _modpackInstanceRepository = modpackInstanceRepository;

@@ -11,7 +11,7 @@ namespace Dratavo.Games.Sims4
     /// </summary>
     class DeltaDiffPackager : IConcreteDeltaDiffPackager
     {
-        public GameId GameId { get; } = Domain.Games.GameId.TheSims4;
+        public GameId GameId { get; } = Domain.Games.GameId.Sims4;
         public string PackagerExtension { get; } = "tar";
         private readonly IDeltaDiffTarService _deltaDiffTarService;
         public DeltaDiffPackager(IDeltaDiffTarService deltaDiffTarService)

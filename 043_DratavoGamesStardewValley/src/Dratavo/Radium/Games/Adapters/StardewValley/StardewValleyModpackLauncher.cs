@@ -14,7 +14,7 @@ namespace Dratavo.Radium.Games.Adapters.StardewValley {
         private readonly ILogger _logger;
         private readonly IProcessRunner _processRunner;
 
-        public GameId GameId => GameId.Stardew;
+        public GameId GameId => GameId.StardewValley;
 
         public StardewValleyModpackLauncher(
             ILogger logger,
