@@ -6,6 +6,7 @@ using Dratavo.Domain.Mods.Files;
 using Dratavo.Domain.Mods.Files.Integrity;
 using Dratavo.Extensions;
 using Dratavo.Logging;
+using Dratavo.Domain.IO;
 using Dratavo.Domain.Platform;
 
 namespace Dratavo.TechService.Mods.Files.Integrity
