@@ -5,7 +5,6 @@ using Dratavo.Games.Minecraft.InstallTasks;
 using Dratavo.Logging;
 using System;
 using System.Threading.Tasks;
-using Dratavo.Domain.Projects.Files.ModLoader;
 
 namespace Dratavo.Games.Minecraft
 {

@@ -30,7 +30,6 @@ using Dratavo.Radium.DesktopService.Features.Mods.Events;
 using Dratavo.Radium.DesktopService.Features.Mods.Extensions;
 using Dratavo.Radium.Extensions;
 using Dratavo.Radium.Games;
-using Dratavo.Radium.Games.GameDetection;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Minecraft;
 using Dratavo.Radium.Minecraft.Launcher;

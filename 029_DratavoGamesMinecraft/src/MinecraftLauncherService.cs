@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Dratavo.Domain.Minecraft.Launcher;
-using Dratavo.Domain.Minecraft.Launcher.Helpers;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Domain.Settings;
 using Dratavo.Domain.Settings.Minecraft;

@@ -23,8 +23,6 @@ using Dratavo.Plugin.Analytics;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.Minecraft;
 using Dratavo.Radium.Minecraft.Launcher;
-using Dratavo.Setup.Plugin;
-using PluginCore.Localization;
 using Dratavo.Logging;
 using Dratavo.Server.Communication;
 using Dratavo.Domain.Minecraft.Version;

@@ -2,7 +2,6 @@ using Dratavo.Common.Extensions;
 using Dratavo.FenlaLia.Localization;
 using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.Modpacks;
-using Dratavo.Domain.Localization;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Extensions;

@@ -1,13 +1,9 @@
 using Autofac;
 using Dratavo.Domain.Minecraft.Launcher;
-using Dratavo.Games.Core.Installers.Game;
-using Dratavo.Games.Core.Installers.Game.Request;
 using Dratavo.Games.Minecraft.Installers;
 using Dratavo.Radium.Core;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Minecraft;
-using Dratavo.Server.Communication.ServiceContracts;
-using Dratavo.Server.Communication.ServiceSecurity;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.FenlaLia.Localization;
 using Dratavo.Common.Extensions;

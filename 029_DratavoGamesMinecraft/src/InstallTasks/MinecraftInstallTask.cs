@@ -3,27 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Dratavo.Common.Extensions;
-using Dratavo.Domain.Extension;
 using Dratavo.Domain.Minecraft.Launcher;
 using Dratavo.Domain.Minecraft.Version;
 using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Files;
-using Dratavo.Games.Core.Installers.Game;
-using Dratavo.Games.Core.Installers.Game.Request;
 using Dratavo.Games.Minecraft.Installers;
 using Dratavo.Logging;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.Core;
-using Dratavo.Radium.Core.Models;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Minecraft;
-using Dratavo.Server.Communication.ServiceContracts;
-using Dratavo.Server.Communication.ServiceSecurity;
 using Dratavo.Domain.IO;
-using Dratavo.Domain.Minecraft.Launcher.Profile;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.FenlaLia.Localization;
-using Dratavo.Domain.Logging;
 using Dratavo.Domain.Operation;
 
 

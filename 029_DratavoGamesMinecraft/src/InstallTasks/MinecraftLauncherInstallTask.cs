@@ -1,4 +1,3 @@
-using Dratavo.Common.Messaging;
 using Dratavo.Domain;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Minecraft;
@@ -28,9 +27,7 @@ using Dratavo.Games.Minecraft.DesktopService.Models;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Games.Minecraft.Installers;
 using Dratavo.Games.Minecraft.ModLoader;
-using Dratavo.Games.Core.Instance;
 using Dratavo.FenlaLia.Localization;
-using Dratavo.Domain.Common.Instance;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Projects.Operation;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using Dratavo.Common.Extensions;
-using Dratavo.Common.Logging;
 using Dratavo.FenlaLia.Localization;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Minecraft.ModLoader;

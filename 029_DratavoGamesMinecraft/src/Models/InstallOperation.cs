@@ -1,4 +1,3 @@
-using Dratavo.Model.Mapping.Annotations;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Domain.Projects.Operation;
 
