@@ -30,6 +30,7 @@ namespace Dratavo.Plugin
             builder
                 .RegisterType<ExclusiveRequestExecutor>()
                 .As<IExclusiveRequestExecutor>()
+                .As<IRequestExecutor>()
                 .SingleInstance();
 
             builder

@@ -16,12 +16,12 @@ namespace Dratavo.Plugin.API.Handlers
         /// When false, the handler runs before initialization has been verified.
         /// </summary>
         protected bool VerifyAPIInitialization { get; }
-        private readonly Request.IExclusiveRequestExecutor _requestExecutor;
+        private readonly IRequestExecutor _requestExecutor;
         private readonly App.Services.IInitializationService _initializationService;
 
-        public AsyncApiRequestHandlerBase(Request.IExclusiveRequestExecutor requestExecutor
+        public AsyncApiRequestHandlerBase(IRequestExecutor requestExecutor
             , App.Services.IInitializationService initializationService
-            , bool verifyAPIInitialization)
+            , bool verifyAPIInitialization = false)
         {
             _requestExecutor = requestExecutor;
             _initializationService = initializationService;

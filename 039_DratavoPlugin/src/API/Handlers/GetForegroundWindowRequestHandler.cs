@@ -20,7 +20,7 @@ namespace Dratavo.Plugin.API.Handlers
         public GetForegroundWindowRequestHandler(
             IExclusiveRequestExecutor requestExecutor,
             IForegroundWindowDetector foregroundWindowDetector, 
-            IInitializationService initializationService) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: true)
+            IInitializationService initializationService) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _foregroundWindowDetector = foregroundWindowDetector;
         }

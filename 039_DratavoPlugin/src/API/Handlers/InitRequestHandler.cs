@@ -8,6 +8,7 @@ using MediatR;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Client = FenlaLia;
 
 namespace Dratavo.Plugin.API.Handlers
 {

@@ -18,7 +18,7 @@ namespace Dratavo.Plugin.API.Handlers
         public IsInternetAvailableRequestHandler(
             IExclusiveRequestExecutor requestExecutor,
             INetworkManager networkManager, 
-            IInitializationService initializationService) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: true)
+            IInitializationService initializationService) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _networkManager = networkManager;
         }
@@ -27,7 +27,7 @@ namespace Dratavo.Plugin.API.Handlers
         {
             // Success means the query ran, not that the machine is online. The data may still be
             // false.
-            object callbackResult = new CallbackResult<bool>(success: true)
+            var callbackResult = new CallbackResult<bool>(success: true)
             {
                 data = _networkManager.IsOnline
             };

@@ -14,14 +14,14 @@ namespace Dratavo.Plugin.API.Handlers
     /// </summary>
     internal class RunningTasksCountRequestHandler : AsyncApiRequestHandlerBase<RunningTasksCountRequest>
     {
-        public RunningTasksCountRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: true)
+        public RunningTasksCountRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
         }
 
         protected override Task HandleRequest(RunningTasksCountRequest request, CancellationToken cancellationToken)
         {
             // The read happens without a lock. The count may change as soon as it is read.
-            object result = new CallbackResult<int>(success: true) { data = InstallTaskManager.AllQueueCount };
+            var result = new CallbackResult<int>(success: true) { data = InstallTaskManager.AllQueueCount };
 
             request.Callback(result);
 

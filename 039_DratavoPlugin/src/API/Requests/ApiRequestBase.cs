@@ -1,3 +1,4 @@
+using FenlaLia.Contract;
 using MediatR;
 using System;
 
@@ -9,7 +10,7 @@ namespace Dratavo.Plugin.API.Requests
     /// </summary>
     internal class ApiRequestBase : IRequest
     {
-        public Action<object> Callback { get; }
+        public Action<CallbackResult> Callback { get; }
 
         internal ApiRequestBase(Action<object> callback)
         {

@@ -9,6 +9,7 @@ using Dratavo.Plugin.API.Requests.IO;
 using Dratavo.Plugin.Request;
 using Dratavo.TechService.IO;
 using Dratavo.TechService.Processes;
+using Client = FenlaLia;
 
 namespace Dratavo.Plugin.API.Handlers.IO
 {

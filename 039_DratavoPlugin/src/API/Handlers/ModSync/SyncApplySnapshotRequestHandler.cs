@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.Radium.DesktopService.Features.Mods.Contracts;
 using Dratavo.Plugin.App.Services;
+using Client = FenlaLia;
 
 namespace Dratavo.Plugin.API.Handlers.ModSync
 {

@@ -5,6 +5,7 @@ using Dratavo.Plugin.Request;
 using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.Plugin.App.Services;
+using Client = FenlaLia;
 
 namespace Dratavo.Plugin.API.Handlers.ModSync
 {

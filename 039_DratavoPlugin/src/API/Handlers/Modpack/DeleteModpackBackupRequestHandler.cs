@@ -26,7 +26,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             // The modpack id is never consulted here, only the backup path from the arguments.
             await _modpackInstanceService.InternalDeleteModpackBackupAsync(args.BackupPath);
 
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             IGameInstanceService gameInstanceService,
             IModpackInstanceRepository modpackInstanceRepository,
             IModpackInstanceService modpackInstanceService
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _gameInstanceRepository = gameInstanceRepository;
             _gameInstanceService = gameInstanceService;
@@ -64,7 +64,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
 
             // Success here only means no exception was thrown, not that any instance was found or
             // refreshed.
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

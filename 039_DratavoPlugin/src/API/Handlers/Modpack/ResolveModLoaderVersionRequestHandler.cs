@@ -23,7 +23,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             IExclusiveRequestExecutor requestExecutor,
             IModpackInstanceService modpackInstanceService,
             IInitializationService initializationService
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _modpackInstanceService = modpackInstanceService;
         }

@@ -24,7 +24,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             IExclusiveRequestExecutor requestExecutor,
             IInitializationService initializationService,
             IMinecraftInstanceService minecraftInstanceService
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _minecraftInstanceService = minecraftInstanceService;
         }

@@ -29,7 +29,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             // The success callback depends on this await completing; a throw from the restore
             // skips the callback entirely.
             await _modpackInstanceService.InternalRestoreModpackInstanceAsync(args.ModpackId, args.BackupPath, args.Snapshot);
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             IExclusiveRequestExecutor requestExecutor,
             IModpackInstanceService modpackInstanceService,
             IInitializationService initializationService
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _modpackInstanceService = modpackInstanceService;
         }
@@ -35,7 +35,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             await _modpackInstanceService.InternalRunModpackInstallerForImportAsync(
                 args.InstanceId, args.OperationId, args.TempDir, args.ExcludedFiles ?? new string[0]);
 
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

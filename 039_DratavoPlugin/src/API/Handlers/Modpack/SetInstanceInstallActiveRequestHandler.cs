@@ -21,7 +21,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             IExclusiveRequestExecutor requestExecutor,
             IModpackInstanceService modpackInstanceService,
             IInitializationService initializationService
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _modpackInstanceService = modpackInstanceService;
         }
@@ -33,7 +33,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             // Success is reported only after the flag has been stored without an exception.
             await _modpackInstanceService.InternalSetInstanceInstallActiveAsync(args.InstanceId, args.Active);
 
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

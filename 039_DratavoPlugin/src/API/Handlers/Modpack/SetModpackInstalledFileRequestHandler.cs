@@ -29,7 +29,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             await _modpackInstanceService.InternalSetModpackInstalledFileAsync(args.ModpackId, args.FileId);
             // Success is reported only when the service call returned without throwing; there is
             // no failure branch here.
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             IExclusiveRequestExecutor requestExecutor,
             IModpackInstanceService modpackInstanceService,
             IInitializationService initializationService
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _modpackInstanceService = modpackInstanceService;
         }
@@ -30,7 +30,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             // Both values come straight from the request; any range checking of the keep count
             // happens in the service, not here.
             await _modpackInstanceService.TrimInstanceBackupsAsync(request.ModpackId, request.InstancesToKeep);
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Dratavo.Plugin.API.Handlers.RegistryRegister
         private readonly ILogger _logger;
         private readonly IAppSchemeRegistrationService _appSchemeRegistrationService;
 
-        public RegisterAppSchemeRequestHandler(IExclusiveRequestExecutor requestExecutor, ILogger logger, IAppSchemeRegistrationService appSchemeRegistrationService, IInitializationService initializationService) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: true)
+        public RegisterAppSchemeRequestHandler(IExclusiveRequestExecutor requestExecutor, ILogger logger, IAppSchemeRegistrationService appSchemeRegistrationService, IInitializationService initializationService) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _logger = logger;
             _appSchemeRegistrationService = appSchemeRegistrationService;

@@ -21,7 +21,7 @@ namespace Dratavo.Plugin.API.Handlers.Settings
             IInitializationService initializationService,
             IModSettingsService modSettingsService
         )
-            : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: false)
+            : base(requestExecutor, initializationService, verifyAPIInitialization: false)
         {
             _modSettingsService = modSettingsService;
         }

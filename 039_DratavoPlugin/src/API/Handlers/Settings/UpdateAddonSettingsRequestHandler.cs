@@ -20,7 +20,7 @@ namespace Dratavo.Plugin.API.Handlers.Settings
         private readonly IModSettingsService _modSettingsService;
         private readonly IModelMapper _modelMapper;
 
-        public UpdateAddonSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, IModSettingsService modSettingsService, IModelMapper modelMapper) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: false)
+        public UpdateAddonSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, IModSettingsService modSettingsService, IModelMapper modelMapper) : base(requestExecutor, initializationService, verifyAPIInitialization: false)
         {
             _modSettingsService = modSettingsService;
             _modelMapper = modelMapper;

@@ -25,7 +25,7 @@ namespace Dratavo.Plugin.API.Handlers.Settings
         private readonly IModelMapper _modelMapper;
         private readonly IDiscordRPCService _discordRPCService;
 
-        public UpdateAdvancedSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, ISettingsRepository settingsRepository, IModelMapper modelMapper, IDiscordRPCService discordRPCService) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: false)
+        public UpdateAdvancedSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, ISettingsRepository settingsRepository, IModelMapper modelMapper, IDiscordRPCService discordRPCService) : base(requestExecutor, initializationService, verifyAPIInitialization: false)
         {
             _settingsRepository = settingsRepository;
             _modelMapper = modelMapper;

@@ -9,6 +9,7 @@ using Dratavo.Model.Mapping;
 using Dratavo.Plugin.API.Requests.Settings;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
+using Client = FenlaLia;
 
 namespace Dratavo.Plugin.API.Handlers.Settings
 {
@@ -22,7 +23,7 @@ namespace Dratavo.Plugin.API.Handlers.Settings
         private readonly IConfiguredGames _configuredGames;
         private readonly IModelMapper _modelMapper;
 
-        public UpdateGamesSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, ISettingsRepository settingsRepository, IConfiguredGames configuredGames, IModelMapper modelMapper) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: true)
+        public UpdateGamesSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, ISettingsRepository settingsRepository, IConfiguredGames configuredGames, IModelMapper modelMapper) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _settingsRepository = settingsRepository;
             _configuredGames = configuredGames;

@@ -19,7 +19,7 @@ namespace Dratavo.Plugin.API.Handlers.Settings
         private readonly IMinecraftSettingsService _minecraftSettingsService;
         private readonly IModelMapper _modelMapper;
 
-        public UpdateMinecraftSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, IMinecraftSettingsService minecraftSettingsService, IModelMapper modelMapper) : base(requestExecutor, initializationService, isExpectedToBeCalledAfterInitialization: false)
+        public UpdateMinecraftSettingsRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, IMinecraftSettingsService minecraftSettingsService, IModelMapper modelMapper) : base(requestExecutor, initializationService, verifyAPIInitialization: false)
         {
             _minecraftSettingsService = minecraftSettingsService;
             _modelMapper = modelMapper;

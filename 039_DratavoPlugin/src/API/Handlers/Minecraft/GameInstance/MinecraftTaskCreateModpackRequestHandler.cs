@@ -4,6 +4,7 @@ using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
 using System.Threading;
 using System.Threading.Tasks;
+using Client = FenlaLia;
 
 namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance
 {

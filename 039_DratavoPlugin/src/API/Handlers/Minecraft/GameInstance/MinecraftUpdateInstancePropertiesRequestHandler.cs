@@ -6,6 +6,7 @@ using Dratavo.Plugin.Request;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Client = FenlaLia;
 
 namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance
 {

@@ -23,7 +23,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Server
             IExclusiveRequestExecutor requestExecutor,
             IInitializationService initializationService,
             IMinecraftServerRepository minecraftServerRepository
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _minecraftServerRepository = minecraftServerRepository;
         }
@@ -46,7 +46,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Server
                 Owned = server.owned,
                 Categories = JsonConvert.SerializeObject(server.categories ?? new string[0]),
             }));
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

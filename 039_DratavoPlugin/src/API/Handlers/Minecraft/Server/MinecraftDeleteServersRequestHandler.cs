@@ -19,7 +19,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Server
             IExclusiveRequestExecutor requestExecutor,
             IInitializationService initializationService,
             IMinecraftServerRepository minecraftServerRepository
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _minecraftServerRepository = minecraftServerRepository;
         }
@@ -29,7 +29,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Server
             // The ids are passed through unchanged; handling of unknown or duplicate ids is left
             // to the repository.
             await _minecraftServerRepository.DeleteAsync(request.Ids);
-            request.Callback(new CallbackResult(success: true, taskId: "", message: ""));
+            request.Callback(new CallbackResult(true, "", ""));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Server
             IExclusiveRequestExecutor requestExecutor,
             IInitializationService initializationService,
             IMinecraftServerRepository minecraftServerRepository
-        ) : base(requestExecutor, initializationService, alwaysInitialize: true)
+        ) : base(requestExecutor, initializationService, verifyAPIInitialization: true)
         {
             _minecraftServerRepository = minecraftServerRepository;
         }
