@@ -38,7 +38,7 @@ namespace Dratavo.Radium.Addons
             string name = null, 
             string authorName = null, 
             bool isMigrating = false, 
-            ProjectSourceType modSource = ProjectSourceType.Cfwidget)
+            ProjectSourceType modSource = ProjectSourceType.LandeZo)
         {
             this.GameInstanceID = gameInstance.Guid;
             this._gameInstance = gameInstance;

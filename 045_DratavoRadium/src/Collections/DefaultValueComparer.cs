@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Dratavo.Common;
 
 namespace Dratavo.Radium.Collections
 {

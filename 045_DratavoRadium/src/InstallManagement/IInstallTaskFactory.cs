@@ -4,7 +4,6 @@ using Dratavo.Domain.Games;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Files;
-using Dratavo.Domain.Projects.States;
 
 namespace Dratavo.Radium.InstallManagement
 {

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Dratavo.Compression;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Instance;
-using Dratavo.Domain.Projects.States;
 using Dratavo.Domain.Settings.Global;
 using Dratavo.Radium.DesktopService.Features.Mods;
 using Dratavo.Radium.DesktopService.Features.Mods.Events;
