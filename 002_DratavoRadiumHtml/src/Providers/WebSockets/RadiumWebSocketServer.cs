@@ -138,7 +138,7 @@ namespace Dratavo.Radium.Html.Providers.WebSockets {
 
 			var logMethod = GetLogMethod( data.Level );
 
-			Logger.Log( logMethod, data.Date, data.Exception, data.Message );
+			Logger.Log( logMethod, data.Date, null, data.Message );
 		}
 
 		private static Dratavo.Logging.LogLevel GetLogMethod( WebSocketSharp.LogLevel level ) {

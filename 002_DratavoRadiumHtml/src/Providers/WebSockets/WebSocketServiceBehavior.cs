@@ -32,7 +32,7 @@ namespace Dratavo.Radium.Html.Providers.WebSockets {
 		}
 
 		protected override void OnClose( CloseEventArgs e ) {
-			_service.OnDisconnect( e );
+			_service.OnDisconnect();
 			_service.MessageSent -= OnMessageSent;
 		}
 
@@ -41,13 +41,13 @@ namespace Dratavo.Radium.Html.Providers.WebSockets {
 		}
 
 		protected override void OnError( WebSocketSharp.ErrorEventArgs e ) {
-			_service.OnError( e );
+			_service.OnError();
 		}
 
 		private void OnMessageSent( object sender, SendMessageEventArgs e ) {
 			try {
 				if ( e.Stream != null ) {
-					Sessions.Broadcast( e.Stream as Stream );
+					Sessions.BroadcastAsync( e.Stream, (int)e.Stream.Length, null );
 				} else {
 					Sessions.Broadcast( e.Message );
 				}
