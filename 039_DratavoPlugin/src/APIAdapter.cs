@@ -38,7 +38,6 @@ using Dratavo.Plugin.API.Requests.Project;
 using Dratavo.Plugin.API.Requests.Project.Operation;
 using Dratavo.Plugin.API.Requests.RegistryRegister;
 using Dratavo.Plugin.API.Requests.Settings;
-using Dratavo.Plugin.Json;
 using Dratavo.Plugin.Mappers.Extensions;
 using Dratavo.Plugin.Request;
 using Dratavo.Radium;

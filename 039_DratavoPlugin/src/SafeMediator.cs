@@ -3,7 +3,6 @@ using FenlaLia.Contract;
 using Dratavo.Logging;
 using Dratavo.Plugin.API;
 using Dratavo.Plugin.API.Requests;
-using Dratavo.Plugin.Contract;
 using MediatR;
 using System;
 using System.Collections.Immutable;

@@ -10,7 +10,6 @@ using Dratavo.Domain.Analytics;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Model.Mapping;
-using Dratavo.Plugin.API.Extensions;
 using Dratavo.Server.Communication;
 using Dratavo.Server.Communication.Compatibility;
 using Dratavo.Server.Communication.Networking;

@@ -9,7 +9,7 @@ namespace Dratavo.Plugin.App
     /// <summary>
     /// Modular for MediatR's core functionality.
     /// </summary>
-    internal class MediatorModule : Module
+    internal class MediatorModule : Autofac.Module
     {
         /// <summary>
         /// Registers the MediatR handlers of this assembly.

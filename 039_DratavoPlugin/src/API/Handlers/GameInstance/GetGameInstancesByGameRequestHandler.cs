@@ -5,7 +5,6 @@ using Dratavo.Radium.Games.Instance;
 using FenlaLia.Contract;
 using FenlaLia.Contract.Games;
 using Dratavo.Plugin.API.Requests.GameInstance;
-using Dratavo.Plugin.API.Services;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Mappers.Extensions;
 using Dratavo.Plugin.Request;

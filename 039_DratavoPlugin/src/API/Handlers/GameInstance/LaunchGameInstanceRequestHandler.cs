@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using FenlaLia.Contract;
 using Dratavo.Domain.Games.Launch;
 using Dratavo.Plugin.API.Requests.GameInstance;
-using Dratavo.Plugin.API.Services;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
 

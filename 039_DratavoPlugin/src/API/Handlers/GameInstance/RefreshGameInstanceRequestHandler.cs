@@ -4,7 +4,6 @@ using Dratavo.Radium.Games.Instance;
 using FenlaLia.Contract;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Plugin.API.Requests.GameInstance;
-using Dratavo.Plugin.API.Services;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
 

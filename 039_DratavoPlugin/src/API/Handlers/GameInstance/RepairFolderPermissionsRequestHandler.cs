@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Dratavo.Radium.Games.Instance;
 using FenlaLia.Contract;
 using Dratavo.Plugin.API.Requests.GameInstance;
-using Dratavo.Plugin.API.Services;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
 

@@ -6,7 +6,6 @@ using Dratavo.Radium.DesktopService.Features.Mods.Models;
 using FenlaLia.Contract;
 using Dratavo.Logging;
 using Dratavo.Plugin.API.Requests.Games;
-using Dratavo.Plugin.API.Services;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
 

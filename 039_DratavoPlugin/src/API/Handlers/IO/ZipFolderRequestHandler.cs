@@ -12,7 +12,6 @@ using Dratavo.Logging;
 using Dratavo.Common.DataOperations;
 using Dratavo.Common.IO;
 using Dratavo.Plugin.API.Requests.IO;
-using Dratavo.Plugin.Exceptions;
 using Dratavo.Plugin.Request;
 
 namespace Dratavo.Plugin.API.Handlers.IO
