@@ -7,9 +7,9 @@ namespace Dratavo.Tests.Domain
 {
     internal static class DomainFixtures
     {
-        public static ProjectFile File(int id, DateTime date, bool alternate = false, long fingerprint = 1) =>
+        public static ProjectFile File(int id, DateTime date, bool alternate = false, long fingerprint = 1, params ModFileDependency[] dependencies) =>
             ProjectFile.CreateModFile(id, "file" + id + ".zip", date, 10, ProjectFileReleaseType.Release, ProjectFileStatus.Approved,
-                null, alternate, 0, 0, new List<ModFileDependency>(), new List<ModFileModule> { new ModFileModule("mod", fingerprint, false) },
+                null, alternate, 0, 0, new List<ModFileDependency>(dependencies), new List<ModFileModule> { new ModFileModule("mod", fingerprint, false) },
                 fingerprint, new List<string>(), null, null, true, ProjectRestrictProjectFileAccess.None, ProjectStatus.Approved, 0, true, null);
 
         public static Project Project(int id, int gameId, params ProjectFile[] latestFiles) => new Project
