@@ -13,6 +13,10 @@ internal class DomainModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
+        // The domain services module registers the rest of the domain services (017); the lines
+        // below come after it, so theirs win where both register a service.
+        builder.RegisterModule<Dratavo.Domain.Services.DomainModule>();
+
         // Each service is a single shared instance for the container's lifetime, so any state it
         // holds is shared by all consumers.
         builder.RegisterType<GamePrerequisitesService>().As<IGamePrerequisitesService>().SingleInstance();

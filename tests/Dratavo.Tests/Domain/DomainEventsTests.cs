@@ -54,6 +54,18 @@ namespace Dratavo.Tests.Domain
             Assert.All(handlerTypes, t => Assert.StartsWith("Dratavo.Domain.Events.Handling", t.Namespace));
         }
 
+        [Fact]
+        public void TheProgramsDomainModuleRegistersTheDomainServices()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Dratavo.TechService.Events.EventsModule>();
+            builder.RegisterModule<Dratavo.Plugin.App.DomainModule>();
+            builder.RegisterInstance(new Dratavo.Tests.Services.RecordingLogger()).As<Dratavo.Logging.ILogger>();
+            var container = builder.Build();
+
+            Assert.IsType<Dratavo.Domain.Services.Projects.Enabler.ProjectEnableService>(container.Resolve<Dratavo.Domain.Projects.Enabler.IProjectEnablerService>());
+        }
+
         private class RecordingNotifications : IAgentNotifications
         {
             public readonly List<string> Calls = new List<string>();

@@ -20,10 +20,6 @@ namespace Dratavo.Plugin.App
 	{
 		protected override void Load(ContainerBuilder builder)
 		{
-			// The domain services module registers the rest of the domain services; the lines below
-			// come after it, so theirs win where both register a service.
-			builder.RegisterModule<Dratavo.Domain.Services.DomainModule>();
-
 			// SingleInstance makes every resolve of these interfaces return one shared object per
 			// container, so any state these services hold is shared by all consumers and must
 			// tolerate concurrent use.
