@@ -1,7 +1,7 @@
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Projects;
 using Dratavo.Logging;
-using Dratavo.Games.Core.UE4SS;
+using Dratavo.Games.Modloader.Ue4ss;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-namespace Dratavo.Games.Core.UE4SS;
+namespace Dratavo.Games.Modloader.Ue4ss;
 
 internal class Constants
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace Dratavo.Games.Core.UE4SS;
+namespace Dratavo.Games.Modloader.Ue4ss;
 
 internal class IniFileHandler
 {

@@ -5,10 +5,11 @@ using Dratavo.Common.IO;
 using Dratavo.Common.Url;
 using Dratavo.Compression.Zip;
 using Dratavo.Domain.IO;
+using Dratavo.Games.Core;
 using Dratavo.Logging;
 using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 
-namespace Dratavo.Games.Core.UE4SS;
+namespace Dratavo.Games.Modloader.Ue4ss;
 
 internal class UE4SSManagementService : IUE4SSManagementService
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,7 +8,7 @@ using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Logging;
 
-namespace Dratavo.Games.Core.UE4SS;
+namespace Dratavo.Games.Modloader.Ue4ss;
 
 public class Ue4ssInstallOperationHooks : IConcreteProjectInstallOperationHooks
 {
@@ -15,7 +16,7 @@ public class Ue4ssInstallOperationHooks : IConcreteProjectInstallOperationHooks
 
     private readonly ILogger _logger;
     private readonly IUE4SSManagementService _uE4SSManagementService;
-    private readonly int _ue4ssCategoryClassId;
+    private readonly IReadOnlyCollection<int> _ue4ssCategoryClassIds;
 
     public Ue4ssInstallOperationHooks(ILogger logger, IUE4SSManagementService uE4SSManagementService, GameId gameId, 
         int ue4ssCategoryClassId)
@@ -23,7 +24,16 @@ public class Ue4ssInstallOperationHooks : IConcreteProjectInstallOperationHooks
         _logger                = logger;
         _uE4SSManagementService = uE4SSManagementService;
         GameId                 = gameId;
-        _ue4ssCategoryClassId  = ue4ssCategoryClassId;
+        _ue4ssCategoryClassIds = new[] { ue4ssCategoryClassId };
+    }
+
+    /// <summary>
+    /// Enables in mods.txt the modules of the categories the options list for mods.txt entries.
+    /// </summary>
+    public Ue4ssInstallOperationHooks(ILogger logger, IUE4SSManagementService uE4SSManagementService, Ue4ssGameOptions options)
+        : this(logger, uE4SSManagementService, options.GameId, 0)
+    {
+        _ue4ssCategoryClassIds = options.ModsTxtEntryCategoryClassIds;
     }
 
     public async Task OnInstalled(InstallOperationContext installOperationContext)
@@ -109,6 +119,6 @@ public class Ue4ssInstallOperationHooks : IConcreteProjectInstallOperationHooks
 
     bool SupportsPostActions(int gameCategoryId)
     {
-        return gameCategoryId == _ue4ssCategoryClassId;
+        return _ue4ssCategoryClassIds.Contains(gameCategoryId);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Prerequisites;
@@ -8,7 +9,7 @@ using Dratavo.Domain.Projects;
 using Dratavo.Logging;
 using Dratavo.Radium.Games.Instance;
 
- namespace Dratavo.Games.Core.UE4SS
+ namespace Dratavo.Games.Modloader.Ue4ss
  {
     public class Ue4ssPrerequisitesService : IConcreteProjectPrerequisitesService
     {
@@ -22,7 +23,8 @@ using Dratavo.Radium.Games.Instance;
         private readonly IUE4SSManagementService _uE4SSManagementService;
         private readonly string _gameRootSubPath;
         private readonly Ue4ssLayout _ue4ssLayout;
-        private readonly int _ue4ssCategoryClassId;
+        private readonly IReadOnlyCollection<int> _ue4ssCategoryClassIds;
+        private readonly string _downloadUrl;
 
         public Ue4ssPrerequisitesService(ILogger                         logger, IGameInstanceRepository gameInstanceRepository,
                                          IProjectRepository              projectRepository,
@@ -38,7 +40,22 @@ using Dratavo.Radium.Games.Instance;
             GameId                  = gameId;
             _gameRootSubPath        = gameRootSubPath;
             _ue4ssLayout            = ue4ssLayout;
-            _ue4ssCategoryClassId   = ue4ssCategoryClassId;
+            _ue4ssCategoryClassIds  = new[] { ue4ssCategoryClassId };
+        }
+
+        /// <summary>
+        /// Installs UE4SS, from the options' download when they name one, for projects of the
+        /// categories that the options say need it.
+        /// </summary>
+        public Ue4ssPrerequisitesService(ILogger logger, IGameInstanceRepository gameInstanceRepository,
+                                         IProjectRepository projectRepository,
+                                         IUE4SSManagementService uE4SSManagementService,
+                                         Ue4ssGameOptions options)
+            : this(logger, gameInstanceRepository, projectRepository, uE4SSManagementService,
+                   options.GameId, options.Ue4ssRoot, options.Layout, 0)
+        {
+            _ue4ssCategoryClassIds = options.NeedsUe4ssCategoryClassIds;
+            _downloadUrl = options.DownloadUrl;
         }
 
         public async Task InstallPrerequisites(string guid, int projectId)
@@ -67,7 +84,7 @@ using Dratavo.Radium.Games.Instance;
                 }
 
                 var ue4ssTargetPath = Path.Combine(gameInstance.InstallPath, _gameRootSubPath);
-                await _uE4SSManagementService.InstallAsync(ue4ssTargetPath, _ue4ssLayout);
+                await _uE4SSManagementService.InstallAsync(ue4ssTargetPath, _ue4ssLayout, _downloadUrl);
             }
             catch (Exception ex)
             {
@@ -83,7 +100,7 @@ using Dratavo.Radium.Games.Instance;
                 return false;
             }
 
-            return project.CategorySection.GameCategoryId == _ue4ssCategoryClassId;
+            return _ue4ssCategoryClassIds.Contains(project.CategorySection.GameCategoryId);
         }
     }
 }

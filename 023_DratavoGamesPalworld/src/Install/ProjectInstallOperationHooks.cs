@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Projects;
-using Dratavo.Games.Core.UE4SS;
+using Dratavo.Games.Modloader.Ue4ss;
 using Dratavo.Logging;
 
 namespace Dratavo.Games.Palworld.Install;

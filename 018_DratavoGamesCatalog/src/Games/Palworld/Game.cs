@@ -49,8 +49,8 @@ namespace Dratavo.Games.Catalog.Games.Palworld
                 gameId: (GameId) 85196,
                 ue4ssRoot: kGameExecutablePath,
                 layout: Ue4ssLayout.Legacy,
-                supportedCategories: new[] { (int) CategoryClasses.LuaCodeMods },
-                massenabledCategories: new[] { (int) CategoryClasses.LuaCodeMods }
+                needsUe4ssCategoryClassIds: new[] { (int) CategoryClasses.LuaCodeMods },
+                modsTxtEntryCategoryClassIds: new[] { (int) CategoryClasses.LuaCodeMods }
             ),
 
             excludedMachineAssetSections: new[] { kPatchPakModsSectionId }

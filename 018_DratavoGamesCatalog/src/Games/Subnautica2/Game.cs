@@ -54,11 +54,11 @@ namespace Dratavo.Games.Catalog.Games.Subnautica2
                 gameId: (GameId) 99704,
                 ue4ssRoot: kUe4ssRootPath,
                 layout: Ue4ssLayout.GameSubdir,
-                supportedCategories: new[] {
+                needsUe4ssCategoryClassIds: new[] {
                     (int) CategoryClasses.UE4SSMods,
                     (int) CategoryClasses.BlueprintMods
                 },
-                massenabledCategories: new[] {
+                modsTxtEntryCategoryClassIds: new[] {
                     (int) CategoryClasses.UE4SSMods
                 },
                 downloadUrl: kUe4ssDownloadUrl

@@ -41,8 +41,8 @@ namespace Dratavo.Games.Catalog.Games.Windrose
                 gameId: (GameId) 99078,
                 ue4ssRoot: kUe4ssRootPath,
                 layout: Ue4ssLayout.RootMods,
-                supportedCategories: new[] { (int) CategoryClasses.UE4SSMods },
-                massenabledCategories: new[] { (int) CategoryClasses.UE4SSMods }
+                needsUe4ssCategoryClassIds: new[] { (int) CategoryClasses.UE4SSMods },
+                modsTxtEntryCategoryClassIds: new[] { (int) CategoryClasses.UE4SSMods }
             )
         );
     }
