@@ -13,6 +13,7 @@ namespace Dratavo.Games.Core
             // resolving this service shares these default rules.
             builder.RegisterInstance(new Specifications.GameSpecificationsService(unchecked((GameId)(-1)), new DefaultGameSpecifications()))
                 .As<IConcreteGameSpecificationsService>().SingleInstance();
+            builder.RegisterType<GameFileVersionExtractor>().As<Dratavo.Domain.Games.Instance.IGameFileVersionExtractor>().SingleInstance();
         }
     }
 }

@@ -8,6 +8,7 @@ using Dratavo.Domain.Projects.Files;
 using Dratavo.Games.Core;
 using Dratavo.Games.Subnautica2.Install;
 using Dratavo.Games.Subnautica2.Specifications;
+using GameSpecificationsService = Dratavo.Games.Subnautica2.Specifications.GameSpecificationsService;
 using Dratavo.Radium;
 using Radium.Games.GameInstanceGameAdapters;
 

@@ -145,9 +145,9 @@ namespace Dratavo.Games.Palworld
         {
             try
             {
-                // An entry is dropped if it is in this section and is either not Good, points to a
+                // An entry is dropped if it is in this section and is either not Success, points to a
                 // missing folder, or has no full folder name.
-                gameInstance.RemoveInvalidScans(p => p.SectionID == categorySection.Id && (!(p.Status == ScanResultStatus.Good
+                gameInstance.RemoveInvalidScans(p => p.SectionID == categorySection.Id && (!(p.Status == ScanResultStatus.Success
                 && Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername))) ||
                     p.FoldernameFull == null));
             }

@@ -162,10 +162,10 @@ namespace Dratavo.Games.Palworld
         {
             try
             {
-                // Drops results of this section that are not Good, whose folder no longer exists,
+                // Drops results of this section that are not Success, whose folder no longer exists,
                 // or whose full folder name is null.
                 gameInstance.RemoveInvalidScans(p => p.SectionID == categorySection.Id && (
-                    !(p.Status == Radium.Addons.Enumerations.ScanResultStatus.Good &&
+                    !(p.Status == Radium.Addons.Enumerations.ScanResultStatus.Success &&
                          System.IO.Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername))) ||
                     p.FoldernameFull == null
                 ));

@@ -101,12 +101,12 @@ namespace Dratavo.Games.Generic {
         private void RemoveInvalidScanResults(CategorySection categorySection, IGameInstance gameInstance) {
             try {
                 // A cached result in this section is kept only if its status is
-                // ExistingFileLastUpdatedBeforeDratavoDBSubmission, its file still exists under
+                // Success, its file still exists under
                 // the section folder and FoldernameFull is set; every other result in the section
                 // is dropped.
                 gameInstance.RemoveInvalidScans(p =>
                     p.SectionID == categorySection.Id &&
-                    (p.Status != ScanResultStatus.ExistingFileLastUpdatedBeforeDratavoDBSubmission ||
+                    (p.Status != ScanResultStatus.Success ||
                         !File.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername)) ||
                         p.FoldernameFull == null));
             } catch(Exception ex) {

@@ -157,7 +157,7 @@ namespace Dratavo.Games.Solarpunk
             {
                 gameInstance.RemoveInvalidScans(p => 
                     p.SectionID == categorySection.Id && 
-                    ((p.Status != ScanResultStatus.NoError ||
+                    ((p.Status != ScanResultStatus.Success ||
                       !System.IO.File.Exists(System.IO.Path.Combine(categorySection.Directory.FullName, p.Foldername))) ||
                      p.FoldernameFull == null));
             }

@@ -1,4 +1,4 @@
-namespace Dratavo.Games.Modloader.Ue4ss;
+namespace Dratavo.Games.Core.UE4SS;
 
 internal class Constants
 {

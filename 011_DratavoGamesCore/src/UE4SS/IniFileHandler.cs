@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace Dratavo.Games.Modloader.Ue4ss;
+namespace Dratavo.Games.Core.UE4SS;
 
 internal class IniFileHandler
 {

@@ -6,6 +6,7 @@ using Dratavo.Common.Url;
 using Dratavo.Compression.Zip;
 using Dratavo.Domain.IO;
 using Dratavo.Games.Core;
+using Dratavo.Games.Core.UE4SS;
 using Dratavo.Logging;
 using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 

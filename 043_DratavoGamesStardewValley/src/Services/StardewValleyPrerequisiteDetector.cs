@@ -1,5 +1,6 @@
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Prerequisites;
+using Dratavo.Domain.IO;
 using Dratavo.Domain.Platform;
 using Dratavo.Logging;
 using Dratavo.Radium.InstallManagement;

@@ -1,6 +1,7 @@
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.Mods.Files;
+using Dratavo.Domain.IO;
 using Dratavo.Domain.Platform;
 using Dratavo.Domain.Settings;
 using Dratavo.Logging;
@@ -117,7 +118,7 @@ namespace Dratavo.Games.Sims4
 		{
 			try
 			{
-				gameInstance.RemoveInvalidScans((ScanResult p) => p.SectionID == categorySection.Id && (p.Status != ScanResultStatus.IsASubfolderOfAnotherMod || !Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername)) || p.FoldernameFull == null));
+				gameInstance.RemoveInvalidScans((ScanResult p) => p.SectionID == categorySection.Id && (p.Status != ScanResultStatus.Success || !Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername)) || p.FoldernameFull == null));
 			}
 			catch (Exception exc)
 			{
