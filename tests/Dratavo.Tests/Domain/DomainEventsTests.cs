@@ -21,6 +21,7 @@ namespace Dratavo.Tests.Domain
             var notifications = new RecordingNotifications();
             var builder = new ContainerBuilder();
             builder.RegisterModule<Dratavo.TechService.Events.EventsModule>();
+            builder.RegisterModule<Dratavo.Plugin.App.MediatorModule>();
             builder.RegisterModule<DomainHandlersModule>();
             builder.RegisterInstance(notifications).As<IAgentNotifications>();
             return (builder.Build(), notifications);
@@ -41,7 +42,7 @@ namespace Dratavo.Tests.Domain
         }
 
         [Fact]
-        public void OnlyTheDomainHandlersAreRegisteredByTheDomainHandlersModule()
+        public void TheMediatorAndDomainHandlerModulesRegisterEachHandlerOnce()
         {
             var (container, _) = Build();
 
@@ -50,8 +51,8 @@ namespace Dratavo.Tests.Domain
                 .Where(t => t.GetInterfaces().Any(i => i.IsGenericType && (i.GetGenericTypeDefinition() == typeof(INotificationHandler<>) || i.GetGenericTypeDefinition() == typeof(IRequestHandler<,>))))
                 .ToList();
 
-            Assert.NotEmpty(handlerTypes);
-            Assert.All(handlerTypes, t => Assert.StartsWith("Dratavo.Domain.Events.Handling", t.Namespace));
+            Assert.Contains(typeof(Dratavo.Domain.Events.Handling.Games.Scan.GamesScanStartedEventHandler), handlerTypes);
+            Assert.Equal(handlerTypes.Count, handlerTypes.Distinct().Count());
         }
 
         [Fact]
