@@ -1,4 +1,3 @@
-using Dratavo.Radium.Settings.Models;
 using System;
 
 /// <summary>

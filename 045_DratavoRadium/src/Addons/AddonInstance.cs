@@ -46,7 +46,7 @@ namespace Dratavo.Radium.Addons
             this.DateInstalled = DateTime.UtcNow;
             this.DateUpdated = this.DateInstalled;
 
-            this._status = ModStatus.Installed;
+            this._status = ModStatus.Normal;
 
             this.PreferenceIsIgnored = false;
             this.InstalledFile = addonFile;
@@ -188,7 +188,7 @@ namespace Dratavo.Radium.Addons
 
             this._status = value;
 
-            if (value == ModStatus.Updated)
+            if (value == ModStatus.RecentlyUpdated)
                 this.RefreshStatus(true);
 
             if (!skipAddonInstancesChangedEvent)
@@ -228,7 +228,7 @@ namespace Dratavo.Radium.Addons
                 if (value)
                     this.SetStatus(ModStatus.Ignored);
                 else
-                    this.SetStatus(ModStatus.Installed);
+                    this.SetStatus(ModStatus.Normal);
 
 
                 this.RefreshStatus(false);
@@ -1000,19 +1000,19 @@ namespace Dratavo.Radium.Addons
             {
                 if (this.HasUpdate)
                 {
-                    this.SetStatus(ModStatus.UpdateAvailable, skipAddonInstancesChangedEvent);
+                    this.SetStatus(ModStatus.OutOfDate, skipAddonInstancesChangedEvent);
                     return;
                 }
-                else if (this.Status == ModStatus.UpdateAvailable && !this.HasUpdate)
+                else if (this.Status == ModStatus.OutOfDate && !this.HasUpdate)
                 {
-                    this.SetStatus(ModStatus.Installed, skipAddonInstancesChangedEvent);
+                    this.SetStatus(ModStatus.Normal, skipAddonInstancesChangedEvent);
                     return;
                 }
-                else if (this.Status == ModStatus.Updated)
+                else if (this.Status == ModStatus.RecentlyUpdated)
                 {
                     if (this.DateUpdated < DateTime.UtcNow.AddDays(-1))
                     {
-                        this.SetStatus(ModStatus.Installed, skipAddonInstancesChangedEvent);
+                        this.SetStatus(ModStatus.Normal, skipAddonInstancesChangedEvent);
                         return;
                     }
                 }
@@ -1021,7 +1021,7 @@ namespace Dratavo.Radium.Addons
                 // without a pending update shows as Updated.
                 if (this.DateUpdated > DateTime.UtcNow.AddDays(-1))
                 {
-                    this.SetStatus(ModStatus.Updated, skipAddonInstancesChangedEvent);
+                    this.SetStatus(ModStatus.RecentlyUpdated, skipAddonInstancesChangedEvent);
                 }
             }
         }

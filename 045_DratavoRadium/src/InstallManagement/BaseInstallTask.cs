@@ -222,7 +222,7 @@ namespace Dratavo.Radium.InstallManagement {
     public void SetStatus(string statusText, string shortStatusText = null) {
       if (ReportsStatus) {
         // Status always goes to the root token, so every task in a tree shares one status line.
-        RootInstallTask.Token.SetStatus(statusText, shortStatusText ?? statusText, info: null);
+        RootInstallTask.Token.SetStatus(statusText, shortStatusText ?? statusText, extraInfo: null);
         if (!Token.RollupProgress) {
           // this task is not rolling up progress to a parent (so control the parent level progress)
           // by setting status message and progressing to 0 of 100

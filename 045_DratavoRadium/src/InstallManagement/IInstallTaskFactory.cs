@@ -1,5 +1,4 @@
 using System.IO;
-using Dratavo.Domain.ApiClient.Generated.Model;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects;

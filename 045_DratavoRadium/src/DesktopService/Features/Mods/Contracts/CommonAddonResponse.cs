@@ -8,9 +8,9 @@ namespace Dratavo.Radium.DesktopService.Features.Mods.Contracts
         public CommonAddonResponse(bool success = true)
         {
             Success = success;
-            // Unknown is the default even when the call succeeds, so callers should check Success
+            // General is the default even when the call succeeds, so callers should check Success
             // first.
-            ErrorCode = OperationErrorReason.Unknown;
+            ErrorCode = OperationErrorReason.General;
         }
         
         public bool Success { get; set; }
