@@ -26,7 +26,6 @@ using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Mods;
 using Dratavo.Radium.DesktopService.Features.Mods.Models;
 using Dratavo.Radium.Utilities;
-using Dratavo.Server.Communication.Minecraft;
 
 namespace Dratavo.AppService.Minecraft
 {

@@ -8,13 +8,10 @@ using FenlaLia.Contract.Minecraft;
 using FenlaLia.Contract.Project;
 using Dratavo.Domain.Collection;
 using Dratavo.Domain.Events;
-using Dratavo.Domain.Events.Collections;
-using Dratavo.Domain.Events.Games;
 using Dratavo.Domain.Events.Modpacks;
 using Dratavo.Domain.Events.Projects;
 using Dratavo.Domain.Games;
 using InstallSource = Dratavo.Domain.Games.InstallSource;
-using Dratavo.Domain.Games.Installations;
 using Dratavo.Domain.Games.Prerequisites;
 using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Projects;
@@ -30,13 +27,10 @@ using Dratavo.Radium;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.Modpacks;
 using Dratavo.Radium.Mods;
-using Dratavo.Radium.Database;
 using Dratavo.Radium.DesktopService.Features.Mods.Contracts;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.InstallManagement;
-using Dratavo.Radium.Networking.LandeZo.Queries;
 using Dratavo.Common.Threading;
-using Dratavo.Radium.Networking.Domain.Games;
 
 namespace Dratavo.AppService.Mods
 {

@@ -37,7 +37,7 @@ internal class ModFileMapper : IModFileMapper
         {
             // The type-id array is sent only when at least one sortable version has a nonzero type
             // id. If every id is zero, or the list is null, it is null.
-            return new AddonFileModel(modFile.Id, modFile.FileName, modFile.FileDate.ToUnixMs(), modFile.FileStatus, modFile.ReleaseType,
+            return new AddonFileModel(modFile.Id, modFile.FileName, modFile.FileDate.ToUnixMs(), (global::FenlaLia.Contract.Modpacks.ProjectFileStatus)modFile.FileStatus, (global::FenlaLia.Contract.Project.ProjectFileReleaseType)modFile.ReleaseType,
                 modFile.FileLength, GetSortedGameVersions(modFile, gameVersionTypeId), modFile.SortableGameVersion?.Any(x => x.GameVersionTypeId != 0) ?? false ? modFile.SortableGameVersion!.Select(x => x.GameVersionTypeId).ToArray() : null,
                 modFile.Modules != null ? _modelMapper.Map<AddonFileModuleModel[]>(modFile.Modules) : null, modFile.IsEarlyAccessContent,
                 modFile.IsAvailable, modFile.ServerPackFileId, GetFileEnvironmentType(modFile)) { Dependencies = MapDependencies(modFile.Dependencies), Hashes = MapHashes(modFile.Hashes) };
