@@ -191,9 +191,8 @@ namespace Dratavo.Games.Solarpunk
         
         private bool IsFileExtensionSupported(string extension, string path)
         {   
-            // Combine gives "Paks\~mods" on Windows; the section path is normalised to backslashes
-            // so the suffix matches.
-            if (path.ToBackSlashSeparators().EndsWith(System.IO.Path.Combine("Paks", "~mods"), System.StringComparison.OrdinalIgnoreCase))
+            // The section path is normalised to backslashes, so the suffix is written with one.
+            if (path.ToBackSlashSeparators().EndsWith(@"Paks\~mods", System.StringComparison.OrdinalIgnoreCase))
             {
                 return Constants.SupportedModFileExtensions.Contains(extension);
             }

@@ -4,6 +4,7 @@ using Dratavo.Domain.IO;
 using Dratavo.Games.Core.Specifications;
 using Dratavo.Games.Wow.Specifications;
 using Dratavo.Games.Wow.Versions;
+using GameSpecificationsService = Dratavo.Games.Core.Specifications.GameSpecificationsService;
 using Dratavo.Radium.Games.GameInstanceGameAdapters;
 using Dratavo.Domain.Games;
 namespace Dratavo.Games.Wow
