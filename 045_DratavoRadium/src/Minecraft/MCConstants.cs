@@ -24,6 +24,11 @@ namespace Dratavo.Radium.Minecraft
 
 		public const string kMinecraftDirectory = "minecraft";
 
+		/// <summary>
+		/// Format mask whose {0} is the user folder the Minecraft root sits under.
+		/// </summary>
+		public static readonly string RootDirectoryMask = "{0}" + System.IO.Path.DirectorySeparatorChar + kLandeZoDirectory + System.IO.Path.DirectorySeparatorChar + kMinecraftDirectory;
+
 		public const string MinecraftLauncherMetadata = "https://launchermeta.mojang.com/mc/launcher.json";
 
 		public const string LauncherMetaProductsUrl = "https://launchermeta.mojang.com/v1/products/launcher/022631aeac4a9addbce8e0503dce662152dc198d/mac-os.json";

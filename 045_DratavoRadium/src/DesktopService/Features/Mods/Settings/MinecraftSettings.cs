@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
-using Twitch.AddonService.DataModels.Client;
+using Dratavo.Domain.Projects.Files;
 using Dratavo.Radium.DesktopService.Framework;
 using Dratavo.Radium.Minecraft;
 

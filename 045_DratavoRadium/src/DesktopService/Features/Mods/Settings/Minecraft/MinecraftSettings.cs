@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Dratavo.AddonService.DataModels.Client;
+using Dratavo.Domain.Projects.Files;
 using Dratavo.Radium.DesktopService.Framework;
 using Dratavo.Radium.Minecraft;
 using Newtonsoft.Json;
