@@ -12,7 +12,12 @@ namespace Dratavo.Tests.Services
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "dratavo-files-" + Guid.NewGuid().ToString("N"));
 
-        public FileOperationsTests() => Directory.CreateDirectory(_dir);
+        public FileOperationsTests()
+        {
+            Directory.CreateDirectory(_dir);
+            // The program's CompressionModule builds ZipUtils when the container starts.
+            new Dratavo.Compression.Zip.ZipUtils(new RecordingSentry());
+        }
 
         private string Write(string relative, string text)
         {
