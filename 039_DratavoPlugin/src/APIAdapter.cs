@@ -13,10 +13,6 @@ using Dratavo.Domain;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Operation;
-using Dratavo.Domain.Stats;
-using Dratavo.Domain.Tasks;
-using Dratavo.Domain.Tasks.Queue;
-using Dratavo.Games.Minecraft.DesktopService.Events;
 using Dratavo.Games.Minecraft.DesktopService.Models;
 using Dratavo.Logging;
 using Dratavo.Plugin;
@@ -46,9 +42,7 @@ using Dratavo.Radium.Addons;
 using Dratavo.Radium.DesktopService.Features.Mods.Events;
 using Dratavo.Radium.DesktopService.Features.Mods.Models;
 using Dratavo.Radium.Games;
-using Dratavo.Radium.Platform.Utils;
 using Dratavo.TechService;
-using Dratavo.TechService.Appeals;
 using MediatR;
 using Sentry;
 using System;
@@ -56,6 +50,8 @@ using System.IO;
 using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using OperationCompletionReason = Dratavo.Domain.Projects.Operation.OperationCompletionReason;
+using OperationErrorReason = Dratavo.Domain.Projects.Operation.OperationErrorReason;
 
 namespace Dratavo.Plugin {
   /// <summary>

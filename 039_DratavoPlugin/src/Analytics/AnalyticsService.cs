@@ -3,7 +3,6 @@ using Dratavo.Domain.Analytics;
 using Dratavo.Domain.Settings;
 using Dratavo.Logging;
 using Dratavo.Radium.Minecraft.Analytics;
-using Dratavo.Server.Communication.Extensions;
 using Dratavo.Server.Communication.Networking;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

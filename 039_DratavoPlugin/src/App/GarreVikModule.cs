@@ -9,7 +9,6 @@ using Dratavo.Radium.Addons;
 using Dratavo.Radium.Core;
 using Dratavo.Radium.DesktopService;
 using Dratavo.Radium.Mods;
-using Dratavo.Services.Agent.Initialization;
 
 namespace Dratavo.Plugin.App
 {

@@ -4,14 +4,12 @@ using Dratavo.Radium;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.Games;
 using Dratavo.Radium.Games.Instance;
-using Dratavo.Server.Contract.Api;
 using Dratavo.Common.Sentry;
 using Dratavo.Domain.Analytics;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Model.Mapping;
 using Dratavo.Server.Communication;
-using Dratavo.Server.Communication.Compatibility;
 using Dratavo.Server.Communication.Networking;
 using Dratavo.Domain;
 using Dratavo.Domain.Settings;
@@ -30,8 +28,6 @@ using System.Diagnostics;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Dratavo.Db;
-using Dratavo.Radium.DesktopService.Features.Sqlite;
-using Dratavo.Radium.Provider.Legendary.Mods;
 
 namespace Dratavo.Plugin.App
 {

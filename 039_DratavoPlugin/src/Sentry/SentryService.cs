@@ -1,7 +1,6 @@
 using System;
 
 using Dratavo.Common.Sentry;
-using Dratavo.Common.Sentry.Models;
 using Sentry;
 
 namespace Dratavo.Plugin.Sentry;

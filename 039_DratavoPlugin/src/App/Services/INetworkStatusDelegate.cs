@@ -1,4 +1,3 @@
-using Dratavo.AppService.Network;
 
 namespace Dratavo.Plugin.App.Services
 {

@@ -7,8 +7,6 @@ using MediatR;
 using System;
 using System.Threading;
 using Sentry;
-using Dratavo.Domain.Crash;
-using Dratavo.Domain.Crash.Arguments;
 using System.Threading.Tasks;
 
 namespace Dratavo.Plugin.Events.Projects

@@ -1,36 +1,20 @@
 using FenlaLia.Contract.Games;
 using FenlaLia.Contract.Games.Instance;
 using FenlaLia.Contract.Games.Sync;
-using FenlaLia.Contract.Information;
-using Dratavo.Domain.Events.Projects.Files;
 using Dratavo.Domain.Games;
-using Dratavo.Domain.Games.Entities;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.Games.Launch;
-using Dratavo.Domain.Games.Minecraft.Launcher;
-using Dratavo.Domain.Games.Scanning;
 using Dratavo.Domain.Projects;
-using Dratavo.Domain.Projects.Categories;
 using Dratavo.Domain.Projects.Files;
-using Dratavo.Domain.Projects.Releases;
-using Dratavo.Domain.Projects.Relations;
-using Dratavo.Domain.Projects.Versions;
 using Dratavo.Games.Minecraft;
 using Dratavo.Radium;
 using Dratavo.Radium.Addons;
-using Dratavo.Radium.Addons.Files;
-using Dratavo.Radium.cloud.AddonSync;
 using Dratavo.Radium.DesktopService.Features.Mods.Extensions;
-using Dratavo.Radium.Events;
 using Dratavo.Radium.Games;
-using Dratavo.Radium.Model;
-using Dratavo.Radium.PendingSaves;
-using Dratavo.Radium.Tasks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dratavo.Common.Extensions;
-using Dratavo.Radium.Preferences;
 
 namespace Dratavo.Plugin.Mappers.Extensions
 {

@@ -16,7 +16,7 @@ namespace Dratavo.Plugin.Mappers.Profiles
         {
             // The domain and client result types share a name and differ only by namespace, hence
             // the fully qualified destination.
-            CreateMap<RunProcessResult, FenlaLia.Contract.IO.RunProcessResult>();
+            CreateMap<RunProcessResult, global::FenlaLia.Contract.IO.RunProcessResult>();
         }
     }
 }

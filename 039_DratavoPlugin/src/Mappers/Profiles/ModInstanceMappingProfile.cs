@@ -89,7 +89,7 @@ namespace Dratavo.Plugin.Mappers.Profiles
                 .ForMember((ModInstanceLocalDatabaseModel dest) => dest.GroupId, (IMemberConfigurationExpression<IModInstance, ModInstanceLocalDatabaseModel, string> opt) => opt.Ignore());
             // The same ModTags domain type is mapped out to the client contract model and to the
             // stored model. Renaming a ModTags member changes both outputs.
-            CreateMap<ModTags, FenlaLia.Contract.Mods.Files.ModTagsModel>();
+            CreateMap<ModTags, global::FenlaLia.Contract.Mods.Files.ModTagsModel>();
             CreateMap<ModTags, ModTagsLocalDatabaseModel>();
             CreateMap<ModTagsLocalDatabaseModel, ModTags>();
             CreateMap<CategorySection, CategorySectionLocalDatabaseModel>();

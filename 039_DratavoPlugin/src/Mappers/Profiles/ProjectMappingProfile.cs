@@ -6,9 +6,6 @@ using Dratavo.Server.Contract.Mods;
 using Client = FenlaLia.Contract;
 using Radium = Dratavo.Radium;
 using DB = Dratavo.Db.Models;
-using Dratavo.Radium.Addons.Files;
-using Dratavo.Domain.Files;
-using Dratavo.Domain.Files.Entities;
 using Dratavo.Radium.Games;
 
 namespace Dratavo.Plugin.Mappers.Profiles

@@ -1,6 +1,5 @@
 using AutoMapper;
 using Dratavo.Domain.Projects.Files;
-using Dratavo.Radium.cloud.AddonSync;
 using System;
 using Client = FenlaLia.Contract;
 using Domain = Dratavo.Domain.Settings;

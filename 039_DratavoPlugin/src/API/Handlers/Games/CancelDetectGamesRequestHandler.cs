@@ -74,7 +74,7 @@ namespace Dratavo.Plugin.API.Handlers.Games
 
         private async Task<DetectGameFromPathResult> DetectGameAsync(DetectGameFromPathRequest request)
         {
-            var data = FenlaLia.Contract.Minecraft.DetectGameRequestData.FromJson(request.DataObj);
+            var data = global::FenlaLia.Contract.Minecraft.DetectGameRequestData.FromJson(request.DataObj);
 
             DetectGameInstanceResult result;
             // A game id of null or zero means no game was chosen, so the path is detected against

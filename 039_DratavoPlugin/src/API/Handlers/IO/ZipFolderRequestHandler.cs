@@ -9,7 +9,6 @@ using Dratavo.Domain.Operation;
 using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.Operation;
 using Dratavo.Logging;
-using Dratavo.Common.DataOperations;
 using Dratavo.Common.IO;
 using Dratavo.Plugin.API.Requests.IO;
 using Dratavo.Plugin.Request;

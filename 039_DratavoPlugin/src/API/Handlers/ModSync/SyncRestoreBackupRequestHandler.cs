@@ -1,6 +1,5 @@
 using Dratavo.AppService.Sync;
 using FenlaLia.Contract;
-using Dratavo.Domain.Events.Endpoint;
 using Dratavo.Plugin.API.Requests;
 using Dratavo.Plugin.API.Requests.ModSync;
 using Dratavo.Plugin.App.Services;

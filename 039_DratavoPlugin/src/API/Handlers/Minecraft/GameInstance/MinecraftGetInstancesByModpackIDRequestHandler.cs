@@ -32,7 +32,7 @@ internal class MinecraftGetInstancesByModpackIDRequestHandler : AsyncApiRequestH
         // The service already returns UI models, so unlike the GUID lookup no mapper is used here.
         var result = _minecraftAppService.GetInstancesByModpackId(request.ModpackID);
         // The array is sent as returned, including when it is empty or null.
-        request.Callback(new CallbackResult<FenlaLia.Contract.Modpack.MinecraftInstanceModel[]>(true, "", "")
+        request.Callback(new CallbackResult<global::FenlaLia.Contract.Modpack.MinecraftInstanceModel[]>(true, "", "")
         {
             data = result
         });
