@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Dratavo.Db;
 using Dratavo.Db.Database;
 using Dratavo.Db.Migrations;
+using Dratavo.TechService.IO;
 using Xunit;
 
 namespace Dratavo.Tests.Services
@@ -18,7 +19,7 @@ namespace Dratavo.Tests.Services
 
         private SqliteService Open()
         {
-            new MigrationService(_logger, null, new RecordingSentry()).RunMigrations(DbPath);
+            new MigrationService(_logger, new FileSystemService(), new RecordingSentry()).RunMigrations(DbPath);
             var service = new SqliteService(_logger);
             service.InitializeAsync(DbPath).GetAwaiter().GetResult();
             return service;
@@ -27,14 +28,13 @@ namespace Dratavo.Tests.Services
         [Fact]
         public async Task MigrationsCreateTheTablesOnANewFileInWalModeAndRunOnce()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(DbPath));
             using (var db = Open())
             {
                 Assert.True(db.Capabilities.IsWalEnabled);
                 var tables = await db.QueryAsync<string>("SELECT name FROM sqlite_master WHERE type = 'table'");
                 Assert.Subset(tables.ToHashSet(), new[] { "project_operations", "minecraft_servers", "minecraft_custom_skins" }.ToHashSet());
 
-                new MigrationService(_logger, null, new RecordingSentry()).RunMigrations(DbPath);
+                new MigrationService(_logger, new FileSystemService(), new RecordingSentry()).RunMigrations(DbPath);
                 Assert.Equal(1, await db.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM SchemaVersions"));
             }
         }
@@ -42,7 +42,6 @@ namespace Dratavo.Tests.Services
         [Fact]
         public async Task TransactionRollsBackWhenTheWorkFailsAndErrorsCarryTheSql()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(DbPath));
             using (var db = Open())
             {
                 const string insert = "INSERT INTO minecraft_servers (Id, Name) VALUES (@Id, @Name)";

@@ -26,7 +26,7 @@ namespace Dratavo.Tests.Services
         {
             var path = Path.Combine(_dir, "app.db");
             Directory.CreateDirectory(_dir);
-            new MigrationService(_logger, null, new RecordingSentry()).RunMigrations(path);
+            new MigrationService(_logger, new Dratavo.TechService.IO.FileSystemService(), new RecordingSentry()).RunMigrations(path);
             db = new SqliteService(_logger);
             db.InitializeAsync(path).GetAwaiter().GetResult();
             var mapper = new MapperConfiguration(c =>
