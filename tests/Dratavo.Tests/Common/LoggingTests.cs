@@ -19,7 +19,7 @@ namespace Dratavo.Tests.Common
         {
             Logger.Init(new LoggerConfig(_dir, "Test"), new Version(1, 2));
             Logger.LogLevel = LogLevel.Info;
-            var category = new LogCategory("Zip Utils");
+            var category = new LogCategory("Logging test");
 
             category.Debug("hidden");
             category.Error(new InvalidOperationException("broken"), "extract failed", new { File = "a.zip" });
@@ -27,7 +27,7 @@ namespace Dratavo.Tests.Common
 
             var entries = File.ReadAllLines(Logger.GetLogs(_dir).Single())
                 .Select(JObject.Parse)
-                .Where(e => (string)e["Source"] == "Zip Utils")
+                .Where(e => (string)e["Source"] == "Logging test")
                 .ToArray();
             var entry = Assert.Single(entries);
             Assert.Equal((int)LogLevel.Error, (int)entry["Level"]);
