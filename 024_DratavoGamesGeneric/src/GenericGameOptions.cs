@@ -57,6 +57,40 @@ namespace Dratavo.Games.Generic {
         /// loader. Null for games without one.
         /// </summary>
         public Ue4ssGameOptions Ue4ss { get; }
+        /// <summary>
+        /// Category class ids offered first when a project has several; empty unless the
+        /// catalogue names them.
+        /// </summary>
+        public IReadOnlyCollection<int> PreferredModCategories { get; } = Array.Empty<int>();
+        /// <summary>
+        /// Section ids that the catalogue keeps out of the machine's assets.
+        /// </summary>
+        public IReadOnlyCollection<int> ExcludedMachineAssetSections { get; } = Array.Empty<int>();
+
+        /// <summary>
+        /// A game of the catalogue: its content folder is named after the game, its pak target
+        /// paths are scanned, the supported categories are unzipped into place over what is
+        /// there, the local ones are scanned, and the destinations give categories folders of
+        /// their own.
+        /// </summary>
+        public GenericGameOptions(GameId gameId,
+                                  string name,
+                                  IReadOnlyCollection<string> pakFileAssetTargetPath,
+                                  IReadOnlyCollection<int> supportedCategories,
+                                  IReadOnlyCollection<int> localModCategories,
+                                  IReadOnlyCollection<int> preferredModCategories = null,
+                                  IReadOnlyDictionary<int, string> modCategoryDestinations = null,
+                                  Ue4ssGameOptions modloaderOptions = null,
+                                  IReadOnlyCollection<int> excludedMachineAssetSections = null)
+            : this(gameId, name, pakFileAssetTargetPath,
+                   unzipCategoryClassIds: supportedCategories ?? throw new ArgumentNullException(nameof(supportedCategories)),
+                   keepTargetPathCategoryClassIds: supportedCategories,
+                   scannedCategoryClassIds: localModCategories,
+                   dedicatedModdingFolders: modCategoryDestinations,
+                   ue4ss: modloaderOptions) {
+            PreferredModCategories = (preferredModCategories ?? Array.Empty<int>()).ToArray();
+            ExcludedMachineAssetSections = (excludedMachineAssetSections ?? Array.Empty<int>()).ToArray();
+        }
 
         public GenericGameOptions(GameId gameId,
                                   string defaultContentFolderName,
