@@ -1,7 +1,6 @@
 using System;
 using Dratavo.Common;
 using Dratavo.Common.Base;
-using Dratavo.Common.Exceptions;
 
 namespace Dratavo.Radium.Notifications
 {
