@@ -52,6 +52,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using OperationCompletionReason = Dratavo.Domain.Projects.Operation.OperationCompletionReason;
 using OperationErrorReason = Dratavo.Domain.Projects.Operation.OperationErrorReason;
+using InstallSource = Dratavo.Domain.Games.InstallSource;
 
 namespace Dratavo.Plugin {
   /// <summary>
@@ -60,7 +61,7 @@ namespace Dratavo.Plugin {
   /// into one of the onX events below. The class is the delegate for several backend interfaces at
   /// once, so it is passed to the bootstrapper as "this" before any field is set.
   /// </summary>
-  public class APIAdapter :
+  public partial class APIAdapter :
     IAgentApi, IAgentEvents, Domain.Events.IAgentNotifications, IDratavoDelegate, IGameInstanceDatabaseDelegate, ISyncManagerDelegate, AppService.IMinecraftDelegate, IDisposable {
     /// <summary>
     /// Every event carries a single object payload, usually an anonymous type, so the property

@@ -7,7 +7,7 @@ using Dratavo.Domain.Games;
 using Dratavo.Logging;
 using Dratavo.Plugin.Host.Communication;
 using Dratavo.Plugin.Host.Protocol;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 using Dratavo.Plugin.Service;
 using Dratavo.Plugin;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 using System;
 using System.Threading.Tasks;
 

@@ -1,7 +1,7 @@
 using Dratavo.Domain.Platform;
 using Dratavo.Plugin.API.Requests;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Dratavo.Common;
 using Dratavo.Plugin.API.Requests;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 
 namespace Dratavo.Plugin.API.Handlers
 {

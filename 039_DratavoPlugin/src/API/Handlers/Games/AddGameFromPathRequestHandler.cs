@@ -1,7 +1,7 @@
 using Dratavo.Plugin.API.Requests.Games;
 using Dratavo.Plugin.App.Parts;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using FenlaLia.Contract;
 using Dratavo.Common.IO;
 using Dratavo.Domain.IO;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 using Dratavo.Logging;
 using Dratavo.Plugin.API.Requests.IO;
 using Dratavo.Plugin.Request;

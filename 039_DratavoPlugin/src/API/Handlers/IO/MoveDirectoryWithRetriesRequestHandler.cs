@@ -6,6 +6,7 @@ using Dratavo.Common.IO;
 using Dratavo.Plugin.API.Requests.IO;
 using Dratavo.Plugin.Request;
 using Dratavo.Domain.IO;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Radium.Utilities;
 

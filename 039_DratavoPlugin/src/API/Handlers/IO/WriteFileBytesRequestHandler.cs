@@ -5,6 +5,7 @@ using FenlaLia.Contract;
 using FenlaLia.Contract.IO;
 using Dratavo.Common.IO;
 using Dratavo.Domain.IO;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 using Dratavo.Logging;
 using Dratavo.Plugin.API.Requests.IO;
 using Dratavo.Plugin.Request;

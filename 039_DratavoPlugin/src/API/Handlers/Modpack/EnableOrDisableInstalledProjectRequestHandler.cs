@@ -2,7 +2,7 @@ using Dratavo.AppService.Modpacks;
 
 using Dratavo.Plugin.API.Requests.Modpack;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 
 using System.Threading;
 using System.Threading.Tasks;

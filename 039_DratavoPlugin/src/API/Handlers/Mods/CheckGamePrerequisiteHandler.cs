@@ -1,7 +1,7 @@
 using Dratavo.AppService.Mods;
 using Dratavo.Plugin.API.Requests.Mods;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 
 namespace Dratavo.Plugin.API.Handlers.Mods
 {

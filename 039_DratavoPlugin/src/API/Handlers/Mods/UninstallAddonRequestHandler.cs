@@ -5,7 +5,7 @@ using Dratavo.AppService.Mods;
 using Dratavo.Common;
 using Dratavo.Plugin.API.Requests.Mods;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 using Dratavo.Radium.DesktopService.Features.Mods.Contracts;
 
 namespace Dratavo.Plugin.API.Handlers.Mods

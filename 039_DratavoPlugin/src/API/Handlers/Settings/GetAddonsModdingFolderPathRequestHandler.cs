@@ -5,7 +5,7 @@ using Dratavo.Domain.Settings;
 using Dratavo.Plugin.API.Handlers.Mods;
 using Dratavo.Plugin.API.Requests.Settings;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 
 namespace Dratavo.Plugin.API.Handlers.Settings
 {

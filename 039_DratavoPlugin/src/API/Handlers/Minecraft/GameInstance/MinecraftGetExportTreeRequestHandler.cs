@@ -1,7 +1,7 @@
 using Dratavo.AppService.Minecraft;
 using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 using Dratavo.Radium.Minecraft.DesktopService.Models;
 
 using System.Threading;

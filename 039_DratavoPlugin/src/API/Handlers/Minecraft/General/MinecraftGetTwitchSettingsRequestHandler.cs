@@ -4,7 +4,7 @@ using Dratavo.Common;
 using Dratavo.Plugin.API.Requests.Minecraft.General;
 using Dratavo.Plugin.App;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 
 namespace Dratavo.Plugin.API.Handlers.Minecraft.General
 {

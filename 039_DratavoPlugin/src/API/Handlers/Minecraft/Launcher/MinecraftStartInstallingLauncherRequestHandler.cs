@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Dratavo.AppService.Minecraft;
 using Dratavo.Plugin.API.Requests.Minecraft.Launcher;
 using Dratavo.Plugin.App.Services;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 
 namespace Dratavo.Plugin.API.Handlers.Minecraft.Launcher
 {

@@ -1,6 +1,6 @@
 using System;
 using Dratavo.Plugin.API.Handlers;
-using Dratavo.Plugin.Models;
+using FenlaLia.Contract;
 
 namespace Dratavo.Plugin.API.Requests.Minecraft.Launcher
 {
