@@ -16,7 +16,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         /// <summary>
         /// Progress uses the default report type.
         /// </summary>
-        protected BaseModpackInstallTask(IInstallTask installTask) : base(installTask, default(ProgressReportType))
+        protected BaseModpackInstallTask(IInstallTask installTask, string operationId = null) : base(installTask, operationId, default(ProgressReportType))
         {
         }
     }
@@ -27,7 +27,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         protected readonly int AddonId;
         protected readonly int FileId;
         
-        protected HostedModpackInstallTask(IProjectRepository projectRepository, int addonId, int fileId, bool isAsync = false) : base(null)
+        protected HostedModpackInstallTask(IProjectRepository projectRepository, int addonId, int fileId, string operationId = null) : base(null, operationId)
         {
             // Both identifiers must be positive; zero or negative values stop construction before
             // any field is assigned.
