@@ -10,10 +10,16 @@ using Xunit;
 
 namespace Dratavo.Tests.Minecraft
 {
+    /// <summary>Run apart from the other classes: the code under test writes to the static Logger
+    /// that the logging tests read back.</summary>
+    [CollectionDefinition(nameof(MinecraftRulesTests), DisableParallelization = true)]
+    public class MinecraftRulesCollection { }
+
     /// <summary>
     /// 029's version.json model and patcher, launch profile values, library layout and backup
     /// folder naming, on files the tests write.
     /// </summary>
+    [Collection(nameof(MinecraftRulesTests))]
     public class MinecraftRulesTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "mc-tests-" + Guid.NewGuid().ToString("N"));
