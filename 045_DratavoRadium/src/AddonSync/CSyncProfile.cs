@@ -710,7 +710,7 @@ namespace Dratavo.Radium.AddonSync
                 Dratavo.Domain.Projects.Files.ProjectFile remoteFile = BadServiceLocator.Instance.ProjectRepository.GetAddonFileById(remoteAddon.AddonId, remoteAddon.FileId, true);
                 if (remoteFile != null)
                 {
-                    await GameInstance.InstallProjectAsync(remoteAddon.AddonId, remoteFile, true, global::Dratavo.Domain.Games.InstallSource.Remote);
+                    await GameInstance.InstallProjectAsync(remoteAddon.AddonId, remoteFile, true, global::Dratavo.Domain.Games.InstallSource.Default);
                 }
             }
 

@@ -95,7 +95,7 @@ namespace Dratavo.Radium.InstallManagement {
             IProjectInstallOperationHooks projectInstallHooks,
             IProjectFileService projectFileService,
             IProjectEnablerService projectEnablerService,
-            IInstallTask parentInstallTask, ProjectAdapter project, string modpackId, int projectId, int fileId, int? parentModpackProjectId, ISet<int> installedDependencies = null, InstallSource installSource = InstallSource.Unknown, bool installDisabled = false, bool resetTokenWhenDone = true, bool installDependencies = true, bool isLocked = false, bool isEnabled = true)
+            IInstallTask parentInstallTask, ProjectAdapter project, string modpackId, int projectId, int fileId, int? parentModpackProjectId, ISet<int> installedDependencies = null, InstallSource installSource = InstallSource.Default, bool installDisabled = false, bool resetTokenWhenDone = true, bool installDependencies = true, bool isLocked = false, bool isEnabled = true)
             : base(parentInstallTask) {
             Project = project;
             ModpackId = modpackId;

@@ -19,7 +19,7 @@ namespace Dratavo.Radium.InstallManagement
             Guid gameInstanceID,
             ProjectAdapter project, ProjectFile projectFile,
             System.IO.DirectoryInfo installPath = null, bool resetTokenWhenDone = true, int? parentModpackProjectId = null, bool installDependencies = true,
-            ProgressReportType? reportsStatus = null, bool installDisabled = false, InstallSource installSource = InstallSource.Unspecified,
+            ProgressReportType? reportsStatus = null, bool installDisabled = false, InstallSource installSource = InstallSource.Default,
             LocalFileSpecification localFileSpecification = null, ISet<int> installedDependencies = null, bool isLocked = false)
         {
             GameInstanceID = gameInstanceID;

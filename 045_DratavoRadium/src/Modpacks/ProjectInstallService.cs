@@ -41,7 +41,7 @@ namespace Dratavo.Radium.Modpacks
     /// <summary>
     /// Returns once the task is queued, not when it finishes; watch Completed for the result.
     /// </summary>
-    public async Task<IInstallTask> InstallProjectAsync(String projectCollectionId, Int32 projectId, Int32 fileId, InstallSource installSource = InstallSource.Unknown)
+    public async Task<IInstallTask> InstallProjectAsync(String projectCollectionId, Int32 projectId, Int32 fileId, InstallSource installSource = InstallSource.Default)
     {
       // Zero and negative ids are rejected before any repository call.
       if (projectId <= 0)

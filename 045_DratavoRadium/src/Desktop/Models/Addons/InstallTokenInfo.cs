@@ -67,7 +67,7 @@ namespace Dratavo.Radium.Desktop.Models.Addons
 
             this.IsComplete = token.IsComplete;
             this.CompletionResult = (InstallTaskCompletionReason?)token.CompletionResult;
-            this.ErrorReason = token.ErrorReason;
+            this.ErrorReason = (InstallTaskErrorReason?)token.ErrorReason;
             this.ErrorText = token.ErrorText;
         }
     }
