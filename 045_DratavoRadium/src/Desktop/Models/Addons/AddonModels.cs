@@ -1,5 +1,4 @@
 using Dratavo.Radium.Enumerations;
-using Dratavo.Radium.MixedModelServices;
 
 
 namespace Dratavo.Radium.Desktop.Models.Addons

@@ -1,6 +1,5 @@
 using System.ServiceModel.Description;
 using Dratavo.Radium.Desktop.Framework;
-using Dratavo.Radium.ServiceModels;
 
 namespace Dratavo.Radium.Desktop.Models.AudioDevices
 {

@@ -1,5 +1,4 @@
 using Dratavo.Radium.Desktop.Framework;
-using Dratavo.Radium.ServiceModels;
 
 namespace Dratavo.Radium.Desktop.Models.Voice
 {
