@@ -33,6 +33,7 @@ namespace Dratavo.Plugin.Mappers.Extensions
 				instance.HasUpdate,
 				instance.ProjectId,
 				instance.FileId,
+				null,
 				instance.IsUserCreated,
 				instance.GameVersion,
 				instance.CreationDate,
