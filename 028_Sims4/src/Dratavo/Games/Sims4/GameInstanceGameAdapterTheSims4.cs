@@ -1,4 +1,3 @@
-using Dratavo.Domain.Extensions;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Platform;
 using Dratavo.Logging;

@@ -86,7 +86,7 @@ namespace Dratavo.Games.Sims4
             modInstance.SetFilePaths(updatedFilePaths);
             modInstance.SetIsEnabled(enable);
 
-            _eventBusService.Publish(new ModInstanceChangedEvent(modInstance, InstalledModChangedReason.Other));
+            _eventBusService.Publish(new ModInstanceChangedEvent(modInstance, InstalledModChangedReason.UpdateIsEnabled));
         }
 
         /// <summary>
