@@ -11,7 +11,7 @@ namespace Dratavo.Games.StardewValley.Export
 	{
 		private readonly ILogger _logger;
 
-		public GameId GameId => GameConstants.GameId;
+		public GameId GameId => GameId.StardewValley;
 
 		private readonly string[] ExtraOverrideFiles = new string[] { "config.json" };
 

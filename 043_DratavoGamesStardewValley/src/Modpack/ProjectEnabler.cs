@@ -76,7 +76,7 @@ namespace Dratavo.Games.StardewValley.Modpack
             projectInstanceAsso.SetFilePaths(newFolderPaths);
             projectInstanceAsso.SetIsEnabled(enable);
 
-            _eventBusService.Publish(new ProjectInstanceChangedEvent(projectInstanceAsso, modpackId, InstanceType.Mod));
+            _eventBusService.Publish(new ProjectInstanceChangedEvent(projectInstanceAsso, modpackId, InstanceType.ModpackInstance));
         }
 
         /// <summary>

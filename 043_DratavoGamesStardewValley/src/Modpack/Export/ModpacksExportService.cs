@@ -25,7 +25,7 @@ namespace Dratavo.Games.StardewValley.Modpack.Export
     internal class ModpacksExportService : IConcreteModpacksExportService
     {
         /// <inheritdoc />
-        public GameId GameId { get; } = GameIds.StardewValley;
+        public GameId GameId { get; } = GameId.StardewValley;
 
         public ModpacksExportService(ILogger logger,
                                      IModpackInstanceRepository modpackInstanceRepository,
