@@ -63,7 +63,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks {
             int addonProjectId = 0,
             ProgressReportType reportsStatus = ProgressReportType.None,
             ProjectVersion[] projectsVersionsToInstall = null,
-            InstallSource installSource = InstallSource.Unknown);
+            InstallSource installSource = InstallSource.Default);
 
         /// <summary>
         /// deleteBackups defaults to true, so backups go with the profile unless asked otherwise.

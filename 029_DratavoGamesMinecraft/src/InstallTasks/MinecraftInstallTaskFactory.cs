@@ -87,7 +87,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         public ProfileInstallTask CreateProfileInstallTask(IInstallTask parentInstallTask, string requestedProfileName, string minecraftVersionName,
             MinecraftModLoaderVersion modLoaderVersion, string profileImagePath, string groupId, bool enableOptionsOverride = true,
             int addonProjectId = 0, ProgressReportType reportsStatus = ProgressReportType.None, ProjectVersion[] projectsVersionsToInstall = null,
-            InstallSource installSource = InstallSource.None)
+            InstallSource installSource = InstallSource.Default)
         {
             return _profileInstallTaskFactory(parentInstallTask, requestedProfileName, minecraftVersionName, modLoaderVersion, profileImagePath, groupId, enableOptionsOverride,
                 addonProjectId, reportsStatus, projectsVersionsToInstall, installSource);

@@ -56,7 +56,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                                                    int fileId,
                                                    string profileNameOverride = null,
                                                    bool ignoreAvailableSpace = false,
-                                                   InstallSource installSource = InstallSource.Unspecified,
+                                                   InstallSource installSource = InstallSource.Default,
                                                    string installPath = null,
                                                    string operationId = null);
 
@@ -96,7 +96,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                                   string groupId = null,
                                   string profileNameOverride = null,
                                   bool ignoreAvailableSpace = false,
-                                  InstallSource installSource = InstallSource.Unspecified,
+                                  InstallSource installSource = InstallSource.Default,
                                   string installPath = null,
                                   string operationId = null)
             : base(projectRepository, project.ProjectId, fileId, operationId)

@@ -48,7 +48,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 			int addonProjectId = 0,
 			ProgressReportType reportsStatus = ProgressReportType.None,
 			ProjectVersion[]? projectsVersionsToInstall = null,
-			InstallSource installSource = InstallSource.T3WebApp);
+			InstallSource installSource = InstallSource.DeepLink);
 
 		private readonly int _addonProjectId;
 		private readonly ILogger _logger;
@@ -94,7 +94,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 			int addonProjectId = 0,
 			ProgressReportType reportsStatus = ProgressReportType.None,
 			ProjectVersion[]? projectsVersionsToInstall = null,
-			InstallSource installSource = InstallSource.T3WebApp)
+			InstallSource installSource = InstallSource.DeepLink)
 			: base(parentInstallTask, null, reportsStatus)
 		{
 			// Trimmed once here so the sanitized folder name, the record and every event all use

@@ -73,6 +73,13 @@ namespace Dratavo.Games.Minecraft.Installers
         protected string DownloadFilePath { get; set; }
 
         /// <summary>
+        /// Whether this provider installs the loader itself rather than adding to another one.
+        /// </summary>
+        public virtual bool IsPrimary => false;
+
+        public virtual string GetProfileName() => ProfileName;
+
+        /// <summary>
         /// Only the archive file is deleted; its GUID parent folder is left in the temp directory.
         /// </summary>
         protected virtual void OnFilesFreed()
