@@ -98,6 +98,10 @@ namespace Dratavo.TechService
             builder.RegisterType<InstallJournalService>().As<IInstallJournalService>().SingleInstance();
             builder.RegisterType<PlatformResolver>().As<IPlatformResolver>().SingleInstance();
             builder.RegisterType<EnvironmentService>().As<IEnvironmentService>().SingleInstance();
+            builder.RegisterType<OperationRetryService>().As<IOperationRetryService>().SingleInstance();
+            builder.RegisterType<SymbolicLinkService>().As<ISymbolicLinkService>().SingleInstance();
+            // The Mod-based verification that the game prerequisites task asks for.
+            builder.RegisterType<Mods.Files.Integrity.ModFileVerificationService>().As<Dratavo.Domain.Mods.Files.IModFileVerificationService>().SingleInstance();
         }
     }
 }
