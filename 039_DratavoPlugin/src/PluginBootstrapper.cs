@@ -129,7 +129,8 @@ namespace Dratavo.Plugin
         {
             return Sentry.SentrySdk.Init(o =>
             {
-                o.Dsn = "<SENTRY_DSN>";
+                // The DSN comes from the SENTRY_DSN setting; without it (empty DSN) the SDK stays disabled.
+                o.Dsn = Environment.GetEnvironmentVariable("SENTRY_DSN") ?? "";
                 o.Release = Utils.GetApplicationVersion().ToString();
                 // Sends about 5% of error events, for example roughly 1 in 20 captured exceptions.
                 o.SampleRate = 0.05f;

@@ -1,4 +1,4 @@
-using FenlaLia.Contract;
+using Dratavo.Plugin.Models;
 using System;
 using System.Threading.Tasks;
 
