@@ -1,7 +1,6 @@
 using Dratavo.Radium.Desktop.Framework;
 using System;
 
-using Dratavo.SocketMessages;
 
 
 namespace Dratavo.Radium.Desktop.Adapters

@@ -2,9 +2,6 @@ using System.ServiceModel;
 
 using Dratavo.Common;
 
-using Dratavo.Radium.Federation;
-using Dratavo.Radium.ServiceModels;
-using Dratavo.Radium.Session;
 
 
 namespace Dratavo.Radium.Desktop.Models.Addons

@@ -1,4 +1,3 @@
-using Dratavo.SocketMessages;
 
 namespace Dratavo.Radium.Desktop.Models.Voice
 {

@@ -1,6 +1,5 @@
 using Dratavo.Radium.Desktop.Framework;
 using Newtonsoft.Json;
-using SharpDX.DirectInput;
 using System;
 
 namespace Dratavo.Radium.Desktop.Models.Settings.Laguna

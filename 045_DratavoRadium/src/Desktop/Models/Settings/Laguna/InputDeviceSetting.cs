@@ -1,4 +1,3 @@
-using Dratavo.Radium.Desktop.Models.Settings.Base;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 

@@ -1,6 +1,5 @@
 using Dratavo.Radium.Desktop.Framework;
 using Dratavo.Radium.Desktop.Models.Keybind;
-using Dratavo.Radium.Desktop.Models.Settings.Base;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Xml.Serialization;
