@@ -1,4 +1,5 @@
 using Autofac;
+using Dratavo.AppService.GamePrerequisites;
 using Dratavo.AppService.Minecraft;
 using Dratavo.AppService.Minecraft.Profile;
 using Dratavo.AppService.Modpack;
@@ -39,6 +40,7 @@ namespace Dratavo.AppService
 			builder.RegisterType<ModFileMapper>().As<IModFileMapper>().SingleInstance();
 			builder.RegisterType<MinecraftSettingsService>().As<IMinecraftSettingsService>().SingleInstance();
 			builder.RegisterType<MinecraftSettingsFactory>().As<IMinecraftSettingsFactory>().SingleInstance();
+			builder.RegisterType<GamePrerequisitesAppService>().As<IGamePrerequisitesAppService>().SingleInstance();
 		}
 	}
 }
