@@ -44,8 +44,8 @@ namespace Dratavo.Radium.Games.Adapters
             _gamePrerequisiteDetectors = gamePrerequisiteDetectors.ToDictionary(x => x.GameId);
             _gameLocalAddonExtractor = gameLocalAddonExtractor.ToDictionary(x => x.GameId);
             // Construction fails with KeyNotFoundException unless some registered launcher reports
-            // GameId.Default; this is the fallback for every game without its own launcher.
-            _defaultGameLauncher = _gameLaunchers[GameId.Default];
+            // GameId.Unknown; this is the fallback for every game without its own launcher.
+            _defaultGameLauncher = _gameLaunchers[GameId.Unknown];
         }
 
         IGameDetector IGameDetectorFactory.Create(GameId gameId)

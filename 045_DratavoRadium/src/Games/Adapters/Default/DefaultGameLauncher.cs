@@ -14,7 +14,7 @@ namespace Dratavo.Radium.Games.Adapters.Default
     {
         protected readonly IGameInstanceRepository _gameInstanceRepository;
         private readonly IPlatformResolver _platformResolver;
-        public virtual GameId GameId => GameId.Default;
+        public virtual GameId GameId => GameId.Unknown;
 
         public DefaultGameLauncher(IGameInstanceRepository gameInstanceRepository, IPlatformResolver platformResolver)
         {
