@@ -135,7 +135,7 @@ namespace Dratavo.Games.Palworld
                 }
                 else if (ScanIsExpired(gameInstance.Game, scanResult, file))
                 {
-                    gameInstance.RemoveScanResult(file.Name);
+                    gameInstance.RemoveScanResult(relativeFilePath);
                     shouldScanFile = true;
                 }
 

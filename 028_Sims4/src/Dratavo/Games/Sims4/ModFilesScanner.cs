@@ -107,9 +107,7 @@ namespace Dratavo.Games.Sims4
                 }
                 else if (ScanIsExpired(gameInstance.Game, scannedResult, file))
                 {
-                    // The expired entry is removed by bare file name, while lookups use the
-                    // relative path.
-                    gameInstance.RemoveScanResult(file.Name);
+                    gameInstance.RemoveScanResult(relativeFilePath);
                     shouldInvalidateAndRescanMod = true;
                 }
 
