@@ -29,8 +29,8 @@ namespace Dratavo.Plugin.Mappers.Profiles
             // set, and both read ProjectCollection.Id, so a null collection would fail either way.
             CreateMap<ProjectOperationCompletedEvent, ProjectOperationCompletedEventArgs>()
                 .ForMember(dest => dest.request, opt => opt.MapFrom(src => src.OperationContext))
-                .ForMember(dest => dest.parentInstanceId, opt => opt.MapFrom(src => src.OperationContext.ProjectType == Dratavo.Domain.Events.Projects.Operation.ProjectType.MinecraftModPack ? src.OperationContext.ProjectCollection.Id : null))
-                .ForMember(dest => dest.instanceId, opt => opt.MapFrom(src => src.OperationContext.ProjectType == Dratavo.Domain.Events.Projects.Operation.ProjectType.MinecraftModPack ? null : src.OperationContext.ProjectCollection.Id))
+                .ForMember(dest => dest.parentInstanceId, opt => opt.MapFrom(src => src.OperationContext.ProjectType == Dratavo.Domain.Projects.ProjectType.Modpack ? src.OperationContext.ProjectCollection.Id : null))
+                .ForMember(dest => dest.instanceId, opt => opt.MapFrom(src => src.OperationContext.ProjectType == Dratavo.Domain.Projects.ProjectType.Modpack ? null : src.OperationContext.ProjectCollection.Id))
                 .ForMember(dest => dest.addonId, opt => opt.MapFrom(src => src.OperationContext.ProjectId))
                 .ForMember(dest => dest.fileId, opt => opt.MapFrom(src => src.OperationContext.FileId));
 

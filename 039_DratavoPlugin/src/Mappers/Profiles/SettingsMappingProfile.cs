@@ -2,10 +2,10 @@ using AutoMapper;
 using Dratavo.Domain.Projects.Files;
 using System;
 using Client = FenlaLia.Contract;
-using Domain = Dratavo.Domain.Settings;
 
 namespace Dratavo.Plugin.Mappers.Profiles
 {
+    using Domain = Dratavo.Domain.Settings;
     /// <summary>
     /// Maps client settings models to domain settings, one CreateMap per nested type so AutoMapper
     /// can map each member of the outer settings objects.
