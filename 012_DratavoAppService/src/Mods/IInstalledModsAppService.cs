@@ -6,6 +6,7 @@ using FenlaLia.Contract.Project.Operation;
 using Dratavo.Domain;
 using Dratavo.Domain.Games;
 using InstallSource = Dratavo.Domain.Games.InstallSource;
+using UpdateInstalledAddonPropertiesChange = FenlaLia.Contract.Project.UpdateInstalledAddonPropertiesChange;
 using Dratavo.Games.Minecraft;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.DesktopService.Features.Mods.Contracts;

@@ -12,6 +12,7 @@ using Dratavo.Domain.Events.Modpacks;
 using Dratavo.Domain.Events.Projects;
 using Dratavo.Domain.Games;
 using InstallSource = Dratavo.Domain.Games.InstallSource;
+using UpdateInstalledAddonPropertiesChange = FenlaLia.Contract.Project.UpdateInstalledAddonPropertiesChange;
 using Dratavo.Domain.Games.Prerequisites;
 using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Projects;
