@@ -66,6 +66,10 @@ namespace Dratavo.TechService
             builder.RegisterType<FileCacheRepository>().As<IFileCacheRepository>().SingleInstance();
             builder.RegisterType<DeltaDiffService>().As<IDeltaDiffService>().SingleInstance();
             builder.RegisterType<ProjectFileDownloadHeadersBuilder>().As<IProjectFileDownloadHeadersBuilder>().SingleInstance();
+            builder.RegisterType<ProjectFileDownloadUrlBuilder>().As<IProjectFileDownloadUrlBuilder>().SingleInstance();
+            builder.RegisterType<HttpRefererHeaderResolver>().As<Domain.Projects.Files.IHttpRefererHeaderResolver>().As<Domain.Mods.Files.IHttpRefererHeaderResolver>().SingleInstance();
+            builder.RegisterType<ProjectFileDeltaDiffRepository>().As<IProjectFileDeltaDiffRepository>().SingleInstance();
+            builder.RegisterType<PlatformCapabilitiesService>().As<IPlatformCapabilitiesService>().SingleInstance();
             builder.RegisterType<DiscordRPCService>().As<IDiscordRPCService>().SingleInstance();
             builder.RegisterType<ProjectMapper>().As<IProjectMapper>().SingleInstance();
             builder.RegisterType<FingerprintMapper>().As<IFingerprintsMapper>().SingleInstance();

@@ -346,9 +346,9 @@ namespace Dratavo.TechService.IO
                 new FileDownloadFailedAnalyticsEvent(
                     gameId: null,
                     statusCode: statusCode,
-                    codeLocation: responseLocationReport,
-                    cachePopInfo: cachingPopResponseHeader,
-                    downloadUrl: urlReport
+                    location: responseLocationReport,
+                    cfPop: cachingPopResponseHeader,
+                    sourceUrl: urlReport
                 )
             );
         }
