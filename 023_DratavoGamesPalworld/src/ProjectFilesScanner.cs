@@ -1,4 +1,3 @@
-using Dratavo.Domain.Files;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.IO;
@@ -7,7 +6,6 @@ using Dratavo.Domain;
 using Dratavo.Logging;
 using Dratavo.Radium;
 using Dratavo.Radium.Addons.PackageFormats;
-using Dratavo.Radium.Addons.PackageFormats.Extensions;
 using Dratavo.Radium.Extensions;
 using Dratavo.Radium.Games.GameInstanceGameAdapters;
 using Dratavo.Radium.Games.Instance;

@@ -23,6 +23,7 @@ namespace Dratavo.Plugin.App
             builder.RegisterModule<Sims4Module>();
             builder.RegisterModule<HytaleModule>();
             builder.RegisterModule<StardewValleyModule>();
+            builder.RegisterModule<Dratavo.Games.Catalog.CatalogModule>();
             // Configured generic games are registered after the specific game modules.
             GenericGames.RegisterConfiguredGames(builder);
         }
