@@ -19,6 +19,9 @@ namespace Dratavo.Tests.Services
 
         private SqliteService Open()
         {
+            // As the program's DatabaseInitializationService starts: provider first, then migrations.
+            SQLitePCL.Batteries_V2.Init();
+            SQLitePCL.raw.FreezeProvider(true);
             new MigrationService(_logger, new FileSystemService(), new RecordingSentry()).RunMigrations(DbPath);
             var service = new SqliteService(_logger);
             service.InitializeAsync(DbPath).GetAwaiter().GetResult();
