@@ -60,6 +60,26 @@ namespace Dratavo.Tests.Games
         }
 
         [Fact]
+        public void PalworldScansPaksOfItsPatchSectionAndPutsLuaModsBesideTheGameExecutable()
+        {
+            using var folder = new GameFolder();
+            var scanner = new Dratavo.Games.Palworld.ProjectFilesScanner(GameFolder.Logger, new Dratavo.TechService.IO.FileSystemService(), GameFolder.Settings());
+            var adapter = new Dratavo.Games.Palworld.GameInstanceGameAdapterPalworld();
+            var paks = new CategorySection { Id = 564, GameId = 85196, GameCategoryId = 6830, Path = "Pal/Content/Paks/~mods" };
+            var lua = new CategorySection { Id = 565, GameId = 85196, GameCategoryId = 6839, Path = "Mods" };
+            folder.File(@"Pal\Content\Paks\~mods\a.pak");
+            folder.File(@"Pal\Content\Paks\~mods\a.sig");
+
+            var sections = adapter.Clone(folder.Instance.Object, GameFolder.DefaultAdapter(paks, lua)).CalculateGameSections();
+
+            Assert.Equal(Path.Combine(folder.Root, @"Pal\Binaries\Win64\Mods"), sections[1].Path);
+            Assert.True(scanner.SupportsCategoryClass(paks));
+            Assert.False(scanner.SupportsCategoryClass(lua));
+            scanner.ScanForModFiles(folder.Instance.Object, sections[0]);
+            Assert.Equal(new[] { "a.pak" }, folder.ScannedNames);
+        }
+
+        [Fact]
         public void SolarpunkScansOnlyPaksInTildeModsOfItsModsCategory()
         {
             using var folder = new GameFolder();
