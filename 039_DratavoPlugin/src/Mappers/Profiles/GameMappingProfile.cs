@@ -25,29 +25,29 @@ namespace Dratavo.Plugin.Mappers.Profiles
             CreateMap<Dratavo.Server.Contract.Games.GameDetectionHint, Dratavo.Domain.Games.GameDetectionHint>();
             // Enum maps such as this convert between the two enum types, so both must keep members
             // the conversion can match.
-            CreateMap<Dratavo.Server.Contract.Games.GameDetectionHintOption, Dratavo.Domain.Games.GameDetectionHintOption>();
-            CreateMap<Dratavo.Server.Contract.Games.GameDetectionHintType, Dratavo.Domain.Games.GameDetectionHintType>();
+            CreateMap<Dratavo.Domain.Games.GameDetectionHintOption, Dratavo.Domain.Games.GameDetectionHintOption>();
+            CreateMap<Dratavo.Domain.Games.GameDetectionHintType, Dratavo.Domain.Games.GameDetectionHintType>();
 
             // Game files
-            CreateMap<Dratavo.Server.Contract.Games.GameFile, Dratavo.Domain.Games.GameFile>();
+            CreateMap<Dratavo.Domain.Games.GameFile, Dratavo.Domain.Games.GameFile>();
             // The nested rule and type maps must exist for AutoMapper to convert game files that
             // contain them.
-            CreateMap<Dratavo.Server.Contract.Games.GameFileParsingRule, Dratavo.Domain.Games.GameFileParsingRule>();
-            CreateMap<Dratavo.Server.Contract.Games.GameFileType, Dratavo.Domain.Games.GameFileType>();
+            CreateMap<Dratavo.Domain.Games.GameFileParsingRule, Dratavo.Domain.Games.GameFileParsingRule>();
+            CreateMap<Dratavo.Domain.Games.GameFileType, Dratavo.Domain.Games.GameFileType>();
 
             // Platform types
-            CreateMap<Dratavo.Server.Contract.Games.GamePlatformType, Dratavo.Domain.Games.GamePlatformType>();
+            CreateMap<Dratavo.Domain.Games.GamePlatformType, Dratavo.Domain.Games.GamePlatformType>();
 
             // Section Packages
 
-            CreateMap<Dratavo.Server.Contract.Games.GameSectionPackageMapPackageType, Dratavo.Domain.Games.GameSectionPackageMapPackageType>();
+            CreateMap<Dratavo.Domain.Games.GameSectionPackageMapPackageType, Dratavo.Domain.Games.GameSectionPackageMapPackageType>();
             // Mapped both ways so domain values can be sent back in server requests.
-            CreateMap<Dratavo.Domain.Games.GameSectionPackageMapPackageType, Dratavo.Server.Contract.Games.GameSectionPackageMapPackageType>();
+            CreateMap<Dratavo.Domain.Games.GameSectionPackageMapPackageType, Dratavo.Domain.Games.GameSectionPackageMapPackageType>();
 
             // Category Sections
-            CreateMap<Dratavo.Server.Contract.Games.CategorySection, Dratavo.Domain.Games.CategorySection>();
+            CreateMap<Dratavo.Domain.Games.CategorySection, Dratavo.Domain.Games.CategorySection>();
             // The reverse map lets category sections be written back to the contract form.
-            CreateMap<Dratavo.Domain.Games.CategorySection, Dratavo.Server.Contract.Games.CategorySection>();
+            CreateMap<Dratavo.Domain.Games.CategorySection, Dratavo.Domain.Games.CategorySection>();
         }
     }
 }

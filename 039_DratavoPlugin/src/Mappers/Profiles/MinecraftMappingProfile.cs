@@ -25,15 +25,15 @@ namespace Dratavo.Plugin.Mappers.Profiles
             // The reverse map has no separator handling, so a round trip keeps forward slashes
             // rather than the server's original form.
             CreateMap<Domain.Minecraft.ModLoader.MinecraftModLoaderVersion, Dratavo.Server.Contract.Minecraft.MinecraftModLoaderVersion>();
-            CreateMap<Dratavo.Server.Contract.Minecraft.ModLoaderType, Dratavo.Domain.Minecraft.ModLoader.ModLoaderType>();
-            CreateMap<Domain.Minecraft.ModLoader.ModLoaderType, Dratavo.Server.Contract.Minecraft.ModLoaderType>();
-            CreateMap<Dratavo.Server.Contract.Minecraft.ModLoaderInstallMethod, Dratavo.Domain.Minecraft.ModLoader.ModLoaderInstallMethod>();
-            CreateMap<Domain.Minecraft.ModLoader.ModLoaderInstallMethod, Dratavo.Server.Contract.Minecraft.ModLoaderInstallMethod>();
+            CreateMap<Dratavo.Domain.Minecraft.ModLoader.ModLoaderType, Dratavo.Domain.Minecraft.ModLoader.ModLoaderType>();
+            CreateMap<Domain.Minecraft.ModLoader.ModLoaderType, Dratavo.Domain.Minecraft.ModLoader.ModLoaderType>();
+            CreateMap<Dratavo.Domain.Minecraft.ModLoader.ModLoaderInstallMethod, Dratavo.Domain.Minecraft.ModLoader.ModLoaderInstallMethod>();
+            CreateMap<Domain.Minecraft.ModLoader.ModLoaderInstallMethod, Dratavo.Domain.Minecraft.ModLoader.ModLoaderInstallMethod>();
             // Game versions and their status enums map one way only, from the server to the
             // domain.
-            CreateMap<Dratavo.Server.Contract.Minecraft.MinecraftGameVersion, Dratavo.Domain.Minecraft.Version.MinecraftGameVersion>();
-            CreateMap<Dratavo.Server.Contract.Minecraft.GameVersionStatus, Dratavo.Domain.Minecraft.Version.GameVersionStatus>();
-            CreateMap<Dratavo.Server.Contract.Minecraft.GameVersionTypeStatus, Dratavo.Domain.Minecraft.Version.GameVersionTypeStatus>();
+            CreateMap<Dratavo.Domain.Minecraft.Version.MinecraftGameVersion, Dratavo.Domain.Minecraft.Version.MinecraftGameVersion>();
+            CreateMap<Dratavo.Domain.Minecraft.Version.GameVersionStatus, Dratavo.Domain.Minecraft.Version.GameVersionStatus>();
+            CreateMap<Dratavo.Domain.Minecraft.Version.GameVersionTypeStatus, Dratavo.Domain.Minecraft.Version.GameVersionTypeStatus>();
         }
     }
 }
