@@ -64,6 +64,25 @@ namespace Dratavo.Tests.Services
         }
 
         [Fact]
+        public async Task AFailedSaveIsReportedWithItsSqlAndNotThrown()
+        {
+            var db = new SqliteService(_logger);
+            Directory.CreateDirectory(_dir);
+            await db.InitializeAsync(Path.Combine(_dir, "unmigrated.db"));
+            var mapper = new MapperConfiguration(c => c.CreateMap<ProjectOperationItem, ProjectOperationDatabaseModel>()).CreateMapper();
+            var analytics = new RecordingAnalytics();
+            var sentry = new RecordingSentry();
+            var service = new ProjectOperationService(new ProjectOperationRepository(db, new ModelMapper(mapper)), analytics, sentry, _logger);
+
+            await service.SaveOperationAsync(Operation("op-1", ProjectOperationStatus.InProgress, "Title", null));
+
+            Assert.IsType<Dratavo.Db.Database.SqliteServiceException>(Assert.Single(sentry.Captured));
+            Assert.Contains("project_operations", sentry.LastExtras["sql-query"]);
+            Assert.StartsWith("cf_error_v2 Database-", Assert.Single(analytics.Events));
+            db.Dispose();
+        }
+
+        [Fact]
         public void InstallJournalIsKeptInTheInstallFolderUntilDeleted()
         {
             var service = new InstallJournalService(_logger, new InstallJournalMapper());

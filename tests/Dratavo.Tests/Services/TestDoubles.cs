@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Dratavo.Common.Sentry;
 using Dratavo.Logging;
 
 namespace Dratavo.Tests.Services
 {
-    /// <summary>Logger that keeps the error lines, and a Sentry service that keeps what it is sent.</summary>
+    /// <summary>Logger that keeps the error lines; analytics and Sentry services that keep what they are sent.</summary>
     internal class RecordingLogger : ILogger
     {
         public readonly List<string> Errors = new List<string>();
@@ -23,11 +24,28 @@ namespace Dratavo.Tests.Services
         public void Fatal(Exception ex, string message, object data = null) => Errors.Add(message ?? ex.Message);
     }
 
+    internal class RecordingAnalytics : Dratavo.Domain.Analytics.IAnalyticsService
+    {
+        public readonly List<string> Events = new List<string>();
+        public Task SendEventAsync(string eventName, Dratavo.Domain.Analytics.AnalyticsEvent analyticsEvent) => TrySendEventAsync(eventName, analyticsEvent);
+        public Task<bool> TrySendEventAsync(string eventName, Dratavo.Domain.Analytics.AnalyticsEvent analyticsEvent)
+        {
+            Events.Add(eventName + " " + analyticsEvent.ToDictionary()["error_id"]);
+            return Task.FromResult(true);
+        }
+        public Task SendModpacksStatistics(IEnumerable<Dratavo.Radium.Minecraft.Analytics.ModpackStatsData> modpackStatsEvent) => Task.CompletedTask;
+    }
+
     internal class RecordingSentry : ISentryService
     {
         public readonly List<Exception> Captured = new List<Exception>();
+        public Dictionary<string, string> LastExtras;
         public void CaptureException(Exception exception) => Captured.Add(exception);
-        public void CaptureException(Exception exception, Dictionary<string, string> extras) => Captured.Add(exception);
+        public void CaptureException(Exception exception, Dictionary<string, string> extras)
+        {
+            Captured.Add(exception);
+            LastExtras = extras;
+        }
         public void SetTag(string key, string value) { }
     }
 }
