@@ -807,7 +807,7 @@ namespace Dratavo.AppService.Mods
             return failed.ToArray();
         }
 
-        private async Task<CommonAddonResponse> InstallOrUpdateModAsync(string gameInstanceGuid, int addonId, int fileId, bool update = false, InstallSource installSource = InstallSource.Normal)
+        private async Task<CommonAddonResponse> InstallOrUpdateModAsync(string gameInstanceGuid, int addonId, int fileId, bool update = false, InstallSource installSource = InstallSource.Default)
         {
             try
             {
@@ -869,7 +869,7 @@ namespace Dratavo.AppService.Mods
             }
         }
         
-        private async Task<CommonAddonResponse> InstallOrUpdateProjectInModpackAsync(string modpackId, int addonId, int fileId, bool update = false, InstallSource installSource = InstallSource.Normal)
+        private async Task<CommonAddonResponse> InstallOrUpdateProjectInModpackAsync(string modpackId, int addonId, int fileId, bool update = false, InstallSource installSource = InstallSource.Default)
         {
             try
             {

@@ -13,6 +13,7 @@ using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.Games.Specifications;
 using Dratavo.Domain.IO;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Modpacks.Create;
