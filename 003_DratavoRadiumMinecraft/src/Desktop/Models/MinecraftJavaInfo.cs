@@ -1,4 +1,5 @@
 using Dratavo.Radium.Minecraft.Models;
+using Dratavo.Games.Minecraft.Models;
 using Dratavo.Radium.Desktop.Framework;
 
 namespace Dratavo.Radium.Minecraft.Desktop.Models

@@ -51,7 +51,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McInstall
 
             if (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
-                return new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.HardDriveSpaceFull);
+                return new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
             }
 
             if (FileErrorHelper.IsPermissionRelated(ex))
@@ -74,7 +74,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McInstall
 
             if (failure is NotEnoughSpaceOnDiskException)
             {
-                return OperationErrorReason.HardDriveSpaceFull;
+                return OperationErrorReason.NotEnoughSpaceOnTheDisk;
             }
 
             if (failure is ModFileIntegrityCheckFailedException)
