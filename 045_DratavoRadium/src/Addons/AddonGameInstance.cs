@@ -3,8 +3,6 @@ using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Extensions;
 using Dratavo.Radium.Games;
-using Dratavo.Radium.Games.Minecraft;
-using Dratavo.Radium.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,7 +69,7 @@ namespace Dratavo.Radium.Addons
         public override AddonInstance CreateLocalModInstance(ProjectFile file, string thumbnailUrl, IEnumerable<ModTags> tags, string name, string modFolderPath, Guid? modGuid = null, string author = null, bool isEnabled = true)
         {
             // A missing modGuid becomes Guid.Empty.
-            return new AddonInstance(file, this, thumbnailUrl, tags, modGuid ?? Guid.Empty, modFolderPath, name, author, isEnabled, default(ProjectSourceType));
+            return new AddonInstance(file, this, thumbnailUrl, tags, modGuid ?? Guid.Empty, modFolderPath, name, author, isEnabled);
         }
     }
 }

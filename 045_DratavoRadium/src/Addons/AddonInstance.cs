@@ -192,7 +192,7 @@ namespace Dratavo.Radium.Addons
                 this.RefreshStatus(true);
 
             if (!skipAddonInstancesChangedEvent)
-                this.NotifyChanged(InstalledModChangedReason.Status);
+                this.NotifyChanged(InstalledModChangedReason.Refreshed);
 
             return true;
         }
@@ -498,7 +498,7 @@ namespace Dratavo.Radium.Addons
             // Unchanged values return early, so no Locked event is published.
             if (this.IsLocked == isLocked) return;
             this.IsLocked = isLocked;
-            this.NotifyChanged(InstalledModChangedReason.Locked);
+            this.NotifyChanged(InstalledModChangedReason.LockedStateChanged);
         }
 
         /// <summary>
@@ -541,9 +541,9 @@ namespace Dratavo.Radium.Addons
             get { return this._preferenceReleaseType; }
             private set
             {
-                // Unknown is stored as null, meaning no per-mod preference, so
+                // None is stored as null, meaning no per-mod preference, so
                 // GetPreferredReleaseType falls through to the other rules.
-                if (value != null && value == ProjectFileReleaseType.Unknown)
+                if (value != null && value == ProjectFileReleaseType.None)
                 {
                     this._preferenceReleaseType = null;
                     return;
@@ -671,8 +671,8 @@ namespace Dratavo.Radium.Addons
                 if (this.IsLocal) return true;
                 if (this.Mod == Project.Empty) return false;
                 if (this.CategorySection == null) return false;
-                if (this.CategorySection.PackageType != GameSectionPackageMapPackageType.Addon &&
-                    this.CategorySection.PackageType != GameSectionPackageMapPackageType.Cmod) return false;
+                if (this.CategorySection.PackageType != GameSectionPackageMapPackageType.Folder &&
+                    this.CategorySection.PackageType != GameSectionPackageMapPackageType.Cmod2) return false;
                 return true;
             }
         }
@@ -757,7 +757,7 @@ namespace Dratavo.Radium.Addons
             if (value == null || this._latestFile == null || this._latestFile.FileDate != value.FileDate)
             {
                 this._latestFile = value;
-                this.NotifyChanged(InstalledModChangedReason.LatestFile);
+                this.NotifyChanged(InstalledModChangedReason.UpdateLatestFile);
             }
         }
 
@@ -775,7 +775,7 @@ namespace Dratavo.Radium.Addons
             this.RefreshStatus(true);
 
             if (isNewResult)
-                this.NotifyChanged(InstalledModChangedReason.LatestFile);
+                this.NotifyChanged(InstalledModChangedReason.UpdateLatestFile);
         }
 
         public bool SetPreferenceReleaseType(ProjectFileReleaseType releaseType, bool autoUpdate)
@@ -786,7 +786,7 @@ namespace Dratavo.Radium.Addons
                 return false;
 
             this.PreferenceReleaseType = releaseType;
-            this.NotifyChanged(InstalledModChangedReason.PreferenceReleaseType);
+            this.NotifyChanged(InstalledModChangedReason.UpdatePreferenceReleaseType);
 
             // The latest file is re-fetched because the release-type preference changes which file
             // is latest.
@@ -801,7 +801,7 @@ namespace Dratavo.Radium.Addons
         public void SetGroupId(string groupId)
         {
             this._groupId = groupId;
-            this.NotifyChanged(InstalledModChangedReason.GroupId);
+            this.NotifyChanged(InstalledModChangedReason.GroupIdChanged);
         }
         
         public void SetIsFuzzyMatch(bool isFuzzyMatch)
@@ -810,7 +810,7 @@ namespace Dratavo.Radium.Addons
                 return;
 
             this.IsFuzzyMatch = isFuzzyMatch;
-            this.NotifyChanged(InstalledModChangedReason.FuzzyMatchFlag);
+            this.NotifyChanged(InstalledModChangedReason.UpdateIsFuzzyMatch);
         }
 
         public void SetIsWorkingCopy(bool isWorkingCopy)
@@ -819,7 +819,7 @@ namespace Dratavo.Radium.Addons
                 return;
 
             this.IsWorkingCopy = isWorkingCopy;
-            this.NotifyChanged(InstalledModChangedReason.WorkingCopyFlag);
+            this.NotifyChanged(InstalledModChangedReason.UpdateIsWorkingCopy);
         }
 
         public void RefreshIsWorkingCopy()
@@ -838,7 +838,7 @@ namespace Dratavo.Radium.Addons
                 return;
 
             this.IsModified = isModified;
-            this.NotifyChanged(InstalledModChangedReason.ModifiedFlag);
+            this.NotifyChanged(InstalledModChangedReason.UpdateIsModified);
         }
 
         public bool SetPreferenceIsIgnored(bool preferenceIsIgnored, bool autoUpdate)
@@ -867,7 +867,7 @@ namespace Dratavo.Radium.Addons
             this.SetLatestFile(this.GetModLatestFile());
 
             this.RefreshStatus(true);
-            this.NotifyChanged(InstalledModChangedReason.PreferenceAlternateFile);
+            this.NotifyChanged(InstalledModChangedReason.UpdatePreferenceAlternateFile);
         }
 
         public bool SetPreferenceAutoInstallUpdates(bool? preferenceAutoInstallUpdates, bool autoUpdate)
@@ -877,7 +877,7 @@ namespace Dratavo.Radium.Addons
                 return false;
 
             this.PreferenceAutoInstallUpdates = preferenceAutoInstallUpdates;
-            this.NotifyChanged(InstalledModChangedReason.PreferenceAutoInstallUpdates);
+            this.NotifyChanged(InstalledModChangedReason.UpdatePreferenceAutoInstallUpdates);
 
             if (autoUpdate)
                 this.AutoUpdateIfRequired();
@@ -915,7 +915,7 @@ namespace Dratavo.Radium.Addons
             // Paths are trimmed and normalized once here so deletion and comparisons see a
             // consistent form.
             this.FilePaths = filePaths.Select(filePath => filePath.TrimAndNormalizePath()).ToArray();
-            this.NotifyChanged(InstalledModChangedReason.FilePaths);
+            this.NotifyChanged(InstalledModChangedReason.FilePathsChanged);
         }
 
         public void DeleteFiles()
@@ -964,10 +964,10 @@ namespace Dratavo.Radium.Addons
                 }
 
                 var packageType = this.PackageType;
-                // Addon and Roblox packages remove their module folders here. Every type except
+                // Folder and ModPack packages remove their module folders here. Every type except
                 // Cmod2 also removes the single file named by InstalledFileNameOnDisk below.
-                if (packageType == GameSectionPackageMapPackageType.Addon ||
-                    packageType == GameSectionPackageMapPackageType.RobloxFileSlashFolder)
+                if (packageType == GameSectionPackageMapPackageType.Folder ||
+                    packageType == GameSectionPackageMapPackageType.ModPack)
                 {
                     this.DeleteModules(true, true);
                 }
@@ -1030,7 +1030,7 @@ namespace Dratavo.Radium.Addons
 
         public bool Uninstall(bool suppressTransaction, bool uninstallRequiredDependencies = true, bool deleteSavedVariables = false, bool shouldReport = true)
         {
-            return this.GameInstance.UninstallAddon(ID, suppressTransaction, uninstallRequiredDependencies, deleteSavedVariables, shouldReport);
+            return this.GameInstance.UninstallAddon(ModID, suppressTransaction, uninstallRequiredDependencies, deleteSavedVariables, shouldReport);
         }
 
         public void Update(ProjectFile file, bool suppressTransaction = false)
@@ -1109,7 +1109,7 @@ namespace Dratavo.Radium.Addons
                 // Only these package types get specific checks; all others count as valid.
                 switch (this.PackageType)
                 {
-                    case GameSectionPackageMapPackageType.Addon:
+                    case GameSectionPackageMapPackageType.Folder:
                     {
                         if (this.InstalledFile.Modules == null || this.InstalledFile.Modules.Count == 0)
                         {
@@ -1130,7 +1130,7 @@ namespace Dratavo.Radium.Addons
                         this.InstalledFile.Modules.Any(module => module.PathExistsOnDisk(rootAddonPath));
                         return true;
                     }
-                    case GameSectionPackageMapPackageType.RobloxFileSlashFolder:
+                    case GameSectionPackageMapPackageType.ModPack:
                     {
                         if (this.ModFolderDir == null)
                         {
@@ -1139,7 +1139,7 @@ namespace Dratavo.Radium.Addons
                         }
                         return true;
                     }
-                    case GameSectionPackageMapPackageType.Mcreator:
+                    case GameSectionPackageMapPackageType.Mod:
                     {
                         return System.IO.File.Exists(Path.Combine(this.ModFolderDir.FullName,  this.InstalledFileNameOnDisk));
                     }
@@ -1353,7 +1353,7 @@ namespace Dratavo.Radium.Addons
             if (!File.Exists(filepath) && GetIsEnabled() && File.Exists(filepath + ".disabled"))
             {
                 FileNameOnDisk += ".disabled";
-                NotifyChanged(InstalledModChangedReason.DisabledState);
+                NotifyChanged(InstalledModChangedReason.UpdateIsEnabled);
             }
 
             if (!File.Exists(filepath) && !GetIsEnabled() && File.Exists(filepath.Replace(".disabled", string.Empty)))
