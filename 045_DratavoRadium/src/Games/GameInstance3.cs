@@ -20,7 +20,6 @@ using Dratavo.Extensions;
 using Dratavo.Logging;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.Addons.PackageFormats;
-using Dratavo.Radium.AddonSync;
 using Dratavo.Radium.Core;
 using Dratavo.Radium.DesktopService.Features.Mods.Events;
 using Dratavo.Radium.InstallManagement;
@@ -34,7 +33,7 @@ namespace Dratavo.Radium.Games
 	/// instances by the model mapper. Holds the installed mods, cached scans, preferences and the
 	/// install, uninstall and update operations that IGameInstance names.
 	/// </summary>
-	public abstract class GameInstance<TSelf, TAddon, TLocalDatabaseModel> : BaseModel, IGameInstance
+	public abstract partial class GameInstance<TSelf, TAddon, TLocalDatabaseModel> : BaseModel, IGameInstance
 		where TSelf : GameInstance<TSelf, TAddon, TLocalDatabaseModel>
 		where TAddon : AddonInstance
 	{
@@ -74,7 +73,6 @@ namespace Dratavo.Radium.Games
 		protected GameInstance()
 		{
 			ScanWorkerComplete = new ManualResetEvent(true);
-			SyncProfile = new CSyncProfile();
 		}
 
 		protected GameInstance(int gameTypeID, string name, string installPath) : this()
@@ -84,7 +82,7 @@ namespace Dratavo.Radium.Games
 			Name = name;
 			_installPath = installPath;
 			InstallDate = DateTime.UtcNow;
-			SyncProfile = new CSyncProfile(Guid);
+			InitializeSyncProfile();
 			InitializeSections();
 		}
 
@@ -111,7 +109,6 @@ namespace Dratavo.Radium.Games
 		public bool RaisesLagunaEvents { get; set; } = true;
 		public bool IsExternalInstallActive { get; set; }
 		public EventWaitHandle ScanWorkerComplete { get; }
-		public CSyncProfile SyncProfile { get; set; }
 
 		public string InstallPath
 		{
@@ -371,7 +368,7 @@ namespace Dratavo.Radium.Games
 
 			if (SupportsAddonSync && !suppressTransaction)
 			{
-				SyncProfile?.SaveTransaction(transactionType, addonID, file.Id);
+				RecordSyncTransaction(transactionType, addonID, file.Id);
 			}
 			return task;
 		}
@@ -419,7 +416,7 @@ namespace Dratavo.Radium.Games
 
 			if (SupportsAddonSync && !suppressTransaction)
 			{
-				SyncProfile?.SaveTransaction(SyncTransactionType.Delete, addonID, 0);
+				RecordSyncTransaction(SyncTransactionType.Delete, addonID, 0);
 			}
 
 			if (shouldReport)
@@ -689,6 +686,12 @@ namespace Dratavo.Radium.Games
 
 		#region Lifetime and persistence
 
+		/// <summary>Gives the instance its sync profile when it has none (GameInstance3.Sync.cs).</summary>
+		partial void InitializeSyncProfile();
+
+		/// <summary>Records an install, update or removal for add-on sync (GameInstance3.Sync.cs).</summary>
+		partial void RecordSyncTransaction(SyncTransactionType type, int addonID, int fileID);
+
 		public virtual void Initialize()
 		{
 			if (IsInitialized)
@@ -703,11 +706,7 @@ namespace Dratavo.Radium.Games
 
 		public void InitAfterLoadFromDisk()
 		{
-			if (SyncProfile == null)
-			{
-				SyncProfile = new CSyncProfile(Guid);
-			}
-
+			InitializeSyncProfile();
 			foreach (TAddon mod in _installedMods.Values)
 			{
 				mod.GameInstance = this;
