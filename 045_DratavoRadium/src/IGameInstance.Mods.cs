@@ -39,7 +39,7 @@ namespace Dratavo.Radium
 		Task<IInstallTask> InstallProjectAsync(int addonID, ProjectFile file, bool suppressTransaction, InstallSource installSource);
 		IInstallTask InstallAddOn(int addonID, ProjectFile file, bool ignoreTransaction = false);
 		IInstallTask UpdateAddOn(int addonID, ProjectFile file, bool suppressTransaction = false);
-		bool UninstallAddon(int addonID, bool suppressTransaction, bool uninstallRequiredDependencies, bool deleteSavedVariables, bool shouldReport = true);
+		bool UninstallAddon(string addonID, bool suppressTransaction, bool uninstallRequiredDependencies, bool deleteSavedVariables, bool shouldReport = true);
 		void UpdateAll(bool isAutoUpdate, IAddonsInstallTaskTracker tracker = null);
 	}
 }

@@ -240,14 +240,14 @@ namespace Dratavo.Radium.AddonSync
                     var result = await BadServiceLocator.Instance.AddonServiceClient.SaveUserBackupAsync(syncProfileID, fingerprint, 0, 0, memStream.ToArray());
                     if (!result.Success)
                     {
-                        return SaveUserBackupStatus.SaveUserBackupFileFailed;
+                        return SaveUserBackupStatus.Failure;
                     }
                 }
             }
             catch (Exception ex)
             {
                 Logger.Info(ex, "AddonSettingsBackup: Failed - Save Backup File Exception!");
-                return SaveUserBackupStatus.SaveUserBackupFileThrewException;
+                return SaveUserBackupStatus.UnknownException;
             }
 
             //refresh profile from server
@@ -258,7 +258,7 @@ namespace Dratavo.Radium.AddonSync
             if (currentProfile.LastBackupFingerprint != fingerprint)
             {
                 Logger.Info("AddonSettingsBackup: Failed - Fingerprint did not match.");
-                return SaveUserBackupStatus.BackupFingerPrintMatchFailed;
+                return SaveUserBackupStatus.FingerprintMismatch;
             }
             //update stored fingerprint
             _currentFingerprint = fingerprint;

@@ -388,7 +388,7 @@ namespace Dratavo.Radium.AddonSync
                 GameInstance.Guid.ToString(), 
                 GameInstance.Name);
 
-            if (response.Status == CreateSyncGroupStatus.Successful)
+            if (response.Status == CreateSyncGroupStatus.Success)
             {
                 try
                 {
@@ -408,7 +408,7 @@ namespace Dratavo.Radium.AddonSync
                 catch (Exception e)
                 {
                     Logger.Error(e, "CreateGroup() Failed to apply save snapshot");
-                    return CreateSyncGroupStatus.ServerReturnedError;
+                    return CreateSyncGroupStatus.UnknownException;
                 }
             }
 
@@ -421,7 +421,7 @@ namespace Dratavo.Radium.AddonSync
         public async Task<LeaveSyncGroupStatus> RemoveGroupAsync(int computerID, string instanceGuid)
         {
             LeaveSyncGroupStatus response = await SyncManager.Instance.LeaveGroupAsync(SyncedGameInstance.InstanceId, computerID, instanceGuid);
-            if (response == LeaveSyncGroupStatus.Successful)
+            if (response == LeaveSyncGroupStatus.Success)
             {
                 Logger.Info("Removed Computer: {0} from sync group: {1}".FormatWith(computerID, instanceGuid));
 
@@ -463,12 +463,12 @@ namespace Dratavo.Radium.AddonSync
 
             if (computer == null)
             {
-                return LeaveSyncGroupStatus.NotPartOfGroup;
+                return LeaveSyncGroupStatus.ComputerNotFound;
             }
 
             LeaveSyncGroupStatus response = await SyncManager.Instance.LeaveGroupAsync(_syncProfileID, computer.ComputerId, GameInstance.Guid.ToString());
 
-            if (response == LeaveSyncGroupStatus.Successful)
+            if (response == LeaveSyncGroupStatus.Success)
             {
                 Logger.Info("Local computer {0} leaving sync group {1}".FormatWith(computer.ComputerId, _syncProfileID));
 
@@ -492,13 +492,13 @@ namespace Dratavo.Radium.AddonSync
 
             // One retry on GameNotFound, always pulling from the server on that retry; isRetry
             // stops further recursion. Note the retry ignores the caller's pullFromServer choice.
-            if (!isRetry && response == JoinSyncGroupStatus.GameNotFound)
+            if (!isRetry && response == JoinSyncGroupStatus.GroupNotFound)
             {
                 // we might be colliding with another instance which linked it
                 return await JoinGroupAsync(instanceID, true, true);
             }
 
-            if (response == JoinSyncGroupStatus.Successful)
+            if (response == JoinSyncGroupStatus.Success)
             {
                 try
                 {
@@ -530,7 +530,7 @@ namespace Dratavo.Radium.AddonSync
                 catch(Exception e)
                 {
                     Logger.Error(e, "JoinGroup - Failed to apply AddonSync snapshot");
-                    return JoinSyncGroupStatus.ServerReturnedError;
+                    return JoinSyncGroupStatus.UnknownException;
                 }
             }
 
@@ -548,7 +548,7 @@ namespace Dratavo.Radium.AddonSync
             // Sends the full installed list, replacing the group's snapshot rather than merging.
             SaveSyncSnapshotStatus response = await SyncManager.Instance.SaveSnapshotAsync(_syncProfileID, GameInstance.InstalledMods);
 
-            if (response == SaveSyncSnapshotStatus.Successful)
+            if (response == SaveSyncSnapshotStatus.Success)
             {
                 try
                 {
@@ -565,7 +565,7 @@ namespace Dratavo.Radium.AddonSync
                 catch (Exception e)
                 {
                     Logger.Error(e, "Save sync snapshot failed", null);
-                    return SaveSyncSnapshotStatus.ServerReturnedError;
+                    return SaveSyncSnapshotStatus.UnknownException;
                 }
             }
 
@@ -582,7 +582,7 @@ namespace Dratavo.Radium.AddonSync
             // Make sure this profile is enabled and it has transactions to save. Else return.
             if (Transactions.Count == 0 || !this.IsReady || _isSavingTransactions)
             {
-                return SaveSyncTransactionsStatus.Successful;
+                return SaveSyncTransactionsStatus.Success;
             }
 
             List<SyncTransaction> transactions;
@@ -600,7 +600,7 @@ namespace Dratavo.Radium.AddonSync
             _isSavingTransactions = true;
             SaveSyncTransactionsStatus response = await SyncManager.Instance.SaveTransactionsAsync(_syncProfileID, transactions);
 
-            if (response == SaveSyncTransactionsStatus.Successful)
+            if (response == SaveSyncTransactionsStatus.Success)
             {
                 // Update our cache here since we auto-update our display
                 await SyncManager.Instance.UpdateCacheAsync(true);
@@ -748,7 +748,7 @@ namespace Dratavo.Radium.AddonSync
             if (AddonSettingsProfile == null)
             {
                 Logger.Error("AddonSettingsBackup: Failed - Null addon settings profile.");
-                return SaveUserBackupStatus.FileNotFound;
+                return SaveUserBackupStatus.Failure;
             }
 
             // IsBackupIdle is false only while a backup runs; exceptions are caught so it is
@@ -756,7 +756,7 @@ namespace Dratavo.Radium.AddonSync
             IsBackupIdle = false;
             // FileNotFound is also reported when the backup throws, not only when no profile
             // exists.
-            SaveUserBackupStatus result = SaveUserBackupStatus.FileNotFound;
+            SaveUserBackupStatus result = SaveUserBackupStatus.Failure;
             try
             {
                 result = await this.AddonSettingsProfile.BackupAsync();
@@ -767,7 +767,7 @@ namespace Dratavo.Radium.AddonSync
             }
 
             // Let the UI know we changed state
-            if (result == SaveUserBackupStatus.Successful)
+            if (result == SaveUserBackupStatus.Success)
             {
                 Logger.Info("AddonSettingsBackup: Successful.");
                 this.GameInstance?.RaiseGameInstanceChanged(GameInstancesChangedReason.SyncSettingsChanged, "Backup");

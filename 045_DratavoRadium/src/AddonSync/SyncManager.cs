@@ -3,7 +3,6 @@ using Dratavo.Common.Extensions;
 using Dratavo.Logging;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.Core;
-using Dratavo.Radium.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -202,12 +201,12 @@ namespace Dratavo.Radium.AddonSync
                 CreateSyncGroupResult result = await BadServiceLocator.Instance.AddonServiceClient.CreateSyncGroupAsync(instanceName, gameId, computerName, instanceGuid, instanceLabel);
                 // A null reply from the service is treated the same as an exception: a FAILED
                 // result.
-                return result ?? new CreateSyncGroupResult() { Status = CreateSyncGroupStatus.FAILED };
+                return result ?? new CreateSyncGroupResult() { Status = CreateSyncGroupStatus.UnknownException };
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "CreateGroup failed");
-                return new CreateSyncGroupResult() { Status = CreateSyncGroupStatus.FAILED };
+                return new CreateSyncGroupResult() { Status = CreateSyncGroupStatus.UnknownException };
             }
             finally
             {
@@ -225,7 +224,7 @@ namespace Dratavo.Radium.AddonSync
             catch (Exception ex)
             {
                 Logger.Error(ex, "JoinGroup failed");
-                return JoinSyncGroupStatus.FAILED;
+                return JoinSyncGroupStatus.UnknownException;
             }
             finally
             {
@@ -243,7 +242,7 @@ namespace Dratavo.Radium.AddonSync
             catch (Exception ex)
             {
                 Logger.Error(ex, "LeaveGroup failed!");
-                return LeaveSyncGroupStatus.FAILED;
+                return LeaveSyncGroupStatus.UnknownException;
             }
             finally
             {
@@ -260,15 +259,15 @@ namespace Dratavo.Radium.AddonSync
             try
             {
                 IsBusy = true;
-                SaveSyncSnapshotResult result = await BadServiceLocator.Instance.AddonServiceClient.SaveSyncSnapshotAsync(instanceId, syncedAddons);
+                var result = await BadServiceLocator.Instance.AddonServiceClient.SaveSyncSnapshotAsync(instanceId, syncedAddons);
                 
-                // A null result makes this throw, which the catch turns into FAILED.
+                // A null result makes this throw, which the catch turns into UnknownException.
                 return result.Response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "SaveSnapshot failed!");
-                return SaveSyncSnapshotStatus.FAILED;
+                return SaveSyncSnapshotStatus.UnknownException;
             }
             finally
             {
@@ -281,14 +280,14 @@ namespace Dratavo.Radium.AddonSync
             try
             {
                 IsBusy = true;
-                SaveSyncTransactionsResult result = await BadServiceLocator.Instance.AddonServiceClient.SaveSyncTransactionsAsync(instanceId, transactions);
-                // A null result is reported as FAILED through the catch, as in SaveSnapshotAsync.
+                var result = await BadServiceLocator.Instance.AddonServiceClient.SaveSyncTransactionsAsync(instanceId, transactions);
+                // A null result is reported as UnknownException through the catch, as in SaveSnapshotAsync.
                 return result.Response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "SaveTransactions failed!");
-                return SaveSyncTransactionsStatus.FAILED;
+                return SaveSyncTransactionsStatus.UnknownException;
             }
             finally
             {

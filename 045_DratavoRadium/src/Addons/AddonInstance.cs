@@ -1030,7 +1030,7 @@ namespace Dratavo.Radium.Addons
 
         public bool Uninstall(bool suppressTransaction, bool uninstallRequiredDependencies = true, bool deleteSavedVariables = false, bool shouldReport = true)
         {
-            return this.GameInstance.UninstallAddon(ModID, suppressTransaction, uninstallRequiredDependencies, deleteSavedVariables, shouldReport);
+            return this.GameInstance.UninstallAddon(ID, suppressTransaction, uninstallRequiredDependencies, deleteSavedVariables, shouldReport);
         }
 
         public void Update(ProjectFile file, bool suppressTransaction = false)

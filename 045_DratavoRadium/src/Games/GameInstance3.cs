@@ -374,14 +374,13 @@ namespace Dratavo.Radium.Games
 		}
 
 		/// <summary>
-		/// Deletes the mod's files (and saved variables when asked), drops it from the instance and
-		/// records the removal for sync. With uninstallRequiredDependencies, dependencies that no
-		/// other installed mod needs go with it.
+		/// Deletes the installed mod's files (and saved variables when asked), drops it from the
+		/// instance and records the removal for sync. With uninstallRequiredDependencies, the
+		/// dependencies that no other installed mod needs go with it.
 		/// </summary>
-		public bool UninstallAddon(int addonID, bool suppressTransaction, bool uninstallRequiredDependencies, bool deleteSavedVariables, bool shouldReport = true)
+		public bool UninstallAddon(string addonID, bool suppressTransaction, bool uninstallRequiredDependencies, bool deleteSavedVariables, bool shouldReport = true)
 		{
-			AddonInstance mod = GetAddonById(addonID);
-			if (mod == null)
+			if (addonID == null || !_installedMods.TryGetValue(addonID, out TAddon mod))
 			{
 				throw new InvalidOperationException($"Mod {addonID} is not installed in {Name}.");
 			}
@@ -406,17 +405,18 @@ namespace Dratavo.Radium.Games
 			{
 				foreach (int dependencyId in mod.InstalledFile.Dependencies.Select(d => d.AddonId).Distinct())
 				{
+					AddonInstance dependency = GetAddonById(dependencyId);
 					bool stillNeeded = _installedMods.Values.Any(m => m.InstalledFile?.Dependencies != null && m.InstalledFile.Dependencies.Any(d => d.AddonId == dependencyId));
-					if (!stillNeeded && GetAddonById(dependencyId) != null)
+					if (dependency != null && !stillNeeded)
 					{
-						UninstallAddon(dependencyId, suppressTransaction, true, deleteSavedVariables, shouldReport);
+						UninstallAddon(dependency.ID, suppressTransaction, true, deleteSavedVariables, shouldReport);
 					}
 				}
 			}
 
 			if (SupportsAddonSync && !suppressTransaction)
 			{
-				RecordSyncTransaction(SyncTransactionType.Delete, addonID, 0);
+				RecordSyncTransaction(SyncTransactionType.Delete, mod.ModID, 0);
 			}
 
 			if (shouldReport)
