@@ -223,7 +223,7 @@ namespace Dratavo.Radium.AddonSync
 
         private async Task<SaveUserBackupStatus> SaveBackupFileAsync(long fingerprint)
         {
-            var backupZip = Path.Combine(Utility.TempPath, Utility.UniqueNumber + ".zip");
+            var backupZip = Path.Combine(Common.IO.Utility.TempPath, Common.IO.Utility.UniqueNumber + ".zip");
             // Every cached file is stored in the zip under its path relative to the root folder.
             ZipUtils.ZipFiles(backupZip, CachedScans.Select(scan => new ZipItem(scan.GetFullPath(RootFolder).FullName, scan.RelativePath)));
             try
