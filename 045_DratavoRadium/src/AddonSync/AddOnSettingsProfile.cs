@@ -223,7 +223,7 @@ namespace Dratavo.Radium.AddonSync
 
         private async Task<SaveUserBackupStatus> SaveBackupFileAsync(long fingerprint)
         {
-            var backupZip = Path.Combine(Utility.TempPath, Utility.UniqueNumber + ".zip");
+            var backupZip = Path.Combine(Common.IO.Utility.TempPath, Common.IO.Utility.UniqueNumber + ".zip");
             // Every cached file is stored in the zip under its path relative to the root folder.
             ZipUtils.ZipFiles(backupZip, CachedScans.Select(scan => new ZipItem(scan.GetFullPath(RootFolder).FullName, scan.RelativePath)));
             try
@@ -240,14 +240,14 @@ namespace Dratavo.Radium.AddonSync
                     var result = await BadServiceLocator.Instance.AddonServiceClient.SaveUserBackupAsync(syncProfileID, fingerprint, 0, 0, memStream.ToArray());
                     if (!result.Success)
                     {
-                        return SaveUserBackupStatus.SaveUserBackupFileFailed;
+                        return SaveUserBackupStatus.Failure;
                     }
                 }
             }
             catch (Exception ex)
             {
                 Logger.Info(ex, "AddonSettingsBackup: Failed - Save Backup File Exception!");
-                return SaveUserBackupStatus.SaveUserBackupFileThrewException;
+                return SaveUserBackupStatus.UnknownException;
             }
 
             //refresh profile from server
@@ -258,7 +258,7 @@ namespace Dratavo.Radium.AddonSync
             if (currentProfile.LastBackupFingerprint != fingerprint)
             {
                 Logger.Info("AddonSettingsBackup: Failed - Fingerprint did not match.");
-                return SaveUserBackupStatus.BackupFingerPrintMatchFailed;
+                return SaveUserBackupStatus.FingerprintMismatch;
             }
             //update stored fingerprint
             _currentFingerprint = fingerprint;
