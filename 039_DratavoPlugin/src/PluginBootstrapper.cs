@@ -88,7 +88,7 @@ namespace Dratavo.Plugin
             // API adapter
             builder.RegisterInstance(apiAdapter)
                 .As<IAgentEvents>()
-                .As<IAgentNotifications>()
+                .As<Domain.Events.IAgentNotifications>()
                 .SingleInstance();
             // The same adapter instance serves all of these interfaces, so every delegate callback
             // lands on the one object passed in.
