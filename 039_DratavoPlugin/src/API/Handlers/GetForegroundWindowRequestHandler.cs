@@ -30,7 +30,7 @@ namespace Dratavo.Plugin.API.Handlers
             // The point arrives from the caller unchanged, with no bounds check here.
             var detectionResult = _foregroundWindowDetector.Detect(request.X, request.Y);
 
-            object callbackResult = new CallbackResult<ForegroundWindowModel>(success: true)
+            var callbackResult = new CallbackResult<ForegroundWindowModel>(success: true)
             {
                 data = new ForegroundWindowModel(detectionResult.WindowType, detectionResult.IsActive)
             };

@@ -1,0 +1,16 @@
+using Autofac;
+using Dratavo.Platform.Adapter.ForegroundDetection;
+
+namespace Dratavo.Platform.Adapter
+{
+    /// <summary>
+    /// Registers the platform adapter's services.
+    /// </summary>
+    public class PlatformAdapterModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<ForegroundWindowDetector>().As<IForegroundWindowDetector>().SingleInstance();
+        }
+    }
+}
