@@ -132,7 +132,7 @@ namespace Dratavo.Radium.InstallManagement {
         : "Access to the file was denied. Make sure it is not read-only or restricted by another application, then try again.";
 
       Logger.Error(lastException, "Unable to delete file: " + fileInfo.FullName);
-      throw new InstallTaskFailedException(lastException, ModpackInstallCode.CORE_DESTINATION_FOLDER_LOCKED,
+      throw new InstallTaskFailedException(lastException, ModpackInstallCode.FilesWereLocked,
         "Cannot delete '" + fileInfo.FullName + "'. " + errorMessage);
     }
 

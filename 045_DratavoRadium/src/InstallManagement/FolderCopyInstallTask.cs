@@ -45,8 +45,7 @@ namespace Dratavo.Radium.InstallManagement
 			IEnumerable<string> excludedFiles = null,
 			bool isLastInterval = false)
 			: base(
-				parentInstallTask: parentInstallTask,
-				installTaskManager: null,
+				parentTask: parentInstallTask,
 				reportsStatus: reportsStatus)
 		{
 			this._source = source;

@@ -51,7 +51,7 @@ namespace Dratavo.Radium.InstallManagement
             }
 
             Logger.Warn("Recycle bin left '" + _folder.FullName + "' in place; hard-deleting.");
-            await DeleteFolderAsync(_folder.PatchForLongPathSupport(), overrideDelete: true);
+            await DeleteFolderAsync(_folder.PatchForLongPathSupport());
             _folder.Refresh();
 
             return null;

@@ -48,7 +48,7 @@ namespace Dratavo.Radium.InstallManagement
             {
                 // Transient failures, such as a locked file, are retried with a three second pause
                 // between attempts.
-                Retry.Do(() => ZipUtils.ExtractZip(_sourceFile, _destinationFolder, OnUnzipProgress), retryInterval: TimeSpan.FromSeconds(3.0), operationName: "UnzipFileInstallTask.Run -> ZipUtils.ExtractZip");
+                Retry.Do(() => ZipUtils.ExtractZip(_sourceFile, _destinationFolder, OnUnzipProgress), retryInterval: TimeSpan.FromSeconds(3.0), description: "UnzipFileInstallTask.Run -> ZipUtils.ExtractZip");
             }
             catch (AggregateException ex)
             {
