@@ -3,8 +3,6 @@
 namespace Dratavo.Games.Subnautica2;
 
 using Dratavo.Domain.Projects;
-using Dratavo.Domain.Projects.Dependencies;
-using Dratavo.Domain.Projects.Manifests;
 using Dratavo.Games.Modloader.Ue4ss;
 using Dratavo.Logging;
 using Radium.Games.Instance;

@@ -9,6 +9,8 @@ using Dratavo.Games.StardewValley.Install;
 using Dratavo.Games.StardewValley.Modpack;
 using Dratavo.Games.StardewValley.Prerequisites;
 using Dratavo.Games.StardewValley.Specifications;
+using ProjectPrerequisitesService = Dratavo.Games.StardewValley.Prerequisites.ProjectPrerequisitesService;
+using GameSpecificationsService = Dratavo.Games.Core.Specifications.GameSpecificationsService;
 
 namespace Dratavo.Games.StardewValley
 {

@@ -96,7 +96,7 @@ namespace Dratavo.Games.StardewValley.Prerequisites
             // Records the installed file id so the next call can compare it with the project's
             // default file.
             gameInstance.AddInstalledGamePrerequisite(new GamePrerequisite(
-                project.Id, PrerequisiteType.Smapi, new ProjectVersion(project.Id, project.DefaultFile.Id)));
+                project.Id, PrerequisiteType.Project, new ProjectVersion(project.Id, project.DefaultFile.Id)));
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Dratavo.Games.StardewValley.Prerequisites
         private bool HasNewerSmapiVersion(Radium.IGameInstance gameInstance, Project project)
         {
             var existingSmapiPrerequisite = gameInstance.InstalledGamePrerequisites
-                                                        .Where(x => x.Type == PrerequisiteType.Smapi &&
+                                                        .Where(x => x.Type == PrerequisiteType.Project &&
                                                                     x.ProjectVersion.ProjectId == Constants.kSmapiProjectId)
                                                         .FirstOrDefault();
 
