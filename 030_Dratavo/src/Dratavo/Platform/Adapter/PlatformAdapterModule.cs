@@ -1,4 +1,5 @@
 using Autofac;
+using Dratavo.Platform.Adapter.Detection;
 using Dratavo.Platform.Adapter.ForegroundDetection;
 
 namespace Dratavo.Platform.Adapter
@@ -11,6 +12,7 @@ namespace Dratavo.Platform.Adapter
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<ForegroundWindowDetector>().As<IForegroundWindowDetector>().SingleInstance();
+            builder.RegisterType<ExcludedPathsRepository>().As<IExcludedPathsRepository>().SingleInstance();
         }
     }
 }
