@@ -146,7 +146,7 @@ namespace Dratavo.Common.IO
 			return $"{baseName} ({index})";
 		}
 
-		public static bool IsExceptionIsDiskFull(System.Exception ex)
+		public static bool IsExceptionIsDiskFull(this System.Exception ex)
 		{
 			if (ex == null)
 			{

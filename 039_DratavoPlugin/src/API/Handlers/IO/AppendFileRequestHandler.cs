@@ -38,11 +38,11 @@ namespace Dratavo.Plugin.API.Handlers.IO
             {
                 // Access errors pass the system message through; every other failure gets a
                 // generic message naming the path.
-                request.Callback(new(false, e.Message, FileSystemErrorReason.UNAUTHORIZED.ToString()));
+                request.Callback(new(false, e.Message, FileSystemErrorReason.FileAccessDenied.ToString()));
             }
             catch (Exception)
             {
-                request.Callback(new(false, "Failed appending file " + request.FilePath, FileSystemErrorReason.UNKNOWN_ERROR.ToString()));
+                request.Callback(new(false, "Failed appending file " + request.FilePath, FileSystemErrorReason.GeneralError.ToString()));
             }
 
             return Task.CompletedTask;

@@ -39,7 +39,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             catch (Exception ex) when (ex.IsExceptionIsDiskFull())
             {
                 Logger.Error(ex, "Disk full copying file: " + copyFileArgs.Source + " to " + copyFileArgs.Destination);
-                request.Callback(new(false, "Failed to copy file to " + copyFileArgs.Destination, FileSystemErrorReason.DISK_FULL.ToString()));
+                request.Callback(new(false, "Failed to copy file to " + copyFileArgs.Destination, FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
                 return Task.CompletedTask;
             }
 

@@ -34,7 +34,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             catch(Exception ex) when (ex.IsExceptionIsDiskFull())
             {
                 Logger.Error(ex, "Disk full creating folder: " + request.Folder);
-                request.Callback(new(false, "Failed to create folder: " + request.Folder, FileSystemErrorReason.DISK_FULL.ToString()));
+                request.Callback(new(false, "Failed to create folder: " + request.Folder, FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
                 return Task.CompletedTask;
             }
 

@@ -50,7 +50,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             catch(Exception ex) when (ex.IsExceptionIsDiskFull())
             {
                 Logger.Error(ex, "Disk full creating ZIP archive");
-                request.Callback(new(false, ex.Message, FileSystemErrorReason.DISK_FULL.ToString()));
+                request.Callback(new(false, ex.Message, FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
             }
             catch (Exception e)
             {

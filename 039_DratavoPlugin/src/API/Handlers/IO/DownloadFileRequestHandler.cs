@@ -89,16 +89,16 @@ namespace Dratavo.Plugin.API.Handlers.IO
             {
                 _logger.Error(ex, "Disk full downloading file: {Destination}", downloadFileArgs.Destination);
                 // This starts from a success result and then overrides it to a disk-full failure.
-                request.Callback(new(true) { success = false, error = "Failed downloading file: " + downloadFileArgs.Destination, errorReason = FileSystemErrorReason.DISK_FULL.ToString() });
+                request.Callback(new(true) { success = false, error = "Failed downloading file: " + downloadFileArgs.Destination, errorReason = FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString() });
             }
             catch (UnauthorizedAccessException ex)
             {
                 _logger.Error(ex, "File download failed: {Destination}", downloadFileArgs.Destination);
-                request.Callback(new(false, "Failed downloading file: " + downloadFileArgs.Destination, FileSystemErrorReason.UNAUTHORIZED.ToString()));
+                request.Callback(new(false, "Failed downloading file: " + downloadFileArgs.Destination, FileSystemErrorReason.FileAccessDenied.ToString()));
             }
             catch (Exception)
             {
-                request.Callback(new(false, "Failed downloading file: " + downloadFileArgs.Destination, FileSystemErrorReason.UNKNOWN_ERROR.ToString()));
+                request.Callback(new(false, "Failed downloading file: " + downloadFileArgs.Destination, FileSystemErrorReason.GeneralError.ToString()));
             }
             finally
             {

@@ -52,7 +52,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             catch (Exception ex) when (ex.IsExceptionIsDiskFull())
             {
                 Logger.Error(ex, "Disk full extracting file: " + args.FilePath + " to " + args.Destination);
-                request.Callback(new(false, "Failed to extract file: " + args.FilePath + " to " + args.Destination, FileSystemErrorReason.DISK_FULL.ToString()));
+                request.Callback(new(false, "Failed to extract file: " + args.FilePath + " to " + args.Destination, FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
                 return Task.CompletedTask;
             }
 

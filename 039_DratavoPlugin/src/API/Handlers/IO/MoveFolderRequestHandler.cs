@@ -29,7 +29,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             {
                 Logger.Error(exception, "Disk full moving folder: " + request.Source + " to " + request.Destination);
 
-                request.Callback(new CallbackResult(false, "Failed to move folder: " + request.Source + " to " + request.Destination, FileSystemErrorReason.DiskFull.ToString()));
+                request.Callback(new CallbackResult(false, "Failed to move folder: " + request.Source + " to " + request.Destination, FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
 
                 return;
             }

@@ -29,7 +29,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             }
             catch (Exception e)
             {
-                throw new ReasonException(e, FileSystemErrorReason.Unknown.ToString(), e.Message);
+                throw new ReasonException(e, FileSystemErrorReason.GeneralError.ToString(), e.Message);
             }
 
             request.Callback(new CallbackResult(true));

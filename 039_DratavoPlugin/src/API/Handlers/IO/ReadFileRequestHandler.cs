@@ -30,11 +30,11 @@ namespace Dratavo.Plugin.API.Handlers.IO
             }
             catch (UnauthorizedAccessException uae)
             {
-                request.Callback(new CallbackResult(false, uae.Message, FileSystemErrorReason.PermissionError.ToString()));
+                request.Callback(new CallbackResult(false, uae.Message, FileSystemErrorReason.FileAccessDenied.ToString()));
             }
             catch (Exception)
             {
-                request.Callback(new CallbackResult(false, "Failed reading file " + request.FilePath, FileSystemErrorReason.Unknown.ToString()));
+                request.Callback(new CallbackResult(false, "Failed reading file " + request.FilePath, FileSystemErrorReason.GeneralError.ToString()));
             }
 
             return Task.CompletedTask;

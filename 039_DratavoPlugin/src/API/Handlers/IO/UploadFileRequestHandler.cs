@@ -44,7 +44,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
                 catch (Exception)
                 {
                     request.Callback(new CallbackResult(false, $"Failed Deserialize CustomHeaders Object: {uploadFileArgs.CustomHeaders}",
-                                                        FileSystemErrorReason.Unknown.ToString()));
+                                                        FileSystemErrorReason.GeneralError.ToString()));
                     return;
                 }
             }
@@ -63,7 +63,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             }
             catch (Exception)
             {
-                request.Callback(new CallbackResult(false, "Failed uploading file: " + uploadFileArgs.FilePath, FileSystemErrorReason.Unknown.ToString()));
+                request.Callback(new CallbackResult(false, "Failed uploading file: " + uploadFileArgs.FilePath, FileSystemErrorReason.GeneralError.ToString()));
             }
         }
     }

@@ -33,7 +33,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             {
                 Logger.Error(exception, "Disk full writing file: " + args.FilePath);
 
-                request.Callback(new CallbackResult(false, "Failed to write file " + args.FilePath, FileSystemErrorReason.DiskFull.ToString()));
+                request.Callback(new CallbackResult(false, "Failed to write file " + args.FilePath, FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
 
                 return Task.CompletedTask;
             }

@@ -67,7 +67,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             catch (Exception ex) when (Utility.IsExceptionIsDiskFull(ex))
             {
                 Logger.Error(ex, "Disk full creating export ZIP archive");
-                request.Callback(new CallbackResult(false, ex.Message, FileSystemErrorReason.DiskFull.ToString()));
+                request.Callback(new CallbackResult(false, ex.Message, FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
             }
             catch (Exception e)
             {

@@ -46,7 +46,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Modloader
                 Logger.Error(e, $"Disk full installing modloader for instance: {request.InstanceId}");
                 // The third field carries the reason code as the enum name, so the UI can match on
                 // that text.
-                request.Callback(new CallbackResult(false, "Failed to install modloader", FileSystemErrorReason.DriveFull.ToString()));
+                request.Callback(new CallbackResult(false, "Failed to install modloader", FileSystemErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
                 return;
             }
 
