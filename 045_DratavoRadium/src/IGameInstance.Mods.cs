@@ -35,6 +35,7 @@ namespace Dratavo.Radium
 		AddonInstance GetInstalledModByModID(int modID);
 		IEnumerable<AddonInstance> GetInstalledModsByFilePath(string filePath);
 		bool IsAddonInstalled(int addonID);
+		bool IsFileExists(string filePath, bool checkEnabled = true);
 
 		Task<IInstallTask> InstallProjectAsync(int addonID, ProjectFile file, bool suppressTransaction, InstallSource installSource);
 		IInstallTask InstallAddOn(int addonID, ProjectFile file, bool ignoreTransaction = false);

@@ -37,6 +37,7 @@ namespace Dratavo.Radium
 		bool IsValid { get; set; }
 		bool IsInitialized { get; }
 		bool IsBusy { get; }
+		bool IsInstalling { get; }
 		bool IsScanning { get; }
 		bool HasSufficientPermissions { get; }
 		bool RaisesLagunaEvents { get; }

@@ -317,6 +317,15 @@ namespace Dratavo.Radium.Games
 
 		public bool IsModInstalled(int modID) => IsAddonInstalled(modID);
 
+		/// <summary>
+		/// Whether the path is one of an installed mod's files; with checkEnabled, of an enabled
+		/// one (a mod whose enabled state is unknown counts as enabled).
+		/// </summary>
+		public bool IsFileExists(string filePath, bool checkEnabled = true)
+		{
+			return filePath != null && _installedMods.Values.Any(m => (!checkEnabled || m.IsEnabled != false) && m.IsFileExists(filePath));
+		}
+
 		private string ToFullPath(string path) => Path.IsPathRooted(path) || InstallPath == null ? path : Path.Combine(InstallPath, path);
 
 		private static bool PathsEqual(string a, string b)

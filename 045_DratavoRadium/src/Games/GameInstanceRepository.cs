@@ -828,15 +828,15 @@ namespace Dratavo.Radium.Games
                 int priorityGameId = _startupGameId;
 
                 // Priority order is the exact startup instance Guid first, then any instance of
-                // the startup game id, then the first idle entry. Only Idle instances are picked,
+                // the startup game id, then the first entry not scanning. Only instances with ScanStatus None are picked,
                 // so one already scanning is never started twice.
-                instance = queue.Find(p => p.Guid.Equals(priorityGuid) && p.ScanStatus == GameInstanceScanStatus.Idle);
-                instance = instance ?? queue.FirstOrDefault(p => p.GameTypeID == priorityGameId && p.ScanStatus == GameInstanceScanStatus.Idle);
+                instance = queue.Find(p => p.Guid.Equals(priorityGuid) && p.ScanStatus == GameInstanceScanStatus.None);
+                instance = instance ?? queue.FirstOrDefault(p => p.GameTypeID == priorityGameId && p.ScanStatus == GameInstanceScanStatus.None);
             }
 
             if (instance == null)
             {
-                instance = queue.FirstOrDefault(p => p.ScanStatus == GameInstanceScanStatus.Idle);
+                instance = queue.FirstOrDefault(p => p.ScanStatus == GameInstanceScanStatus.None);
             }
 
             return instance;

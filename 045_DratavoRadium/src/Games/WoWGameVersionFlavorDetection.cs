@@ -188,7 +188,7 @@ namespace Dratavo.Radium.Games
         {
             // The trailing slash is stripped so that Name gives the last folder rather than an
             // empty string.
-            return new DirectoryInfo(Utility.StripTrailingSlash(installPath)).Name;
+            return new DirectoryInfo(Common.IO.Utility.StripTrailingSlash(installPath)).Name;
         }
 
         private static String GetFriendlyNameByPathPart(string flavorPathPart)

@@ -1,6 +1,5 @@
 using Dratavo.Common.Extensions;
 using Dratavo.Domain.Events;
-using Dratavo.Domain.Events.Helpers;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Projects;

@@ -99,7 +99,7 @@ namespace Dratavo.Radium.Games.Instance
 		{
 			Stopwatch sw = Stopwatch.StartNew();
 			_logger.Info("Starting Game Instance " + gameInstance.Name + " scan");
-			GameInstanceScanStatus scanType = ((!supportsSmartScan) ? GameInstanceScanStatus.FullScan : GameInstanceScanStatus.SmartScan);
+			GameInstanceScanStatus scanType = ((!supportsSmartScan) ? GameInstanceScanStatus.Full : GameInstanceScanStatus.Refresh);
 			gameInstance.ScanStatus = scanType;
 			bool scanFailed = false;
 			try
@@ -361,7 +361,7 @@ namespace Dratavo.Radium.Games.Instance
 				}
 				// Modpack packages are compared as a single file by package fingerprint, not
 				// module by module.
-				if (installedMod.PackageType == GameSectionPackageMapPackageType.MinecraftModpackManifest || installedMod.PackageType == GameSectionPackageMapPackageType.MinecraftModpackProject)
+				if (installedMod.PackageType == GameSectionPackageMapPackageType.ModPack)
 				{
 					string fileName = Path.GetFileName(installedMod.FileNameOnDisk);
 					ScanResult scanResult = gameInstance.CachedScanResults.GetValueOrDefault(fileName.ToPlatformSeparators());
@@ -388,7 +388,7 @@ namespace Dratavo.Radium.Games.Instance
 						continue;
 					}
 					string sanitizedModuleName = module.Foldername;
-					if (installedMod.PackageType == GameSectionPackageMapPackageType.MixinForgeModPackMod)
+					if (installedMod.PackageType == GameSectionPackageMapPackageType.Mod)
 					{
 						// The module folder is stored with this prefix, but scan results are keyed
 						// without it, so it is stripped before lookup.
@@ -423,7 +423,7 @@ namespace Dratavo.Radium.Games.Instance
 						installedMod.SetIsModified(isModified: true);
 						break;
 					}
-					if (installedMod.PackageType == GameSectionPackageMapPackageType.MixinForgeModPackMod)
+					if (installedMod.PackageType == GameSectionPackageMapPackageType.Mod)
 					{
 						// Reached only when the module matched its scan result, so the stripped
 						// name is recorded as the manifest name.
@@ -449,7 +449,7 @@ namespace Dratavo.Radium.Games.Instance
 			AddonInstance[] installedAddonsByModID = gameInstance.InstalledAddonsByModID;
 			foreach (AddonInstance addon in installedAddonsByModID)
 			{
-				addon.RefreshStatus(downloadIfNotWorkingCopy: false);
+				addon.RefreshStatus();
 			}
 		}
 
@@ -477,7 +477,7 @@ namespace Dratavo.Radium.Games.Instance
 				if (gameInstance.SupportsAddonSync)
 				{
 					// Removal is recorded as an uninstall so add-on sync propagates it.
-					gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Uninstall, addon2.ModID, 0);
+					gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Delete, addon2.ModID, 0);
 				}
 			}
 		}

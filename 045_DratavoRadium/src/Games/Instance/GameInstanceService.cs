@@ -65,7 +65,7 @@ namespace Dratavo.Radium.Games.Instance
         {
             // Projects are refreshed first so the file lookup below reads current project data for
             // every installed mod.
-            await _projectRepository.UpdateProjectsAsync(gameInstance.InstalledModIDs).ConfigureAwait(false);
+            await _projectRepository.UpdateProjectsAsync(gameInstance.InstalledModIDs, false).ConfigureAwait(false);
 
             _logger.Info($"Updating game instance {gameInstance.Guid} - {gameInstance.Name} installed files availability status");
             // Local mods have no server-side file, so they are left out of the availability

@@ -231,7 +231,7 @@ namespace Dratavo.Radium.Games.GameInstanceGameAdapters.WorldOfWarcraft
 		{
 			// The trailing slash is stripped so Name gives the last folder instead of an empty
 			// string.
-			DirectoryInfo gameDirectoryInfo = new DirectoryInfo(Utility.StripTrailingSlash(installPath));
+			DirectoryInfo gameDirectoryInfo = new DirectoryInfo(Common.IO.Utility.StripTrailingSlash(installPath));
 
 			return gameDirectoryInfo.Name;
 		}
