@@ -4,7 +4,7 @@ namespace FenlaLia.Contract.Modpack
     /// Argument for reading a modpack archive; it has no JSON attributes, so its serialized name
     /// follows the property name.
     /// </summary>
-    public class GetModpackZipInfoArgs
+    public class GetModpackZipInfoArgs : BaseServiceRequest<GetModpackZipInfoArgs>
     {
         public string SourceZipPath { get; set; }
 

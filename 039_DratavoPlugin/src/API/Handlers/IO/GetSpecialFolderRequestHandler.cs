@@ -36,9 +36,9 @@ namespace Dratavo.Plugin.API.Handlers.IO
                     return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 case FolderType.AppDir:
                     return GetAppDir();
-                case FolderType.AssetsDir:
+                case FolderType.AppAssetsDir:
                     return Path.Combine(GetAppDir(), "assets");
-                case FolderType.ProgramFiles:
+                case FolderType.Applications:
                     return Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
                 default:
                     throw new Exception($"Unknown folder type: {folderType}");

@@ -31,7 +31,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             var killed = _processKiller.Kill(request.ProcessId);
 
             request.Callback(new CallbackResult<bool>(true) {data = killed});
-            _eventBusService.Publish(new ProcessExitedEvent(request.ProcessId, killed: true));
+            _eventBusService.Publish(new ProcessExitedEvent(request.ProcessId, null, terminatedByApp: true));
             return Task.CompletedTask;
         }
     }

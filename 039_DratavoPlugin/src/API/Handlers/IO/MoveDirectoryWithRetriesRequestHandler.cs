@@ -30,11 +30,11 @@ namespace Dratavo.Plugin.API.Handlers.IO
             }
             catch (Exception exception) when (Utility.IsExceptionIsDiskFull(exception))
             {
-                throw new ReasonException(OperationErrorReason.DiskFull.ToString(), exception.Message);
+                throw new ReasonException(OperationErrorReason.NotEnoughSpaceOnTheDisk.ToString(), exception.Message);
             }
             catch (Exception exception)
             {
-                var reason = FileErrorHelper.IsPermissionRelated(exception) ? OperationErrorReason.PermissionError : OperationErrorReason.FileError;
+                var reason = FileErrorHelper.IsPermissionRelated(exception) ? OperationErrorReason.Permissions : OperationErrorReason.IOException;
                 throw new ReasonException(reason.ToString(), exception.Message);
             }
 

@@ -50,7 +50,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             }
 
             var operationProgress = new OperationProgress(_eventBusService, uploadFileArgs.OperationId);
-            var operationContext = new OperationContext(uploadFileArgs.OperationId, new InstallToken(), operationProgress);
+            var operationContext = new OperationContext(uploadFileArgs.OperationId, new InstallToken(), operationProgress, true, true);
             if (uploadFileArgs.OperationId != null)
             {
                 _operationRepository.Add(uploadFileArgs.OperationId, operationContext);

@@ -91,7 +91,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
 
             var operationToken = new InstallToken();
             var operationProgress = new OperationProgress(_eventBusService, args.OperationId);
-            var operationContext = new OperationContext(args.OperationId, operationToken, operationProgress);
+            var operationContext = new OperationContext(args.OperationId, operationToken, operationProgress, true, true);
             // The context is registered before zipping starts so progress reports and cancel
             // requests can find it by id while the zip runs.
             _operationRepository.Add(args.OperationId, operationContext);
