@@ -112,25 +112,25 @@ namespace Dratavo.Games.Minecraft
 			switch (e.PropertyName)
 			{
 				case "IsPending":
-					RaiseInstallTokenUpdate(InstallTaskProgressReason.IsPending);
+					RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenIsPending);
 					break;
 				case "StatusTitle":
-					RaiseInstallTokenUpdate(InstallTaskProgressReason.StatusTitle);
+					RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenStatusTitle);
 					break;
 				case "StatusMessage":
-					RaiseInstallTokenUpdate(InstallTaskProgressReason.StatusMessage);
+					RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenStatusText);
 					break;
 				case "IsActive":
-					RaiseInstallTokenUpdate(InstallTaskProgressReason.IsActive);
+					RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenIsActive);
 					break;
 				case "Progress":
-					RaiseInstallTokenUpdate(InstallTaskProgressReason.Progress);
+					RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenProgress);
 					break;
 				case "IsCancellationRequested":
-					RaiseInstallTokenUpdate(InstallTaskProgressReason.IsCancellationRequested);
+					RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenIsCancellationRequested);
 					break;
 				case "IsComplete":
-					RaiseInstallTokenUpdate(InstallTaskProgressReason.IsComplete);
+					RaiseInstallTokenUpdate(InstallTaskProgressReason.Completed);
 					break;
 			}
 		}
@@ -655,7 +655,7 @@ namespace Dratavo.Games.Minecraft
 		{
 			var eventBusService = BadServiceLocator.Instance.EventBusService;
 			eventBusService.Publish(new DeleteModpackCompletedEvent(Guid.ToString(), ModpackProjectID, null,
-				OperationCompletionReason.IsCompleted));
+				OperationCompletionReason.Successful));
 			return base.RemoveFromDatabase();
 		}
 
@@ -894,7 +894,7 @@ namespace Dratavo.Games.Minecraft
 			// and loader are restored, whatever the task had already applied.
 			changeMinecraftVersion.Completed += (args) =>
 			{
-				if (args.Reason != OperationCompletionReason.IsCompleted)
+				if (args.Reason != OperationCompletionReason.Successful)
 				{
 					GameVersion = prevGameVersion;
 					BaseModLoader = prevModLoader;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Domain.Projects.Operation;
-using Dratavo.Domain.Games.Install;
 
 namespace Dratavo.Radium
 {

@@ -5,6 +5,7 @@ using Dratavo.Domain.Projects.Files;
 using Dratavo.Logging;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Mods;
+using Dratavo.Domain.Projects;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {

@@ -14,6 +14,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Dratavo.Domain.Events;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {
@@ -97,7 +98,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 await CloneOptionsFileAsync(srcInstallPath, targetInstallPath);
                 await CloneServerListAsync(srcInstallPath, targetInstallPath);
             }
-            catch (Exception ex) when (Utility.IsExceptionIsDiskFull(ex))
+            catch (Exception ex) when (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
                 _logger.Error(ex, $"Failed to clone user files from {srcInstallPath} to {targetInstallPath}");
                 await _eventBusService.Publish(new ModpackInstallationFailedEvent(ex.Message, reason: OperationErrorReason.NoSpace.ToString()));
@@ -123,7 +124,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
                 await CopyFolderAsync(source, target, "Copying saves...", false, false, true);
             }
-            catch (Exception ex) when (!Utility.IsExceptionIsDiskFull(ex))
+            catch (Exception ex) when (!global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
                 _logger.Error(ex, $"Failed to clone saves folder from {srcInstallPath} to {targetInstallPath}");
                 // Don't throw in this instance
@@ -146,7 +147,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 SetProgressStatus("Copying options file...", "Copying options file...", 99);
                 await _fileSystemService.CopyFileAsync(optionsFile, targetOptionsPath);
             }
-            catch (Exception ex) when (!Utility.IsExceptionIsDiskFull(ex))
+            catch (Exception ex) when (!global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
                 _logger.Error(ex, $"Failed to clone options file from {srcInstallPath} to {targetInstallPath}");
                 // Don't throw in this instance
@@ -169,7 +170,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 SetProgressStatus("Copying server list...", "Copying server list...", 99);
                 await _fileSystemService.CopyFileAsync(serversFile, targetServersPath);
             }
-            catch (Exception ex) when (!Utility.IsExceptionIsDiskFull(ex))
+            catch (Exception ex) when (!global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
                 _logger.Error(ex, $"Failed to clone server list from {srcInstallPath} to {targetInstallPath}");
                 // Don't throw in this instance

@@ -26,6 +26,7 @@ using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Minecraft;
 using Dratavo.Radium.Modpacks.InstallTasks;
 using Dratavo.Radium.Utilities;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {

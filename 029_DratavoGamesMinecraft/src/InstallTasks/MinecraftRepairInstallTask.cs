@@ -12,6 +12,7 @@ using Dratavo.Games.Minecraft.DesktopService.Models;
 using Dratavo.Games.Minecraft.Launcher;
 using Dratavo.Logging;
 using Dratavo.Radium.InstallManagement;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {

@@ -99,7 +99,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             Retry.Do(() =>
             {
                 _instance.SaveToDisk();
-            }, new SequentialStrategy(3, 2), nameof(MinecraftVersionInstallTask) + ".Run -> _instance.SaveToDisk", ex => Utility.IsExceptionIsDiskFull(ex));
+            }, new SequentialStrategy(3, 2), nameof(MinecraftVersionInstallTask) + ".Run -> _instance.SaveToDisk", ex => global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex));
 
             // The Task is wrapped inside the task's result object.
             return Task.FromResult(_instance);

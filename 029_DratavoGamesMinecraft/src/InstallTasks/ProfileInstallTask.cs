@@ -27,6 +27,7 @@ using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Minecraft;
 using Dratavo.Radium.Mods;
 using Dratavo.Common.IO;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 
 #nullable enable
 namespace Dratavo.Games.Minecraft.InstallTasks

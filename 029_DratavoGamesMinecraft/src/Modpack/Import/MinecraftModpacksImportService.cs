@@ -24,6 +24,7 @@ using Dratavo.Games.Minecraft.ModLoader;
 using Dratavo.Radium.Modpacks.Import;
 using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.Operation;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 
 namespace Dratavo.Games.Minecraft.Modpack.Import
 {
