@@ -32,7 +32,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             // Parses the JSON arguments; project id, file id, install path and install source all
             // go to the service.
             McInstallPrepareArgs mcInstallPrepareArgs = McInstallPrepareArgs.FromJson(request.Args);
-            McInstallPrepareResult result = await _modpackInstanceService.InternalMcInstallPrepareAsync(mcInstallPrepareArgs.ProjectId, mcInstallPrepareArgs.FileId, mcInstallPrepareArgs.InstallPath, mcInstallPrepareArgs.InstallSource);
+            McInstallPrepareResult result = await _modpackInstanceService.InternalMcInstallPrepareAsync(mcInstallPrepareArgs.ProjectId, mcInstallPrepareArgs.FileId, mcInstallPrepareArgs.InstallPath, (Dratavo.Domain.Games.InstallSource)mcInstallPrepareArgs.InstallSource);
             // The callback wraps the service result as is, so its content is decided by the
             // service.
             request.Callback(new CallbackResult<McInstallPrepareResult>(result));

@@ -29,7 +29,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             // Uses its own argument type because it needs a reason instead of operation and file
             // ids.
             McUpdateCompleteArgs updateCompleteArgs = McUpdateCompleteArgs.FromJson(request.Args);
-            await _modpackInstanceService.InternalMcUpdateCompleteAsync(updateCompleteArgs.InstanceId, updateCompleteArgs.Reason);
+            await _modpackInstanceService.InternalMcUpdateCompleteAsync(updateCompleteArgs.InstanceId, (Dratavo.Domain.Projects.Operation.OperationCompletionReason)updateCompleteArgs.Reason);
             // Success is reported only after the completion call returns without throwing.
             request.Callback(new CallbackResult(true, "", ""));
         }

@@ -41,13 +41,13 @@ namespace Dratavo.Plugin.API.Handlers.Project.Operation
                 return;
             }
             
-            if (!Enum.IsDefined(typeof(ProjectType), (int)operationArgs.ProjectType))
+            if (!Enum.IsDefined(typeof(Dratavo.Domain.Projects.ProjectType), (int)operationArgs.ProjectType))
             {
                 request.Callback(new CallbackResult(false, $"Unknown project type: {operationArgs.ProjectType}", "InvalidProjectType"));
                 return;
             }
 
-            if (!Enum.IsDefined(typeof(ProjectOperationType), (int)operationArgs.OperationType))
+            if (!Enum.IsDefined(typeof(Dratavo.Domain.Projects.Operation.ProjectOperationType), (int)operationArgs.OperationType))
             {
                 request.Callback(new CallbackResult(false, $"Unknown operation type: {operationArgs.OperationType}", "InvalidOperationType"));
                 return;
@@ -61,14 +61,14 @@ namespace Dratavo.Plugin.API.Handlers.Project.Operation
                 operationArgs.ProjectId,
                 operationArgs.FileId, 
                 operationArgs.Title,
-                operationArgs.Status,
+                (ProjectOperationStatus)operationArgs.Status,
                 operationArgs.Author,
                 operationArgs.ThumbnailUrl,
                 operationArgs.InstanceId,
-                operationArgs.ProjectType, 
+                (Dratavo.Domain.Projects.ProjectType)operationArgs.ProjectType, 
                 operationArgs.FileName, 
                 operationArgs.CanRetry,
-                operationArgs.OperationType
+                (Dratavo.Domain.Projects.Operation.ProjectOperationType)operationArgs.OperationType
             );
 
             // Success is reported only after the save has completed.
