@@ -536,8 +536,8 @@ namespace Dratavo.Radium.Games
                     case GameDetectionHintType.Registry:
 						DiscoverGameFromRegistry(game, hint.HintPath, hint.HintKey);
 						break;
-                    case GameDetectionHintType.Folder:
-                        DiscoverGameFromFilePath(game, hint.HintPath, hint.HintOptions.HasFlag(GameDetectionHintOption.SearchSubFolders), hint.HintOptions.HasFlag(GameDetectionHintOption.FolderOnly));
+                    case GameDetectionHintType.FilePath:
+                        DiscoverGameFromFilePath(game, hint.HintPath, hint.HintOptions.HasFlag(GameDetectionHintOption.IncludeSubFolders), hint.HintOptions.HasFlag(GameDetectionHintOption.FolderOnly));
                         break;
                 }
 			}

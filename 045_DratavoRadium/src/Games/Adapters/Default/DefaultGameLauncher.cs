@@ -63,7 +63,7 @@ namespace Dratavo.Radium.Games.Adapters.Default
 
         /// <summary>
         /// Returns the first existing file for the current platforms, preferring Launcher, then
-        /// Executable, then Unknown, in configured order within each kind. A missing launcher but
+        /// Game, then Generic, in configured order within each kind. A missing launcher but
         /// present executable yields the executable's path.
         /// </summary>
         private string GetLauncherPath(IEnumerable<GameFile> files, string installPath) {
@@ -91,7 +91,7 @@ namespace Dratavo.Radium.Games.Adapters.Default
             var executables = new List<GameFile>();
             foreach (var file in gameFiles)
             {
-                if (platforms.Contains(file.PlatformType) && file.FileType == GameFileType.Executable)
+                if (platforms.Contains(file.PlatformType) && file.FileType == GameFileType.Game)
                     executables.Add(file);
             }
 
@@ -99,7 +99,7 @@ namespace Dratavo.Radium.Games.Adapters.Default
             var other = new List<GameFile>();
             foreach (var file in gameFiles)
             {
-                if (platforms.Contains(file.PlatformType) && file.FileType == GameFileType.Unknown)
+                if (platforms.Contains(file.PlatformType) && file.FileType == GameFileType.Generic)
                     other.Add(file);
             }
 

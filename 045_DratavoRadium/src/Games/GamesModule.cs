@@ -1,0 +1,30 @@
+using Autofac;
+using Dratavo.Domain.Games.Detection;
+using Dratavo.Domain.Games.Instance;
+using Dratavo.Domain.Games.Launch;
+using Dratavo.Radium.Games.Adapters;
+using Dratavo.Radium.Games.GameInstanceGameAdapters;
+using Dratavo.Radium.Games.Instance;
+using Dratavo.Radium.Games.Services.Implementations;
+
+namespace Dratavo.Radium.Games
+{
+    /// <summary>
+    /// Registers the game instance repository and the services over it (instances, scans, game
+    /// detection and launching), each as one shared instance, and the game adapter modules.
+    /// </summary>
+    public class GamesModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<GameInstanceRepository>().As<IGameInstanceRepository>().SingleInstance();
+            builder.RegisterType<GameInstanceService>().As<IGameInstanceService>().SingleInstance();
+            builder.RegisterType<GameInstanceScanService>().As<IGameInstanceScanService>().SingleInstance();
+            builder.RegisterType<GameDetectionService>().As<IGameDetectionService>().SingleInstance();
+            builder.RegisterType<GameLaunchService>().As<IGameLaunchService>().SingleInstance();
+            builder.RegisterType<GameService>().SingleInstance();
+            builder.RegisterModule<GameAdapterModule>();
+            builder.RegisterModule<GameInstanceAdapterModule>();
+        }
+    }
+}
