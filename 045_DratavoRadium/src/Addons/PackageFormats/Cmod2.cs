@@ -22,7 +22,7 @@ namespace Dratavo.Radium.Addons.PackageFormats
 	public class Cmod2 : BaseScanner
 	{
 		private static readonly LogCategory Logger = new LogCategory("FingerprintManager (CMOD2)");
-		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.CMOD2;
+		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.Cmod2;
 
 		/// <summary>
 		/// Cached results are keyed by the lowercased manifest file name, so the lookup and the
@@ -126,7 +126,7 @@ namespace Dratavo.Radium.Addons.PackageFormats
 		/// </summary>
 		public override ScanResult ScanFile(FileInfo file, CategorySection section)
 		{
-			if (!file.FullName.EndsWith(".cursemod") || section.PackageType != GameSectionPackageMapPackageType.CMOD2)
+			if (!file.FullName.EndsWith(".cursemod") || section.PackageType != GameSectionPackageMapPackageType.Cmod2)
 			{
 				return null;
 			}

@@ -27,7 +27,7 @@ namespace Dratavo.Radium.Addons.PackageFormats
 		private readonly ILogger _logger;
 		private readonly ISettingsRepository _settingsRepository;
 
-		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.FOLDER;
+		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.Folder;
 
 		public Folder(ILogger logger, ISettingsRepository settingsRepository)
 		{
@@ -213,8 +213,8 @@ namespace Dratavo.Radium.Addons.PackageFormats
 				// CMOD2 and CTOC sections do not add the include file itself but still follow its
 				// includes. Those files are never added, so cycles in those sections are not
 				// stopped by the Contains check.
-				if (section.PackageType != GameSectionPackageMapPackageType.CMOD2
-				&&  section.PackageType != GameSectionPackageMapPackageType.CTOC)
+				if (section.PackageType != GameSectionPackageMapPackageType.Cmod2
+				&&  section.PackageType != GameSectionPackageMapPackageType.Ctoc)
 				{
 					matchingFileList.Add(pIncludeFile.FullName);
 				}

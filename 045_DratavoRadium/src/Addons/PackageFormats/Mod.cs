@@ -10,6 +10,6 @@ namespace Dratavo.Radium.Addons.PackageFormats
 	[Export(typeof(IPackageFormat))]
 	public class Mod : BaseScanner
 	{
-		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.MOD_LEGACY;
+		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.Mod;
 	}
 }

@@ -10,6 +10,6 @@ namespace Dratavo.Radium.Addons.PackageFormats
 	[Export(typeof(IPackageFormat))]
 	public class SingleFile : BaseScanner
 	{
-		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.SINGLEFILE;
+		public override GameSectionPackageMapPackageType PackageType => GameSectionPackageMapPackageType.SingleFile;
 	}
 }
