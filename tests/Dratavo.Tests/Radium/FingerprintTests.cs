@@ -1,6 +1,8 @@
 using System.IO;
-using System.Text;
+using Dratavo.Domain.Games;
 using Dratavo.Hashing;
+using Dratavo.Radium.Addons.Enumerations;
+using Dratavo.Radium.Addons.PackageFormats;
 using Xunit;
 
 namespace Dratavo.Tests.Radium
@@ -30,11 +32,26 @@ namespace Dratavo.Tests.Radium
         }
 
         [Fact]
-        public void FingerprintIsAnUnsigned32BitValue()
+        public void ModScannerFingerprintsAFileOfItsOwnSectionTypeOnly()
         {
-            long hash = MurmurHash2.ComputeHash(Encoding.ASCII.GetBytes("fingerprint"), false);
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "local mod = {}\r\nreturn mod\r\n");
+                var scanner = new Mod();
 
-            Assert.InRange(hash, 0L, uint.MaxValue);
+                ScanResult result = scanner.ScanFile(new FileInfo(path), new CategorySection { Id = 7, PackageType = GameSectionPackageMapPackageType.Mod });
+
+                Assert.Equal(ScanResultStatus.Success, result.Status);
+                Assert.Equal(7, result.SectionID);
+                Assert.Equal(MurmurHash2.ComputeNormalizedFileHash(path), result.Fingerprint);
+                Assert.Null(scanner.ScanFile(new FileInfo(path), new CategorySection { PackageType = GameSectionPackageMapPackageType.Folder }));
+                Assert.Equal(ScanResultStatus.DirectoryNotFound, scanner.ScanFile(new FileInfo(path + ".missing"), new CategorySection { PackageType = GameSectionPackageMapPackageType.Mod }).Status);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
