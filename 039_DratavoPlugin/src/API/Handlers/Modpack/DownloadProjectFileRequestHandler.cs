@@ -49,7 +49,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
 
             // Only the first entry with a non-empty download URL is used. A null or empty list, or
             // a list where no entry has a URL, ends the request with data false.
-            var details = await _downloadDetailsService.GetAsync(request.ModId, request.FileId);
+            var details = await _downloadDetailsService.GetAsync(request.ModId, request.FileId, null);
             var downloadDetails = details?.FirstOrDefault(d => !string.IsNullOrEmpty(d.DownloadUrl));
             if (downloadDetails == null)
             {

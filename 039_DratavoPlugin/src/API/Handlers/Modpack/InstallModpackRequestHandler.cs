@@ -37,11 +37,11 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             // passed on.
             InstallModpackRequestModel requestModel = InstallModpackRequestModel.FromJson(request.Args);
 
-            // A non-null OperationId must parse as a GUID. For example "abc" fails with BadRequest
+            // A non-null OperationId must parse as a GUID. For example "abc" fails with InvalidOperationId
             // before any install starts.
             if (requestModel.OperationId != null && !Guid.TryParse(requestModel.OperationId, out var _))
             {
-                throw new ReasonException(ModpackInstallCode.BadRequest.ToString(), $"Operation id must be a GUID, got '{requestModel.OperationId}'");
+                throw new ReasonException(ModpackInstallCode.InvalidOperationId.ToString(), $"Operation id must be a GUID, got '{requestModel.OperationId}'");
             }
 
             if (requestModel.GameId == (int)GameType.Minecraft)

@@ -37,7 +37,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Launcher
                 // A bad id is rejected with a reason code and no callback, before any install work
                 // starts.
                 throw new ReasonException(
-                    ModpackInstallCode.InvalidCredentials.ToString(),
+                    ModpackInstallCode.InvalidOperationId.ToString(),
                     $"Operation id must be a lowercase GUID, got '{request.OperationId}'");
             }
 
