@@ -44,7 +44,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
                 throw new ReasonException(ModpackInstallCode.InvalidOperationId.ToString(), $"Operation id must be a GUID, got '{requestModel.OperationId}'");
             }
 
-            if (requestModel.GameId == (int)GameType.Minecraft)
+            if (requestModel.GameId == (int)GameId.Minecraft)
             {
                 await _minecraftAppService.CreateModpackAsync(requestModel.ProjectId, requestModel.FileId, requestModel.Name, requestModel.InstallSource, requestModel.OperationId);
             }
