@@ -6,7 +6,7 @@ using ProtoBuf;
 using Dratavo.Common.Extensions;
 using System.Globalization;
 using Dratavo.Logging;
-using static Dratavo.Domain.IO.IImageTools;
+using Dratavo.Common.IO;
 
 /// <summary>
 /// Reads a shared item file and lists the companion files that belong with it, such as household,
@@ -24,7 +24,7 @@ public class TrayItemFile
     /// </summary>
     public static TrayItemFile Open(string filename)
     {
-        using (var stream = ImageTools.OpenRead(filename))
+        using (var stream = FileEx.OpenRead(filename))
         {
             return TrayItemFile.Open(stream, filename, false);
         }

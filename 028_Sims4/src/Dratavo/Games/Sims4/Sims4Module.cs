@@ -7,6 +7,7 @@ using Dratavo.Domain.Projects.Files;
 using Dratavo.Games.Core.Specifications;
 using Dratavo.Games.Sims4.Specifications;
 using Dratavo.Radium.Games.GameInstanceGameAdapters;
+using GameSpecificationsService = Dratavo.Games.Core.Specifications.GameSpecificationsService;
 
 namespace Dratavo.Games.Sims4
 {
