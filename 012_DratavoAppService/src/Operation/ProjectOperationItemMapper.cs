@@ -47,13 +47,13 @@ namespace Dratavo.AppService.Operation
                 operation.ProjectId,
                 operation.FileId,
                 operation.Title,
-                operation.Status,
+                (ProjectOperationStatusType)operation.Status,
                 operation.Author,
                 operation.ThumbnailUrl,
                 operation.InstanceId,
                 canRetry,
-                operation.ProjectType,
-                operation.OperationType,
+                (global::FenlaLia.Contract.Project.ProjectType)operation.ProjectType,
+                (global::FenlaLia.Contract.Project.Operation.ProjectOperationType)operation.OperationType,
                 operation.CreationDate,
                 operation.FileName);
         }

@@ -77,15 +77,15 @@ namespace Dratavo.AppService.Sync
                 // profile, so requiring one first would block every new group.
                 var gameInstance = GetGameInstance(request.GameInstanceGuid, false);
                 var response = await gameInstance.SyncProfile.CreateGroupAsync(request.Name);
-                // Only Success and AlreadyExists get their own reason; any other status is
-                // reported as the generic Error reason.
+                // Only Success and GroupAlreadyExists get their own reason; any other status is
+                // reported as the generic Unknown reason.
                 switch (response)
                 {
                     case CreateSyncGroupStatus.Success:
                         {
                             return new AddonSyncCreateGroupResponse {Success = true,};
                         }
-                    case CreateSyncGroupStatus.AlreadyExists:
+                    case CreateSyncGroupStatus.GroupAlreadyExists:
                         {
                             return new AddonSyncCreateGroupResponse
                             {
@@ -100,7 +100,7 @@ namespace Dratavo.AppService.Sync
                             {
                                 Success = false,
                                 Error = "Could not create the sync profile",
-                                ErrorReason = AddonSyncCreateGroupErrorReason.Error
+                                ErrorReason = AddonSyncCreateGroupErrorReason.Unknown
                             };
                         }
                 }
@@ -130,7 +130,7 @@ namespace Dratavo.AppService.Sync
                             return new AddonSyncJoinGroupResponse(true);
                         }
                     
-                        case JoinSyncGroupStatus.DuplicateJoin:
+                        case JoinSyncGroupStatus.AlreadyInGroup:
                         return new AddonSyncJoinGroupResponse(false) {Error = "This game instance is already in this group"};
                         
                     case JoinSyncGroupStatus.GroupNotFound:
@@ -162,7 +162,7 @@ namespace Dratavo.AppService.Sync
                         return new CommonAddonResponse(true);
                     }
 
-                    case LeaveSyncGroupStatus.OtherComputer:
+                    case LeaveSyncGroupStatus.ComputerNotFound:
                         return new CommonAddonResponse(false) { Error = "Computer not found in group" };
 
                     case LeaveSyncGroupStatus.GroupNotFound:
@@ -227,7 +227,7 @@ namespace Dratavo.AppService.Sync
             try
             {
                 var gameInstance = GetGameInstance(request.GameInstanceGuid, true);
-                // AlreadyUpToDate counts as a failure here, so callers get Success = false even
+                // NoChangeDetected counts as a failure here, so callers get Success = false even
                 // though the server already holds a matching backup.
                 var response = await gameInstance.SyncProfile.SaveBackupAsync();
                 switch (response)
@@ -237,10 +237,10 @@ namespace Dratavo.AppService.Sync
                             return new CommonAddonResponse(true);
                         }
 
-                        case SaveUserBackupStatus.AlreadyUpToDate:
+                        case SaveUserBackupStatus.NoChangeDetected:
                             return new CommonAddonResponse(false) {Error = "The most recent backup on the server already matches your current addon settings"};
 
-                        case SaveUserBackupStatus.InvalidState:
+                        case SaveUserBackupStatus.NoMatchingFiles:
                             return new CommonAddonResponse(false) {Error = "No addon settings were found"};
                         default:
                             return new CommonAddonResponse(false) {Error = "Your addon settings could not be backed up"};
@@ -264,11 +264,11 @@ namespace Dratavo.AppService.Sync
                 var result = await gameInstance.SyncProfile.ApplySnapshotAsync();
                 switch (result)
                 {
-                    case Radium.Addons.Enumerations.AddonSyncResult.Success:
+                    case Radium.Addons.Enumerations.AddonSyncResult.Successful:
                         {
                             return new CommonAddonResponse(true);
                         }
-                    case Radium.Addons.Enumerations.AddonSyncResult.InProgress:
+                    case Radium.Addons.Enumerations.AddonSyncResult.HasPendingTransactions:
                         return new CommonAddonResponse(false)
                             {Error = "Addon sync is already running."};
                     case Radium.Addons.Enumerations.AddonSyncResult.NotReady:
