@@ -44,13 +44,13 @@ namespace Dratavo.Plugin.API.Handlers.IO
                 catch (Exception)
                 {
                     request.Callback(new CallbackResult(false, $"Failed Deserialize CustomHeaders Object: {uploadFileArgs.CustomHeaders}",
-                                                        FileSystemErrorReason.Unknown.ToString()));
+                                                        FileSystemErrorReason.GeneralError.ToString()));
                     return;
                 }
             }
 
             var operationProgress = new OperationProgress(_eventBusService, uploadFileArgs.OperationId);
-            var operationContext = new OperationContext(uploadFileArgs.OperationId, new InstallToken(), operationProgress);
+            var operationContext = new OperationContext(uploadFileArgs.OperationId, new InstallToken(), operationProgress, true, true);
             if (uploadFileArgs.OperationId != null)
             {
                 _operationRepository.Add(uploadFileArgs.OperationId, operationContext);
@@ -63,7 +63,7 @@ namespace Dratavo.Plugin.API.Handlers.IO
             }
             catch (Exception)
             {
-                request.Callback(new CallbackResult(false, "Failed uploading file: " + uploadFileArgs.FilePath, FileSystemErrorReason.Unknown.ToString()));
+                request.Callback(new CallbackResult(false, "Failed uploading file: " + uploadFileArgs.FilePath, FileSystemErrorReason.GeneralError.ToString()));
             }
         }
     }
