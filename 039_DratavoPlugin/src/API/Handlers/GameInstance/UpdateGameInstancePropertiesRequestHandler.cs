@@ -9,6 +9,7 @@ using Dratavo.Plugin.Request;
 using Dratavo.Radium;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.Mods;
+using Dratavo.Radium.DesktopService.Features.Mods.Contracts;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
