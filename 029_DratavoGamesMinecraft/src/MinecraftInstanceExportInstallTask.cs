@@ -184,7 +184,7 @@ namespace Dratavo.Games.Minecraft
             {
                 Name = ProfileName,
                 Author = _instance.Author,
-                ManifestType = ManifestType.minecraftModpackManifestTypeMinecraftModpack.ToString(),
+                ManifestType = ManifestType.minecraftModpack.ToString(),
                 ManifestVersion = 1,
                 Version = PackageVersion,
                 Overrides = "overrides",
@@ -349,7 +349,7 @@ namespace Dratavo.Games.Minecraft
             var type = MinecraftModloaderHelpers.GetModloaderTypeFromName(primaryModloader.ID);
             // For Forge and Neoforge the ID is reduced by ExtractModLoaderName before it is
             // written. Other loaders keep their full name.
-            if (type == ModLoaderType.Forge || type == ModLoaderType.Neoforge)
+            if (type == ModLoaderType.Forge || type == ModLoaderType.NeoForge)
             {
                 primaryModloader.ID = MinecraftModloaderHelpers.ExtractModLoaderName(primaryModloader.ID);
             }

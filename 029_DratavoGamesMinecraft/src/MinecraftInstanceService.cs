@@ -223,7 +223,7 @@ namespace Dratavo.Games.Minecraft
                     var instanceNames = _gameInstanceRepository.GetAllOfType<MinecraftGameInstance>().Select(modpack => modpack.Name);
                     // The name is made unique among existing Minecraft instances, so the copy
                     // never shares a name with the original.
-                    instance.Name = Utility.GetAvailableName(instanceNames, instance.Name);
+                    instance.Name = global::Dratavo.Common.IO.Utility.GetAvailableName(instanceNames, instance.Name);
 
                     // update install date
                     instance.InstallDate = DateTime.UtcNow;

@@ -217,7 +217,7 @@ namespace Dratavo.Games.Minecraft
 			}
 			catch (IOException ioEx)
 			{
-				throw new InstallTaskFailedException(ioEx, OperationErrorReason.RestrictedOrBrokenFolder, ioEx.Message);
+				throw new InstallTaskFailedException(ioEx, OperationErrorReason.FileAccessDenied, ioEx.Message);
 			}
 			catch (Win32Exception win32Ex) when (IsWindowsFileNotFoundException(win32Ex))
 			{
@@ -235,7 +235,7 @@ namespace Dratavo.Games.Minecraft
 				}
 				catch
 				{
-					throw new InstallTaskFailedException(win32Ex, OperationErrorReason.MissingSystemFile, win32Ex.Message);
+					throw new InstallTaskFailedException(win32Ex, OperationErrorReason.IOException, win32Ex.Message);
 				}
 			}
 			catch (Exception ex)
@@ -474,13 +474,13 @@ namespace Dratavo.Games.Minecraft
 
 			switch ( args.Reason )
 			{
-				case OperationCompletionReason.Success:
+				case OperationCompletionReason.Successful:
 					ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.InstanceRoot, null);
 					CheckInstall();
 					MinecraftPubSub.RaiseMinecraftLauncherInstallCompleted(this, new MinecraftLauncherInstallCompletedEventArgs(args.Reason, "Installation completed successfully", MinecraftInstallCode.Success, installTaskID));
 					break;
 
-				case OperationCompletionReason.Failed:
+				case OperationCompletionReason.Error:
 					//MinecraftInstallCompleteEventArgs - install manager returning us the code and the updated message
 					MinecraftInstallCompleteEventArgs reasonArgs = args.Result as MinecraftInstallCompleteEventArgs;
 					// The installer's own message takes priority, then the exception message,

@@ -88,7 +88,7 @@ namespace Dratavo.Games.Minecraft
 				.As<IGameModFileAnalyzer>()
 				.SingleInstance();
 
-			builder.RegisterType<ModpackNameSanitizer>()
+			builder.RegisterType<Modpack.ModpackNameSanitizer>()
 				.As<IConcreteModpackNameSanitizer>()
 				.SingleInstance();
 
@@ -122,7 +122,7 @@ namespace Dratavo.Games.Minecraft
 				.SingleInstance();
 
 			// A prebuilt instance, so Autofac doesn't construct it.
-			builder.RegisterInstance(new GameSpecificationsService(GameId.Minecraft, new GameSpecifications()))
+			builder.RegisterInstance(new Games.Core.Specifications.GameSpecificationsService(GameId.Minecraft, new GameSpecifications()))
 				.As<IConcreteGameSpecificationsService>()
 				.SingleInstance();
 

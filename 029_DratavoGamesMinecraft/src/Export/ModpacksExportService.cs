@@ -58,7 +58,7 @@ namespace Dratavo.Games.Minecraft.Export
 			// The call waits for the queued task to finish. A failed task's exception is rethrown
 			// to the caller, while other completion reasons return normally.
 			InstallTaskCompletedEventArgs installTaskCompletedEventArgs = await exportModpackTask.WaitForCompletionAsync();
-			if (installTaskCompletedEventArgs.Reason == OperationCompletionReason.Failed)
+			if (installTaskCompletedEventArgs.Reason == OperationCompletionReason.Error)
 			{
 				throw installTaskCompletedEventArgs.Exception;
 			}

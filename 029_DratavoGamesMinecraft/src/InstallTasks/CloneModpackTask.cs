@@ -101,7 +101,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             catch (Exception ex) when (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
                 _logger.Error(ex, $"Failed to clone user files from {srcInstallPath} to {targetInstallPath}");
-                await _eventBusService.Publish(new ModpackInstallationFailedEvent(ex.Message, reason: OperationErrorReason.NoSpace.ToString()));
+                await _eventBusService.Publish(new ModpackInstallationFailedEvent(ex.Message, reason: OperationErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
                 throw;
             }
         }

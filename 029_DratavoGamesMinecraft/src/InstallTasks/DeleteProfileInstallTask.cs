@@ -31,7 +31,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             bool deleteBackups = true,
             string operationId = null,
             Func<DirectoryInfo, TimeSpan, Task<bool>> waitUntilUnlockedAsync = null
-        ) : base(parent: null, operationId)
+        ) : base(null, operationId)
         {
             _minecraftInstallTaskFactory = minecraftInstallTaskFactory;
             _eventBusService = eventBusService;
@@ -53,7 +53,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // anything.
             if (!await _waitUntilUnlockedAsync(_instance.InstallDirectory, TimeSpan.FromSeconds(2)))
             {
-                throw new InstallTaskFailedException(new IOException(), message: "Files are locked, cannot delete.");
+                throw new InstallTaskFailedException(new IOException(), null, "Files are locked, cannot delete.");
             }
 
             var baseDir = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.InstanceRoot);
@@ -64,14 +64,14 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             {
                 SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_DeletingFiles, "Deleting files...");
                 Logger.Info($"Deleting all files in Minecraft instance at: {_instance.InstallDirectory.FullName}");
-                await DeleteFolderAsync(_instance.InstallDirectory, excludePatterns: null, delete: false, progressReportType: default, retryAttempts: 20);
+                await DeleteFolderAsync(_instance.InstallDirectory);
                 // Refresh is required because DirectoryInfo caches Exists; without it a deleted
                 // folder could still look present.
                 _instance.InstallDirectory.Refresh();
 
                 if (_instance.InstallDirectory.Exists)
                 {
-                    throw new InstallTaskFailedException(new IOException(), message: "Failed to delete instance files.");
+                    throw new InstallTaskFailedException(new IOException(), null, "Failed to delete instance files.");
                 }
             }
 

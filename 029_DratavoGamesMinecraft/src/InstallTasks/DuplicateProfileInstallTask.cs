@@ -17,6 +17,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Dratavo.Common.IO;
 using Newtonsoft.Json;
+using L = Dratavo.FenlaLia.Localization.Dratavo_Radium_Localization_L;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {
@@ -28,7 +29,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             IPathExService pathExService,
             IModelMapper modelMapper,
             IMinecraftInstanceService minecraftInstanceService,
-            IModpackNameSanitizer modpackNameSanitizer)
+            IModpackNameSanitizer modpackNameSanitizer) : base(null)
         {
             _instance = instance;
             _pathExService = pathExService;
@@ -133,7 +134,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // message rather than null.
             MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this,
                 new MinecraftInstanceTaskCompletedEventArgs(args.Reason, args.Exception?.Message ?? string.Empty, _instance.Guid.ToString(), _instance,
-                    default(OperationErrorReason), nameof(DuplicateProfileInstallTask), false));
+                    default(OperationErrorReason), nameof(DuplicateProfileInstallTask)));
 
             // Refreshes the profile list after the event is raised, so the new folder can appear
             // in it.
@@ -153,7 +154,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 throw new InvalidOperationException("Unable to duplicate profile. Missing source profile install dir");
             }
 
-            var safeName = _modpackNameSanitizer.Sanitize(GameId.MinecraftId, _name);
+            var safeName = _modpackNameSanitizer.Sanitize(GameId.Minecraft, _name);
             // Picks a folder path under the parent that is not already in use, based on the
             // sanitised name, so an existing profile folder is not overwritten.
             var instanceRootPath = _pathExService.GetAvailableFolderPath(rootInstanceDir?.Parent.FullName, safeName);

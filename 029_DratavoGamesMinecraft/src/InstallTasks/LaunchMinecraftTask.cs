@@ -162,7 +162,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // CutoutDetected even though the game is running.
             if (CmdHelper.IsCmdAutorun())
             {
-                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.CutoutDetected, "CMD hook detected when launching Minecraft");
+                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.MinecraftErrorCmdHookDetected, "CMD hook detected when launching Minecraft");
             }
 
             return null;
@@ -170,13 +170,13 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
         protected override Task OnCompletedAsync(InstallTaskCompletedEventArgs args)
         {
-            if (args.Reason == OperationCompletionReason.Success)
+            if (args.Reason == OperationCompletionReason.Successful)
             {
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.None, "LaunchMinecraftTask"));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.NoError, "LaunchMinecraftTask"));
             }
 
             // InstallToken is reset only on Failed and Cancelled. On Success it is left as is.
-            if (args.Reason == OperationCompletionReason.Failed)
+            if (args.Reason == OperationCompletionReason.Error)
             {
                 var message = args.Exception != null ? args.Exception.Message : "Profile launch failed.";
                 _minecraftInstance.InstallToken.IsActive = false;
@@ -192,7 +192,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             else if (args.Reason == OperationCompletionReason.Cancelled)
             {
                 _minecraftInstance.InstallToken.IsActive = false;
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.None, "LaunchMinecraftTask"));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.NoError, "LaunchMinecraftTask"));
             }
             return Task.CompletedTask;
         }
@@ -205,7 +205,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             }
             else if (LauncherHelper.AreProcessesRunning())
             {
-                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.MinecraftAlreadyRunning, "One or more Minecraft processes are already running");
+                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.MinecraftErrorGameProcessAlreadyRunning, "One or more Minecraft processes are already running");
             }
         }
 
@@ -253,7 +253,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             }
             catch (IOException e)
             {
-                throw new InstallTaskFailedException(e, OperationErrorReason.FileIOError, e.Message);
+                throw new InstallTaskFailedException(e, OperationErrorReason.IOException, e.Message);
             }
             // Minecraft Launcher for Windows Store crashes on initialization
             catch (Win32Exception ex) when (IsWindowsFileNotFoundException(ex))
@@ -275,7 +275,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             }
             catch (Exception e)
             {
-                throw new InstallTaskFailedException(e, OperationErrorReason.MinecraftLaunchFailed, e.Message);
+                throw new InstallTaskFailedException(e, OperationErrorReason.MinecraftErrorGameProcessNotFound, e.Message);
             }
             finally
             {
@@ -294,7 +294,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 case LauncherType.MicrosoftStore:
                     return BuildLauncherProcess_MicrosoftStore();
 
-                case LauncherType.Native:
+                case LauncherType.Classic:
                 default:
                     return BuildLauncherProcess_Native();
             }
@@ -653,8 +653,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 JarHelper.ClearMetaInf(path); // ThrowIfCancellationRequested() is inside ClearMetaInf
                 // The temp folder is deleted only on success. On failure it stays in the temp
                 // directory.
-                await DeleteFolderAsync(tempFolder, null,
-                    tempAny: false, tempFolder: null, progressReportType: null, saveProgress: false, scaleFactor: 100);
+                await DeleteFolderAsync(tempFolder, null);
             }
             catch (Exception e)
             {
@@ -713,8 +712,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 {
                     try
                     {
-                        await DeleteFolderAsync(profileVersionPath, null,
-                            tempAny: false, tempFolder: null, progressReportType: null, saveProgress: false, scaleFactor: 100);
+                        await DeleteFolderAsync(profileVersionPath, null);
                     }
                     catch (Exception e)
                     {
@@ -735,7 +733,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             {
                 return (OperationErrorReason)args.Result;
             }
-            return OperationErrorReason.MinecraftLaunchFailed;
+            return OperationErrorReason.MinecraftErrorGameProcessNotFound;
         }
 
         private OperationErrorReason ConvertLaunchTaskError(LaunchMinecraftTaskFailureReason reason)
@@ -743,13 +741,13 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             switch (reason)
             {
                 case LaunchMinecraftTaskFailureReason.JavaNotInstalled:
-                    return OperationErrorReason.JreNotInstalled;
+                    return OperationErrorReason.MinecraftErrorJavaNotInstalled;
                 case LaunchMinecraftTaskFailureReason.CannotVerifyMinecraftVersion:
                     return OperationErrorReason.CannotVerifyMinecraftVersion;
                 case LaunchMinecraftTaskFailureReason.FileAccessDenied:
-                    return OperationErrorReason.MinecraftLaunchFileAccessDenied;
+                    return OperationErrorReason.FileAccessDenied;
                 default:
-                    return OperationErrorReason.MinecraftLaunchFailed;
+                    return OperationErrorReason.MinecraftErrorGameProcessNotFound;
             }
         }
     }

@@ -111,7 +111,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // reported with the launcher process possibly still running.
             if (CmdHelper.IsCmdAutorun())
             {
-                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.VanillaLaunchCmdAutorunDetected, "CMD hook detected when launching Minecraft");
+                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.MinecraftErrorCmdHookDetected, "CMD hook detected when launching Minecraft");
             }
 
             return null;
@@ -123,22 +123,22 @@ namespace Dratavo.Games.Minecraft.InstallTasks
           /// </summary>
           protected override Task OnCompletedAsync(InstallTaskCompletedEventArgs args)
         {
-            if (args.Reason == OperationCompletionReason.Success)
+            if (args.Reason == OperationCompletionReason.Successful)
             {
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, null, null));
             }
-            if (args.Reason == OperationCompletionReason.Failure )
+            if (args.Reason == OperationCompletionReason.Error )
             {
                 // Uses a generic message when the failure carries no exception.
                 string message = args.Exception != null ? args.Exception.Message : "Vanilla launch failed.";
                 Token.IsActive = false;
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, message, null, null, LaunchMinecraftTask.GetDefaultCompletedError(args), null, true));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, message, null, null, LaunchMinecraftTask.GetDefaultCompletedError(args)));
             }
             
-            if (args.Reason == OperationCompletionReason.CancelledByUser)
+            if (args.Reason == OperationCompletionReason.Cancelled)
             {
                 Token.IsActive = false;
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, null, null));
             }
 
             return Task.CompletedTask;
@@ -164,7 +164,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // error reason.
             if (LauncherHelper.AreProcessesRunning())
             {
-                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.VanillaLaunchProcessAlreadyRunning, "One or more Minecraft processes are already running");
+                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.MinecraftErrorGameProcessAlreadyRunning, "One or more Minecraft processes are already running");
             }
         }
     }

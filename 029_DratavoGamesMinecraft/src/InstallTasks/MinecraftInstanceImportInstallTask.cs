@@ -65,7 +65,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             _source = new FileInfo(fileName);
             _deleteSource = deleteSource;
             _skipOverrides = skipOverrides;
-            _tempFolder = new DirectoryInfo(Utility.GetNextTempFolder());
+            _tempFolder = new DirectoryInfo(global::Dratavo.Common.IO.Utility.GetNextTempFolder());
             _modpackNameSanitizer = modpackNameSanitizer;
             _gameInstanceService = gameInstanceService;
             _minecraftInstanceService = minecraftInstanceService;
@@ -169,9 +169,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     // A disk-full error is converted to NotEnoughSpaceOnDiskException so that
                     // GetErrorReasonCode reports NotEnoughSpaceOnTheDisk instead of
                     // GeneralFailure.
-                    if (Utility.IsExceptionIsDiskFull(ex))
+                    if (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
                     {
-                        throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnDisk);
+                        throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
                     }
 
                     throw new InstallTaskFailedException(ex, new MinecraftInstanceImportCompletedEventArgs(null, ModpackImportCode.GeneralFailure, ex.Message), null);
@@ -186,7 +186,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
         protected override async Task OnCompletedAsync(InstallTaskCompletedEventArgs args)
         {
-            // The error code is null on success, and the reason is then OperationErrorReason.None.
+            // The error code is null on success, and the reason is then OperationErrorReason.NoError.
             var importCode = GetErrorReasonCode(args);
             var message = args.Exception?.Message ?? string.Empty;
             var instanceGuid = _instance?.Guid.ToString();
@@ -196,12 +196,11 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 message,
                 instanceGuid,
                 _instance,
-                importCode.HasValue ? DetermineErrorReason(importCode.Value) : OperationErrorReason.None,
-                "MinecraftInstanceImportInstallTask",
-                false));
+                importCode.HasValue ? DetermineErrorReason(importCode.Value) : OperationErrorReason.NoError,
+                "MinecraftInstanceImportInstallTask"));
 
             ProjectOperationStatus status;
-            if (args.Reason == OperationCompletionReason.Success)
+            if (args.Reason == OperationCompletionReason.Successful)
             {
                 status = ProjectOperationStatus.Completed;
             }
@@ -226,7 +225,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 _manifest?.Author,
                 _instance?.ProfileImagePath,
                 _instance?.Guid.ToString(),
-                _instance.IsVanilla ? ProjectType.VanillaInstance : ProjectType.Modpack,
+                _instance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack,
                 null,
                 false)), default(CancellationToken));
         }
@@ -300,9 +299,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             {
                 throw new InvalidImportFileException(ex, ex.ModpackImportCode, "Failed to import profile. Mod Loader id is unsupported");
             }
-            catch (AggregateException ex) when (ex.InnerException != null && Utility.IsExceptionIsDiskFull(ex.InnerException))
+            catch (AggregateException ex) when (ex.InnerException != null && global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex.InnerException))
             {
-                throw new NotEnoughSpaceOnDiskException(ex.InnerException.Message, OperationErrorReason.NotEnoughSpaceOnDisk);
+                throw new NotEnoughSpaceOnDiskException(ex.InnerException.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
             }
             catch (Exception ex)
             {
@@ -315,7 +314,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             _instance = CreateMinecraftInstance();
             _instance.ChangeModpackProjectId(projectId);
             _instance.InstallToken = Token;
-            _instance.InstallSource = InstallSource.Import;
+            _instance.InstallSource = InstallSource.Default;
             // The instance is added to the database before the progress event, so the event refers
             // to an instance that is already registered.
             _instance.AddToDatabase();
@@ -343,11 +342,11 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 projectId,
                 0,
                 _manifest.Name,
-                ProjectOperationStatus.Installing,
+                ProjectOperationStatus.InProgress,
                 _manifest.Author,
                 null,
                 _instance.Guid.ToString(),
-                _instance.IsVanilla ? ProjectType.VanillaInstance : ProjectType.Modpack,
+                _instance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack,
                 null,
                 false)), default(CancellationToken));
         }
@@ -416,17 +415,17 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             switch (minecraftImportCode)
             {
                 case ModpackImportCode.InvalidImportFile:
-                    return OperationErrorReason.InvalidImportFile;
+                    return OperationErrorReason.MinecraftImportInvalidFile;
                 case ModpackImportCode.UnsupportedImportModloader:
-                    return OperationErrorReason.UnsupportedImportModloader;
+                    return OperationErrorReason.MinecraftUnsupportedModLoader;
                 case ModpackImportCode.FailedDownloadingForgeModloader:
-                    return OperationErrorReason.FailedDownloadingModloader;
+                    return OperationErrorReason.FailedDownloadingForgeModloader;
                 case ModpackImportCode.NotEnoughSpaceOnTheDisk:
-                    return OperationErrorReason.NotEnoughSpaceOnDisk;
+                    return OperationErrorReason.NotEnoughSpaceOnTheDisk;
                 case ModpackImportCode.MissingDependencyFiles:
                     return OperationErrorReason.MissingDependencyFiles;
                 default:
-                    return OperationErrorReason.GeneralFailure;
+                    return OperationErrorReason.General;
             }
         }
 

@@ -127,11 +127,11 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         {
             // Any reason other than Success, including interruption, is reported as a failed
             // install.
-            var message = args.Reason == OperationCompletionReason.Success
+            var message = args.Reason == OperationCompletionReason.Successful
                 ? FenlaLia.Localization.Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_MinecraftInstallComplete
                 : FenlaLia.Localization.Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_MinecraftInstallFailed;
 
-            var status = args.Reason == OperationCompletionReason.Success
+            var status = args.Reason == OperationCompletionReason.Successful
                 ? "Install complete!"
                 : "Install failed!";
 
@@ -162,7 +162,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     Logger.Error(ex, "Failed downloading launcher from " + launcherDownloadUrl);
                     // A full disk ends the loop at once, because every other source would need the
                     // same space.
-                    if (Utility.IsExceptionIsDiskFull(ex))
+                    if (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
                     {
                         // If disk is full, stop trying additional download locations, we don't have the space.
                         var failedDiskFull = new MinecraftInstallCompleteEventArgs(minecraftRoot, MinecraftInstallCode.NotEnoughSpaceOnTheDisk, ex.Message);
@@ -185,8 +185,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         {
             switch (valid.Code)
             {
-                case MinecraftLauncherFolderValidityCode.OneDrive: return MinecraftInstallCode.InvalidOneDrive;
-                case MinecraftLauncherFolderValidityCode.NotEnoughDiskSpace: return MinecraftInstallCode.LowDiskSpace;
+                case MinecraftLauncherFolderValidityCode.InvalidOneDrive: return MinecraftInstallCode.InvalidOneDrive;
+                case MinecraftLauncherFolderValidityCode.LowDiskSpace: return MinecraftInstallCode.LowDiskSpace;
                 default: return MinecraftInstallCode.InvalidLocationError;
             }
         }
@@ -221,7 +221,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             }
             catch (Exception ex)
             {
-                var code = Utility.IsExceptionIsDiskFull(ex) ? MinecraftInstallCode.NotEnoughSpaceOnTheDisk : MinecraftInstallCode.Error;
+                var code = global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex) ? MinecraftInstallCode.NotEnoughSpaceOnTheDisk : MinecraftInstallCode.GeneralFailure;
                 var fieldException = new MinecraftInstallCompleteEventArgs(minecraftSettings.InstallRoot, code, "Could not create Minecraft directories");
                 throw new InstallTaskFailedException(ex, fieldException);
             }
@@ -351,23 +351,23 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             switch (e.PropertyName)
             {
                 case nameof(Token.StatusTitle):
-                    RaiseInstallTokenUpdate(InstallTaskProgressReason.Title);
+                    RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenStatusTitle);
                     break;
 
                 case nameof(Token.StatusMessage):
-                    RaiseInstallTokenUpdate(InstallTaskProgressReason.Content);
+                    RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenStatusText);
                     break;
 
                 case nameof(Token.IsActive):
-                    RaiseInstallTokenUpdate(InstallTaskProgressReason.Started);
+                    RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenIsActive);
                     break;
 
                 case nameof(Token.Progress):
-                    RaiseInstallTokenUpdate(InstallTaskProgressReason.Progress);
+                    RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenProgress);
                     break;
 
                 case nameof(Token.IsCancellationRequested):
-                    RaiseInstallTokenUpdate(InstallTaskProgressReason.Canceled);
+                    RaiseInstallTokenUpdate(InstallTaskProgressReason.UpdateInstallTokenIsCancellationRequested);
                     break;
 
                 case nameof(Token.IsComplete):

@@ -67,7 +67,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
             if (installDir == null || !installDir.Exists)
             {
-                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.FileNotFound, "Minecraft install directory not found");
+                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.IOException, "Minecraft install directory not found");
             }
 
             // Must run before the move, since running game processes can hold files in the install
@@ -95,23 +95,23 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
         protected override Task OnCompletedAsync(InstallTaskCompletedEventArgs args)
         {
-            if (args.Reason == OperationCompletionReason.Completed)
+            if (args.Reason == OperationCompletionReason.Successful)
             {
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, null, null, OperationErrorReason.None, nameof(MinecraftRepairInstallTask), true));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, null, null, OperationErrorReason.NoError, nameof(MinecraftRepairInstallTask)));
             }
-            if (args.Reason == OperationCompletionReason.Failed)
+            if (args.Reason == OperationCompletionReason.Error)
             {
                 var message = args.Exception != null ? args.Exception.Message : "Failed to repair Minecraft installation";
                 // Failure and abort clear the token here because OnRunAsync only clears it on its
                 // success path.
                 Token.IsActive = false;
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, message, null, null, LaunchMinecraftTask.GetDefaultCompletedError(args),  nameof(MinecraftRepairInstallTask), true));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, message, null, null, LaunchMinecraftTask.GetDefaultCompletedError(args),  nameof(MinecraftRepairInstallTask)));
             }
-            if (args.Reason == OperationCompletionReason.Aborted)
+            if (args.Reason == OperationCompletionReason.Cancelled)
             {
                 Token.IsActive = false;
                 // Aborts carry no task name and a false final flag, unlike completion and failure.
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, null, null, OperationErrorReason.None, null, false));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, null, null, OperationErrorReason.NoError));
             }
             return Task.CompletedTask;
         }
@@ -126,7 +126,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             }
             else if (LauncherHelper.AreProcessesRunning())
             {
-                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.MinecraftRunning, "Can't repair installation while Minecraft processes are running");
+                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.MinecraftErrorGameProcessAlreadyRunning, "Can't repair installation while Minecraft processes are running");
             }
         }
 
@@ -185,7 +185,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             catch (Exception e)
             {
                 Logger.Error("Failed to remove Installs directory: " + e.Message);
-                var errorReason = FileErrorHelper.IsPermissionRelated(e) ? OperationErrorReason.FileAccessRestricted : OperationErrorReason.InstallationCouldNotBeDeleted;
+                var errorReason = FileErrorHelper.IsPermissionRelated(e) ? OperationErrorReason.FileAccessDenied : OperationErrorReason.IOException;
                 // Any failure here, including a null backup folder, ends the task; permission
                 // errors are reported as FileAccessRestricted, everything else as
                 // InstallationCouldNotBeDeleted.

@@ -75,24 +75,24 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
         protected override Task OnCompletedAsync(InstallTaskCompletedEventArgs args)
         {
-            if (args.Reason == OperationCompletionReason.Success)
+            if (args.Reason == OperationCompletionReason.Successful)
             {
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.Unknown));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.General));
             }
 
-            if (args.Reason == OperationCompletionReason.Failure)
+            if (args.Reason == OperationCompletionReason.Error)
             {
                 var errorMessage = args.Exception != null ? args.Exception.Message : "Minecraft repair operation failed.";
                 // On failure or interruption the instance token is marked inactive here, because
                 // OnRunAsync returns before it clears the flag.
                 _minecraftInstance.InstallToken.IsActive = false;
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, errorMessage, _minecraftInstance.Guid.ToString(), _minecraftInstance, Utility.IsExceptionIsDiskFull(args.Exception) ? OperationErrorReason.DiskFull : OperationErrorReason.Unknown));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, errorMessage, _minecraftInstance.Guid.ToString(), _minecraftInstance, global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(args.Exception) ? OperationErrorReason.NotEnoughSpaceOnTheDisk : OperationErrorReason.General));
             }
 
-            if (args.Reason == OperationCompletionReason.Interruption)
+            if (args.Reason == OperationCompletionReason.AppShutdown)
             {
                 _minecraftInstance.InstallToken.IsActive = false;
-                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.Unknown));
+                MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _minecraftInstance.Guid.ToString(), _minecraftInstance, OperationErrorReason.General));
             }
 
             return Task.CompletedTask;
@@ -142,7 +142,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             StatusTitle = "Removing Version folder...";
             var dirInfo = new DirectoryInfo(_minecraftInstance.ProfileVersionPath);
             // Retries up to 100 times, since files in the folder may still be locked briefly.
-            await DeleteFolderAsync(dirInfo, retryCount: 100);
+            await DeleteFolderAsync(dirInfo);
         }
 
         private async Task DoMinecraftVersionInstallAsync()

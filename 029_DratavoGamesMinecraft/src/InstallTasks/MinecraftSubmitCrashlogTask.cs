@@ -40,7 +40,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         protected override Task<object> OnRunAsync()
         {
             if (_instance == null)
-                throw new InstallTaskFailedException(String.Format("MinecraftSubmitCrashlogTask Failed: Instance '{0}' does not exist", _instance));
+                throw new InstallTaskFailedException(String.Format("MinecraftSubmitCrashlogTask Failed: Instance '{0}' does not exist", _instance), null);
 
             // Each step depends on the previous one: the log must be found before zipping, and the
             // zip must exist before upload.
@@ -57,7 +57,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             var logfile = _instance.GetCrashlogCollection().Where(i => i.Name == _filename).FirstOrDefault();
 
             if (logfile == null || !logfile.Exists)
-                throw new InstallTaskFailedException("MinecraftSubmitCrashlogTask Failed: Log '" + _filename + "' does not exist");
+                throw new InstallTaskFailedException("MinecraftSubmitCrashlogTask Failed: Log '" + _filename + "' does not exist", null);
 
             return logfile;
         }
@@ -65,7 +65,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private void DoZip()
         {
             // The temporary zip is not deleted by this task.
-            _payloadZip = new FileInfo(Path.Combine(Utility.TempPath, Utility.UniqueNumber + ".zip"));
+            _payloadZip = new FileInfo(Path.Combine(global::Dratavo.Common.IO.Utility.TempPath, global::Dratavo.Common.IO.Utility.UniqueNumber + ".zip"));
 
             try
             {
@@ -86,7 +86,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private void DoUpload()
         {
             if (!_payloadZip.Exists)
-                throw new InstallTaskFailedException(String.Format("MinecraftSubmitCrashlogTask Failed: Could not find temporary .zip at '{0}'", _payloadZip));
+                throw new InstallTaskFailedException(String.Format("MinecraftSubmitCrashlogTask Failed: Could not find temporary .zip at '{0}'", _payloadZip), null);
 
             var request = WebRequest.Create(_uploadUri) as HttpWebRequest;
 

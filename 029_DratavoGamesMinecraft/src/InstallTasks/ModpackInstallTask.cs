@@ -230,9 +230,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 // Disk-full is checked first, then permissions. Anything else becomes a
                 // GeneralFailure whose result carries ex.Message, which GetErrorMessage later
                 // prefers over the exception text.
-                if (Utility.IsExceptionIsDiskFull(ex))
+                if (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
                 {
-                    throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnDisk);
+                    throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
                 }
                 else if (FileErrorHelper.IsPermissionRelated(ex))
                 {
@@ -245,7 +245,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
         protected override async Task OnCompletedAsync(InstallTaskCompletedEventArgs args)
         {
-            if (args.Reason == OperationCompletionReason.Success)
+            if (args.Reason == OperationCompletionReason.Successful)
             {
                 // Order on success: token state, journal removal, completion event, status event,
                 // bus event, then a background scan. The scan is not awaited.
@@ -256,7 +256,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 _installJournalService.DeleteJournal(_instance.InstallDirectory.FullName);
                 
                 MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _instance.Guid.ToString(), _instance));
-                PublishProjectOperationChangedEvent(ProjectOperationStatus.Complete);
+                PublishProjectOperationChangedEvent(ProjectOperationStatus.Completed);
                 
                 await _eventBusService.Publish(new ModpackInstalledEvent(_instance.GameTypeID, ID.ToString(), _instance.Guid.ToString(), _instance.ModpackProjectID, _file.Id, _instance.Name, _instance.ProfileImagePath));
 
@@ -273,14 +273,14 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 // Files and the database record are removed only on cancellation. On failure the
                 // folder, instance and journal stay in place, and a retry can reuse them by
                 // passing the same installPath.
-                if (_instance != null && args.Reason == OperationCompletionReason.Cancellation)
+                if (_instance != null && args.Reason == OperationCompletionReason.Cancelled)
                 {
                     try
                     {
                         SetStatus("Deleting Files...", "Deleting Files...");
                         // Cleanup errors are swallowed so the database removal and the
                         // cancellation events still happen.
-                        await DeleteFolderAsync(_instance.InstallDirectory, null, true, null, ProgressReportType.Items, false, 100);
+                        await DeleteFolderAsync(_instance.InstallDirectory, null, true, null, ProgressReportType.NumericOnly, false, 100);
                     }
                     catch (Exception ex)
                     {
@@ -290,7 +290,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     _instance.RemoveFromDatabase();
                 }
 
-                if (args.Reason == OperationCompletionReason.Cancellation)
+                if (args.Reason == OperationCompletionReason.Cancelled)
                 {
                     if (_instance != null)
                     {
@@ -302,21 +302,21 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     // _instance is dereferenced here without a null check, unlike the checks just
                     // above.
                     MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, null, _instance.Guid.ToString(), _instance));
-                    PublishProjectOperationChangedEvent(ProjectOperationStatus.Canceled);
+                    PublishProjectOperationChangedEvent(ProjectOperationStatus.Cancelled);
                 }
-                else if (args.Reason == OperationCompletionReason.Failure)
+                else if (args.Reason == OperationCompletionReason.Error)
                 {
                     OperationErrorReason errorReason = GetErrorReason(args);
                     string errorMessage = GetErrorMessage(args);
                     Token.ErrorReason = errorReason;
                     Token.ErrorText = errorMessage;
-                    Token.CompletionResult = OperationCompletionReason.Failure;
+                    Token.CompletionResult = OperationCompletionReason.Error;
                     Token.IsActive = false;
                     Token.IsComplete = true;
                     // If ErrorReason is somehow null, the completion event falls back to
                     // OperationFailure.
-                    MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, errorMessage, _instance.Guid.ToString(), _instance, Token.ErrorReason.GetValueOrDefault(OperationErrorReason.OperationFailure)));
-                    PublishProjectOperationChangedEvent(ProjectOperationStatus.Error);
+                    MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, errorMessage, _instance.Guid.ToString(), _instance, Token.ErrorReason.GetValueOrDefault(OperationErrorReason.General)));
+                    PublishProjectOperationChangedEvent(ProjectOperationStatus.Failed);
                 }
             }
         }
@@ -366,7 +366,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
                     _instance = instance;
                     _instance.InstallToken = Token;
-                    PublishProjectOperationChangedEvent(ProjectOperationStatus.Installing);
+                    PublishProjectOperationChangedEvent(ProjectOperationStatus.InProgress);
                     return;
                 }
             }
@@ -378,7 +378,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             string newName = _profileNameOverride ?? _project.Name;
             // The name is made unique among existing Minecraft instances before it is trimmed.
             // Trimming can therefore produce a name that collides after all.
-            string name = Utility.GetAvailableName(instanceNames, newName);
+            string name = global::Dratavo.Common.IO.Utility.GetAvailableName(instanceNames, newName);
 
             if (name.IsNullOrEmpty())
             {
@@ -400,7 +400,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // BuildInstallRequest reads _instance.Guid and IsVanilla, so this line has to come
             // after _instance is assigned.
             _instance.InstallOperation = new InstallOperation(Token, BuildInstallRequest());
-            PublishProjectOperationChangedEvent(ProjectOperationStatus.Installing);
+            PublishProjectOperationChangedEvent(ProjectOperationStatus.InProgress);
         }
 
         /// <summary>
@@ -418,10 +418,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                                                                                                _project.ProjectMetadata?.PrimaryAuthorName,
                                                                                                _project.ProjectMetadata?.DefaultAttachment?.ThumbnailUrl,
                                                                                                _instance.Guid.ToString(),
-                                                                                               _instance.IsVanilla ? ProjectType.WowAddon : ProjectType.Minecraft,
+                                                                                               _instance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack,
                                                                                                null,
                                                                                                true,
-                                                                                               ProjectOperationType.Installing)));
+                                                                                               ProjectOperationType.Install)));
         }
 
         private ProjectOperationContext BuildInstallRequest()
@@ -431,8 +431,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                                                (int)GameId.Minecraft,
                                                _project.ProjectId,
                                                _file.Id,
-                                               ProjectOperationType.Installing,
-                                               _instance.IsVanilla ? ProjectType.WowAddon : ProjectType.Minecraft,
+                                               ProjectOperationType.Install,
+                                               _instance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack,
                                                _project.Name,
                                                _project.ProjectMetadata?.DefaultAttachment?.ThumbnailUrl,
                                                _project.ProjectMetadata?.PrimaryAuthorName);
@@ -445,18 +445,18 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         /// </summary>
         private OperationErrorReason GetErrorReason(InstallTaskCompletedEventArgs args)
         {
-            OperationErrorReason errorReason = OperationErrorReason.OperationFailure;
+            OperationErrorReason errorReason = OperationErrorReason.General;
             if (args.Result is OperationErrorReason)
             {
                 errorReason = (OperationErrorReason)args.Result;
             }
             else if (args.Exception is IOException)
             {
-                errorReason = OperationErrorReason.IoError;
+                errorReason = OperationErrorReason.IOException;
             }
             else if (args.Exception is NotEnoughSpaceOnDiskException)
             {
-                errorReason = OperationErrorReason.NotEnoughSpaceOnDisk;
+                errorReason = OperationErrorReason.NotEnoughSpaceOnTheDisk;
             }
             else if (args.Exception is ModFileIntegrityCheckFailedException)
             {
@@ -468,13 +468,13 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             }
             else if (args.Exception is WebClientNetworkException)
             {
-                errorReason = OperationErrorReason.WebClientNetworkFailure;
+                errorReason = OperationErrorReason.NetworkIssue;
             }
             else if (args.Result is ModpackInstallCompletedEventArgs modpackInstallArgs)
             {
                 if (modpackInstallArgs.ModpackInstallCode == ModpackInstallCode.CannotFindChildAddon)
                 {
-                    errorReason = OperationErrorReason.NoModsForModpackInstall;
+                    errorReason = OperationErrorReason.FailedToInstallModpack;
                 }
             }
 

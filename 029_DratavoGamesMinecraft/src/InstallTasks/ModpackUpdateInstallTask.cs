@@ -27,6 +27,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading.Tasks;
+using Dratavo.Games.Minecraft.DesktopService.Models;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {
@@ -182,10 +183,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         {
             var completionReason = args.Reason;
             // Always Unknown at this point. It is refined below only for failed runs.
-            var operationErrorReason = OperationErrorReason.Unknown;
+            var operationErrorReason = OperationErrorReason.General;
             var exception = args.Exception;
 
-            if (args.Reason != OperationCompletionReason.Success)
+            if (args.Reason != OperationCompletionReason.Successful)
             {
                 StatusTitle = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CancellingInstall;
                 SetStatus(string.Empty, string.Empty);
@@ -193,18 +194,18 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     "InstancePath: " + _minecraftInstance?.InstallPath);
             }
 
-            if (completionReason == OperationCompletionReason.Failed && operationErrorReason == OperationErrorReason.Unknown)
+            if (completionReason == OperationCompletionReason.Error && operationErrorReason == OperationErrorReason.General)
             {
                 // Prefer the inner exception, because the run wraps failures in
                 // InstallTaskFailedException.
                 var failure = exception?.InnerException ?? exception;
-                if (failure is NotEnoughSpaceOnDiskException || (failure != null && Utility.IsExceptionIsDiskFull(failure)))
+                if (failure is NotEnoughSpaceOnDiskException || (failure != null && global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(failure)))
                 {
-                    operationErrorReason = OperationErrorReason.NotEnoughSpaceDrive;
+                    operationErrorReason = OperationErrorReason.NotEnoughSpaceOnTheDisk;
                 }
                 else if (FileErrorHelper.IsPermissionRelated(failure))
                 {
-                    operationErrorReason = OperationErrorReason.PermissionError;
+                    operationErrorReason = OperationErrorReason.Permissions;
                 }
             }
 
@@ -219,15 +220,15 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
             MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new DesktopService.Models.MinecraftInstanceTaskCompletedEventArgs(completionReason, exception != null ? exception.Message : string.Empty, _minecraftInstance.Guid.ToString(), _minecraftInstance, operationErrorReason));
 
-            if (completionReason == OperationCompletionReason.Success)
+            if (completionReason == OperationCompletionReason.Successful)
             {
                 PublishProjectOperationChangedEvent(ProjectOperationStatus.Completed);
             }
-            else if (completionReason == OperationCompletionReason.RetryableError)
+            else if (completionReason == OperationCompletionReason.AppShutdown)
             {
-                PublishProjectOperationChangedEvent(ProjectOperationStatus.Retry);
+                PublishProjectOperationChangedEvent(ProjectOperationStatus.Pending);
             }
-            else if (completionReason == OperationCompletionReason.Failed)
+            else if (completionReason == OperationCompletionReason.Error)
             {
                 PublishProjectOperationChangedEvent(ProjectOperationStatus.Failed);
             }
@@ -292,7 +293,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CleanupMods, "Cleaning up mods...");
                 // With no baseline, it cannot tell which mods came from the pack, so the whole
                 // folder is cleared.
-                await DeleteFolderAsync(_minecraftInstance.ModsDirectory, progressReportType: ProgressReportType.RealTime);
+                await DeleteFolderAsync(_minecraftInstance.ModsDirectory, reportsStatus: ProgressReportType.Always);
 
                 return null;
             }
@@ -315,17 +316,17 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             {
                 // Override paths are relative to the instance install path.
                 var filesToDelete = overrides.Select(p => new FileInfo(Path.Combine(_minecraftInstance.InstallPath, p))).ToArray();
-                await DeleteFilesAsync(filesToDelete, null, null, false, ProgressReportType.RealTime);
+                await DeleteFilesAsync(filesToDelete, null, null, false, ProgressReportType.Always);
 
                 return;
             }
 
             // There isn't an accurate list of what should be deleted, so we'll just nuke config/scripts
             SetStatus("Removing configs...", "Removing configs...");
-            await DeleteFolderAsync(_minecraftInstance.ConfigsDirectory, progressReportType: ProgressReportType.RealTime);
+            await DeleteFolderAsync(_minecraftInstance.ConfigsDirectory, reportsStatus: ProgressReportType.Always);
 
             SetStatus("Removing scripts...", "Removing scripts...");
-            await DeleteFolderAsync(_minecraftInstance.ScriptsDirectory, progressReportType: ProgressReportType.RealTime);
+            await DeleteFolderAsync(_minecraftInstance.ScriptsDirectory, reportsStatus: ProgressReportType.Always);
         }
 
         /// <summary>
@@ -357,7 +358,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
             try
             {
-                await CopyFolderAsync(_minecraftInstance.InstallDirectory, backupDir, null, false, false, false, ProgressReportType.RealTime);
+                await CopyFolderAsync(_minecraftInstance.InstallDirectory, backupDir, null, false, false, false, ProgressReportType.Always);
             }
             catch
             {
@@ -393,7 +394,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 StatusTitle = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CancellingInstall;
                 SetStatus(Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder);
 
-                await DeleteFolderAsync(backupDir, null, true, null, ProgressReportType.RealTime, true);
+                await DeleteFolderAsync(backupDir, null, true, null, ProgressReportType.Always, true);
             }
             catch (Exception cleanupException)
             {

@@ -171,9 +171,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 				// Disk-full errors become NotEnoughSpaceOnDiskException so that
 				// GetOperationErrorReason can report NotEnoughDiskSpace; all other errors are
 				// rethrown unchanged.
-				if (Utility.IsExceptionIsDiskFull(ex))
+				if (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
 				{
-					throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughDiskSpace);
+					throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
 				}
 				else
 				{
@@ -188,12 +188,12 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
 			// Cancel and failure both delete the folder and then the record; the record is removed
 			// even if deleting the folder throws.
-			if (args.Reason != OperationCompletionReason.Succeeded)
+			if (args.Reason != OperationCompletionReason.Successful)
 			{
 				try
 				{
 					StatusTitle = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CancellingInstall;
-					await DeleteFolderAsync(instance.InstallDirectory, recursive: true);
+					await DeleteFolderAsync(instance.InstallDirectory);
 				}
 				catch (Exception ex)
 				{
@@ -204,10 +204,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 			}
 
 			// Any reason other than Succeeded or Canceled is reported as Failed.
-			var status = args.Reason == OperationCompletionReason.Succeeded
+			var status = args.Reason == OperationCompletionReason.Successful
 				? ProjectOperationStatus.Completed
-				: args.Reason == OperationCompletionReason.Canceled
-					? ProjectOperationStatus.Canceled
+				: args.Reason == OperationCompletionReason.Cancelled
+					? ProjectOperationStatus.Cancelled
 					: ProjectOperationStatus.Failed;
 
 			await _eventBusService.Publish(new ProjectOperationChangedEvent(
@@ -221,7 +221,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 					errorMessage: null,
 					profileImagePath: instance?.ProfileImagePath,
 					profileGuid: instance?.Guid.ToString(),
-					projectType: instance.IsVanilla ? ProjectType.Instance : ProjectType.Modpack,
+					projectType: instance.IsVanilla ? ProjectType.Modpack : ProjectType.Modpack,
 					source: null,
 					isLoading: false,
 					operationType: ProjectOperationType.Install),
@@ -234,7 +234,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
 				await _eventBusService.Publish(new ModpackInstalledEvent(instance.GameTypeID, ID.ToString(), instance.Guid.ToString(), instance.ModpackProjectID, TransactionId: null, instance.Name, profileImage: instance.ProfileImagePath));
 
-				if (args.Reason == OperationCompletionReason.Succeeded)
+				if (args.Reason == OperationCompletionReason.Successful)
 				{
 					// The loader API mod is only added after success, once the completion events
 					// are out, so its install is not part of this task's progress or cleanup.
@@ -273,7 +273,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 				_addonProjectId,
 				0,
 				ProjectOperationType.Install,
-				_minecraftGameInstance.IsVanilla ? ProjectType.Instance : ProjectType.Modpack,
+				_minecraftGameInstance.IsVanilla ? ProjectType.Modpack : ProjectType.Modpack,
 				_requestedProfileName,
 				_minecraftGameInstance.ProfileImagePath);
 		}
@@ -287,11 +287,11 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 					_addonProjectId,
 					0,
 					_requestedProfileName,
-					ProjectOperationStatus.Active,
+					ProjectOperationStatus.InProgress,
 					errorMessage: null,
 					profileImagePath: _minecraftGameInstance.ProfileImagePath,
 					profileGuid: _minecraftGameInstance.Guid.ToString(),
-					projectType: _minecraftGameInstance.IsVanilla ? ProjectType.Instance : ProjectType.Modpack,
+					projectType: _minecraftGameInstance.IsVanilla ? ProjectType.Modpack : ProjectType.Modpack,
 					source: null,
 					isLoading: false,
 					operationType: ProjectOperationType.Install),
@@ -301,7 +301,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 		private MinecraftGameInstance CreateMinecraftInstance()
 		{
 			var minecraftSettings = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings, (MinecraftSettings?)null);
-			var availableInstanceName = _modpackNameSanitizer.Sanitize(GameId.MinecraftGameId, _requestedProfileName);
+			var availableInstanceName = _modpackNameSanitizer.Sanitize(GameId.Minecraft, _requestedProfileName);
 			// Picks a free folder under the instance root, so two profiles with the same name get
 			// separate folders; null means no usable folder could be found.
 			var availableInstanceFolder = _pathExService.GetAvailableFolderPath(minecraftSettings.InstanceRoot, availableInstanceName);
@@ -410,15 +410,15 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
 		private OperationErrorReason GetOperationErrorReason(InstallTaskCompletedEventArgs args)
 		{
-			var errorReason = OperationErrorReason.Unknown;
+			var errorReason = OperationErrorReason.General;
 			// The checks run in order and later ones win, so a permission error overrides
 			// disk-full, which overrides a reason given in the result.
 			if (args.Result is OperationErrorReason)
 				errorReason = (OperationErrorReason) args.Result;
 			if (args.Exception is NotEnoughSpaceOnDiskException)
-				errorReason = OperationErrorReason.NotEnoughDiskSpace;
+				errorReason = OperationErrorReason.NotEnoughSpaceOnTheDisk;
 			if (FileErrorHelper.IsPermissionRelated(args.Exception))
-				errorReason = OperationErrorReason.AccessDenied;
+				errorReason = OperationErrorReason.FileAccessDenied;
 
 			return errorReason;
 		}

@@ -319,7 +319,7 @@ namespace Dratavo.Games.Minecraft.Installers
                             copyAttributes: true,
                             skipSymbolicLinks: false,
                             skipAlreadyExistingFolders: true,
-                            progressReportType: ProgressReportType.BasedOnProvidedMaxProgress,
+                            progressReportType: ProgressReportType.NumericOnly,
                             excludedFiles: _excludedFiles);
 
                         var overrideFiles = new List<string>();
@@ -348,7 +348,7 @@ namespace Dratavo.Games.Minecraft.Installers
                             "Removing overrides...");
                         // The extracted overrides are deleted after copying, so a second run of
                         // this method on the same source finds no folder and only logs.
-                        await DeleteFolderAsync(overridesDirectory, progressReportType: ProgressReportType.BasedOnProvidedMaxProgress);
+                        await DeleteFolderAsync(overridesDirectory, reportsStatus: ProgressReportType.NumericOnly);
                     }
                     else
                     {
@@ -412,7 +412,7 @@ namespace Dratavo.Games.Minecraft.Installers
                 }
 
                 Logger.Info($"Deleting world {world.FullName}");
-                await DeleteFolderAsync(world, progressReportType: ProgressReportType.BasedOnProvidedMaxProgress);
+                await DeleteFolderAsync(world, reportsStatus: ProgressReportType.NumericOnly);
             }
         }
 
@@ -548,9 +548,9 @@ namespace Dratavo.Games.Minecraft.Installers
                     installPath,
                     true,
                     _addonInstance?.ModID,
-                    progressReportType: ProgressReportType.BasedOnProvidedMaxProgress,
+                    progressReportType: ProgressReportType.NumericOnly,
                     skipIfUpToDate: !file.Required.GetValueOrDefault(false),
-                    updateSource: InstallSource.User,
+                    updateSource: InstallSource.Default,
                     localFilePath: useModLocalSource ? new LocalFileSpecification(localSourceFilePath, doWarn: false) : null,
                     locked: file.IsLocked);
 

@@ -67,7 +67,7 @@ namespace Dratavo.Games.Minecraft.Installers {
             {
                 // Both modpack manifest variants share one installer; localSourceDirectory is
                 // passed as the factory's backupDirectory argument.
-                case ManifestType.MinecraftModpack:
+                case ManifestType.minecraftModpack:
                 case ManifestType.MinecraftModpack_1_0:
                     return MinecraftInstallTaskFactory.Instance.CreateMinecraftModpackInstallerProvider(rootInstallTask,
                                                                                                         installDirectory,

@@ -123,11 +123,11 @@ namespace Dratavo.Games.Minecraft.ModLoader
 				// Fabric and DirectModern share one provider.
 				return modLoader.InstallMethod switch
 				{
-					ModLoaderInstallMethod.Forge_v1 => _forgeInstallerProviderV1Factory(rootInstallTask, modLoader, instance),
-					ModLoaderInstallMethod.DirectLegacy => _forgeJarInstallerProviderFactory(rootInstallTask, modLoader, instance),
-					ModLoaderInstallMethod.Forge_v2 => _forgeInstallerProviderV2Factory(rootInstallTask, modLoader, instance),
-					ModLoaderInstallMethod.Fabric or ModLoaderInstallMethod.DirectModern => _fabricInstallerProviderFactory(rootInstallTask, modLoader, instance),
-					ModLoaderInstallMethod.NeoForge => _neoForgeInstallerProviderFactory(rootInstallTask, modLoader, instance),
+					ModLoaderInstallMethod.ForgeInstaller => _forgeInstallerProviderV1Factory(rootInstallTask, modLoader, instance),
+					ModLoaderInstallMethod.ForgeJarInstall => _forgeJarInstallerProviderFactory(rootInstallTask, modLoader, instance),
+					ModLoaderInstallMethod.ForgeInstaller_v2 => _forgeInstallerProviderV2Factory(rootInstallTask, modLoader, instance),
+					ModLoaderInstallMethod.FabricInstaller or ModLoaderInstallMethod.QuiltInstaller => _fabricInstallerProviderFactory(rootInstallTask, modLoader, instance),
+					ModLoaderInstallMethod.NeoForgeInstaller => _neoForgeInstallerProviderFactory(rootInstallTask, modLoader, instance),
 					_ => throw new Exception("IModloaderInstallerProvider does not exist"),
 				};
 			}

@@ -85,7 +85,7 @@ namespace Dratavo.Games.Minecraft.Modpack
 			modInstance.FileNameOnDisk = enable ? fileNameOnDisk : $"{fileNameOnDisk}.disabled";
 			modInstance.SetFilePaths(paths);
 			modInstance.SetIsEnabled(enable);
-			_eventBusService.Publish(new ModInstanceChangedEvent(modInstance, new[] { InstalledModChangedReason.EnabledChanged }), CancellationToken.None);
+			_eventBusService.Publish(new ModInstanceChangedEvent(modInstance, new[] { InstalledModChangedReason.UpdateIsEnabled }), CancellationToken.None);
 		}
 
 		/// <summary>

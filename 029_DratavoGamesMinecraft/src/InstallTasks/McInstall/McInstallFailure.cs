@@ -79,21 +79,21 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McInstall
 
             if (failure is ModFileIntegrityCheckFailedException)
             {
-                return OperationErrorReason.InvalidFileHash;
+                return OperationErrorReason.ModFileIntegrityCheckFailed;
             }
 
             if (failure is WebClientNetworkException)
             {
-                return OperationErrorReason.NetworkFailure;
+                return OperationErrorReason.NetworkIssue;
             }
 
             if (result is ModpackInstallCompletedEventArgs mpe
                 && mpe.ModpackInstallCode == ModpackInstallCode.CannotFindChildAddon)
             {
-                return OperationErrorReason.FileWidget_CouldNotFindMod;
+                return OperationErrorReason.MinecraftChildAddonNotFound;
             }
 
-            return OperationErrorReason.GeneralFailure;
+            return OperationErrorReason.General;
         }
 
         static string GetErrorMessage(Exception failure, object result, int projectId)

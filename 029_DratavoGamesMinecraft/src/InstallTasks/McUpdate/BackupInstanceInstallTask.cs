@@ -37,7 +37,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McUpdate {
         Directory.CreateDirectory(backupRoot);
       }
 
-      var folderName = _instance.Name.GetSafeFilename();
+      var folderName = FileUtility.GetSafeFilename(_instance.Name);
       // The suffix is Unix seconds, for example "My Pack_1700000000", which keeps repeated backups
       // of one instance apart.
       var folderLocation = Path.Combine(backupRoot, $"{folderName}_{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}");
@@ -47,7 +47,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McUpdate {
       SetStatus($"{Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_BackupMask.FormatWith(_instance.Name)}",
         "Backing up modpack...");
       try {
-        await CopyFolderAsync(_instance.InstallDirectory, target, reportsMessage: ProgressReportType.Always);
+        await CopyFolderAsync(_instance.InstallDirectory, target, reportsStatus: ProgressReportType.Always);
       }
       catch {
         // A failed or cancelled copy leaves an incomplete folder behind; remove it before rethrowing.

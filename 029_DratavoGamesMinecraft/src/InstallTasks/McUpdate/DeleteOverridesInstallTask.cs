@@ -23,7 +23,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McUpdate {
       // and scripts directories are removed instead.
       if (overrides != null) {
         var deleteFiles = overrides.Select(p => new FileInfo(Path.Combine(_instance.InstallPath, p))).ToArray();
-        await DeleteFilesAsync(deleteFiles, null, null, reportsMessage: ProgressReportType.Always);
+        await DeleteFilesAsync(deleteFiles, null, null, reportsStatus: ProgressReportType.Always);
       }
       else {
         SetStatus("Removing configs...", "Removing configs...");

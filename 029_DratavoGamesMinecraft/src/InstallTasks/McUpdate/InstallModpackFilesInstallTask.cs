@@ -8,6 +8,7 @@ using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Modpacks.InstallTasks;
 using Dratavo.Domain.Projects;
 using Dratavo.Games.Minecraft.Installers;
+using Dratavo.Games.Minecraft.DesktopService.Models;
 
 namespace Dratavo.Games.Minecraft.InstallTasks.McUpdate {
   public class InstallModpackFilesInstallTask : BaseModpackInstallTask {

@@ -7,6 +7,7 @@ using Dratavo.Radium.Modpacks.InstallTasks;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Dratavo.Games.Minecraft.DesktopService.Models;
 
 namespace Dratavo.Games.Minecraft.InstallTasks.McUpdate
 {
@@ -38,7 +39,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McUpdate
 
                 SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CleanupMods, "Cleaning up mods...");
 
-                await DeleteFolderAsync(_instance.ModsDirectory, null, false, null, ProgressReportType.Indeterminate);
+                await DeleteFolderAsync(_instance.ModsDirectory, null, false, null, ProgressReportType.NoNumericProgress);
 
                 return installedPack;
             }

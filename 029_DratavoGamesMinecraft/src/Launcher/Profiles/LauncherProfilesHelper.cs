@@ -310,11 +310,11 @@ namespace Dratavo.Games.Minecraft.Launcher.Profiles
             // Unknown option values get the same text as CloseLauncherWhenGameStart.
             switch (launcherVisibilitype)
             {
-                case MinecraftLauncherVisibilityOption.KeepLauncherOpen:
+                case MinecraftLauncherVisibilityOption.Keep:
                     return "keep the launcher open";
-                case MinecraftLauncherVisibilityOption.HideLauncherAndReopenWhenGameClose:
+                case MinecraftLauncherVisibilityOption.Hide:
                     return "hide launcher and re-open when game closes";
-                case MinecraftLauncherVisibilityOption.CloseLauncherWhenGameStart:
+                case MinecraftLauncherVisibilityOption.Close:
                 default:
                     return "close launcher when game starts";
             }
@@ -330,7 +330,7 @@ namespace Dratavo.Games.Minecraft.Launcher.Profiles
             lp.Profiles.Clear();
             lp.Settings = new Settings();
             // Both open and hide-and-reopen count as keeping the launcher open.
-            lp.Settings.KeepLauncherOpen = _launcherVisibility != MinecraftLauncherVisibilityOption.CloseLauncherWhenGameStart;
+            lp.Settings.KeepLauncherOpen = _launcherVisibility != MinecraftLauncherVisibilityOption.Close;
 
             // When the log is off the property keeps its default of false, same result as format
             // 3.
@@ -370,7 +370,7 @@ namespace Dratavo.Games.Minecraft.Launcher.Profiles
         {
             lp.Profiles.Clear();
             lp.Settings = new Settings();
-            lp.Settings.KeepLauncherOpen = _launcherVisibility != MinecraftLauncherVisibilityOption.CloseLauncherWhenGameStart;
+            lp.Settings.KeepLauncherOpen = _launcherVisibility != MinecraftLauncherVisibilityOption.Close;
             lp.Settings.ShowGameLog = _showGameLog;
 
             profile.Resolution = new Resolution

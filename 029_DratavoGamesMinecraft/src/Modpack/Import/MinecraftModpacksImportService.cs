@@ -87,7 +87,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             // A manifest without a project id is stored as project 0.
             instance.ChangeModpackProjectId(manifest.ProjectID.GetValueOrDefault());
             instance.InstallToken = task.Token;
-            instance.InstallSource = InstallSource.ModpackManifest;
+            instance.InstallSource = InstallSource.Default;
             // The instance is persisted before any file is installed, so a failure after this
             // point leaves a record that DeleteOnFailureAsync has to remove.
             instance.AddToDatabase();
@@ -103,10 +103,10 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
                     manifest.Author,
                     null,
                     instance.Guid.ToString(),
-                    instance.IsVanilla ? ProjectType.Standard : ProjectType.Modpack,
+                    instance.IsVanilla ? ProjectType.Mod : ProjectType.Modpack,
                     null,
                     false,
-                    ProjectOperationType.ModpackImport)));
+                    ProjectOperationType.Import)));
 
             Logger.Info("Creating new instance at: " + instance.InstallPath);
 
@@ -144,14 +144,14 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
                     manifest?.ProjectID ?? 0,
                     0,
                     manifest?.Name ?? instance.Name,
-                    ProjectOperationStatus.DataCollection,
+                    ProjectOperationStatus.InProgress,
                     manifest?.Author,
                     instance.ProfileImagePath,
                     instance.Guid.ToString(),
-                    instance.IsVanilla ? ProjectType.Standard : ProjectType.Modpack,
+                    instance.IsVanilla ? ProjectType.Mod : ProjectType.Modpack,
                     null,
                     false,
-                    ProjectOperationType.ModpackImport)));
+                    ProjectOperationType.Import)));
 
             ModpackInstallerProvider installer = ModpackInstallerProvider.GetProvider(task, instance, tempFolder, null, null, ModpackInstallOptions.None, true, excludedFiles);
             await task.RunChildAsync<object>(installer);
@@ -197,15 +197,14 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
                     errorMessage,
                     instanceGuid,
                     instance,
-                    errorCode is null ? OperationErrorReason.None : DetermineErrorReason(errorCode.Value),
-                    MinecraftInstanceTaskCompletedEventArgs.EventCategory.ImportModpackTask,
-                    false));
+                    errorCode is null ? OperationErrorReason.NoError : DetermineErrorReason(errorCode.Value),
+                    "ImportModpackTask"));
 
             // Any reason other than Succeeded or Cancelled, including values added to the enum
             // later, is reported as Failed.
             ProjectOperationStatus status = args.Reason switch
             {
-                OperationCompletionReason.Succeeded => ProjectOperationStatus.Completed,
+                OperationCompletionReason.Successful => ProjectOperationStatus.Completed,
                 OperationCompletionReason.Cancelled => ProjectOperationStatus.Cancelled,
                 _ => ProjectOperationStatus.Failed,
             };
@@ -221,10 +220,10 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
                     manifest?.Author,
                     instance?.ProfileImagePath,
                     instance?.Guid.ToString(),
-                    instance?.IsVanilla == true ? ProjectType.Standard : ProjectType.Modpack,
+                    instance?.IsVanilla == true ? ProjectType.Mod : ProjectType.Modpack,
                     null,
                     false,
-                    ProjectOperationType.ModpackImport)));
+                    ProjectOperationType.Import)));
         }
 
         public Task DeleteOnFailureAsync(IModpackImportTask task, string instanceId)
@@ -252,9 +251,9 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             // A full disk is thrown rather than returned, so it escapes as
             // NotEnoughSpaceOnDiskException; GetErrorReasonCode then maps that type to
             // NotEnoughSpaceOnTheDisk.
-            if (Utility.IsExceptionIsDiskFull(ex))
+            if (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
-                throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.ModpackDestinationNotEnoughSpace);
+                throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
             }
 
             if (ex is InstanceImportException importException)
@@ -322,9 +321,9 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
                 // ModpackImportModloaderUnsupported further down.
                 throw new InvalidImportFileException(invalidManifest, invalidManifest.ModpackImportCode, "Failed to import profile. Mod Loader id is unsupported");
             }
-            catch (AggregateException agg) when (agg.InnerException != null && Utility.IsExceptionIsDiskFull(agg.InnerException))
+            catch (AggregateException agg) when (agg.InnerException != null && global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(agg.InnerException))
             {
-                throw new NotEnoughSpaceOnDiskException(agg.InnerException.Message, OperationErrorReason.ModpackDestinationNotEnoughSpace);
+                throw new NotEnoughSpaceOnDiskException(agg.InnerException.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
             }
             catch (Exception ex)
             {
@@ -397,7 +396,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             else
             {
                 // Null when the result is not import event args, as on success or cancel; the
-                // caller then reports OperationErrorReason.None.
+                // caller then reports OperationErrorReason.NoError.
                 return (args.Result as MinecraftInstanceImportCompletedEventArgs)?.ModpackImportCode;
             }
         }
@@ -407,15 +406,15 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             switch (code)
             {
                 case ModpackImportCode.InvalidImportFile:
-                    return OperationErrorReason.ModpackImportFileInvalid;
+                    return OperationErrorReason.MinecraftImportInvalidFile;
                 case ModpackImportCode.UnsupportedImportModloader:
-                    return OperationErrorReason.ModpackImportModloaderUnsupported;
+                    return OperationErrorReason.MinecraftUnsupportedModLoader;
                 case ModpackImportCode.FailedDownloadingForgeModloader:
-                    return OperationErrorReason.Network;
+                    return OperationErrorReason.NetworkIssue;
                 case ModpackImportCode.NotEnoughSpaceOnTheDisk:
-                    return OperationErrorReason.ModpackDestinationNotEnoughSpace;
+                    return OperationErrorReason.NotEnoughSpaceOnTheDisk;
                 case ModpackImportCode.MissingDependencyFiles:
-                    return OperationErrorReason.ModpackFailedToResolveDependencies;
+                    return OperationErrorReason.MissingDependencyFiles;
                 // Codes without a mapping, including GeneralFailure, are reported as UnknownError.
                 default:
                     return OperationErrorReason.General;
