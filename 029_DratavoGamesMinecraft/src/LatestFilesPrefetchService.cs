@@ -135,7 +135,7 @@ namespace Dratavo.Games.Minecraft
                 modIds.Add(minecraftGameInstance.ModpackProjectID);
             }
 
-            await _projectRepository.UpdateAddonsAsync(modIds.ToArray());
+            await _projectRepository.UpdateProjectsAsync(modIds.ToArray(), false);
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace Dratavo.Games.Minecraft
                 instance.TrySetInstallPath(directory.FullName);
                 // Projects are refreshed before the save. The `?.` means a null InstalledModIDs
                 // skips the modpack id as well.
-                await _projectRepository.UpdateProjectsAsync(instance.InstalledModIDs?.Concat(new[] { instance.ModpackProjectID }));
+                await _projectRepository.UpdateProjectsAsync(instance.InstalledModIDs?.Concat(new[] { instance.ModpackProjectID }), false);
                 instance.SaveToDisk();
                 instance.AddToDatabase();
                 added = true;
@@ -248,7 +248,7 @@ namespace Dratavo.Games.Minecraft
 
                 // This call is not awaited. The import finishes without waiting for the scan, and
                 // scan errors are not caught here.
-                _gameInstanceScanService.RunFullScanAsync(instance.Guid, new GameInstanceScanOptions(includeFiles: true));
+                _gameInstanceScanService.RunFullScanAsync(instance.Guid, new GameInstanceScanOptions());
 
                 _logger.Info("Minecraft Instance successfully imported");
             }
@@ -409,13 +409,13 @@ namespace Dratavo.Games.Minecraft
         private Task ResolveGameInstanceAddonsAsync()
         {
             var gameInstances = _gameInstanceRepository.GetAllOfType<MinecraftGameInstance>().Select(i => i.ModpackProjectID).ToList();
-            return _projectRepository.UpdateProjectsAsync(gameInstances);
+            return _projectRepository.UpdateProjectsAsync(gameInstances, false);
         }
 
         private Task ResolveChildAddonsAsync()
         {
             var projectIds = GetInstalledAddonIds();
-            return _projectRepository.UpdateProjectsAsync(projectIds);
+            return _projectRepository.UpdateProjectsAsync(projectIds, false);
         }
 
         private List<int> GetInstalledAddonIds()
@@ -488,7 +488,7 @@ namespace Dratavo.Games.Minecraft
                 // migrates as a custom instance with no modpack file.
                 if (projectId > 0 && fileId > 0)
                 {
-                    await _projectRepository.UpdateProjectsAsync(new List<int> { projectId });
+                    await _projectRepository.UpdateProjectsAsync(new List<int> { projectId }, false);
                     modpackFile = _projectRepository.GetAddonFileById(projectId, fileId);
                     // An unknown file for a modpack aborts the whole migration. The outer catch
                     // logs it, and nothing is saved.

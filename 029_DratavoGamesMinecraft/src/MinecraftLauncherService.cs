@@ -166,7 +166,7 @@ namespace Dratavo.Games.Minecraft
 		/// Returns the applicable launcher type to use
 		/// </summary>
 		/// <returns></returns>
-		private LauncherType GetLauncherType(LauncherType requestedLauncher)
+		public LauncherType GetLauncherType(LauncherType requestedLauncher)
 		{
 			var defaultLauncher = LauncherType.Classic;
 

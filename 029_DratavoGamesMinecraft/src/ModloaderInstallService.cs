@@ -43,7 +43,7 @@ namespace Dratavo.Games.Minecraft
             ModLoaderRepository modLoaderRepository = ModLoaderRepository.Instance;
             // The installer is resolved from the instance's base mod loader; the first argument is
             // passed as null here.
-            IModLoaderInstall modloaderInstallProcess = modLoaderRepository.GetInstaller(null, instance.BaseModLoader, instance);
+            Installers.ModloaderInstallerProvider modloaderInstallProcess = modLoaderRepository.GetInstaller(null, instance.BaseModLoader, instance);
             // The install runs now and is awaited, so callers see its exceptions and completion.
             await modloaderInstallProcess.RunImmediatelyAsync();
         }

@@ -117,7 +117,7 @@ namespace Dratavo.Games.Minecraft
                 modIdsToUpdate.Add(minecraftGameInstance.ModpackProjectID);
             }
 
-            await _projectRepository.UpdateProjectsAsync(modIdsToUpdate.ToArray());
+            await _projectRepository.UpdateProjectsAsync(modIdsToUpdate.ToArray(), false);
         }
     }
 }

@@ -270,7 +270,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 catch
                 {
                     // Throw the original error
-                    throw new InstallTaskFailedException(ex, OperationErrorReason.MinecraftLauncherNotInstalled, ex.Message);
+                    throw new InstallTaskFailedException(ex, OperationErrorReason.General, ex.Message);
                 }
             }
             catch (Exception e)

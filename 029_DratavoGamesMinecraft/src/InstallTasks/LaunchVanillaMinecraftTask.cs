@@ -75,7 +75,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             if (p == null)
             {
                 // p is always null here, so the formatted message never carries a process name.
-                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.VanillaLaunchLauncherNotInstalled, string.Format("{0} not found!", p));
+                throw new InstallTaskFailedException(new Exception(), OperationErrorReason.General, string.Format("{0} not found!", p));
             }
 
             CheckCancellation();

@@ -151,7 +151,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 // success or cancellation, so a failed install keeps it.
                 _installJournalService.WriteJournal(_installPath.FullName, new InstallJournal()
                 {
-                    TaskType = OperationTaskType.Unknown,
+                    TaskType = OperationTaskType.MinecraftModpackInstall,
                     InstallSource = (int)_installSource,
                     GroupId = _groupId
                 });

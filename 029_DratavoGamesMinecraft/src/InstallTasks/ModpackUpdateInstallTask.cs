@@ -235,7 +235,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         }
         private void PublishProjectOperationChangedEvent(ProjectOperationStatus status)
         {
-            _eventBusService.Publish(new ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, 432, _addonInstance.ModID, _fileId, _minecraftInstance.Name, status, null, _minecraftInstance.ProfileImagePath, _minecraftInstance.Guid.ToString(), _minecraftInstance.IsVanilla ? ProjectType.AddOn : ProjectType.Modpack, null, false, ProjectOperationType.Modpack)));
+            _eventBusService.Publish(new ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, 432, _addonInstance.ModID, _fileId, _minecraftInstance.Name, status, null, _minecraftInstance.ProfileImagePath, _minecraftInstance.Guid.ToString(), _minecraftInstance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack, null, false, ProjectOperationType.Update)));
         }
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 ModpackUpdateModDiff.GetProjectIdsToRemove(
                     _installedPackFileIdByProjectId,
                     newFileIdByProjectId,
-                    materializedMods.Select(mod => new InstalledModState(mod.ModID, mod.InstalledFile?.Id))));
+                    materializedMods.Select(mod => new InstalledModState(mod.ModID, mod.InstalledFile?.Id, mod.GetIsEnabled()))));
 
             foreach (var mod in materializedMods.Where(mod => projectIdsToRemove.Contains(mod.ModID)))
             {
@@ -337,7 +337,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private async Task BackupInstanceAsync()
         {
             var backupRoot = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.BackupRoot,
-                (string) null, cacheResult: false);
+                (string) null);
 
             // backupRoot is read uncached on every call, so a changed setting takes effect on the
             // next update.
@@ -408,7 +408,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         /// </summary>
         private async Task TrimBackupsAsync()
         {
-            var maxBackups = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.ProfileBackups, (int?) null, cacheResult: false) ?? kDefaultBackupsPerInstance;
+            var maxBackups = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.ProfileBackups, (int?) null) ?? kDefaultBackupsPerInstance;
 
             // A setting of zero or a negative value would remove every backup, including the one
             // just made, so it falls back to 2.
@@ -436,8 +436,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 _minecraftInstance.GameTypeID,
                 _addonInstance.ModID,
                 _fileId,
-                ProjectOperationType.Modpack,
-                _minecraftInstance.IsVanilla ? ProjectType.AddOn : ProjectType.Modpack,
+                ProjectOperationType.Update,
+                _minecraftInstance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack,
                 _minecraftInstance.Name,
                 _minecraftInstance.ProfileImagePath,
                 _minecraftInstance.Author);

@@ -18,6 +18,10 @@ namespace Dratavo.Domain.Minecraft.Launcher
 		void CheckInstall();
 		MinecraftLauncherFolderValidityResult IsValidLauncherFolder(string path);
 		IEnumerable<LauncherType> GetLauncherTypes();
+		/// <summary>
+		/// The requested launcher when it is installed, else the default one.
+		/// </summary>
+		LauncherType GetLauncherType(LauncherType requestedLauncherType);
 		bool IsLauncherInstallationValid();
 		bool AreLauncherProcessesRunning();
 		void KillAllLauncherProcesses();
