@@ -999,5 +999,82 @@ namespace Dratavo.Games.Minecraft
 		{
 			return type == BaseModLoader?.Type;
 		}
+
+		#region Folders, crash logs and child installs
+
+		/// <summary>
+		/// Creates the folders every instance starts with: resourcepacks and saves, and mods when
+		/// a Forge or Fabric loader is set. The install folder itself must already exist.
+		/// </summary>
+		public void CreateDefaultSubFolders()
+		{
+			if (!InstallDirectory.Exists)
+			{
+				throw new Exception("You must first create an install folder before creating the default subfolders.");
+			}
+
+			// The name may have been generated and not cleaned yet; it names the install folder.
+			Name = FileUtility.CleanFilename(Name);
+
+			InstallDirectory.CreateSubdirectory("resourcepacks");
+			InstallDirectory.CreateSubdirectory("saves");
+			if (BaseModLoader?.Type == ModLoaderType.Forge || BaseModLoader?.Type == ModLoaderType.Fabric)
+			{
+				InstallDirectory.CreateSubdirectory("mods");
+			}
+		}
+
+		/// <summary>
+		/// The client crash reports in the instance's crash-reports folder, or null when there is
+		/// no such folder.
+		/// </summary>
+		public List<FileInfo> GetCrashlogCollection()
+		{
+			var crashReportDirectory = new DirectoryInfo(Path.Combine(InstallDirectory.FullName, "crash-reports"));
+			if (!crashReportDirectory.Exists)
+			{
+				return null;
+			}
+
+			var crashReportName = new System.Text.RegularExpressions.Regex(@"^crash-\d{4}-\d{2}-\d{2}_\S+-client\.txt$");
+			return crashReportDirectory.GetFiles().Where(f => crashReportName.IsMatch(f.Name)).ToList();
+		}
+
+		/// <summary>
+		/// Deletes the files that no install may leave behind (AddonConstants.AddonBlacklistFiles)
+		/// anywhere under the install folder.
+		/// </summary>
+		public Task RemoveBlacklistedFilesAsync()
+		{
+			return Task.Run(() =>
+			{
+				if (!InstallDirectory.Exists)
+				{
+					return;
+				}
+
+				var files = AddonConstants.AddonBlacklistFiles.SelectMany(name => InstallDirectory.GetFiles(name, SearchOption.AllDirectories)).ToList();
+				if (files.Count > 0)
+				{
+					Logger.Info("Removing " + files.Count + " blacklisted files from " + InstallPath);
+					files.ForEach(f => f.Delete());
+				}
+			});
+		}
+
+		/// <summary>
+		/// Builds, without queueing, the install task of one project file into this instance; the
+		/// caller runs it as a child task.
+		/// </summary>
+		public IInstallTask CreateAddonInstallTask(IInstallTask parentInstallTask, ProjectAdapter project, ProjectFile file, DirectoryInfo installPath,
+			bool resetTokenWhenDone = true, int? parentModpackProjectId = null, Domain.Operation.ProgressReportType? progressReportType = null, bool skipIfUpToDate = false,
+			InstallSource updateSource = InstallSource.Default, LocalFileSpecification localFilePath = null, bool locked = false)
+		{
+			var request = new ProjectVersionInstallRequest(Guid, project, file, installPath, resetTokenWhenDone, parentModpackProjectId,
+				reportsStatus: progressReportType, installSource: updateSource, localFileSpecification: localFilePath, isLocked: locked);
+			return BadServiceLocator.Instance.InstallTaskFactory.CreateAddOnInstallTask(parentInstallTask, request);
+		}
+
+		#endregion
 	}
 }
