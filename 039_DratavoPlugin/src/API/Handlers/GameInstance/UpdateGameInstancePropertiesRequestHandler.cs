@@ -37,7 +37,7 @@ internal class UpdateGameInstancePropertiesRequestHandler(
         {
             // A malformed payload is reported through the callback instead of being thrown, so the
             // caller still gets a failure result.
-            change = BaseGameInstanceRequest<GameInstancePropertiesChange>.FromJson(request.Options, request.GameInstanceID);
+            change = GameInstancePropertiesChange.FromJson(request.Options, request.GameInstanceID);
         }
         catch (Exception exception)
         {
@@ -128,7 +128,7 @@ internal class UpdateGameInstancePropertiesRequestHandler(
                 gameInstance.InitializeSections();
 
                 // Kick off a full scan to refresh all game instance data
-                _ = gameInstanceScanService.RunFullScanAsync(gameInstance.Guid, null);
+                gameInstanceScanService.RunFullScanAsync(gameInstance.Guid, null);
             }
 
             // Save local changes made.
