@@ -6,12 +6,12 @@ using System.Threading.Tasks;
 using Dratavo.Common.Extensions;
 using Dratavo.Common.Retry.Strategy;
 using Dratavo.Domain;
+using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.Projects;
 using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Domain.Settings;
 using Dratavo.Logging;
-using Dratavo.Model.Mapping.Mappings.Json;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.Utilities;
 using Dratavo.Server.Communication;
@@ -485,7 +485,7 @@ namespace Dratavo.Radium.Addons
         {
             var installedModIDs = new List<int>();
 
-            IGameInstance[] gameInstances = _gameInstanceRepository.GetAll();
+            IGameInstance[] gameInstances = _gameInstanceRepository.GetAll().ToArray();
 
             foreach (IGameInstance gameInstance in gameInstances)
             {

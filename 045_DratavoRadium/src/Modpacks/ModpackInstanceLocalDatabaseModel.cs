@@ -1,4 +1,3 @@
-using Dratavo.Common.Json;
 using Dratavo.Radium.Addons;
 using Newtonsoft.Json;
 using System;

@@ -62,7 +62,7 @@ namespace Dratavo.Radium.Mods
         public async Task CheckForUpdatesAsync(System.Collections.Generic.IEnumerable<AddonInstance> modInstances)
         {
             // Update project definition
-            await _projectRepository.UpdateProjectsAsync(modInstances.Select(modInstance => modInstance.ModID));
+            await _projectRepository.UpdateProjectsAsync(modInstances.Select(modInstance => modInstance.ModID), false);
 
             foreach (var addon in modInstances)
             {
@@ -96,7 +96,7 @@ namespace Dratavo.Radium.Mods
             }
 
             var modpackIds = modpacksToCheck.Select(modpack => modpack.ProjectId);
-            await _projectRepository.UpdateProjectsAsync(modpackIds);
+            await _projectRepository.UpdateProjectsAsync(modpackIds, false);
 
             foreach(var modpack in modpacksToCheck)
             {
@@ -219,7 +219,7 @@ namespace Dratavo.Radium.Mods
                 // found is null when latestFile has no sortable versions; only true counts as a
                 // match below.
                 var found = gameVersionTypeId == null 
-                    || latestFile?.SortableGameVersion?.Any(version => version.GameVersionTypeId == gameVersionTypeId);
+                    | latestFile?.SortableGameVersion?.Any(version => version.GameVersionTypeId == gameVersionTypeId);
                 bool isLastChanceSolution = latestFile != null
                             && addon.GameId == kMinecraftGameId
                             && CompareModloader(loaderType, latestFile.GameVersion);
@@ -268,7 +268,7 @@ namespace Dratavo.Radium.Mods
             foreach (ProjectFile file in latestFiles)
             {
                 // for texture packs, it is absolutely required to attach release file, not alternate
-                if (addon.PackageType == GameSectionPackageMapPackageType.CollectableFile)
+                if (addon.PackageType == GameSectionPackageMapPackageType.CopyFile)
                 {
                     if ((file == null) || !file.IsAvailable || file.IsAlternate || !file.IsAcceptable(releasePreference))
                     {
@@ -321,7 +321,7 @@ namespace Dratavo.Radium.Mods
             // GameVersion strings.
             if(
                 addon.GameId == kMinecraftGameId &&
-                addon.CategorySection.PackageType == GameSectionPackageMapPackageType.Modpack &&
+                addon.CategorySection.PackageType == GameSectionPackageMapPackageType.ModPack &&
                 loaderType != ModLoaderType.Any
                 )
             {

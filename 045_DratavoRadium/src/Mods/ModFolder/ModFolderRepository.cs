@@ -49,7 +49,7 @@ namespace Dratavo.Radium.Mods.ModFolder
         public IEnumerable<InstalledModFile> Get()
         {
             return SafeLoadFromDisk()
-                .Convert(x => new InstalledModFile(x.ModId, x.FileId, x.FileName, x.Hash));
+                .Select(x => new InstalledModFile(x.ModId, x.FileId, x.FileName, x.Hash));
         }
 
         public void EnqueueAddOrUpdate(string sourceFilePath, int modId, int fileId, bool shouldUnzipModFile)
