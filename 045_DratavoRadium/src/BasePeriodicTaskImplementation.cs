@@ -154,7 +154,7 @@ namespace Dratavo.Radium
                 {
                     // The stamp is set before the update, so a failed update waits a full 6 hours.
                     _lastGameCacheUpdate = DateTime.UtcNow;
-                    await _gameRepository.UpdateCacheAsync();
+                    await _gameRepository.UpdateCacheAsync(false);
                 }
             }
             catch (Exception e)

@@ -90,7 +90,7 @@ namespace Dratavo.Radium
         /// The 250 ms given here is overwritten with 1000 ms by SetupUpdateTimer in the
         /// constructor.
         /// </summary>
-        private Timer _timer = new Timer(250);
+        private System.Timers.Timer _timer = new System.Timers.Timer(250);
 
 
         private bool IsBusy { get; set; }
