@@ -27,6 +27,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading.Tasks;
+using Dratavo.Games.Minecraft.DesktopService.Models;
 
 namespace Dratavo.Games.Minecraft.InstallTasks
 {
@@ -182,10 +183,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         {
             var completionReason = args.Reason;
             // Always Unknown at this point. It is refined below only for failed runs.
-            var operationErrorReason = OperationErrorReason.Unknown;
+            var operationErrorReason = OperationErrorReason.General;
             var exception = args.Exception;
 
-            if (args.Reason != OperationCompletionReason.Success)
+            if (args.Reason != OperationCompletionReason.Successful)
             {
                 StatusTitle = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CancellingInstall;
                 SetStatus(string.Empty, string.Empty);
@@ -193,18 +194,18 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     "InstancePath: " + _minecraftInstance?.InstallPath);
             }
 
-            if (completionReason == OperationCompletionReason.Failed && operationErrorReason == OperationErrorReason.Unknown)
+            if (completionReason == OperationCompletionReason.Error && operationErrorReason == OperationErrorReason.General)
             {
                 // Prefer the inner exception, because the run wraps failures in
                 // InstallTaskFailedException.
                 var failure = exception?.InnerException ?? exception;
-                if (failure is NotEnoughSpaceOnDiskException || (failure != null && Utility.IsExceptionIsDiskFull(failure)))
+                if (failure is NotEnoughSpaceOnDiskException || (failure != null && global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(failure)))
                 {
-                    operationErrorReason = OperationErrorReason.NotEnoughSpaceDrive;
+                    operationErrorReason = OperationErrorReason.NotEnoughSpaceOnTheDisk;
                 }
                 else if (FileErrorHelper.IsPermissionRelated(failure))
                 {
-                    operationErrorReason = OperationErrorReason.PermissionError;
+                    operationErrorReason = OperationErrorReason.Permissions;
                 }
             }
 
@@ -219,22 +220,22 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
             MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new DesktopService.Models.MinecraftInstanceTaskCompletedEventArgs(completionReason, exception != null ? exception.Message : string.Empty, _minecraftInstance.Guid.ToString(), _minecraftInstance, operationErrorReason));
 
-            if (completionReason == OperationCompletionReason.Success)
+            if (completionReason == OperationCompletionReason.Successful)
             {
                 PublishProjectOperationChangedEvent(ProjectOperationStatus.Completed);
             }
-            else if (completionReason == OperationCompletionReason.RetryableError)
+            else if (completionReason == OperationCompletionReason.AppShutdown)
             {
-                PublishProjectOperationChangedEvent(ProjectOperationStatus.Retry);
+                PublishProjectOperationChangedEvent(ProjectOperationStatus.Pending);
             }
-            else if (completionReason == OperationCompletionReason.Failed)
+            else if (completionReason == OperationCompletionReason.Error)
             {
                 PublishProjectOperationChangedEvent(ProjectOperationStatus.Failed);
             }
         }
         private void PublishProjectOperationChangedEvent(ProjectOperationStatus status)
         {
-            _eventBusService.Publish(new ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, 432, _addonInstance.ModID, _fileId, _minecraftInstance.Name, status, null, _minecraftInstance.ProfileImagePath, _minecraftInstance.Guid.ToString(), _minecraftInstance.IsVanilla ? ProjectType.AddOn : ProjectType.Modpack, null, false, ProjectOperationType.Modpack)));
+            _eventBusService.Publish(new ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, 432, _addonInstance.ModID, _fileId, _minecraftInstance.Name, status, null, _minecraftInstance.ProfileImagePath, _minecraftInstance.Guid.ToString(), _minecraftInstance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack, null, false, ProjectOperationType.Update)));
         }
 
         /// <summary>
@@ -266,7 +267,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 ModpackUpdateModDiff.GetProjectIdsToRemove(
                     _installedPackFileIdByProjectId,
                     newFileIdByProjectId,
-                    materializedMods.Select(mod => new InstalledModState(mod.ModID, mod.InstalledFile?.Id))));
+                    materializedMods.Select(mod => new InstalledModState(mod.ModID, mod.InstalledFile?.Id, mod.GetIsEnabled()))));
 
             foreach (var mod in materializedMods.Where(mod => projectIdsToRemove.Contains(mod.ModID)))
             {
@@ -292,7 +293,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CleanupMods, "Cleaning up mods...");
                 // With no baseline, it cannot tell which mods came from the pack, so the whole
                 // folder is cleared.
-                await DeleteFolderAsync(_minecraftInstance.ModsDirectory, progressReportType: ProgressReportType.RealTime);
+                await DeleteFolderAsync(_minecraftInstance.ModsDirectory, reportsStatus: ProgressReportType.Always);
 
                 return null;
             }
@@ -315,17 +316,17 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             {
                 // Override paths are relative to the instance install path.
                 var filesToDelete = overrides.Select(p => new FileInfo(Path.Combine(_minecraftInstance.InstallPath, p))).ToArray();
-                await DeleteFilesAsync(filesToDelete, null, null, false, ProgressReportType.RealTime);
+                await DeleteFilesAsync(filesToDelete, null, null, false, ProgressReportType.Always);
 
                 return;
             }
 
             // There isn't an accurate list of what should be deleted, so we'll just nuke config/scripts
             SetStatus("Removing configs...", "Removing configs...");
-            await DeleteFolderAsync(_minecraftInstance.ConfigsDirectory, progressReportType: ProgressReportType.RealTime);
+            await DeleteFolderAsync(_minecraftInstance.ConfigsDirectory, reportsStatus: ProgressReportType.Always);
 
             SetStatus("Removing scripts...", "Removing scripts...");
-            await DeleteFolderAsync(_minecraftInstance.ScriptsDirectory, progressReportType: ProgressReportType.RealTime);
+            await DeleteFolderAsync(_minecraftInstance.ScriptsDirectory, reportsStatus: ProgressReportType.Always);
         }
 
         /// <summary>
@@ -336,7 +337,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private async Task BackupInstanceAsync()
         {
             var backupRoot = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.BackupRoot,
-                (string) null, cacheResult: false);
+                (string) null);
 
             // backupRoot is read uncached on every call, so a changed setting takes effect on the
             // next update.
@@ -357,7 +358,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
             try
             {
-                await CopyFolderAsync(_minecraftInstance.InstallDirectory, backupDir, null, false, false, false, ProgressReportType.RealTime);
+                await CopyFolderAsync(_minecraftInstance.InstallDirectory, backupDir, null, false, false, false, ProgressReportType.Always);
             }
             catch
             {
@@ -393,7 +394,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 StatusTitle = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CancellingInstall;
                 SetStatus(Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder);
 
-                await DeleteFolderAsync(backupDir, null, true, null, ProgressReportType.RealTime, true);
+                await DeleteFolderAsync(backupDir, null, true, null, ProgressReportType.Always, true);
             }
             catch (Exception cleanupException)
             {
@@ -407,7 +408,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         /// </summary>
         private async Task TrimBackupsAsync()
         {
-            var maxBackups = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.ProfileBackups, (int?) null, cacheResult: false) ?? kDefaultBackupsPerInstance;
+            var maxBackups = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.ProfileBackups, (int?) null) ?? kDefaultBackupsPerInstance;
 
             // A setting of zero or a negative value would remove every backup, including the one
             // just made, so it falls back to 2.
@@ -435,8 +436,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 _minecraftInstance.GameTypeID,
                 _addonInstance.ModID,
                 _fileId,
-                ProjectOperationType.Modpack,
-                _minecraftInstance.IsVanilla ? ProjectType.AddOn : ProjectType.Modpack,
+                ProjectOperationType.Update,
+                _minecraftInstance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack,
                 _minecraftInstance.Name,
                 _minecraftInstance.ProfileImagePath,
                 _minecraftInstance.Author);
