@@ -64,8 +64,8 @@ public class AddonsInstallTaskTracker : IAddonsInstallTaskTracker
     {
         _eventBusService.Publish(new ProjectOperationProgressEvent
         (
-            context: operationContext,
-            title: taskToken.ShortStatusMessage,
+            operationContext: operationContext,
+            status: taskToken.ShortStatusMessage,
             message: taskToken.StatusMessage,
             progress: taskToken.Progress
         ));
@@ -78,16 +78,16 @@ public class AddonsInstallTaskTracker : IAddonsInstallTaskTracker
         // A reason outside these three cases leaves the title null and isError false.
         switch (args.Reason)
         {
-            case InstallTaskCompletionReason.Successful:
+            case OperationCompletionReason.Successful:
                 switchText = "Complete";
                 break;
 
-            case InstallTaskCompletionReason.Error:
+            case OperationCompletionReason.Error:
                 isError = true;
                 switchText = "Error";
                 break;
 
-            case InstallTaskCompletionReason.Cancelled:
+            case OperationCompletionReason.Cancelled:
                 isError = true;
                 switchText = "Canceled";
                 break;
@@ -97,13 +97,13 @@ public class AddonsInstallTaskTracker : IAddonsInstallTaskTracker
         // when the token is gone.
         _eventBusService.Publish(new ProjectOperationProgressEvent
         (
-            context: operationContext,
-            title: switchText,
+            operationContext: operationContext,
+            status: switchText,
             message: switchText,
             progress: 0,
-            errorMessage: task.Token?.ErrorText,
-            errorCode: task.Token?.ErrorReason?.ToString(),
-            isError: isError
+            error: task.Token?.ErrorText,
+            errorReason: task.Token?.ErrorReason?.ToString(),
+            canceled: isError
         ));
 
         var completionEvent = new AddonTaskCompletionEventArgs
@@ -112,8 +112,8 @@ public class AddonsInstallTaskTracker : IAddonsInstallTaskTracker
             projectCollectionType = (int)operationContext.ProjectCollection.Type,
             addonId = operationContext.ProjectId,
             fileId = operationContext.FileId,
-            status = args.Reason,
-            error = task.Token?.ErrorReason,
+            status = (InstallTaskCompletionReason)args.Reason,
+            error = (InstallTaskErrorReason?)task.Token?.ErrorReason,
             errorReason = task.Token?.ErrorText,
         };
 
@@ -121,13 +121,13 @@ public class AddonsInstallTaskTracker : IAddonsInstallTaskTracker
         // canceled stays null.
         switch (args.Reason)
         {
-            case InstallTaskCompletionReason.Successful:
+            case OperationCompletionReason.Successful:
                 completionEvent.success = true;
                 break;
-            case InstallTaskCompletionReason.Error:
+            case OperationCompletionReason.Error:
                 completionEvent.canceled = true;
                 break;
-            case InstallTaskCompletionReason.Cancelled:
+            case OperationCompletionReason.Cancelled:
                 completionEvent.canceled = true;
                 break;
         }

@@ -42,8 +42,9 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
                         ProjectOperationStatus.InProgress,
                         operationContext.AuthorName,
                         operationContext.ThumbnailUrl,
-                        ProjectType: operationContext.ProjectType,
-                        OperationType: operationContext.OperationType),
+                        instanceId: null,
+                        projectType: operationContext.ProjectType,
+                        operationType: operationContext.OperationType),
                         operationContext.ProjectCollection?.Id));
                 }
             });
@@ -66,9 +67,9 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
 
             task.Completed += completedHandler;
 
-            // Subscriptions are made before the first progress and Started events are sent, so a
+            // Subscriptions are made before the first progress and Pending events are sent, so a
             // change or completion raised in the meantime is not lost. This also means InProgress
-            // or Completed can be published before Started.
+            // or Completed can be published before Pending.
             await NotifyTaskProgress(operationContext, task.Token, update);
             await _eventBusService.Publish(new ProjectOperationChangedEvent(new ProjectOperationItem(
                 operationContext.OperationId,
@@ -76,11 +77,12 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
                 operationContext.ProjectId,
                 operationContext.FileId,
                 operationContext.Name, 
-                ProjectOperationStatus.Started, 
+                ProjectOperationStatus.Pending, 
                 operationContext.AuthorName,
                 operationContext.ThumbnailUrl, 
-                ProjectType: operationContext.ProjectType,
-                OperationType: operationContext.OperationType),
+                instanceId: null,
+                projectType: operationContext.ProjectType,
+                operationType: operationContext.OperationType),
                 operationContext.ProjectCollection?.Id));
         }
 
@@ -91,8 +93,8 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
         {
             await _eventBusService.Publish(new ProjectOperationProgressEvent(
                 operationContext, 
-                statusMessageTitle: taskToken.ShortStatusMessage, 
-                statusMessage: taskToken.StatusMessage, 
+                status: taskToken.ShortStatusMessage, 
+                message: taskToken.StatusMessage, 
                 progress: taskToken.Progress,
                 downloadedBytes: taskToken.DownloadedBytes,
                 totalBytes: taskToken.TotalBytes));
@@ -103,7 +105,7 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
         {
             // Error is the default, so a completion reason outside the three cases is reported as
             // an error with a null title.
-            var status = ProjectOperationStatus.Error;
+            var status = ProjectOperationStatus.Failed;
             string statusMessageTitle = null;
             var error = false;
             switch (args.Reason)
@@ -115,7 +117,7 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
                 case OperationCompletionReason.Error:
                     error = true;
                     statusMessageTitle = "Error";
-                    status = ProjectOperationStatus.Error;
+                    status = ProjectOperationStatus.Failed;
                     break;
                 case OperationCompletionReason.Cancelled:
                     error = true;
@@ -142,8 +144,8 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
                 operationContext.AuthorName,
                 operationContext.ThumbnailUrl, 
                 instanceId,
-                ProjectType: operationContext.ProjectType,
-                OperationType: operationContext.OperationType),
+                projectType: operationContext.ProjectType,
+                operationType: operationContext.OperationType),
                 operationContext.ProjectCollection?.Id));
 
             // The final progress event resets progress and byte counts to zero, and uses the same
@@ -155,7 +157,7 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
                 progress: 0, 
                 task.Token?.ErrorText, 
                 task.Token?.ErrorReason?.ToString(),
-                isError: error, 
+                canceled: error, 
                 downloadedBytes: 0, 
                 totalBytes: 0));
 
