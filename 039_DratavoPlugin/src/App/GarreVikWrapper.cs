@@ -125,7 +125,7 @@ namespace Dratavo.Plugin.App
                     BackupSpaceInBytes = 2097152,
                     SimultaneousDownloads = 2,
                     UpdateFrequencyInSecs = 3600,
-                    AppContentPath = string.Format(Constants.LandezoFolderNameRootDirectoryMask, Common.IO.Utility.GetUserProfilePath())
+                    AppContentPath = string.Format(Utilities.Constants.LandezoFolderNameRootDirectoryMask, Common.IO.Utility.GetUserProfilePath())
                 }
             });
         }
@@ -144,7 +144,7 @@ namespace Dratavo.Plugin.App
 
             // The key is stored globally first because the addon client below reads it back from
             // the same place.
-            Settings.System.CfCore.Ak = global.CommunicationSettings.LegendaryKey;
+            Radium.Settings.System.CfCore.Ak = global.CommunicationSettings.LegendaryKey;
             UpdateClientSessionInfo(settings.Global.UserInfo);
             ServicesConfiguration.LogProvider = new RadiumLogProvider();
             // The cast goes through int, so the two LogLevel enums must keep matching numeric
@@ -156,7 +156,7 @@ namespace Dratavo.Plugin.App
             _networkManager.Initialize(new[] { global.CommunicationSettings.CfCoreUrl });
             _addonServiceClient.Initialize(
                 global.CommunicationSettings.CfCoreUrl,
-                Settings.System.CfCore.Ak,
+                Radium.Settings.System.CfCore.Ak,
                 global.AppProperties.UserAgent);
 
             // A SQLite type-initialization failure is logged and reported but not rethrown, so
@@ -172,7 +172,7 @@ namespace Dratavo.Plugin.App
             {
                 _logger.Error(typeInitEx, "Failed to initialize local databases due to SQLite type initialization.");
 
-                var analyticsEvent = new ErrorAnalyticsEvent(type: $"{Domain.Analytics.Errors.GeneralErrorType.SqliteInitializationFailed}");
+                var analyticsEvent = new ErrorAnalyticsEvent(null, $"{Domain.Analytics.Errors.GeneralErrorType.SqliteInitializationFailed}");
                 await _analyticsService.TrySendEventAsync("cf_error_v2", analyticsEvent);
 
                 _sentryService.CaptureException(typeInitEx);
@@ -181,7 +181,7 @@ namespace Dratavo.Plugin.App
             {
                 _logger.Error(e, "Failed to initialize local databases");
 
-                var analyticsEvent = new ErrorAnalyticsEvent(type: $"{Domain.Analytics.Errors.GeneralErrorType.SqliteInitializationFailed}");
+                var analyticsEvent = new ErrorAnalyticsEvent(null, $"{Domain.Analytics.Errors.GeneralErrorType.SqliteInitializationFailed}");
                 await _analyticsService.TrySendEventAsync("cf_error_v2", analyticsEvent);
 
                 // Re-throw the exception to terminate the initialization process.
@@ -197,7 +197,7 @@ namespace Dratavo.Plugin.App
             {
                 _logger.Error(e, "Failed to initialize project operation startup service");
 
-                var analyticsEvent = new ErrorAnalyticsEvent(type: $"{Domain.Analytics.Errors.GeneralErrorType.ProjectStartupServiceInitializationFailed}");
+                var analyticsEvent = new ErrorAnalyticsEvent(null, $"{Domain.Analytics.Errors.GeneralErrorType.ProjectStartupServiceInitializationFailed}");
                 await _analyticsService.TrySendEventAsync("cf_error_v2", analyticsEvent);
             }
 
@@ -297,7 +297,7 @@ namespace Dratavo.Plugin.App
 
             var gameInstanceCount = _gameInstanceRepository.Count;
             
-            _gameService.DetectGames(notify: false, null);
+            _gameService.DetectGames(false);
             
             var newGameInstanceCount = _gameInstanceRepository.Count;
             if (gameInstanceCount < newGameInstanceCount)
