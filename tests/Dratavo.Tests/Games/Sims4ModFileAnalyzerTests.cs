@@ -36,7 +36,7 @@ namespace Dratavo.Tests.Games
                 Assert.Equal((name, thumbnail, true), (result.Name, result.ThumbnailPath, result.IsEnabled));
                 Assert.Equal(new[] { package }, result.ModulePaths);
                 Assert.Null(result.Tags);
-                using (var saved = Image.FromFile(thumbnail)) Assert.Equal(8, saved.Width);
+                using (var stream = File.OpenRead(thumbnail)) using (var saved = Image.FromStream(stream)) Assert.Equal(8, saved.Width);
 
                 Assert.Equal(("Other", Constants.TS4PackageFileType, false), (off.Name, off.ThumbnailPath, off.IsEnabled));
                 Assert.Equal(new[] { disabled }, off.ModulePaths);

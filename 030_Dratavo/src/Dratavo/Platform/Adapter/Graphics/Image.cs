@@ -44,7 +44,10 @@ namespace Dratavo.Platform.Adapter.Graphics
 
         public void SaveToFile(string path)
         {
-            _image.Save(path, ImageFormat.Png);
+            using (var stream = File.Create(path))
+            {
+                _image.Save(stream, ImageFormat.Png);
+            }
         }
 
         public void Dispose()
