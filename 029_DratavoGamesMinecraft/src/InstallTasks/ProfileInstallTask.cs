@@ -218,21 +218,18 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 					0,
 					_requestedProfileName,
 					status,
-					errorMessage: null,
-					profileImagePath: instance?.ProfileImagePath,
-					profileGuid: instance?.Guid.ToString(),
+					author: null,
+					thumbnailUrl: instance?.ProfileImagePath,
+					instanceId: instance?.Guid.ToString(),
 					projectType: instance.IsVanilla ? ProjectType.Modpack : ProjectType.Modpack,
-					source: null,
-					isLoading: false,
-					operationType: ProjectOperationType.Install),
-				transactionId: null));
+					operationType: ProjectOperationType.Install)));
 
 			if (instance != null)
 			{
 				var errorReason = GetOperationErrorReason(args);
-				MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, args.Exception?.Message ?? string.Empty, guid: instance.Guid.ToString(), gameInstance: instance, errorReason: errorReason));
+				MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, args.Exception?.Message ?? string.Empty, minecraftInstanceGuid: instance.Guid.ToString(), minecraftGameInstance: instance, errorReason: errorReason));
 
-				await _eventBusService.Publish(new ModpackInstalledEvent(instance.GameTypeID, ID.ToString(), instance.Guid.ToString(), instance.ModpackProjectID, TransactionId: null, instance.Name, profileImage: instance.ProfileImagePath));
+				await _eventBusService.Publish(new ModpackInstalledEvent(instance.GameTypeID, ID.ToString(), instance.Guid.ToString(), instance.ModpackProjectID, null, instance.Name, instance.ProfileImagePath));
 
 				if (args.Reason == OperationCompletionReason.Successful)
 				{
@@ -275,7 +272,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 				ProjectOperationType.Install,
 				_minecraftGameInstance.IsVanilla ? ProjectType.Modpack : ProjectType.Modpack,
 				_requestedProfileName,
-				_minecraftGameInstance.ProfileImagePath);
+				_minecraftGameInstance.ProfileImagePath,
+				null);
 		}
 
 		private void PublishProgressEvent()
@@ -288,14 +286,11 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 					0,
 					_requestedProfileName,
 					ProjectOperationStatus.InProgress,
-					errorMessage: null,
-					profileImagePath: _minecraftGameInstance.ProfileImagePath,
-					profileGuid: _minecraftGameInstance.Guid.ToString(),
+					author: null,
+					thumbnailUrl: _minecraftGameInstance.ProfileImagePath,
+					instanceId: _minecraftGameInstance.Guid.ToString(),
 					projectType: _minecraftGameInstance.IsVanilla ? ProjectType.Modpack : ProjectType.Modpack,
-					source: null,
-					isLoading: false,
-					operationType: ProjectOperationType.Install),
-				transactionId: null));
+					operationType: ProjectOperationType.Install)));
 		}
 
 		private MinecraftGameInstance CreateMinecraftInstance()
@@ -367,7 +362,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 				// A file the repository did not return is passed as null; what InstallProjectAsync
 				// does then is up to it.
 				modFilesDictionary.TryGetValue(mod.FileId, out var file);
-				var modTask = await instance.InstallProjectAsync(mod.ProjectId, file, false);
+				var modTask = await instance.InstallProjectAsync(mod.ProjectId, file, false, InstallSource.Default);
 				await modTask.WaitForCompletionAsync();
 
 				installedMods++;
@@ -405,7 +400,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 				return;
 			}
 
-			await instance.InstallProjectAsync(apiModId, file, false);
+			await instance.InstallProjectAsync(apiModId, file, false, InstallSource.Default);
 		}
 
 		private OperationErrorReason GetOperationErrorReason(InstallTaskCompletedEventArgs args)

@@ -51,7 +51,7 @@ namespace Dratavo.Games.Minecraft.Modpack
             // mods.
             var task = _minecraftInstallTaskFactory.CreateProfileInstallTask(null, args.Name, args.GameVersion,
                 await _modLoaderRepository.GetModLoaderAsync(modLoaderVersionData), profileImagePath: args.ProfileImagePath, groupId: args.GroupId,
-                modsToInstall: args.ModsToInstall != null ? _modelMapper.Map<Dratavo.Domain.Projects.ProjectVersion[]>(args.ModsToInstall) : null,
+                projectsVersionsToInstall: args.ModsToInstall != null ? _modelMapper.Map<Dratavo.Domain.Projects.ProjectVersion[]>(args.ModsToInstall) : null,
                 installSource: args.InstallSource);
 
             _gameInstanceInstallTaskManager.Enqueue(task);

@@ -95,7 +95,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             await _eventBusService.Publish(
                 new ProjectOperationChangedEvent(new ProjectOperationItem(
                     task.OperationContext.OperationId,
-                    GameId.Minecraft,
+                    (int)GameId.Minecraft,
                     manifest.ProjectID.GetValueOrDefault(),
                     0,
                     manifest.Name,
@@ -140,7 +140,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             await _eventBusService.Publish(
                 new ProjectOperationChangedEvent(new ProjectOperationItem(
                     task.OperationContext.OperationId,
-                    GameId.Minecraft,
+                    (int)GameId.Minecraft,
                     manifest?.ProjectID ?? 0,
                     0,
                     manifest?.Name ?? instance.Name,
@@ -154,7 +154,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
                     ProjectOperationType.Import)));
 
             ModpackInstallerProvider installer = ModpackInstallerProvider.GetProvider(task, instance, tempFolder, null, null, ModpackInstallOptions.None, true, excludedFiles);
-            await task.RunChildAsync<object>(installer);
+            await task.RunChildAsync(installer);
 
             // Runs after the child installer so files it extracted that are on the blacklist are
             // removed too.
@@ -212,7 +212,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             return _eventBusService.Publish(
                 new ProjectOperationChangedEvent(new ProjectOperationItem(
                     task.OperationContext.OperationId,
-                    GameId.Minecraft,
+                    (int)GameId.Minecraft,
                     manifest?.ProjectID ?? 0,
                     0,
                     manifest?.Name,
@@ -233,7 +233,7 @@ namespace Dratavo.Games.Minecraft.Modpack.Import
             if (instance != null)
             {
                 // Removes the record and the instance folder, including files already installed.
-                _minecraftInstanceService.Delete(instance, deleteFiles: true);
+                _minecraftInstanceService.Delete(instance);
             }
             return Task.CompletedTask;
         }
