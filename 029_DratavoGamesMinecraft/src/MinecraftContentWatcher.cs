@@ -359,7 +359,7 @@ namespace Dratavo.Games.Minecraft
 					}
 
 					// Check if Instance Folder
-					if (result.IsDirectory && result.FullPath.GetNormalizedPath(false).Equals(result.GameInstance.InstallPath.GetNormalizedPath(false)))
+					if (result.IsDirectory && FileUtility.GetNormalizedPath(result.FullPath, false).Equals(FileUtility.GetNormalizedPath(result.GameInstance.InstallPath, false)))
 					{
 						_logger.Info("Filesystem deleted instance folder " + result.GameInstance.Name);
 						result.GameInstance.RemoveFromDatabase();
@@ -464,7 +464,7 @@ namespace Dratavo.Games.Minecraft
 				var fullPath = newPath ?? path;
 
 				// Check for a root folder change
-				if (path.GetNormalizedPath(false).Equals(instance.InstallDirectory.FullName.GetNormalizedPath(true)))
+				if (FileUtility.GetNormalizedPath(path, false).Equals(FileUtility.GetNormalizedPath(instance.InstallDirectory.FullName, true)))
 				{
 					result.IsDirectory = true;
 				}

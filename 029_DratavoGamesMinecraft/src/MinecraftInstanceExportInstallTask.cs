@@ -59,7 +59,7 @@ namespace Dratavo.Games.Minecraft
             string profileName,
             string packageVersion,
             int? recommendedRam,
-            bool excludeJarsFromOverrides = false) : base()
+            bool excludeJarsFromOverrides = false) : base(null)
         {
             _logger = logger;
             _modlistHtmlGenerator = modlistHtmlGenerator;
@@ -307,7 +307,7 @@ namespace Dratavo.Games.Minecraft
                               ProjectID = apiModId,
                               FileID = file.Id,
                               Required = true,
-                              IsLocked = null
+                              IsLocked = false
                           });
             return resources;
         }

@@ -113,6 +113,10 @@ namespace Dratavo.Games.Minecraft
 				.As<IMinecraftInstanceService>()
 				.SingleInstance();
 
+			builder.RegisterType<MinecraftLauncherDownloadUrlResolver>()
+				.As<IMinecraftLauncherDownloadUrlResolver>()
+				.SingleInstance();
+
 			builder.RegisterType<MinecraftLauncherService>()
 				.As<IMinecraftLauncherService>()
 				.SingleInstance();

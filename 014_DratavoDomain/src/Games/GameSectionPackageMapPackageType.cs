@@ -26,6 +26,7 @@ namespace Dratavo.Domain.Games
         NonMinecraftModClient = 19,
         PatchPakMods = 20,
         RootDirectory = 21,
-        Standard = 22
+        Standard = 22,
+        LibraryMod = 23
     }
 }

@@ -77,7 +77,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 modLoader = await _modLoaderRepository.GetModLoaderAsync(modLoaderIndex);
             }
 
-            var profileInstallTask = _minecraftInstallTaskFactory.CreateProfileInstallTask(this, _args.Name, _args.GameVersion, modLoader, _args.ProfileImagePath, _args.GroupId, true, default, default, _args.ModsToInstall != null ? _modelMapper.Map<ProjectVersion[]>(_args.ModsToInstall) : default, _args.InstallSource);
+            var profileInstallTask = _minecraftInstallTaskFactory.CreateProfileInstallTask(this, _args.Name, _args.GameVersion, modLoader, _args.ProfileImagePath, _args.GroupId, true, default, default, _args.ModsToInstall != null ? _modelMapper.Map<ProjectVersion[]>(_args.ModsToInstall) : default, (Dratavo.Domain.Games.InstallSource)_args.InstallSource);
             await (Task<object>)profileInstallTask.RunImmediatelyAsync();
 
             await CopyUserFilesAsync(_sourceInstallPath, profileInstallTask.InstallPath);
@@ -101,7 +101,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             catch (Exception ex) when (global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex))
             {
                 _logger.Error(ex, $"Failed to clone user files from {srcInstallPath} to {targetInstallPath}");
-                await _eventBusService.Publish(new ModpackInstallationFailedEvent(ex.Message, reason: OperationErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
+                await _eventBusService.Publish(new ModpackInstallationFailedEvent(ex.Message, errorReason: OperationErrorReason.NotEnoughSpaceOnTheDisk.ToString()));
                 throw;
             }
         }

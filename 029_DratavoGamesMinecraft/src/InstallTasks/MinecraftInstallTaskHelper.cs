@@ -28,9 +28,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 mod,
                 instance.PreferenceReleaseType,
                 instance.GameVersion,
-                fallbackToDefaultFile: fallbackToDefaultFile,
-                applyGameVersionFilter: instance.ApplyGameVersionFilterOnAvailableUpdates,
-                modLoader: modloader);
+                false,
+                fallbackToDefaultFile,
+                applyGameVersionFilterOnAvailableUpdates: instance.ApplyGameVersionFilterOnAvailableUpdates,
+                loaderType: modloader);
 
             // With fallback on, a null match falls back to the project's default file; with it
             // off, the result may be null.

@@ -108,7 +108,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     // The provider reads the unpacked archive from _tempFolder. For that reason
                     // the temp folder may only be deleted in the finally block, after this child
                     // task has completed.
-                    var provider = ModpackInstallerProvider.GetProvider(this, _instance, _tempFolder, null, null, ModpackInstallOptions.None, true, _skipOverrides);
+                    var provider = ModpackInstallerProvider.GetProvider(this, _instance, _tempFolder, null, null, ModpackInstallOptions.None, true);
                     await RunChildAsync(provider);
 
                     await _instance.RemoveBlacklistedFilesAsync();

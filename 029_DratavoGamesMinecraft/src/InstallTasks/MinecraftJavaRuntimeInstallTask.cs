@@ -118,7 +118,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 try
                 {
                     //delete temporary folder
-                    _fileSystemService.DeleteFolder(downloadFolder.FullName, refresh: true);
+                    _fileSystemService.DeleteFolder(downloadFolder.FullName, recursive: true);
                 }
                 catch (Exception e)
                 {

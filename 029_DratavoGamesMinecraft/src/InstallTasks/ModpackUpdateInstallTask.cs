@@ -52,7 +52,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         /// The file IDs of the installed pack's manifest, captured before the update.
         /// Keyed by project ID. Read when deciding which installed mods to remove.
         /// </summary>
-        private Dictionary<int, int> _installedPackFileIdByProjectId = new Dictionary<int, int>();
+        private Dictionary<int, PackModState> _installedPackFileIdByProjectId = new Dictionary<int, PackModState>();
 
         public ModpackUpdateInstallTask(IGameInstanceScanService gameInstanceScanService, IProjectRepository projectRepository, IMinecraftInstallTaskFactory minecraftInstallTaskFactory, IEventBusService eventBusService, MinecraftGameInstance minecraftInstance, int fileID, bool backupInstance)
             : base(projectRepository, minecraftInstance.InstalledModpack.ModID, fileID)
@@ -250,11 +250,11 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 return;
             }
 
-            var newFileIdByProjectId = new Dictionary<int, int>();
+            var newFileIdByProjectId = new Dictionary<int, PackModState>();
             foreach (var resource in newResources)
             {
                 // If a project ID appears more than once, the last resource wins.
-                newFileIdByProjectId[resource.ProjectID] = resource.FileID;
+                newFileIdByProjectId[resource.ProjectID] = PackModState.From(resource);
             }
 
             // Materialized once so that the diff and the uninstall loop see the same snapshot,
@@ -299,10 +299,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             }
 
             // Replaced rather than merged, so no file IDs from an earlier run remain.
-            _installedPackFileIdByProjectId = new Dictionary<int, int>();
+            _installedPackFileIdByProjectId = new Dictionary<int, PackModState>();
             foreach (var resource in manifestResources)
             {
-                _installedPackFileIdByProjectId[resource.ProjectID] = resource.FileID;
+                _installedPackFileIdByProjectId[resource.ProjectID] = PackModState.From(resource);
             }
 
             return _minecraftInstance.InstalledMods.ToArray();

@@ -316,10 +316,7 @@ namespace Dratavo.Games.Minecraft.Installers
                             overridesDirectory,
                             MinecraftGameInstance.InstallDirectory,
                             Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CopyingOverrideMask,
-                            copyAttributes: true,
-                            skipSymbolicLinks: false,
-                            skipAlreadyExistingFolders: true,
-                            progressReportType: ProgressReportType.NumericOnly,
+                            reportsStatus: ProgressReportType.NumericOnly,
                             excludedFiles: _excludedFiles);
 
                         var overrideFiles = new List<string>();
@@ -384,7 +381,7 @@ namespace Dratavo.Games.Minecraft.Installers
             _worldsAddedByOverrides = ExistingWorlds.AddedByOverrides(overridesDirectory, SavesDirectory);
             var overrideWorlds = ExistingWorlds.InOverrides(overridesDirectory, SavesDirectory);
 
-            await DeleteWorldsAsync(overrideWorlds.Select(world => _replaceExistingWorlds.Value ? world.InstalledWorldDir : world.OverridesWorldDir));
+            await DeleteWorldsAsync(overrideWorlds.Select(world => _replaceExistingWorlds.Value ? world.Destination : world.Packed));
         }
 
         private IReadOnlyList<DirectoryInfo> ExistingWorldsWrittenBy(Project project, ProjectFile file, DirectoryInfo installPath)
@@ -474,7 +471,7 @@ namespace Dratavo.Games.Minecraft.Installers
 
                 if (modProject == null)
                 {
-                    throw new InstallTaskFailedException(new Exception(), new ModpackInstallCompletedEventArgs(null, ModpackInstallCode.InvalidMod, file.ProjectID.ToString()));
+                    throw new InstallTaskFailedException(new Exception(), new ModpackInstallCompletedEventArgs(null, ModpackInstallCode.UnableToRetrieveAddonFile, file.ProjectID.ToString()));
                 }
 
                 string status = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_ModInstallMask.FormatWith(currentFileNum, total, modProject.Name);
@@ -551,7 +548,7 @@ namespace Dratavo.Games.Minecraft.Installers
                     progressReportType: ProgressReportType.NumericOnly,
                     skipIfUpToDate: !file.Required.GetValueOrDefault(false),
                     updateSource: InstallSource.Default,
-                    localFilePath: useModLocalSource ? new LocalFileSpecification(localSourceFilePath, doWarn: false) : null,
+                    localFilePath: useModLocalSource ? new LocalFileSpecification(localSourceFilePath) : null,
                     locked: file.IsLocked);
 
                 // The handler is removed in finally so a failing child task does not leave it

@@ -68,7 +68,6 @@ namespace Dratavo.Games.Minecraft.Installers {
                 // Both modpack manifest variants share one installer; localSourceDirectory is
                 // passed as the factory's backupDirectory argument.
                 case ManifestType.minecraftModpack:
-                case ManifestType.MinecraftModpack_1_0:
                     return MinecraftInstallTaskFactory.Instance.CreateMinecraftModpackInstallerProvider(rootInstallTask,
                                                                                                         installDirectory,
                                                                                                         addOn,

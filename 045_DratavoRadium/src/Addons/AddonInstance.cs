@@ -19,7 +19,7 @@ using Dratavo.Radium.InstallManagement;
 namespace Dratavo.Radium.Addons
 {
     [Obfuscation(Exclude = true)]
-    public class AddonInstance : IModInstance
+    public class AddonInstance : IModInstance, IProjectInstance
     {
         private static readonly Dratavo.Logging.LogCategory Logger = new Dratavo.Logging.LogCategory("AddonInstance");
 

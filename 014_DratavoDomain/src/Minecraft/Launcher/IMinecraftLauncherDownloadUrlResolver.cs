@@ -8,7 +8,7 @@ namespace Dratavo.Domain.Minecraft.Launcher
 	/// </summary>
 	public interface IMinecraftLauncherDownloadUrlResolver
 	{
-		IEnumerable<string> ResolveFromLauncherOverride(MinecraftLauncherOverride minecraftLauncherOverride);
+		IEnumerable<string> ResolveFromLauncherOverride(Settings.Minecraft.MinecraftLauncherOverride minecraftLauncherOverride);
 		string ResolveFromMojangJson(string json);
 		string Resolve();
 		string ResolveCDNFallback();

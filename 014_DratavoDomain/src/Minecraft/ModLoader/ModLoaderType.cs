@@ -11,6 +11,7 @@ namespace Dratavo.Domain.Minecraft.ModLoader
 		LiteLoader = 3,
 		Fabric = 4,
 		Quilt = 5,
-		NeoForge = 6
+		NeoForge = 6,
+		Cleanroom = 7
 	}
 }

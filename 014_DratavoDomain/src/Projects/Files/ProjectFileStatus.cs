@@ -19,6 +19,7 @@ namespace Dratavo.Domain.Projects.Files
         Deprecated = 12,
         Baking = 13,
         AwaitingPublishing = 14,
-        FailedPublishing = 15
+        FailedPublishing = 15,
+        DependencyDownloadFailed = 16
     }
 }

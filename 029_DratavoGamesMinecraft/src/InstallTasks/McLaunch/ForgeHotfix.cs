@@ -58,7 +58,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McLaunch
                 // would no longer match its contents.
                 JarHelper.ClearMetaInf(path);
 
-                await DeleteFolderInstallTask.Create(null, tempFolder).RunImmediatelyAsync();
+                await DeleteFolderInstallTask.Create(null, tempFolder, null, false).RunImmediatelyAsync();
             }
             catch (Exception e)
             {

@@ -97,7 +97,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McUpdate {
                                                          || !ExistingWorlds.IsWorld(mod.CategorySection)))) {
         // removeFileRecords is false, so the mod's file records stay while the project itself is
         // removed.
-        mod.Uninstall(removeProject: true, removeFileRecords: false, suppressCallToActions: false);
+        mod.Uninstall(false);
       }
     }
   }

@@ -121,6 +121,36 @@ namespace Dratavo.Games.Minecraft.Launcher.Profiles
         }
 
         /// <summary>
+        /// Like InsertProfile, but for the plain game: the one profile left in the file runs the
+        /// latest release from the launcher's own game folder, with this helper's launch options.
+        /// </summary>
+        public void SetVanillaLauncherProfile()
+        {
+            const string name = "Minecraft";
+            const string latestRelease = "latest-release";
+            ILauncherProfiles launcherProfiles = ReadLauncherProfile(LauncherProfilesPath) ?? new LauncherProfilesVersion3();
+
+            if (launcherProfiles is LauncherProfilesVersion1)
+            {
+                InsertProfileVersion1((LauncherProfilesVersion1)launcherProfiles, new LauncherProfileVersion1 { Name = name });
+            }
+            else if (launcherProfiles is LauncherProfilesVersion2)
+            {
+                InsertProfileVersion2((LauncherProfilesVersion2)launcherProfiles, new LauncherProfileVersion2
+                {
+                    Name = name, Type = latestRelease, LastVersionId = latestRelease, Created = DateTime.UtcNow, LastUsed = DateTime.UtcNow
+                });
+            }
+            else if (launcherProfiles is LauncherProfilesVersion3)
+            {
+                InsertProfileVersion3((LauncherProfilesVersion3)launcherProfiles, new LauncherProfileVersion3
+                {
+                    Name = name, Type = latestRelease, LastVersionId = latestRelease, Created = DateTime.UtcNow, LastUsed = DateTime.UtcNow
+                });
+            }
+        }
+
+        /// <summary>
         /// The path of the launcher profiles
         /// </summary>
         private string LauncherProfilesPath
