@@ -8,7 +8,6 @@ using Dratavo.Logging;
 using System;
 using System.Threading.Tasks;
 using Dratavo.Radium.InstallManagement;
-using Dratavo.Radium.InstallManagement.InstallTasks;
 
 namespace Dratavo.Radium.Modpacks
 {
@@ -59,7 +58,7 @@ namespace Dratavo.Radium.Modpacks
       var gameInstance = this._gameInstanceRepository.Get(this._gameInstanceId);
 
       // install modpack prerequisites
-      var installPrerequisites = this._installTaskFactory.CreateProjectPrerequisitesInstallTask(this, (GameId)gameInstance.GameTypeID, gameInstance.Guid.ToString());
+      var installPrerequisites = this._installTaskFactory.CreateProjectPrerequisitesInstallTask(this, (GameId)gameInstance.GameTypeID, gameInstance.Guid.ToString(), 0);
       // Awaited as a child task, so a failure here stops the launch and the completion event.
       await this.RunChildAsync(installPrerequisites);
 
