@@ -1123,11 +1123,11 @@ namespace Dratavo.Plugin {
     }
 
     public void OnGameInstanceScanComplete(IGameInstance gameInstance, Domain.Games.Instance.GameInstanceScanStatus scanStatus, bool showNotification) {
-      // The payload reduces the scan status to a bool: Completed is true only for Work_Complete,
-      // and every other status reports false.
+      // The payload reduces the scan status to a bool: a finished full or refresh scan reports
+      // Completed, None reports false.
       onGameInstanceScanCompleted?.Invoke(new {
         gameInstance = gameInstance?.ToGameInstanceModel(),
-        Completed = scanStatus == Domain.Games.Instance.GameInstanceScanStatus.Work_Complete,
+        Completed = scanStatus != Domain.Games.Instance.GameInstanceScanStatus.None,
         showNotification
       });
     }

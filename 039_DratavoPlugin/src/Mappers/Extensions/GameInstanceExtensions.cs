@@ -42,7 +42,7 @@ namespace Dratavo.Plugin.Mappers.Extensions
                 instance.InstallPath,
                 instance.GameTypeID,
                 instance.IsEnabled,
-                instance.PreferenceReleaseType,
+                (ReleaseType)instance.PreferenceReleaseType,
                 instance.PreferenceAlternateFile,
                 instance.PreferenceDeleteOrphanedDependencies,
                 instance.PreferenceDeleteSavedVariables,
