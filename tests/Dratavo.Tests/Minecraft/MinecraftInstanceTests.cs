@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using Dratavo.Domain.Minecraft.Launcher;
+using Dratavo.Domain.Settings.Minecraft;
+using Dratavo.Games.Minecraft;
+using Dratavo.Games.Minecraft.Launcher.Profiles;
+using Dratavo.Radium.Core;
+using Dratavo.Radium.InstallManagement;
+using Dratavo.TechService.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Dratavo.Tests.Minecraft
+{
+    /// <summary>
+    /// An instance's folders under the Minecraft root setting, and the launch profile written
+    /// into launcher_profiles.json, on folders the tests create.
+    /// </summary>
+    [Collection(nameof(MinecraftRulesTests))]
+    public class MinecraftInstanceTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "mc-root-" + Guid.NewGuid().ToString("N"));
+        private readonly MinecraftSettings _settings;
+        private readonly ElectronSettingsManager _previous = ElectronSettingsManager.Instance;
+        private readonly BadServiceLocator _previousLocator = BadServiceLocator.Instance;
+
+        /// <summary>An instance only keeps a reference to the Minecraft task manager.</summary>
+        private class TaskManagers : IInstallTaskManagerProvider
+        {
+            public InstallTaskManager AddonInstallTaskManager => null;
+            public InstallTaskManager MinecraftInstallTaskManager => null;
+        }
+
+        public MinecraftInstanceTests()
+        {
+            _settings = new MinecraftSettings { MinecraftRoot = _root };
+            var manager = new ElectronSettingsManager();
+            manager.UpdateSettings(new ElectronSettings { MinecraftSettings = _settings });
+            ElectronSettingsManager.SetInstance(manager);
+            BadServiceLocator.SetInstance(new BadServiceLocator(null, null, null, null, null, null, new TaskManagers(), null, null, null, null));
+            Directory.CreateDirectory(_settings.InstallRoot);
+        }
+
+        public void Dispose()
+        {
+            ElectronSettingsManager.SetInstance(_previous);
+            BadServiceLocator.SetInstance(_previousLocator);
+            Directory.Delete(_root, true);
+        }
+
+        [Fact]
+        public void Instance_VersionFilesLiveUnderTheVersionRootAndItsFolderGetsTheDefaultSubfolders()
+        {
+            var installPath = Path.Combine(_settings.InstanceRoot, "My Pack");
+            var instance = new MinecraftGameInstance("My Pack", installPath, "1.20.1", 0, null, null);
+
+            var versionFolder = Path.Combine(_root, "Install", "versions", "1.20.1");
+            Assert.Equal("1.20.1", instance.ProfileVersion);
+            Assert.Equal(Path.Combine(versionFolder, "1.20.1.json"), instance.MinecraftVersionJson);
+            Assert.Equal(Path.Combine(versionFolder, "1.20.1.jar"), instance.MinecraftVersionJar);
+            Assert.Equal(instance.MinecraftVersionJar + ".orig", instance.MinecraftVersionJarOriginal);
+
+            Assert.ThrowsAny<Exception>(() => instance.CreateDefaultSubFolders());
+            Directory.CreateDirectory(installPath);
+            instance.CreateDefaultSubFolders();
+            Assert.True(Directory.Exists(Path.Combine(installPath, "resourcepacks")));
+            Assert.True(Directory.Exists(Path.Combine(installPath, "saves")));
+            // No Forge or Fabric loader, so no mods folder.
+            Assert.False(Directory.Exists(Path.Combine(installPath, "mods")));
+        }
+
+        private LauncherProfilesHelper Helper(MinecraftLauncherVisibilityOption visibility) =>
+            new LauncherProfilesHelper(new FileSystemService(), null, _settings, visibility, true, 720, 12000, "-Xmx4G", null);
+
+        private string ProfilesPath => Path.Combine(_settings.InstallRoot, "launcher_profiles.json");
+
+        [Fact]
+        public void VanillaLaunchProfile_ReplacesTheProfilesAndCarriesTheLaunchOptionsInTheFileFormat()
+        {
+            // Format 2: other profiles go, the new one is selected, options sit in "settings".
+            File.WriteAllText(ProfilesPath, @"{""launcherVersion"":{""profilesFormat"":2},""profiles"":{""old"":{""name"":""old"",""gameDir"":""/x""}},""selectedProfile"":""old""}");
+            Helper(MinecraftLauncherVisibilityOption.Keep).SetVanillaLauncherProfile();
+            var json = JObject.Parse(File.ReadAllText(ProfilesPath));
+            var profile = (JObject)json["profiles"]["Minecraft"];
+            Assert.Single((JObject)json["profiles"]);
+            Assert.Equal("Minecraft", (string)json["selectedProfile"]);
+            Assert.Equal("-Xmx4G", (string)profile["javaArgs"]);
+            Assert.Equal("latest-release", (string)profile["lastVersionId"]);
+            Assert.Equal(720, (int)profile["resolution"]["height"]);
+            Assert.True((bool)json["settings"]["keepLauncherOpen"]);
+            Assert.Null(profile["javaDir"]);
+
+            // Format 1: visibility is text on the profile and the resolution strings are capped.
+            File.WriteAllText(ProfilesPath, @"{""launcherVersion"":{""profilesFormat"":1},""profiles"":{}}");
+            Helper(MinecraftLauncherVisibilityOption.Close).SetVanillaLauncherProfile();
+            profile = (JObject)JObject.Parse(File.ReadAllText(ProfilesPath))["profiles"]["Minecraft"];
+            Assert.Equal("close launcher when game starts", (string)profile["launcherVisibilityOnGameClose"]);
+            Assert.Equal("9999", (string)profile["resolution"]["width"]);
+
+            // An unreadable file is replaced by a new one in format 3.
+            File.WriteAllText(ProfilesPath, "not json");
+            Helper(MinecraftLauncherVisibilityOption.Hide).SetVanillaLauncherProfile();
+            json = JObject.Parse(File.ReadAllText(ProfilesPath));
+            Assert.Equal("latest-release", (string)json["profiles"]["Minecraft"]["type"]);
+            Assert.Null(json["selectedProfile"]);
+        }
+    }
+}
