@@ -87,7 +87,7 @@ namespace Dratavo.Plugin.Analytics
 
         private AddonInstance[] GetSims4InstanceInstalledMods()
         {
-            var instances = _gameInstanceRepository.GetByGameId(GameId.TheSims4);
+            var instances = _gameInstanceRepository.GetByGameId(GameId.Sims4);
             // Null and empty are treated the same, and both mean no event is sent.
             if (instances == null || instances.IsEmpty())
             {

@@ -52,7 +52,7 @@ namespace Dratavo.Plugin.API.Handlers.Games
         }
 
         /// <summary>
-        /// Success is true only for a Success status; the error text is the status name, including
+        /// Success is true only for a Successful status; the error text is the status name, including
         /// on success.
         /// </summary>
         protected override async Task HandleRequest(DetectGameFromPathRequest request, CancellationToken cancellationToken)
@@ -62,7 +62,7 @@ namespace Dratavo.Plugin.API.Handlers.Games
             // the caller can read why detection failed.
             request.Callback(new CallbackResult<DetectGameFromPathResult>(true)
             {
-                success = result?.Status == Dratavo.Radium.Addons.Enumerations.DetectGameInstanceStatus.Success,
+                success = result?.Status == Dratavo.Radium.Addons.Enumerations.DetectGameInstanceStatus.Successful,
                 error = result?.Status.ToString(),
                 data = new DetectGameFromPathResult()
                 {

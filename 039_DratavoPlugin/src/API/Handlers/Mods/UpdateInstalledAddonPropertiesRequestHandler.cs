@@ -1,3 +1,4 @@
+using System;
 using Dratavo.AppService.Mods;
 using Dratavo.Plugin.API.Requests.Mods;
 using Dratavo.Plugin.App.Services;

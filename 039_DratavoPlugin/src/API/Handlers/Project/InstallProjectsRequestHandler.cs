@@ -39,7 +39,7 @@ namespace Dratavo.Plugin.API.Handlers.Project
             var failedInstallIdx = await _installedModsAppService.InstallProjectsAsync(
                 parameters.GameInstanceGuid,
                 projects,
-                parameters.InstallSource);
+                (Dratavo.Domain.Games.InstallSource)parameters.InstallSource);
 
             // Success holds only when no index came back. For example, 2 failures out of 5 give "2
             // of 5 projects failed to install", with the failed indices as data.

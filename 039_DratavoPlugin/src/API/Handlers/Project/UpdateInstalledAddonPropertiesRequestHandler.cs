@@ -5,6 +5,7 @@ using FenlaLia.Contract.Project;
 using Dratavo.Plugin.API.Requests.Project;
 using Dratavo.Plugin.Request;
 using Dratavo.Radium.DesktopService.Features.Mods.Contracts;
+using UpdateInstalledAddonPropertiesChange = FenlaLia.Contract.Project.UpdateInstalledAddonPropertiesChange;
 using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.Plugin.App.Services;
