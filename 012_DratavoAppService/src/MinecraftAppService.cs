@@ -238,10 +238,10 @@ namespace Dratavo.AppService
         {
             var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid);
 
-            // Cancelling with no running task is reported to the caller as ModpackHasNoTasks
+            // Cancelling with no running task is reported to the caller as NoRunningModpackTasks
             // rather than ignored.
             if (instance.InstallToken == null)
-                throw new ReasonException(ModpackInstallCode.ModpackHasNoTasks.ToString(), "Modpack instance has no running tasks");
+                throw new ReasonException(ModpackInstallCode.NoRunningModpackTasks.ToString(), "Modpack instance has no running tasks");
 
             instance.InstallToken.Cancel();
         }

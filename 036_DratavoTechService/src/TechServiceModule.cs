@@ -80,7 +80,7 @@ namespace Dratavo.TechService
             // loaded together with it.
             builder.RegisterModule<EventsModule>();
             builder.RegisterType<FileSystemService>().As<IFileSystemService>().SingleInstance();
-            builder.RegisterType<PathExService>().As<IPathExService>().SingleInstance();
+            builder.RegisterType<PathExService>().As<Dratavo.Domain.IO.IPathExService>().SingleInstance();
             builder.RegisterType<FileDownloadService>().As<IFileDownloadService>().SingleInstance();
             builder.RegisterType<FileUploadService>().As<IFileUploadService>().SingleInstance();
             builder.RegisterType<FileArchiveService>().As<IFileArchiveService>().SingleInstance();

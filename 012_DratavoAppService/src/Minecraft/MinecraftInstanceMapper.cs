@@ -71,7 +71,7 @@ internal class MinecraftInstanceMapper : IMinecraftInstanceMapper
                 linkedModpack = _installedModMapper.Map(installedModpack, false);
             }
 
-            var flavorMigration = new FenlaLia.Contract.Games.Instance.InstanceMigrationInfoModel(minecraftGameInstance.ConversionData.IsFlavorConverted, minecraftGameInstance.ConversionData.OldFlavor);
+            var flavorMigration = new global::FenlaLia.Contract.Games.Instance.InstanceMigrationInfoModel(minecraftGameInstance.ConversionData.IsFlavorConverted, minecraftGameInstance.ConversionData.OldFlavor);
             var recommendedAllocatedMemory = minecraftGameInstance.GetRecommendedRam();
             // The allocation type is resolved from the saved type, the override flag and the
             // recommended RAM. See GetMinecraftMemoryAllocatedType for the order.

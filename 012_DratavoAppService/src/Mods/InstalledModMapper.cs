@@ -175,7 +175,7 @@ namespace Dratavo.AppService.Mods
                         authors: projectInstance.Authors == null ? null : _modelMapper.Map<ModAuthorModel[]>(projectInstance.Authors),
                         categorySectionId: projectInstance.CategoryClassID,
                         preferences: null,
-                        installSource: FenlaLia.Contract.Project.InstallSource.None,
+                        installSource: global::FenlaLia.Contract.Project.InstallSource.Default,
                         tags: null,
                         categories: projectInstance.CategoriesIds.ToArray(),
                         isRequiredRequest: false,

@@ -7,5 +7,7 @@ namespace Dratavo.Domain.Games
         /// </summary>
         Default = 0,
         DeepLink = 1,
+        // The source the operation retry (036) gives a Minecraft modpack install.
+        FTB = 2,
     }
 }

@@ -183,7 +183,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         // Only Minecraft is accepted here; any other game id is refused before the install service
         // is called.
-        if (args.GameId != (int)GameId.MINECRAFT)
+        if (args.GameId != (int)GameId.Minecraft)
         {
             throw new NotSupportedException($"createModpack only creates Minecraft profiles, got game {args.GameId}");
         }
@@ -882,7 +882,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         MinecraftGameInstance mcInstance = GetMcInstance(instanceId);
         return RunMcUpdateStepAsync(mcInstance, operationId, fileId,
-            new InstallModpackFilesInstallTask(null, mcInstance, installedPack, _projectEnablers[GameId.MINECRAFT], replaceExistingWorlds));
+            new InstallModpackFilesInstallTask(null, mcInstance, installedPack, _projectEnablers[GameId.Minecraft], replaceExistingWorlds));
     }
 
     /// <inheritdoc />
@@ -938,7 +938,7 @@ public class ModpackInstanceService : IModpackInstanceService
 
         MinecraftSettings minecraftSettings = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings);
         DirectoryInfo installDirectory = new DirectoryInfo(string.IsNullOrEmpty(installPath)
-            ? _pathExService.GetAvailableFolderPath(minecraftSettings.InstanceRoot, _modpackNameSanitizer.Sanitize(GameId.MINECRAFT, project.Name))
+            ? _pathExService.GetAvailableFolderPath(minecraftSettings.InstanceRoot, _modpackNameSanitizer.Sanitize(GameId.Minecraft, project.Name))
             : installPath);
 
         // The file is fetched separately from the project and must be available on the server
