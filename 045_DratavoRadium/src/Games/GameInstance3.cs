@@ -353,22 +353,26 @@ namespace Dratavo.Radium.Games
 		}
 
 		/// <summary>
-		/// Builds the install task of one project file through the install task factory and queues
-		/// it on this instance's install task manager. A sync transaction is recorded unless
+		/// Builds the install task of one project file (the latest acceptable one when none is
+		/// given) through the install task factory and queues it on this instance's install task
+		/// manager. A sync transaction is recorded unless
 		/// suppressed.
 		/// </summary>
 		protected virtual IInstallTask EnqueueInstall(int addonID, ProjectFile file, bool suppressTransaction, InstallSource installSource, SyncTransactionType transactionType)
 		{
-			if (file == null)
-			{
-				throw new ArgumentNullException(nameof(file));
-			}
-
 			var locator = BadServiceLocator.Instance;
 			Project project = locator.ProjectRepository.GetProjectById(addonID);
 			if (project == null)
 			{
 				throw new InvalidOperationException($"Project {addonID} was not found.");
+			}
+
+			// No file asked for: the latest file this instance's preferences accept.
+			file = file ?? locator.ModUpdateService.GetLatestModFile(project, PreferenceReleaseType, GameVersion, PreferenceAlternateFile, true,
+				ApplyGameVersionFilterOnAvailableUpdates, GameVersionTypeId);
+			if (file == null)
+			{
+				throw new InvalidOperationException($"Project {addonID} has no file to install.");
 			}
 
 			var request = new ProjectVersionInstallRequest(Guid, new ProjectAdapter(project), file, installSource: installSource);

@@ -4,27 +4,20 @@ namespace Dratavo.Radium.InstallManagement {
     using Common.IO;
     using Dratavo.Extensions;
     using FenlaLia.Localization;
-    using Domain.Addons;
     using Domain.Analytics;
-    using Domain.Common;
-    using Domain.Events.Addons;
     using Domain.Events.Projects;
     using Domain.Games;
     using Domain.IO;
+    using IFileSystemService = Domain.IO.IFileSystemService;
     using Domain.Modpacks;
-    using Domain.Modpacks.Snap.Compression;
-    using Domain.Modpacks.Timewarp.Manifests;
     using Domain.Operation;
     using Domain.Projects;
     using Domain.Projects.Enabler;
     using Domain.Projects.Files;
     using Domain.Projects.Files.Integrity;
     using Domain.Projects.Operation;
-    using Domain.State;
     using Extensions;
-    using Extensions.Domain;
     using Logging;
-    using Logging.Context;
     using Mods;
     using Newtonsoft.Json;
     using System;
@@ -36,7 +29,6 @@ namespace Dratavo.Radium.InstallManagement {
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Threading;
 
     [ExcludeFromCodeCoverage]
     internal class ProjectInstallTask : BaseInstallTask {
@@ -76,7 +68,7 @@ namespace Dratavo.Radium.InstallManagement {
         private string _backupFolder;
         private InstallOperationContext _installOperationContext;
 
-        public InstalledModChangedReason _changeReason = InstalledModChangedReason.ManualInstall;
+        public InstalledModChangedReason _changeReason = InstalledModChangedReason.Installed;
 
         public ProjectInstallTask(
             ILogger logger,
@@ -184,7 +176,7 @@ namespace Dratavo.Radium.InstallManagement {
                         installedModInstance = DoCreateProjectInstance();
                     }
 
-                    return new ProjectInstallCompletedEventArgs(installedModInstance, ProjectInstallCode.NotApplicable);
+                    return new ProjectInstallCompletedEventArgs(installedModInstance, ProjectInstallCode.SuccessSkipWorkingCopy, IsProjectInstalled(Project.ProjectId));
                 }
 
                 // When a local copy of the file is found, no download happens and _unzippedFolder
@@ -245,14 +237,14 @@ namespace Dratavo.Radium.InstallManagement {
                         );
                     return new ProjectInstallCompletedEventArgs(
                         newModInstance,
-                        ProjectInstallCode.MissingOptionalDependency,
+                        ProjectInstallCode.SuccessMissingDependencyFiles,
                         IsProjectInstalled(Project.ProjectId),
                         message
                     );
                 } else {
                     return new ProjectInstallCompletedEventArgs(
                         newModInstance,
-                        ProjectInstallCode.Successful,
+                        ProjectInstallCode.Success,
                         IsProjectInstalled(Project.ProjectId)
                     );
                 }
@@ -315,7 +307,7 @@ namespace Dratavo.Radium.InstallManagement {
             }
 
             SetStatus(InstallTaskStatus.DeleteBeckupFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingBackupFolder);
-            await DeleteFolderAsync(new DirectoryInfo(_backupFolder), null, true, progressReportType: ProgressReportType.NoNumericProgress);
+            await DeleteFolderAsync(new DirectoryInfo(_backupFolder), null, true, reportsStatus: ProgressReportType.NoNumericProgress);
         }
 
         private async Task DoCleanupUnzippedAsync() {
@@ -324,7 +316,7 @@ namespace Dratavo.Radium.InstallManagement {
             }
 
             SetStatus(InstallTaskStatus.DeletingTempFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingTempFolder, FenlaLia.Localization.Dratavo_Radium_Localization_L.Addon_InstallTask_Status_DeletingTempFolder);
-            await DeleteFolderAsync(new DirectoryInfo(_unzippedFolder), null, true, progressReportType: ProgressReportType.NoNumericProgress);
+            await DeleteFolderAsync(new DirectoryInfo(_unzippedFolder), null, true, reportsStatus: ProgressReportType.NoNumericProgress);
         }
 
         private void DoCleanupZip() {
@@ -452,8 +444,8 @@ namespace Dratavo.Radium.InstallManagement {
 
                 _installOperationContext.Modules = _installFile.Modules;
 
-                if (Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.Category 
-                    || Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.ArbitraryCategory) {
+                if (Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.UnzipDirectory 
+                    || Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.Folder) {
                     // For category packages, the category directory defaults to the modpack
                     // install path when it is unset. This happens only if the unzipped folder
                     // holds at least one subfolder.
@@ -468,7 +460,7 @@ namespace Dratavo.Radium.InstallManagement {
                 }
 
                 ModpackInstance.AddOrUpdateProject(projectInstance);
-                _projectStatusService.ChangeProjectStatus(projectInstance, ModpackInstance.Id, ModStatus.InstallComplete);
+                _projectStatusService.ChangeProjectStatus(projectInstance, ModpackInstance.Id, ModStatus.Normal);
                 if (_isLocked) {
                     projectInstance.SetIsLocked(true);
                 }
@@ -520,21 +512,21 @@ namespace Dratavo.Radium.InstallManagement {
                 case OperationCompletionReason.Error:
                     if (modpack != null) {
                         SetStatus(InstallTaskStatus.Cancelling, "Cancelling...", "Cancelling...");
-                        Token.ErrorReason = OperationErrorReason.Generic;
+                        Token.ErrorReason = OperationErrorReason.General;
                         // The checks run in order and a later match overwrites an earlier one. For
-                        // example, a disk-full IOException ends as NotEnoughSpace, not FileInUse.
+                        // example, a disk-full IOException ends as NotEnoughSpaceOnTheDisk, not IOException.
                         if (args.Exception is IOException) {
-                            Token.ErrorReason = OperationErrorReason.FileInUse;
+                            Token.ErrorReason = OperationErrorReason.IOException;
                         }
                         if (args.Exception is NotEnoughSpaceOnDiskException || args.Exception.IsExceptionIsDiskFull()) {
-                            Token.ErrorReason = OperationErrorReason.NotEnoughSpace;
+                            Token.ErrorReason = OperationErrorReason.NotEnoughSpaceOnTheDisk;
                         }
 
                         if (args.Exception is UnauthorizedAccessException) {
-                            Token.ErrorReason = OperationErrorReason.NoPermissionOnPath;
+                            Token.ErrorReason = OperationErrorReason.Permissions;
                         }
                         if (args.Exception is ModFileIntegrityCheckFailedException) {
-                            Token.ErrorReason = OperationErrorReason.FileCorrupted;
+                            Token.ErrorReason = OperationErrorReason.ModFileIntegrityCheckFailed;
                         }
 
                         Token.IsActive = false;
@@ -566,8 +558,8 @@ namespace Dratavo.Radium.InstallManagement {
                 CheckCancellation();
 
                 // Create the backup folder for category packages.
-                if(Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.Category) {
-                    // A backup is taken only for Category packages, so a restore on failure
+                if(Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.UnzipDirectory) {
+                    // A backup is taken only for UnzipDirectory packages, so a restore on failure
                     // happens only for them.
                     _backupFolder = BackupFiles(newModInstance);
                 }
@@ -595,7 +587,7 @@ namespace Dratavo.Radium.InstallManagement {
                 // Single-file packages are copied as one file named after the install file. A null
                 // file name yields an empty name, which makes the destination the install folder
                 // itself.
-                if (_projectSpecifications.ShouldUnzip == false && (Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.File || Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.Map) ) {
+                if (_projectSpecifications.ShouldUnzip == false && (Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.CopyFile || Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.NoCopyDirectory) ) {
                     string fileDestinationName = (_installFile.FileName ?? string.Empty);
                     if (_installDisabled) {
                         // The ".disabled" suffix installs the file in a form that the enabled
@@ -624,7 +616,7 @@ namespace Dratavo.Radium.InstallManagement {
                 // Disk-full errors are rethrown as NotEnoughSpaceOnDiskException, so the
                 // completion handler can report them as such.
                 if (ex.IsExceptionIsDiskFull()) {
-                    throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpace);
+                    throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
                 }
 
                 // Other copy errors are not rethrown. After an optional restore, the caller gets
@@ -648,7 +640,7 @@ namespace Dratavo.Radium.InstallManagement {
         private string BackupFiles(ProjectInstance project) {
 
             // Each backup goes to a fresh folder under the temp path, named with a unique number.
-            var backupFolder = Path.Combine(Utility.TempPath, Utility.UniqueNumber.ToString());
+            var backupFolder = Path.Combine(Common.IO.Utility.TempPath, Common.IO.Utility.UniqueNumber.ToString());
             foreach(var module in _installFile.Modules) {
                 var backupPath = Path.Combine(project.ModsFolderPath, module.Foldername);
                 if (Directory.Exists(backupPath)) {
@@ -720,7 +712,7 @@ namespace Dratavo.Radium.InstallManagement {
                     // alternate. For an alternate, the dependency is only listed in the
                     // partial-success message.
                     if (!_installFile.IsAlternate) {
-                        var completedEventArgs = new ProjectInstallCompletedEventArgs(null, ProjectInstallCode.MissingRequiredDependency, IsProjectInstalled(Project.ProjectId),
+                        var completedEventArgs = new ProjectInstallCompletedEventArgs(null, ProjectInstallCode.FailedMissingDependencyFiles, IsProjectInstalled(Project.ProjectId),
                             "Unable to install dependency. A latest file could not be found for the following addon ID: " + dependency.AddonId.ToString());
                         throw new InstallTaskFailedException(
                             new Exception("Install failed. Unable to install the following addon dependency:\r\n\t'" + project?.Name + "' - " + project?.WebsiteUrl),
