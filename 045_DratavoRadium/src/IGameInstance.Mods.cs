@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dratavo.Common;
 using Dratavo.Domain.Games;
+using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Radium.Addons;
 using Dratavo.Radium.InstallManagement;
@@ -29,6 +30,8 @@ namespace Dratavo.Radium
 		void RemoveInstalledMod(AddonInstance modInstance);
 		void TriggerModUninstalledEvent(AddonInstance modInstance);
 		AddonInstance ProcessInstalledAddon(AddonInstance addon);
+		AddonInstance ProcessInstalledAddon(int addonID, ProjectFile file);
+		ProjectFile GetLatestFile(Project project);
 
 		AddonInstance GetAddonById(int addonID);
 		AddonInstance GetInstalledModByID(int installedModID);

@@ -293,6 +293,35 @@ namespace Dratavo.Radium.Games
 			return addon;
 		}
 
+		/// <summary>
+		/// Records a matched project file as installed: the installed mod of that project takes the
+		/// file, or a new mod is created for it.
+		/// </summary>
+		public AddonInstance ProcessInstalledAddon(int addonID, ProjectFile file)
+		{
+			AddonInstance mod = GetAddonById(addonID);
+			if (mod == null)
+			{
+				mod = CreateAddonInstance(addonID, file);
+				AddModInstance(mod);
+			}
+			else if (file != null)
+			{
+				mod.SetInstallFile(file);
+			}
+			return mod;
+		}
+
+		/// <summary>
+		/// The project's latest file that this instance's release type, game version and alternate
+		/// file preferences accept.
+		/// </summary>
+		public ProjectFile GetLatestFile(Project project)
+		{
+			return BadServiceLocator.Instance.ModUpdateService.GetLatestModFile(project, PreferenceReleaseType, GameVersion, PreferenceAlternateFile, true,
+				ApplyGameVersionFilterOnAvailableUpdates, GameVersionTypeId);
+		}
+
 		public AddonInstance GetAddonById(int addonID) => _installedMods.Values.FirstOrDefault(m => m.ModID == addonID);
 
 		public AddonInstance GetInstalledModByID(int installedModID) => GetAddonById(installedModID);
@@ -368,8 +397,7 @@ namespace Dratavo.Radium.Games
 			}
 
 			// No file asked for: the latest file this instance's preferences accept.
-			file = file ?? locator.ModUpdateService.GetLatestModFile(project, PreferenceReleaseType, GameVersion, PreferenceAlternateFile, true,
-				ApplyGameVersionFilterOnAvailableUpdates, GameVersionTypeId);
+			file = file ?? GetLatestFile(project);
 			if (file == null)
 			{
 				throw new InvalidOperationException($"Project {addonID} has no file to install.");

@@ -269,7 +269,7 @@ namespace Dratavo.Radium.Mods.Fingerprinting
                 // The sync profile only records the removal when the game supports add-on sync.
                 if (gameInstance.SupportsAddonSync)
                 {
-                    gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Remove, addonInstance.ModID);
+                    gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Delete, addonInstance.ModID, 0);
                 }
             }
         }
@@ -440,7 +440,7 @@ namespace Dratavo.Radium.Mods.Fingerprinting
                 
                 if (gameInstance.SupportsAddonSync)
                 {
-                    gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Remove, addonInstance.ModID);
+                    gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Delete, addonInstance.ModID, 0);
                 }
             }
         }
@@ -639,7 +639,7 @@ namespace Dratavo.Radium.Mods.Fingerprinting
             }
 
             VerificationStatus verificationStatus = _modFileVerificationService.VerifyFile(localFullPath, expectedHashes);
-            if (verificationStatus == VerificationStatus.Success)
+            if (verificationStatus == VerificationStatus.Verified)
             {
                 return true;
             }
