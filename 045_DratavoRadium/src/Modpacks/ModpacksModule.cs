@@ -1,5 +1,7 @@
 using Autofac;
 using Dratavo.Radium.Modpacks.Delete;
+using Dratavo.Radium.Modpacks.Export;
+using Dratavo.Radium.Modpacks.Import;
 using Dratavo.Radium.Modpacks.InstallTasks;
 using Dratavo.Domain.Modpacks;
 
@@ -19,6 +21,13 @@ namespace Dratavo.Radium.Modpacks
       builder.RegisterType<DeleteModpackInstallTask>();
       builder.RegisterType<InstallProjectsToModpackTask>();
       builder.RegisterType<LaunchModpackTask>();
+      builder.RegisterType<ExportModpackTask>();
+      builder.RegisterType<ImportModpackTask>();
+      builder.RegisterType<ExportStrategy>().As<IExportStrategy>().SingleInstance();
+      builder.RegisterType<ModlistHtmlGenerator>().As<IModlistHtmlGenerator>().SingleInstance();
+      builder.RegisterType<ExtraOverrideFilesService>().As<IExtraOverrideFilesService>().SingleInstance();
+      builder.RegisterType<ModpacksImportService>().As<IModpacksImportService>().SingleInstance();
+      builder.RegisterType<Domain.Modpacks.Export.ModpacksExportService>().As<Domain.Modpacks.Export.IModpacksExportService>().SingleInstance();
       builder.RegisterType<ModpacksDeletionService>().As<IModpacksDeletionService>().SingleInstance();
 
       builder.RegisterType<ProjectInstallService>().As<IProjectInstallService>().SingleInstance();

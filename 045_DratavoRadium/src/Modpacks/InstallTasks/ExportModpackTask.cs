@@ -1,5 +1,6 @@
 using Autofac;
 using Dratavo.FenlaLia.Localization;
+using L = Dratavo.FenlaLia.Localization.Dratavo_Radium_Localization_L;
 using Dratavo.Common.Extensions;
 using Dratavo.Compression;
 using Dratavo.Domain.IO;

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using Dratavo.Domain.Games;
 using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Modpacks.Export;
 using Dratavo.Domain.Modpacks.Projects;
+using Dratavo.Domain.Projects;
 using Dratavo.Radium.InstallManagement;
 
 namespace Dratavo.Radium.Modpacks.InstallTasks
@@ -17,5 +21,9 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
         /// Deletes the modpack under the parent task.
         /// </summary>
         IInstallTask DeleteModpackTask(IInstallTask parentInstallTask, string modpackId, string operationId);
+        /// <summary>
+        /// Exports the instance's selected files and projects to a modpack zip.
+        /// </summary>
+        ExportModpackTask CreateExportModpackTask(string installPath, GameId gameId, IEnumerable<IProjectInstance> projects, string instanceId, ExportModpackSelectionItem selectionRoot, string exportPath, string profileName, string packageVersion, string imagePath, int? recommendedRam = null, bool excludeJarsFromOverrides = false, string operationId = null);
     }
 }

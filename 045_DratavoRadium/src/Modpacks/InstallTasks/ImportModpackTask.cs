@@ -1,4 +1,5 @@
 using Dratavo.FenlaLia.Localization;
+using L = Dratavo.FenlaLia.Localization.Dratavo_Radium_Localization_L;
 using Dratavo.Domain.Operation;
 using Dratavo.Logging;
 using Dratavo.Radium.Modpacks.Import;
@@ -12,6 +13,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dratavo.Common.IO;
 using Dratavo.Domain.IO;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 
 namespace Dratavo.Radium.Modpacks.InstallTasks
 {
@@ -256,7 +258,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 
             try
             {
-                _fileSystemService.CopyFolder(imgInstance, imgDestination, overrideExisting: true);
+                _fileSystemService.CopyFolder(imgInstance, imgDestination, overwrite: true);
                 _logger.Info($"Copied profile image directory from {imgInstance} to {imgDestination}");
             }
             catch (Exception ex)

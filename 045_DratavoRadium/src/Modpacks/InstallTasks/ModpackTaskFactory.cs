@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+using Dratavo.Domain.Games;
 using Dratavo.Domain.IO;
 using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Modpacks.Export;
 using Dratavo.Domain.Modpacks.Projects;
 using Dratavo.Domain.Operation;
+using Dratavo.Domain.Projects;
 using Dratavo.Radium.InstallManagement;
 
 namespace Dratavo.Radium.Modpacks.InstallTasks
@@ -16,12 +20,15 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 
 		private readonly DeleteModpackInstallTask.Factory _deleteModpackInstallTaskFactory;
 
+		private readonly ExportModpackTask.Factory _exportModpackTaskFactory;
+
 		private readonly IModpackInstanceRepository _modpackInstanceRepository;
 
-		public ModpackTaskFactory(InstallProjectsToModpackTask.Factory installProjectsToModpackTask, DeleteModpackInstallTask.Factory deleteModpackInstallTaskFactory, IModpackInstanceRepository modpackInstanceRepository, IFileSystemService fileSystemService)
+		public ModpackTaskFactory(InstallProjectsToModpackTask.Factory installProjectsToModpackTask, DeleteModpackInstallTask.Factory deleteModpackInstallTaskFactory, ExportModpackTask.Factory exportModpackTaskFactory, IModpackInstanceRepository modpackInstanceRepository, IFileSystemService fileSystemService)
 		{
 			_installProjectsToModpackTaskFactory = installProjectsToModpackTask;
 			_deleteModpackInstallTaskFactory = deleteModpackInstallTaskFactory;
+			_exportModpackTaskFactory = exportModpackTaskFactory;
 			_modpackInstanceRepository = modpackInstanceRepository;
 		}
 
@@ -34,6 +41,11 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		public IInstallTask DeleteModpackTask(IInstallTask parentInstallTask, string modpackId, string operationId)
 		{
 			return _deleteModpackInstallTaskFactory(parentInstallTask, modpackId, operationId);
+		}
+
+		public ExportModpackTask CreateExportModpackTask(string installPath, GameId gameId, IEnumerable<IProjectInstance> projects, string instanceId, ExportModpackSelectionItem selectionRoot, string exportPath, string profileName, string packageVersion, string imagePath, int? recommendedRam = null, bool excludeJarsFromOverrides = false, string operationId = null)
+		{
+			return _exportModpackTaskFactory(installPath, gameId, projects, instanceId, selectionRoot, exportPath, profileName, packageVersion, imagePath, recommendedRam, excludeJarsFromOverrides, operationId);
 		}
 	}
 }
