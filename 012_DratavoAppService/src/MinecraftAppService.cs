@@ -37,6 +37,7 @@ namespace Dratavo.AppService
     using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
     using L = Dratavo.FenlaLia.Localization.Dratavo_Radium_Localization_L;
+    using McLaunch = Dratavo.Games.Minecraft.InstallTasks.McLaunch;
     using OperationCompletionReason = Dratavo.Domain.Projects.Operation.OperationCompletionReason;
     using OperationErrorReason = Dratavo.Domain.Projects.Operation.OperationErrorReason;
     #endregion
@@ -426,7 +427,7 @@ namespace Dratavo.AppService
             {
                 // Any failure, including one while finding the jar path, is reported as
                 // UpdateJarFailed.
-                throw new ReasonException(e, LaunchMinecraftTaskFailureReason.UpdateJarFailed.ToString(), e.Message);
+                throw new ReasonException(e, LaunchMinecraftTaskFailureReason.CannotModifyJar.ToString(), e.Message);
             }
         }
 
@@ -441,7 +442,7 @@ namespace Dratavo.AppService
             {
                 // Every patch failure is reported under the single reason
                 // WritingVersionJsonFailed.
-                throw new ReasonException(e, LaunchMinecraftTaskFailureReason.WritingVersionJsonFailed.ToString(), e.Message);
+                throw new ReasonException(e, LaunchMinecraftTaskFailureReason.ProfileSerializationError.ToString(), e.Message);
             }
         }
 
@@ -454,7 +455,7 @@ namespace Dratavo.AppService
             }
             catch (Exception e)
             {
-                throw new ReasonException(e, LaunchMinecraftTaskFailureReason.UpdateJarFailed.ToString(), e.Message);
+                throw new ReasonException(e, LaunchMinecraftTaskFailureReason.CannotModifyJar.ToString(), e.Message);
             }
         }
 
@@ -554,15 +555,15 @@ namespace Dratavo.AppService
                 case McLaunchOutcome.Launched:
                     // the game process is running - the operation completes.
                     MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this,
-                        new MinecraftInstanceTaskCompletedEventArgs(OperationCompletionReason.Completed, null, instanceGuid, instance,
-                            OperationErrorReason.None, nameof(LaunchMinecraftTask)));
+                        new MinecraftInstanceTaskCompletedEventArgs(OperationCompletionReason.Successful, null, instanceGuid, instance,
+                            OperationErrorReason.NoError, nameof(LaunchMinecraftTask)));
                     break;
 
                 case McLaunchOutcome.LaunchFailed:
                     if (token != null)
                         token.IsActive = false;
                     MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this,
-                        new MinecraftInstanceTaskCompletedEventArgs(OperationCompletionReason.Failed, message ?? "Profile launch failed.", instanceGuid,
+                        new MinecraftInstanceTaskCompletedEventArgs(OperationCompletionReason.Error, message ?? "Profile launch failed.", instanceGuid,
                             instance, LaunchErrorReason(errorReason), nameof(LaunchMinecraftTask)));
                     break;
 
@@ -571,7 +572,7 @@ namespace Dratavo.AppService
                         token.IsActive = false;
                     MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this,
                         new MinecraftInstanceTaskCompletedEventArgs(OperationCompletionReason.IntentionallyIgnored, null, instanceGuid, instance,
-                            OperationErrorReason.None, nameof(LaunchMinecraftTask)));
+                            OperationErrorReason.NoError, nameof(LaunchMinecraftTask)));
                     break;
             }
         }
@@ -582,7 +583,7 @@ namespace Dratavo.AppService
         {
             // The launch reason enum is tried first, so a name it defines never reaches the
             // OperationErrorReason parse. Null, empty or unknown text fails both parses and gives
-            // OperationFailed. Enum.TryParse also accepts numeric text such as "7", which always
+            // General. Enum.TryParse also accepts numeric text such as "7", which always
             // parses here and falls to the default branch.
             if (Enum.TryParse(errorReason, out Games.Minecraft.InstallTasks.LaunchMinecraftTaskFailureReason launchReason))
             {
@@ -595,13 +596,13 @@ namespace Dratavo.AppService
                     case Games.Minecraft.InstallTasks.LaunchMinecraftTaskFailureReason.CloudStorageEnvironment:
                         return OperationErrorReason.FilesPlacedInCloudStorageEnvironment;
                     default:
-                        return OperationErrorReason.OperationFailed;
+                        return OperationErrorReason.General;
                 }
             }
 
             // Enum.TryParse with no ignoreCase flag is case-sensitive, so "operationfailed" does
-            // not match and gives OperationFailed.
-            return Enum.TryParse(errorReason, out OperationErrorReason reason) ? reason : OperationErrorReason.OperationFailed;
+            // not match and gives General.
+            return Enum.TryParse(errorReason, out OperationErrorReason reason) ? reason : OperationErrorReason.General;
         }
 
         private static string LaunchStepText(McLaunchStep step)
@@ -627,13 +628,13 @@ namespace Dratavo.AppService
         private MinecraftGameInstance GetLaunchInstance(string instanceId)
         {
             // Exists is checked first so a missing instance ends in a ReasonException with
-            // OperationFailed rather than in whatever Get does for an unknown id.
+            // General rather than in whatever Get does for an unknown id.
             var instance = _gameInstanceRepository.Exists(instanceId)
                 ? _gameInstanceRepository.Get<MinecraftGameInstance>(instanceId)
                 : null;
 
             if (instance == null)
-                throw new ReasonException(OperationErrorReason.OperationFailed.ToString(), $"Minecraft instance {instanceId} not found");
+                throw new ReasonException(OperationErrorReason.General.ToString(), $"Minecraft instance {instanceId} not found");
 
             return instance;
         }

@@ -79,12 +79,12 @@ internal class MinecraftInstanceMapper : IMinecraftInstanceMapper
             var recommendedJavaVersion = minecraftGameInstance.GetRecommendedJavaVersion();
 
             return new MinecraftInstanceModel(sGuid, minecraftGameInstance.Name, logoImage, minecraftGameInstance.InstallPath, minecraftGameInstance.GameTypeID, minecraftGameInstance.IsEnabled,
-                minecraftGameInstance.PreferenceReleaseType, minecraftGameInstance.PreferenceAlternateFile, minecraftGameInstance.PreferenceDeleteOrphanedDependencies,
+                (global::FenlaLia.Contract.Project.ProjectFileReleaseType)minecraftGameInstance.PreferenceReleaseType, minecraftGameInstance.PreferenceAlternateFile, minecraftGameInstance.PreferenceDeleteOrphanedDependencies,
                 minecraftGameInstance.PreferenceDeleteSavedVariables, minecraftGameInstance.PreferenceAutoInstallUpdates, minecraftGameInstance.PreferenceModdingFolderPath,
                 minecraftGameInstance.GameVersion, minecraftGameInstance.SyncProfile?.ToAddonSyncProfileModel(), minecraftGameInstance.InstalledModsCount,
                 minecraftGameInstance.LastRefreshAttempt, minecraftGameInstance.ScanStatus, flavorMigration, minecraftGameInstance.ProfileImagePath,
                 minecraftGameInstance.GroupId, minecraftGameInstance.PendingProjectUpdates, minecraftGameInstance.IsVanilla,
-                minecraftGameInstance.InstallSource, minecraftGameInstance.IsUnlocked,
+                (global::FenlaLia.Contract.Project.InstallSource)minecraftGameInstance.InstallSource, minecraftGameInstance.IsUnlocked,
                 new MinecraftInstanceStatsModel(minecraftGameInstance.LastPlayed, minecraftGameInstance.PlayedCount, minecraftGameInstance.TimePlayed), minecraftGameInstance.Author, 
                 minecraftGameInstance.IsMemoryOverride, minecraftGameInstance.AllocatedMemory, recommendedAllocatedMemory, 
                 memoryAllocatedType, minecraftGameInstance.UpdateAvailable, minecraftGameInstance.ModpackProjectID, 

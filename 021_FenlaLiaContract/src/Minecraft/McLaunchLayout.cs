@@ -24,7 +24,7 @@ namespace FenlaLia.Contract.Minecraft
 		public string VersionJarOriginalPath { get; set; }
 		public string JarmodsPath { get; set; }
 		public string LauncherProfilesPath { get; set; }
-		public bool ShouldClearJarLocation { get; set; }
+		public bool? ShouldClearJarLocation { get; set; }
 		public bool VersionJsonReadable { get; set; }
 		public string VersionJsonAssets { get; set; }
 	}

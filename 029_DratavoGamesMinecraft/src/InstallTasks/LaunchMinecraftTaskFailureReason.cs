@@ -14,5 +14,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         JavaNotInstalled = 6,
         FileAccessDenied = 7,
         Other = 8,
+        // Reasons that 012 MinecraftAppService turns into operation error reasons.
+        JavaTooLargeFor32Bit = 9,
+        PlatformIncompatible = 10,
+        CloudStorageEnvironment = 11,
     }
 }

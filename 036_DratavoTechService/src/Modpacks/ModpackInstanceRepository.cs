@@ -183,11 +183,11 @@ namespace Dratavo.TechService.Modpacks
         {
             try
             {
-                string normalizedPath = path.GetNormalizedPath(false);
+                string normalizedPath = FileUtility.GetNormalizedPath(path, false);
                 // Both sides are normalized and compared ignoring case, so different spellings of
                 // the same folder match. An exception, such as a null path, is logged and gives
                 // null.
-                return _modpackInstances.Values.FirstOrDefault(i => i.InstallPath.GetNormalizedPath(false).Equals(normalizedPath, StringComparison.InvariantCultureIgnoreCase));
+                return _modpackInstances.Values.FirstOrDefault(i => FileUtility.GetNormalizedPath(i.InstallPath, false).Equals(normalizedPath, StringComparison.InvariantCultureIgnoreCase));
             }
             catch (Exception e)
             {

@@ -85,9 +85,9 @@ namespace Dratavo.AppService.Minecraft.Profile
 				}
 
 				if (request.MemoryAllocatedType.HasValue &&
-				    minecraftDetails.MemoryAllocatedType != request.MemoryAllocatedType.Value)
+				    minecraftDetails.MemoryAllocatedType != (Dratavo.Domain.Minecraft.Launcher.MinecraftMemoryAllocatedType)request.MemoryAllocatedType.Value)
 				{
-					minecraftDetails.ChangeMinecraftMemoryAllocatedType(request.MemoryAllocatedType.Value);
+					minecraftDetails.ChangeMinecraftMemoryAllocatedType((Dratavo.Domain.Minecraft.Launcher.MinecraftMemoryAllocatedType)request.MemoryAllocatedType.Value);
 					requiresSaveToDisk = true;
 				}
 
@@ -128,9 +128,9 @@ namespace Dratavo.AppService.Minecraft.Profile
 				}
 
 				if (request.PreferredReleaseType.HasValue &&
-				    minecraftDetails.PreferenceReleaseType != request.PreferredReleaseType.Value)
+				    minecraftDetails.PreferenceReleaseType != (Dratavo.Domain.Projects.Files.ProjectFileReleaseType)request.PreferredReleaseType.Value)
 				{
-					minecraftDetails.ChangePreferenceReleaseType(request.PreferredReleaseType.Value);
+					minecraftDetails.ChangePreferenceReleaseType((Dratavo.Domain.Projects.Files.ProjectFileReleaseType)request.PreferredReleaseType.Value);
 					requiresSaveToDisk = true;
 				}
 

@@ -8,6 +8,8 @@ namespace Dratavo.Domain.Projects.Operation
         Successful = 1,
         Error = 2,
         AppShutdown = 98,
-        Cancelled = 99
+        Cancelled = 99,
+        // A launch that did not start a game process and was not a failure (012 MinecraftAppService).
+        IntentionallyIgnored = 100
     }
 }

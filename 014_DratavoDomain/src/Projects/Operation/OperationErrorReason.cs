@@ -41,6 +41,10 @@ namespace Dratavo.Domain.Projects.Operation
         MinecraftImportInvalidFile = 78,
 
         MinecraftUnsupportedModLoader = 79,
+        // Launch failures that 012 MinecraftAppService reports.
+        JavaTooLargeFor32Bit = 80,
+        IncompatibleOperatingSystem = 81,
+        FilesPlacedInCloudStorageEnvironment = 82,
 
         #endregion
 
@@ -69,6 +73,9 @@ namespace Dratavo.Domain.Projects.Operation
         MissingDependencyFiles = 100,
 
         FailedToInstallModpack = 101,
+        // Modpack import refusals that 036 ModpackInstanceService reports.
+        SatisfySubscriptionRequired = 102,
+        ModpackExpired = 103,
 
         #endregion
     }

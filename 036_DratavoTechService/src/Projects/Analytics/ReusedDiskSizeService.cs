@@ -112,8 +112,8 @@ public class ReusedDiskSizeService : IReusedDiskSizeService
             if (alreadyInstalledSize != 0)
             {
                 var alreadyInstalledEvent = new ReusedDiskSizeEvent(gameId, alreadyInstalledSize,
-                    ReusedDiskSizeEvent.AlreadyInstalled);
-                await _analyticsService.TrySendEventAsync(AnalyticsHelper.CfAppReusedDiskSizeEvent,
+                    ReusedDiskSizeEventType.AlreadyInstalled);
+                await _analyticsService.TrySendEventAsync(AnalyticsEventType.cfReusedDiskSize,
                     alreadyInstalledEvent);
 
                 // The reset follows the send; an exception before it leaves the tally in place to
@@ -123,7 +123,7 @@ public class ReusedDiskSizeService : IReusedDiskSizeService
         }
         catch(Exception exception)
         {
-            Logger.Error(exception, $"Failed to send {AnalyticsHelper.CfAppReusedDiskSizeEvent} type: alreadyInstalledEvent Analytic event for gameId: {gameId}");
+            Logger.Error(exception, $"Failed to send {AnalyticsEventType.cfReusedDiskSize} type: alreadyInstalledEvent Analytic event for gameId: {gameId}");
         }
 
         try
@@ -132,8 +132,8 @@ public class ReusedDiskSizeService : IReusedDiskSizeService
             if (totalInstalledSize != 0)
             {
                 var totalInstalledEvent = new ReusedDiskSizeEvent(gameId, totalInstalledSize,
-                    ReusedDiskSizeEvent.TotalInstalled);
-                await _analyticsService.TrySendEventAsync(AnalyticsHelper.CfAppReusedDiskSizeEvent,
+                    ReusedDiskSizeEventType.TotalInstalled);
+                await _analyticsService.TrySendEventAsync(AnalyticsEventType.cfReusedDiskSize,
                     totalInstalledEvent);
 
                 _diskSizeRepository.ResetTotalInstalledModDiskSize(gameId);
@@ -141,7 +141,7 @@ public class ReusedDiskSizeService : IReusedDiskSizeService
         }
         catch(Exception exception)
         {
-            Logger.Error(exception, $"Failed to send {AnalyticsHelper.CfAppReusedDiskSizeEvent} type: totalInstalledEvent Analytic event for gameId: {gameId}");
+            Logger.Error(exception, $"Failed to send {AnalyticsEventType.cfReusedDiskSize} type: totalInstalledEvent Analytic event for gameId: {gameId}");
         }
     }
 }
