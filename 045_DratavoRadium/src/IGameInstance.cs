@@ -53,6 +53,10 @@ namespace Dratavo.Radium
 		bool PreferenceProcessFileCommands { get; set; }
 		bool PreferenceQuickDeleteLibraries { get; set; }
 		string PreferenceModdingFolderPath { get; set; }
+		/// <summary>
+		/// True when the game's instance adapter keeps the mods in the shared modding folder.
+		/// </summary>
+		bool IsUsingModdingFolder { get; }
 		ProjectFileReleaseType PreferenceReleaseType { get; set; }
 		void SetPreferenceReleaseType(ProjectFileReleaseType releaseType);
 

@@ -193,6 +193,7 @@ namespace Dratavo.Radium.Games
 		public bool PreferenceProcessFileCommands { get; set; } = true;
 		public bool PreferenceQuickDeleteLibraries { get; set; } = true;
 		public string PreferenceModdingFolderPath { get; set; }
+		public bool IsUsingModdingFolder => BadServiceLocator.Instance?.GameInstanceGameAdapterFactory?.Create(this).IsUsingModdingFolder ?? false;
 
 		public virtual ProjectFileReleaseType PreferenceReleaseType
 		{
