@@ -94,7 +94,7 @@ namespace Dratavo.Common.Extensions
 		/// </summary>
 		public static Boolean Any(this System.Collections.IEnumerable items)
 		{
-			return items.Cast<Object>().Any();
+			return Enumerable.Any(items.Cast<Object>());
 		}
 
 		public static Boolean IsEmpty<T>(this IEnumerable<T> items)
