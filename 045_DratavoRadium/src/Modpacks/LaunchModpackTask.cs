@@ -2,13 +2,13 @@ using Dratavo.FenlaLia.Localization;
 using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.Modpacks;
 using Dratavo.Domain.Games;
+using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Modpacks.Launch;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Logging;
 using System;
 using System.Threading.Tasks;
 using Dratavo.Radium.InstallManagement;
-using Dratavo.Radium.InstallManagement.InstallTasks;
 
 namespace Dratavo.Radium.Modpacks
 {
@@ -28,11 +28,12 @@ namespace Dratavo.Radium.Modpacks
     private readonly IGameInstanceRepository _gameInstanceRepository;
     private readonly IEventBusService _eventBusService;
     private readonly IInstallTaskFactory _installTaskFactory;
+    private readonly IModpackInstanceRepository _modpackInstanceRepository;
 
     private readonly string _modpackId;
     private readonly string _gameInstanceId;
 
-    public LaunchModpackTask(IInstallTask parentInstallTask, ILogger logger, IModpackLauncherFactory modpackLauncherFactory, IGameInstanceRepository gameInstanceRepository, IEventBusService eventBusService, IInstallTaskFactory installTaskFactory, string modpackId, string gameInstanceId)
+    public LaunchModpackTask(IInstallTask parentInstallTask, ILogger logger, IModpackLauncherFactory modpackLauncherFactory, IGameInstanceRepository gameInstanceRepository, IEventBusService eventBusService, IInstallTaskFactory installTaskFactory, IModpackInstanceRepository modpackInstanceRepository, string modpackId, string gameInstanceId)
         : base(parentInstallTask)
     {
       this._logger = logger;
@@ -40,6 +41,7 @@ namespace Dratavo.Radium.Modpacks
       this._gameInstanceRepository = gameInstanceRepository;
       this._eventBusService = eventBusService;
       this._installTaskFactory = installTaskFactory;
+      this._modpackInstanceRepository = modpackInstanceRepository;
       this._modpackId = modpackId;
       this._gameInstanceId = gameInstanceId;
     }
@@ -59,7 +61,8 @@ namespace Dratavo.Radium.Modpacks
       var gameInstance = this._gameInstanceRepository.Get(this._gameInstanceId);
 
       // install modpack prerequisites
-      var installPrerequisites = this._installTaskFactory.CreateProjectPrerequisitesInstallTask(this, (GameId)gameInstance.GameTypeID, gameInstance.Guid.ToString());
+      var installPrerequisites = this._installTaskFactory.CreateProjectPrerequisitesInstallTask(this, (GameId)gameInstance.GameTypeID, gameInstance.Guid.ToString(),
+        this._modpackInstanceRepository.TryGet(this._modpackId, out var modpack) ? modpack.ProjectId : 0);
       // Awaited as a child task, so a failure here stops the launch and the completion event.
       await this.RunChildAsync(installPrerequisites);
 

@@ -8,7 +8,6 @@ using Dratavo.Domain.Projects.Operation;
 using Dratavo.Logging;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.InstallManagement;
-using Dratavo.Radium.InstallManagement.InstallTasks;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -56,7 +55,7 @@ namespace Dratavo.Radium.Modpacks
         throw new InvalidOperationException($"Unable to retrieve project {projectId} from database");
       }
 
-      var installTask = this._installTaskFactory.CreateProjectInstallTask(null, project, projectCollectionId, projectId, fileId);
+      var installTask = this._installTaskFactory.CreateProjectInstallTask(null, project, projectCollectionId, projectId, fileId, null);
       // The handler is attached before enqueueing so a quickly finishing task cannot complete
       // before it is subscribed.
       installTask.Completed += (args) =>

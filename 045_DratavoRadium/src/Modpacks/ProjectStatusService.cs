@@ -30,7 +30,7 @@ namespace Dratavo.Radium.Modpacks
       this._logger.Info($"Changing status for project {instance.ModID}: {status}");
       instance.SetStatus(status);
       // Tagged as a modpack instance so listeners know modpackId refers to a modpack.
-      this._eventBusService.Publish(new ProjectInstanceChangedEvent(instance, modpackId, InstanceType.Modpack));
+      this._eventBusService.Publish(new ProjectInstanceChangedEvent(instance, modpackId, InstanceType.ModpackInstance));
     }
   }
 }

@@ -8,6 +8,7 @@ using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.Modpacks;
 using Dratavo.Domain.Events.Projects.Operation;
 using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Logging;

@@ -72,8 +72,8 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 			IEnumerable<int> projectIds = modFilePairs.Select((ModFilePair x) => x.ModId);
 			// Project data is refreshed before the files are fetched, so the lookups below see
 			// current data.
-			await _projectRepository.UpdateProjectsAsync(projectIds, true, default(CancellationToken));
-			IEnumerable<ProjectFile> projectFiles = await _projectRepository.GetProjectFilesAsync(modFilePairs, default(CancellationToken));
+			await _projectRepository.UpdateProjectsAsync(projectIds, true);
+			IEnumerable<ProjectFile> projectFiles = await _projectRepository.GetProjectFilesAsync(modFilePairs);
 			// Keyed by file id. ToDictionary throws if the repository returns the same file id
 			// twice.
 			Dictionary<int, ProjectFile> modFilesDictionary = projectFiles.ToDictionary((ProjectFile x) => x.Id, (ProjectFile x) => x);
