@@ -82,5 +82,17 @@ namespace Dratavo.Games.Minecraft.InstallTasks {
             int instancesToKeep,
             MinecraftGameInstance instance = null,
             ProgressReportType reportsStatus = ProgressReportType.None);
+
+        /// <summary>
+        /// A modpack install of the project's file, as the operation retry (036) starts it again.
+        /// </summary>
+        ModpackInstallTask CreateModpackInstallTask(
+            Project project,
+            int fileId,
+            string profileNameOverride = null,
+            bool ignoreAvailableSpace = false,
+            InstallSource installSource = InstallSource.Default,
+            string installPath = null,
+            string operationId = null);
     }
 }

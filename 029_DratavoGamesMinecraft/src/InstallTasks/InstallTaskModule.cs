@@ -31,6 +31,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             builder.RegisterType<MinecraftJavaRuntimeInstallTask>();
             builder.RegisterType<DeleteProfileInstallTask>();
             builder.RegisterType<TrimBackupsInstallTask>();
+            builder.RegisterType<ModpackInstallTask>();
         }
     }
 }

@@ -26,6 +26,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private readonly ProfileInstallTask.Factory _profileInstallTaskFactory;
         private readonly DeleteProfileInstallTask.Factory _deleteProfileInstallTaskFactory;
         private readonly TrimBackupsInstallTask.Factory _trimBackupsInstallTask;
+        private readonly ModpackInstallTask.Factory _modpackInstallTaskFactory;
 
         /// <summary>
         /// Null until the container activates the factory through SetInstance.
@@ -39,7 +40,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             CloneModpackTask.Factory cloneModpackTaskFactory, 
             ProfileInstallTask.Factory profileInstallTaskFactory, 
             DeleteProfileInstallTask.Factory deleteProfileInstallTaskFactory,
-            TrimBackupsInstallTask.Factory trimBackupsInstallTask)
+            TrimBackupsInstallTask.Factory trimBackupsInstallTask,
+            ModpackInstallTask.Factory modpackInstallTaskFactory)
         {
             _minecraftModpackInstllerProviderFactory = minecraftModpackInstllerProviderFactory;
             _minecraftInstallTaskFactory = minecraftInstallTaskFactory;
@@ -48,6 +50,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             _profileInstallTaskFactory = profileInstallTaskFactory;
             _deleteProfileInstallTaskFactory = deleteProfileInstallTaskFactory;
             _trimBackupsInstallTask = trimBackupsInstallTask;
+            _modpackInstallTaskFactory = modpackInstallTaskFactory;
         }
 
         public static void SetInstance(MinecraftInstallTaskFactory minecraftInstallTaskFactory)
@@ -108,6 +111,18 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             ProgressReportType reportsStatus = ProgressReportType.None)
         {
             return _trimBackupsInstallTask.Invoke(root, instancesToKeep, instance, reportsStatus);
+        }
+
+        public ModpackInstallTask CreateModpackInstallTask(
+            Project project,
+            int fileId,
+            string profileNameOverride = null,
+            bool ignoreAvailableSpace = false,
+            InstallSource installSource = InstallSource.Default,
+            string installPath = null,
+            string operationId = null)
+        {
+            return _modpackInstallTaskFactory.Invoke(new ProjectAdapter(project), fileId, profileNameOverride, ignoreAvailableSpace, installSource, installPath, operationId);
         }
     }
 }
