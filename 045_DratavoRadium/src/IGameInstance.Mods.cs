@@ -35,6 +35,7 @@ namespace Dratavo.Radium
 
 		AddonInstance GetAddonById(int addonID);
 		AddonInstance GetInstalledModByID(int installedModID);
+		AddonInstance GetInstalledModByID(string installedModID);
 		AddonInstance GetInstalledModByModID(int modID);
 		IEnumerable<AddonInstance> GetInstalledModsByFilePath(string filePath);
 		bool IsAddonInstalled(int addonID);

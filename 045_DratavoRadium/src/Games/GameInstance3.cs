@@ -327,6 +327,8 @@ namespace Dratavo.Radium.Games
 
 		public AddonInstance GetInstalledModByID(int installedModID) => GetAddonById(installedModID);
 
+		public AddonInstance GetInstalledModByID(string installedModID) => installedModID != null && _installedMods.TryGetValue(installedModID, out var mod) ? mod : null;
+
 		public AddonInstance GetInstalledModByModID(int modID) => GetAddonById(modID);
 
 		public AddonInstance GetInstalledModByModId(int modID) => GetAddonById(modID);

@@ -4,7 +4,6 @@ using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Enabler;
 using Dratavo.Logging;
 using Dratavo.Radium.Addons;
-using Dratavo.Radium.DesktopServices.Instance;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.InstallManagement;
 using System;

@@ -17,10 +17,12 @@ namespace Dratavo.Radium.Modpacks
       // Factories and services are shared singletons.
       builder.RegisterType<ModpackTaskFactory>().As<IModpackTaskFactory>().SingleInstance();
       builder.RegisterType<LaunchModpackTaskFactory>().As<ILaunchModpackTaskFactory>().SingleInstance();
+      builder.RegisterType<ChangeProjectActiveStateTaskFactory>().As<IChangeProjectActiveStateTaskFactory>().SingleInstance();
       // Tasks get a new instance per resolve, since each carries its own run state.
       builder.RegisterType<DeleteModpackInstallTask>();
       builder.RegisterType<InstallProjectsToModpackTask>();
       builder.RegisterType<LaunchModpackTask>();
+      builder.RegisterType<ChangeProjectActiveStateTask>();
       builder.RegisterType<ExportModpackTask>();
       builder.RegisterType<ImportModpackTask>();
       builder.RegisterType<ExportStrategy>().As<IExportStrategy>().SingleInstance();

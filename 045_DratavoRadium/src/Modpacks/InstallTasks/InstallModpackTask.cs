@@ -16,6 +16,7 @@ using Dratavo.Domain.Events.Projects.Operation;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Specifications;
 using Dratavo.Domain.IO;
+using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Modpacks.Exceptions;
