@@ -143,7 +143,8 @@ namespace Dratavo.Plugin.Host
         {
             _server?.Close();
 
-            if (_apiAdapter != null)
+            // A shutdown command has already shut the adapter down (its container is disposed).
+            if (_apiAdapter != null && !_shutdown.WaitOne(0))
             {
                 await _apiAdapter.ShutdownAsync();
             }
