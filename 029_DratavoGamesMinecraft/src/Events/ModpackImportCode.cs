@@ -11,6 +11,12 @@ namespace Dratavo.Games.Minecraft.Events
         FailedDownloadingForgeModloader = 4,
         NotEnoughSpaceOnTheDisk = 5,
         MissingDependencyFiles = 6,
+        // Import refusals that 036 ModpackInstanceService turns into operation error reasons.
+        DependencyMissingLicenseKey = 7,
+        ModpackExpired = 8,
+        MissingZipFile = 9,
+        InstanceAlreadyExists = 10,
+        UnavailableFile = 11,
         GeneralFailure = 99,
         Success = 100,
     }

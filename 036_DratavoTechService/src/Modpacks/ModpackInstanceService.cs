@@ -14,6 +14,7 @@ using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.Games.Specifications;
 using Dratavo.Domain.IO;
 using IFileSystemService = Dratavo.Domain.IO.IFileSystemService;
+using ModpackInstallCode = Dratavo.Domain.Modpacks.ModpackInstallCode;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Modpacks.Create;
@@ -220,7 +221,7 @@ public class ModpackInstanceService : IModpackInstanceService
         }
         else
         {
-            await DeleteFolderInstallTask.Create(null, directory).RunImmediatelyAsync();
+            await DeleteFolderInstallTask.Create(null, directory, null, false).RunImmediatelyAsync();
         }
 
         directory.Refresh();
@@ -295,7 +296,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         // Project metadata is refreshed first so the file lookup below sees current availability.
         var addonIds = modpackInstance.InstalledProjects.Select(addon => addon.ModID).ToArray();
-        await _projectRepository.UpdateProjectsAsync(addonIds);
+        await _projectRepository.UpdateProjectsAsync(addonIds, false);
         var availabilityModFilePairs = GetInstanceInstalledModFilePairs(modpackInstance);
         var projectFilesEnum = await _projectRepository.GetProjectFilesAsync(availabilityModFilePairs);
         var projectFiles = projectFilesEnum.ToDictionary(x => x.Id, x => x);
@@ -388,7 +389,7 @@ public class ModpackInstanceService : IModpackInstanceService
                 _logger.Error(ex2, "Failed to delete modpack instance at " + modpacksInstallFolder, contentPath);
             }
 
-            throw new ReasonException(ModpackInstallCode.FailedToInstallModpack.ToString(), "Failed to install modpack");
+            throw new ReasonException(ModpackInstallCode.GeneralFailure.ToString(), "Failed to install modpack");
         }
 
         // Added only after both folders exist, so a failed folder creation leaves no repository
@@ -464,7 +465,7 @@ public class ModpackInstanceService : IModpackInstanceService
         }
         catch (Exception ex) when (ex is NotEnoughSpaceOnDiskException || Utility.IsExceptionIsDiskFull(ex))
         {
-            throw new ReasonException(ex, OperationErrorReason.NotEnoughSpaceOnDisk.ToString(), ex.Message);
+            throw new ReasonException(ex, OperationErrorReason.NotEnoughSpaceOnTheDisk.ToString(), ex.Message);
         }
         finally
         {
@@ -513,7 +514,7 @@ public class ModpackInstanceService : IModpackInstanceService
         string profileImagePath,
         string manifestJson)
     {
-        MinecraftGameInstance mcInstance = new MinecraftGameInstance(name, installPath, mcVersion)
+        MinecraftGameInstance mcInstance = new MinecraftGameInstance(name, installPath, mcVersion, projectId, null, null)
         {
             InstallDate = DateTime.UtcNow,
         };
@@ -615,14 +616,14 @@ public class ModpackInstanceService : IModpackInstanceService
         DirectoryInfo tempFolder = new DirectoryInfo(tempDir);
 
         ModpackInstallerProvider modpackInstaller = ModpackInstallerProvider.GetProvider(
-            installTask: null,
-            mcInstance: mcInstance,
-            extractFolder: tempFolder,
-            mainInstance: null,
-            modpackInstance: null,
-            modpackInstallOptions: default,
-            isImport: true,
-            excludedFiles: excludedFiles);
+            null,
+            mcInstance,
+            tempFolder,
+            null,
+            null,
+            default,
+            true,
+            excludedFiles);
 
         if (modpackInstaller == null)
         {
@@ -635,7 +636,7 @@ public class ModpackInstanceService : IModpackInstanceService
             _operationRepository.Add(operationId, modpackInstaller.OperationContext);
             // The install operation reports progress against the modpack project with file id 0,
             // because an import has no server file.
-            mcInstance.InstallOperation = new InstallOperation(modpackInstaller.Token, McOperationRequest(mcInstance, operationId, mcInstance.ModpackProjectID, 0, ProjectOperationType.ModpackImport));
+            mcInstance.InstallOperation = new InstallOperation(modpackInstaller.Token, McOperationRequest(mcInstance, operationId, mcInstance.ModpackProjectID, 0, ProjectOperationType.Import));
         }
 
         // Set before running and reset in finally, so the token does not stay active after a
@@ -695,7 +696,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         if (Utility.IsExceptionIsDiskFull(ex))
         {
-            return OperationErrorReason.NotEnoughSpaceOnDisk;
+            return OperationErrorReason.NotEnoughSpaceOnTheDisk;
         }
         if (ex is MissingDependencyFilesException)
         {
@@ -705,7 +706,7 @@ public class ModpackInstanceService : IModpackInstanceService
         {
             return MapModpackImportCode(importException.ModpackImportCode);
         }
-        return OperationErrorReason.Unknown;
+        return OperationErrorReason.General;
     }
 
     private static OperationErrorReason MapModpackImportCode(ModpackImportCode code)
@@ -714,11 +715,11 @@ public class ModpackInstanceService : IModpackInstanceService
         {
             case ModpackImportCode.DependencyMissingLicenseKey: return OperationErrorReason.SatisfySubscriptionRequired;
             case ModpackImportCode.ModpackExpired: return OperationErrorReason.ModpackExpired;
-            case ModpackImportCode.MissingZipFile: return OperationErrorReason.GeneralError;
+            case ModpackImportCode.MissingZipFile: return OperationErrorReason.General;
             // An existing instance is reported under the disk-space reason.
-            case ModpackImportCode.InstanceAlreadyExists: return OperationErrorReason.NotEnoughSpaceOnDisk;
+            case ModpackImportCode.InstanceAlreadyExists: return OperationErrorReason.NotEnoughSpaceOnTheDisk;
             case ModpackImportCode.UnavailableFile: return OperationErrorReason.MissingDependencyFiles;
-            default: return OperationErrorReason.Unknown;
+            default: return OperationErrorReason.General;
         }
     }
 
@@ -824,7 +825,7 @@ public class ModpackInstanceService : IModpackInstanceService
             throw new ArgumentNullException(nameof(fileId));
         }
 
-        Project project = await _projectRepository.GetProjectByIdAsync(projectId, loadFilesFromServer: false, loadServerAboutFromServer: false);
+        Project project = await _projectRepository.GetProjectByIdAsync(projectId, fetchFromService: false, forceUpdate: false);
         return new McUpdatePrepareResult
         {
             FileId = fileId,
@@ -897,7 +898,7 @@ public class ModpackInstanceService : IModpackInstanceService
     public Task InternalMcUpdateCompleteAsync(string instanceId, OperationCompletionReason reason)
     {
         MinecraftGameInstance mcInstance = GetMcInstance(instanceId);
-        if (reason != OperationCompletionReason.Completed)
+        if (reason != OperationCompletionReason.Successful)
         {
             _logger.Warn($"Modpack update did not complete. Reason: {reason}, " +
                          $"InstancePath: " + mcInstance.InstallPath);
@@ -917,7 +918,7 @@ public class ModpackInstanceService : IModpackInstanceService
     /// <inheritdoc />
     public async Task<McInstallPrepareResult> InternalMcInstallPrepareAsync(int projectId, int fileId, string installPath, InstallSource installSource)
     {
-        Project project = await _projectRepository.GetProjectByIdAsync(projectId, loadFilesFromServer: true, loadServerAboutFromServer: false);
+        Project project = await _projectRepository.GetProjectByIdAsync(projectId, fetchFromService: true, forceUpdate: false);
         if (project == null)
         {
             throw new ReasonException("ModpackNotFound", $"Modpack id: {projectId} does not exist in the database");
@@ -948,7 +949,7 @@ public class ModpackInstanceService : IModpackInstanceService
         if (!projectFile.IsAvailable)
         {
             _logger.Error("Cannot get AddonFile");
-            throw new ReasonException(ModpackInstallCode.FileNotFound.ToString(), "File in manifest is not available from the server");
+            throw new ReasonException(ModpackInstallCode.UnableToRetrieveAddonFile.ToString(), "File in manifest is not available from the server");
         }
 
         // An existing instance at this path is reused as-is, including its vanilla flag, instead
@@ -982,7 +983,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         MinecraftGameInstance instance = GetMcInstance(instanceId);
         // Uses the synchronous lookup; a missing project is reported with the reason "General".
-        Project project = _projectRepository.GetProjectById(projectId, loadFilesFromServer: true, loadServerAboutFromServer: false);
+        Project project = _projectRepository.GetProjectById(projectId, fetchFromService: true, forceUpdate: false);
         if (project == null)
         {
             throw new ReasonException("General", $"Modpack id: {projectId} does not exist in the database");
@@ -990,7 +991,7 @@ public class ModpackInstanceService : IModpackInstanceService
 
         InstallModpackInstallTask step = new InstallModpackInstallTask(null, _projectRepository, _gameInstanceService,
             _modpackOptionsService, instance, project, fileId, operationId);
-        ProjectOperationContext request = McOperationRequest(instance, operationId, projectId, fileId, ProjectOperationType.ModpackInstall,
+        ProjectOperationContext request = McOperationRequest(instance, operationId, projectId, fileId, ProjectOperationType.Install,
             project.Name, project.DefaultAttachment?.ThumbnailUrl, project.PrimaryAuthorName);
 
         try
@@ -1044,7 +1045,7 @@ public class ModpackInstanceService : IModpackInstanceService
         // reset, because the instance is dropped from the database afterwards anyway.
         instance.IsExternalInstallActive = true;
 
-        DeleteFolderInstallTask step = DeleteFolderInstallTask.Create(null, instance.InstallDirectory, null, true, ProgressReportType.Skipped);
+        DeleteFolderInstallTask step = DeleteFolderInstallTask.Create(null, instance.InstallDirectory, null, true, ProgressReportType.None);
         step.Token.StatusTitle = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CancellingInstall;
         step.Token.SetStatus("Deleting Files...", "Deleting Files...");
         // Keeps the original request so the cancel progress is shown under the same operation the
@@ -1077,7 +1078,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         try
         {
-            Project project = _projectRepository.GetProjectById(projectId, loadFilesFromServer: true, loadServerAboutFromServer: false);
+            Project project = _projectRepository.GetProjectById(projectId, fetchFromService: true, forceUpdate: false);
             if (project == null)
             {
                 _logger.Error($"Modpack Project {projectId} could not be found");
@@ -1104,14 +1105,14 @@ public class ModpackInstanceService : IModpackInstanceService
                 if (projectFile == null || !projectFile.IsAvailable)
                 {
                     _logger.Error("Cannot get AddonFile");
-                    throw new ReasonException(ModpackInstallCode.FileNotFound.ToString(), $"ModpackInstallTask - Unable to get file: AddonId: {projectId}, FileID: {fileId}");
+                    throw new ReasonException(ModpackInstallCode.UnableToRetrieveAddonFile.ToString(), $"ModpackInstallTask - Unable to get file: AddonId: {projectId}, FileID: {fileId}");
                 }
                 _logger.Info("Installing file - FileId: " + projectFile.Id + ", FileName: " + projectFile.FileName + ", DownloadURL: " + projectFile.DownloadUrl);
             }
 
             // The latest stable release is read from local data only.
             ProjectFile latestProjectFile = _projectUpdateService.GetLatestModFile(
-                    project, ProjectFileReleaseType.Release, requestServer: false, onlyStable: true);
+                    project, ProjectFileReleaseType.Release, null, false, false);
 
             _logger.Info(
                 $"Creating modpack instance '{project.Name}' at: {installPath}. Game: {project.GameId}, Project Id: {projectId}");
@@ -1163,14 +1164,14 @@ public class ModpackInstanceService : IModpackInstanceService
             // Walks the exception chain for the first ReasonException. If the thrown exception is
             // itself one, it is rethrown untouched. Otherwise a new one wraps the original and
             // inherits the inner reason and message when there is one, or
-            // ModpackInstallCode.Unknown when there is not.
+            // ModpackInstallCode.GeneralFailure when there is not.
             var reasonEx = ex.GetFirstExceptionOfType<ReasonException>() as ReasonException;
             if (reasonEx == ex)
             {
                 throw;
             }
 
-            throw new ReasonException(ex, reasonEx?.Reason ?? ModpackInstallCode.Unknown.ToString(), reasonEx?.Message ?? ex.Message);
+            throw new ReasonException(ex, reasonEx?.Reason ?? ModpackInstallCode.GeneralFailure.ToString(), reasonEx?.Message ?? ex.Message);
         }
     }
 
@@ -1228,7 +1229,7 @@ public class ModpackInstanceService : IModpackInstanceService
             // unchanged.
             if (Utility.IsExceptionIsDiskFull(ex))
             {
-                throw new ReasonException(ex, OperationErrorReason.NotEnoughSpaceOnDisk.ToString(), ex.Message);
+                throw new ReasonException(ex, OperationErrorReason.NotEnoughSpaceOnTheDisk.ToString(), ex.Message);
             }
             throw;
         }
@@ -1314,7 +1315,7 @@ public class ModpackInstanceService : IModpackInstanceService
                     // Removes the partial backup. If this removal throws, the kBackupCleanupFailed
                     // reason replaces the original copy error, so callers learn that the backup
                     // directory is left in an unknown state.
-                    await Task.Run(() => DeleteFolderInstallTask.Create(null, backupDirectory, deleteDirectory: true).RunImmediatelyAsync());
+                    await Task.Run(() => DeleteFolderInstallTask.Create(null, backupDirectory, null, false).RunImmediatelyAsync());
                 }
                 catch (Exception cleanupEx)
                 {
@@ -1343,7 +1344,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         ModpackInstance instance = GetGenericModpack(modpackId);
         ProjectFile projectFile = await Task.Run(() =>
-            _projectRepository.GetAddonFileById(instance.ProjectId, fileId, requestServer: true));
+            _projectRepository.GetAddonFileById(instance.ProjectId, fileId, searchInCache: false));
         if (projectFile == null)
         {
             throw new Exception($"ModpackInstallTask - Unable to get file: AddonId: {instance.ProjectId}, FileID: {fileId}");
@@ -1353,14 +1354,14 @@ public class ModpackInstanceService : IModpackInstanceService
         // lookup finds nothing.
         instance.SetFile(projectFile);
 
-        var project = await _projectRepository.GetProjectByIdAsync(instance.ProjectId, loadFilesFromServer: true, loadServerAboutFromServer: false);
+        var project = await _projectRepository.GetProjectByIdAsync(instance.ProjectId, fetchFromService: true, forceUpdate: false);
         if (project == null)
         {
             _logger.Error($"Modpack Project {instance.ProjectId} could not be found");
             return;
         }
         // With no latest stable file, the event is not raised and the installed file stays set.
-        var latestModpackFile = _projectUpdateService.GetLatestModFile(project, ProjectFileReleaseType.Release, onlyStable: true, requestServer: false);
+        var latestModpackFile = _projectUpdateService.GetLatestModFile(project, ProjectFileReleaseType.Release, null, false, false);
         if (latestModpackFile == null)
         {
             return;
@@ -1388,7 +1389,7 @@ public class ModpackInstanceService : IModpackInstanceService
         // kept, because the backup is deleted only after both succeed.
         await Task.Run(async () =>
         {
-            await DeleteFolderInstallTask.Create(null, instance.InstallDirectory, deleteDirectory: true, resetDirectory: true).RunImmediatelyAsync();
+            await DeleteFolderInstallTask.Create(null, instance.InstallDirectory, null, false).RunImmediatelyAsync();
             await FolderCopyInstallTask.Create(null,
                     backupDirectory.PatchForLongPathSupport(),
                     instance.InstallDirectory.PatchForLongPathSupport(),
@@ -1410,7 +1411,7 @@ public class ModpackInstanceService : IModpackInstanceService
         return Task.Run(() =>
             DeleteFolderInstallTask.Create(null,
                 new DirectoryInfo(backupPath),
-                deleteDirectory: true).RunImmediatelyAsync());
+                null, false).RunImmediatelyAsync());
     }
 
     #endregion
@@ -1431,7 +1432,7 @@ public class ModpackInstanceService : IModpackInstanceService
         bool fullDisk = ex is NotEnoughSpaceOnDiskException || Utility.IsExceptionIsDiskFull(ex);
         // A null reason means the failure is unclassified. Unlike ToMcUpdateFailure, no enum
         // default is substituted and no permission check is made.
-        return new ReasonException(ex, fullDisk ? OperationErrorReason.NotEnoughSpaceOnDisk.ToString() : null, ex.Message);
+        return new ReasonException(ex, fullDisk ? OperationErrorReason.NotEnoughSpaceOnTheDisk.ToString() : null, ex.Message);
     }
 
     private ModpackInstance GetGenericModpack(string modpackId)
@@ -1462,9 +1463,9 @@ public class ModpackInstanceService : IModpackInstanceService
 
         try
         {
-            Project project = await _projectRepository.GetProjectByIdAsync(projectId, loadFilesFromServer: true, loadServerAboutFromServer: false);
+            Project project = await _projectRepository.GetProjectByIdAsync(projectId, fetchFromService: true, forceUpdate: false);
             ProjectFile projectFile = await Task.Run(() =>
-                _projectRepository.GetAddonFileById(projectId, fileId, requestServer: true));
+                _projectRepository.GetAddonFileById(projectId, fileId, searchInCache: false));
 
             // A thumbnail is preferred over the full-size image URL, and the local image is the
             // fallback.
@@ -1523,7 +1524,7 @@ public class ModpackInstanceService : IModpackInstanceService
 
         _logger.Info("Creating new instance at: " + installDirectory);
 
-        MinecraftGameInstance instance = MinecraftGameInstance.CreateForModpack(project, installName, projectFile, installDirectory);
+        MinecraftGameInstance instance = MinecraftGameInstance.CreateForModpack(project, installName, projectFile, installDirectory, null);
         instance.InstallSource = installSource;
         return instance;
     }
@@ -1543,7 +1544,7 @@ public class ModpackInstanceService : IModpackInstanceService
             // fails here and the failure surfaces through ToMcUpdateFailure.
             instance.InstalledModpack.InstallToken = step.Token;
             return await RunMcStepAsync(instance, operationId, step,
-                McOperationRequest(instance, operationId, instance.InstalledModpack.ModID, fileId, ProjectOperationType.ModpackUpdate), isLastStep);
+                McOperationRequest(instance, operationId, instance.InstalledModpack.ModID, fileId, ProjectOperationType.Update), isLastStep);
         }
         catch (Exception ex)
         {
@@ -1607,7 +1608,7 @@ public class ModpackInstanceService : IModpackInstanceService
     {
         return new ProjectOperationContext(operationId, ProjectCollection.CreateForModpackInstance(instance.Guid.ToString()),
             instance.GameTypeID, projectId, fileId, operationType,
-            instance.IsVanilla ? ProjectType.Minecraft : ProjectType.Modpack,
+            instance.IsVanilla ? ProjectType.VanillaModpack : ProjectType.Modpack,
             title, thumbnailUrl, author);
     }
 
@@ -1668,11 +1669,11 @@ public class ModpackInstanceService : IModpackInstanceService
         OperationErrorReason reason = default;
         if (ex is NotEnoughSpaceOnDiskException || Utility.IsExceptionIsDiskFull(ex))
         {
-            reason = OperationErrorReason.NotEnoughSpaceOnDisk;
+            reason = OperationErrorReason.NotEnoughSpaceOnTheDisk;
         }
         else if (FileErrorHelper.IsPermissionRelated(ex))
         {
-            reason = OperationErrorReason.AccessDenied;
+            reason = OperationErrorReason.FileAccessDenied;
         }
 
         return new ReasonException(ex, reason.ToString(), ex.Message);

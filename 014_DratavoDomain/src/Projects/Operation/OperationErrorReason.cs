@@ -76,6 +76,7 @@ namespace Dratavo.Domain.Projects.Operation
         // Modpack import refusals that 036 ModpackInstanceService reports.
         SatisfySubscriptionRequired = 102,
         ModpackExpired = 103,
+        Canceled = 104,
 
         #endregion
     }
