@@ -70,7 +70,7 @@ namespace Dratavo.AppService.Mods
                     AlternateFile = installedMod.GetPreferredAlternateFile(),
                     AutoInstallUpdates = installedMod.PreferenceAutoInstallUpdates,
                     IsIgnored = installedMod.PreferenceIsIgnored,
-                    ReleaseType = installedMod.GetPreferredReleaseType(),
+                    ReleaseType = (global::FenlaLia.Contract.Project.ProjectFileReleaseType)installedMod.GetPreferredReleaseType(),
                     GroupId = installedMod.GroupId
                 };
                 var tags = _modelMapper.Map<ModTagsModel[]>(installedMod.Tags);
@@ -79,12 +79,12 @@ namespace Dratavo.AppService.Mods
                     (
                         id: installedMod.ID.ToString(),
                         modId: installedMod.ModID,
-                        modName: installedMod.Name,
+                        name: installedMod.Name,
                         gameId: installedMod.GameInstance.GameTypeID,
-                        modSource: installedMod.ModSource,
-                        latestFile: latestFile,
-                        installedFileName: installedMod.FileNameOnDisk,
-                        instanceId: ((IDomainGameInstance)installedMod.GameInstance).Guid.ToString(),
+                        modSource: (global::FenlaLia.Contract.Project.ModSourceType)installedMod.ModSource,
+                        installedFile: latestFile,
+                        fileNameOnDisk: installedMod.FileNameOnDisk,
+                        gameInstanceGuid: ((IDomainGameInstance)installedMod.GameInstance).Guid.ToString(),
                         dateInstalled: installedMod.DateInstalled,
                         dateUpdated: installedMod.DateUpdated,
                         isModified: installedMod.IsModified,
@@ -92,30 +92,30 @@ namespace Dratavo.AppService.Mods
                         hasUpdate: installedMod.HasUpdate,
                         isEnabled: installedMod.GetIsEnabled(),
                         isLocked: installedMod.GetIsLocked(),
-                        isCorrupt: CheckIfCorrupted(installedMod.GameInstance.GameTypeID, installedMod: installedMod),
-                        currentStatus: installedMod.Status,
-                        modStatusString: installedMod.Status.ToString(),
+                        isCorrupted: CheckIfCorrupted(installedMod.GameInstance.GameTypeID, installedMod: installedMod),
+                        status: (global::FenlaLia.Contract.Project.ModStatus)installedMod.Status,
+                        statusText: installedMod.Status.ToString(),
                         isFuzzyMatch: installedMod.IsFuzzyMatch,
-                        installedModuleModels: latestAvailableFile,
-                        latestAvailableFile: file,
+                        moduleFolders: latestAvailableFile,
+                        latestFile: file,
                         supportsBrowseFolder: installedMod.SupportsBrowseFolder,
-                        defaultInstalledModuleModelPath: GetModInstallPath(installedMod, latestAvailableFile),
-                        modUrl: installedMod.WebSiteURL,
-                        modIssuesUrl: installedMod.IssuesURL,
-                        modWikiUrl: installedMod.WikiURL,
-                        imageUrl: installedMod.ThumbnailUrl,
-                        mainCategoryId: installedMod.PrimaryCategoryId,
+                        installPath: GetModInstallPath(installedMod, latestAvailableFile),
+                        websiteUrl: installedMod.WebSiteURL,
+                        issuesUrl: installedMod.IssuesURL,
+                        wikiUrl: installedMod.WikiURL,
+                        thumbnailUrl: installedMod.ThumbnailUrl,
+                        primaryCategoryId: installedMod.PrimaryCategoryId,
                         authors: installedMod.Authors == null ? null : _modelMapper.Map<ModAuthorModel[]>(installedMod.Authors),
-                        categorySectionId: installedMod.CategoryClassID,
+                        categoryClassId: installedMod.CategoryClassID,
                         preferences: preferences,
-                        installSource: installedMod.InstallSource,
+                        installSource: (global::FenlaLia.Contract.Project.InstallSource)installedMod.InstallSource,
                         tags: tags,
-                        categories: installedMod.CategoryIds?.ToArray(),
-                        isRequiredRequest: IsRequired(installedMod),
+                        categoriesIds: installedMod.CategoryIds?.ToArray(),
+                        isRequired: IsRequired(installedMod),
                         filePaths: includeFileList ? installedMod.FilePaths : null,
                         installedFilePath: installedMod.InstalledFilePath,
-                        isWorldProject: installedMod.PackageType == GameSectionPackageMapPackageType.WorldRoot,
-                        distributionStatus: installedMod.AllowModDistribution
+                        isModpackPackage: installedMod.PackageType == GameSectionPackageMapPackageType.WorldRoot,
+                        allowModDistribution: installedMod.AllowModDistribution
                     );
 
             }
@@ -146,12 +146,12 @@ namespace Dratavo.AppService.Mods
                     (
                         id: projectInstance.InstanceID != Guid.Empty ? projectInstance.InstanceID.ToString() : string.Empty,
                         modId: projectInstance.ModID,
-                        modName: projectInstance.Name,
+                        name: projectInstance.Name,
                         gameId: projectInstance.GameId,
                         modSource: ModSourceType.Local,
-                        latestFile: latestFile,
-                        installedFileName: projectInstance.FileNameOnDisk,
-                        instanceId: null,
+                        installedFile: latestFile,
+                        fileNameOnDisk: projectInstance.FileNameOnDisk,
+                        gameInstanceGuid: null,
                         dateInstalled: projectInstance.DateInstalled,
                         dateUpdated: projectInstance.DateUpdated,
                         isModified: projectInstance.IsModified,
@@ -159,30 +159,30 @@ namespace Dratavo.AppService.Mods
                         hasUpdate: projectInstance.HasUpdate,
                         isEnabled: projectInstance.IsEnabled,
                         isLocked: projectInstance.IsLocked,
-                        isCorrupt: CheckIfCorrupted(projectInstance.GameId, installedMod: projectInstance),
-                        currentStatus: projectInstance.Status,
-                        modStatusString: projectInstance.Status.ToString(),
+                        isCorrupted: CheckIfCorrupted(projectInstance.GameId, installedMod: projectInstance),
+                        status: (global::FenlaLia.Contract.Project.ModStatus)projectInstance.Status,
+                        statusText: projectInstance.Status.ToString(),
                         isFuzzyMatch: projectInstance.IsFuzzyMatch,
-                        installedModuleModels: null,
-                        latestAvailableFile: file,
+                        moduleFolders: null,
+                        latestFile: file,
                         supportsBrowseFolder: false,
-                        defaultInstalledModuleModelPath: projectInstance.InstallPath,
-                        modUrl: projectInstance.WebsiteUrl,
-                        modIssuesUrl: projectInstance.IssuesUrl,
-                        modWikiUrl: projectInstance.WikiUrl,
-                        imageUrl: projectInstance.ThumbnailUrl,
-                        mainCategoryId: projectInstance.PrimaryCategoryId,
+                        installPath: projectInstance.InstallPath,
+                        websiteUrl: projectInstance.WebsiteUrl,
+                        issuesUrl: projectInstance.IssuesUrl,
+                        wikiUrl: projectInstance.WikiUrl,
+                        thumbnailUrl: projectInstance.ThumbnailUrl,
+                        primaryCategoryId: projectInstance.PrimaryCategoryId,
                         authors: projectInstance.Authors == null ? null : _modelMapper.Map<ModAuthorModel[]>(projectInstance.Authors),
-                        categorySectionId: projectInstance.CategoryClassID,
+                        categoryClassId: projectInstance.CategoryClassID,
                         preferences: null,
                         installSource: global::FenlaLia.Contract.Project.InstallSource.Default,
                         tags: null,
-                        categories: projectInstance.CategoriesIds.ToArray(),
-                        isRequiredRequest: false,
+                        categoriesIds: projectInstance.CategoriesIds.ToArray(),
+                        isRequired: false,
                         filePaths: projectInstance.FilePaths,
                         installedFilePath: projectInstance.InstalledFilePath,
-                        isWorldProject: projectInstance.PackageType == GameSectionPackageMapPackageType.WorldRoot,
-                        distributionStatus: projectInstance.AllowModDistribution
+                        isModpackPackage: projectInstance.PackageType == GameSectionPackageMapPackageType.WorldRoot,
+                        allowModDistribution: projectInstance.AllowModDistribution
                     );
 
             }
@@ -294,7 +294,7 @@ namespace Dratavo.AppService.Mods
                     // A path counts as present if it exists either as a file or as a folder, so
                     // recorded paths may name either. A null path list yields false rather than
                     // corrupt.
-                    case CorruptionCheckMethod.CheckFilePaths:
+                    case CorruptionCheckMethod.FilePaths:
                         {
                             //if this is set we should skip the fingerprint check, since we don't know the original fingerprint
                             //but we've sent the launcher down a file at least

@@ -27,6 +27,10 @@ namespace Dratavo.Domain.Games
         PatchPakMods = 20,
         RootDirectory = 21,
         Standard = 22,
-        LibraryMod = 23
+        LibraryMod = 23,
+        // Minecraft package kinds that 012 InstalledModMapper and 029 ExportStrategy tell apart.
+        WorldRoot = 24,
+        ResourcePack = 25,
+        ShaderPack = 26
     }
 }
