@@ -13,6 +13,8 @@ using Dratavo.Domain.Events.Projects;
 using Dratavo.Domain.Games;
 using InstallSource = Dratavo.Domain.Games.InstallSource;
 using UpdateInstalledAddonPropertiesChange = FenlaLia.Contract.Project.UpdateInstalledAddonPropertiesChange;
+using ProjectType = Dratavo.Domain.Projects.ProjectType;
+using Utility = Dratavo.Common.IO.Utility;
 using Dratavo.Domain.Games.Prerequisites;
 using Dratavo.Domain.Modpacks;
 using Dratavo.Domain.Projects;
@@ -244,7 +246,7 @@ namespace Dratavo.AppService.Mods
             _installedModService.DeleteProjectFiles(modpackInstance, installedProject);
             modpackInstance.RemoveInstalledProject(installedProject);
 
-            _eventBusService.Publish(new ProjectUninstalledEvent(installedProject, modpackInstance.Id, InstanceType.Modpack));
+            _eventBusService.Publish(new ProjectUninstalledEvent(installedProject, modpackInstance.Id, InstanceType.ModpackInstance));
         }
 
         private async Task<UninstallAddonResponse[]> UninstallFromGameInstanceAsync(string gameInstanceGuid, string[] installedModsIds)
@@ -359,7 +361,7 @@ namespace Dratavo.AppService.Mods
                 {
                     Success = success,
                     Error = success ? null : "internal error",
-                    ErrorCode = success ? OperationErrorReason.Success : OperationErrorReason.Internal,
+                    ErrorCode = success ? OperationErrorReason.NoError : OperationErrorReason.General,
                 };
             }
             catch(UnauthorizedAccessException e)
@@ -369,7 +371,7 @@ namespace Dratavo.AppService.Mods
                 {
                     Success = false,
                     Error = $"Unauthorized Access: {e.Message}",
-                    ErrorCode = OperationErrorReason.UnauthorizedAccess,
+                    ErrorCode = OperationErrorReason.Permissions,
                 };
             }
             catch (IOException e)
@@ -379,7 +381,7 @@ namespace Dratavo.AppService.Mods
                 {
                     Success = false,
                     Error = $"IO Error: {e.Message}",
-                    ErrorCode = OperationErrorReason.Io,
+                    ErrorCode = OperationErrorReason.IOException,
                 };
             }
             catch (Exception e)
@@ -389,7 +391,7 @@ namespace Dratavo.AppService.Mods
                 {
                     Success = false,
                     Error = e.Message,
-                    ErrorCode = e is UnauthorizedAccessException ? OperationErrorReason.UnauthorizedAccess : e is IOException ? OperationErrorReason.Io :  OperationErrorReason.Internal
+                    ErrorCode = e is UnauthorizedAccessException ? OperationErrorReason.Permissions : e is IOException ? OperationErrorReason.IOException :  OperationErrorReason.General
                 };
             }
         }
@@ -428,7 +430,7 @@ namespace Dratavo.AppService.Mods
                         modsList.Add(installedAddon.Name);
                         // Once any mod fails because the disk is full, the flag stays set for the
                         // rest of the loop, and the whole batch is reported as DiskFull.
-                        isDiskFull = isDiskFull || response?.ErrorCode == OperationErrorReason.DiskFull;
+                        isDiskFull = isDiskFull || response?.ErrorCode == OperationErrorReason.NotEnoughSpaceOnTheDisk;
                     }
                 }
 
@@ -442,7 +444,7 @@ namespace Dratavo.AppService.Mods
                     _logger.Error($"UpdateAllAddons(): {error} in instance {gameInstanceGuid}");
                     // Only DiskFull is distinguished here. Any other batch of failures keeps
                     // ErrorCode at Success, and the names of the failed mods are carried in Error.
-                    return new CommonAddonResponse { Success = false, Error = error, ErrorCode = isDiskFull ? OperationErrorReason.DiskFull : OperationErrorReason.Success };
+                    return new CommonAddonResponse { Success = false, Error = error, ErrorCode = isDiskFull ? OperationErrorReason.NotEnoughSpaceOnTheDisk : OperationErrorReason.NoError };
                 }
             }
             catch (Exception e)
@@ -520,7 +522,7 @@ namespace Dratavo.AppService.Mods
 
                 // Changing the release type triggers an immediate update check, so the auto-update
                 // below sees the newest file for the new channel.
-                if (request.ReleaseType.HasValue && gameInstanceAddon.SetPreferenceReleaseType(request.ReleaseType.Value, false))
+                if (request.ReleaseType.HasValue && gameInstanceAddon.SetPreferenceReleaseType((Dratavo.Domain.Projects.Files.ProjectFileReleaseType)request.ReleaseType.Value, false))
                 {
                     needAutoUpdate = true;
                     _projectUpdateService.CheckForUpdates(gameInstanceAddon, true);
@@ -584,7 +586,7 @@ namespace Dratavo.AppService.Mods
 
                 projectInstance.SetIsLocked(locked);
 
-                _eventBusService.Publish(new ProjectInstanceChangedEvent(projectInstance, instanceId, InstanceType.Modpack));
+                _eventBusService.Publish(new ProjectInstanceChangedEvent(projectInstance, instanceId, InstanceType.ModpackInstance));
             }
             else if (_gameInstanceRepository.TryGet(System.Guid.Parse(instanceId), out var gameInstance))
             {
@@ -653,7 +655,7 @@ namespace Dratavo.AppService.Mods
 
                 if (hasChanges)
                 {
-                    _eventBusService.Publish(new ProjectInstanceChangedEvent(projectInstance, instanceId, InstanceType.Modpack));
+                    _eventBusService.Publish(new ProjectInstanceChangedEvent(projectInstance, instanceId, InstanceType.ModpackInstance));
                 }
             }
             else if (Guid.TryParse(instanceId, out var gameInstanceId) && _gameInstanceRepository.TryGet(gameInstanceId, out var gameInstance))
@@ -681,7 +683,7 @@ namespace Dratavo.AppService.Mods
                         installedMod.SyncLocalInstalledFile();
                     }
                     installedMod.SetIsEnabled((bool)change.IsEnabled);
-                    _eventBusService.Publish(new ModInstanceChangedEvent(installedMod, InstalledModChangedReason.IsEnabled));
+                    _eventBusService.Publish(new ModInstanceChangedEvent(installedMod, InstalledModChangedReason.UpdateIsEnabled));
                 }
 
                 if (change.IsLocked != null)
@@ -895,7 +897,7 @@ namespace Dratavo.AppService.Mods
                         .TrackProjectInstallAsync(
                             new ProjectOperationContext(
                                 installTask.OperationContext.OperationId,
-                                new ProjectCollection(modpackId, InstanceType.Modpack),
+                                new ProjectCollection(modpackId, InstanceType.ModpackInstance),
                                 (int)modpackInstance.GameId,
                                 addonId,
                                 fileId,
@@ -917,7 +919,7 @@ namespace Dratavo.AppService.Mods
                 // recognised as a disk-full error, or is an InstallTaskFailedException whose
                 // result is DiskFull. Any other failure keeps ErrorCode at Success with Success
                 // false, so callers must check Success first.
-                return new CommonAddonResponse { Success = false, Error = e.Message, ErrorCode = e is NotEnoughSpaceOnDiskException || Utility.IsExceptionIsDiskFull(e) || e is InstallTaskFailedException { Result: OperationErrorReason.DiskFull } ? OperationErrorReason.DiskFull : OperationErrorReason.Success };
+                return new CommonAddonResponse { Success = false, Error = e.Message, ErrorCode = e is NotEnoughSpaceOnDiskException || Utility.IsExceptionIsDiskFull(e) || e is InstallTaskFailedException { Result: OperationErrorReason.NotEnoughSpaceOnTheDisk } ? OperationErrorReason.NotEnoughSpaceOnTheDisk : OperationErrorReason.NoError };
             }
         }
         #endregion
@@ -936,7 +938,7 @@ namespace Dratavo.AppService.Mods
                     if (response?.Success != true)
                     {
                         modsList.Add(installedProject.Name);
-                        isDiskFull = isDiskFull || response?.ErrorCode == OperationErrorReason.DiskFull;
+                        isDiskFull = isDiskFull || response?.ErrorCode == OperationErrorReason.NotEnoughSpaceOnTheDisk;
                     }
                 }
 
@@ -948,7 +950,7 @@ namespace Dratavo.AppService.Mods
                 {
                     string error = $"Failed to update {string.Join(", ", modsList)}";
                     _logger.Error($"UpdateAllAddons(): {error} in modpack {modpackInstance.Id}");
-                    return new CommonAddonResponse { Success = false, Error = error, ErrorCode = isDiskFull ? OperationErrorReason.DiskFull : OperationErrorReason.Success };
+                    return new CommonAddonResponse { Success = false, Error = error, ErrorCode = isDiskFull ? OperationErrorReason.NotEnoughSpaceOnTheDisk : OperationErrorReason.NoError };
                 }
             }
             catch (Exception e)

@@ -17,6 +17,10 @@ namespace Dratavo.Domain.Projects
         /// <summary>
         /// A modpack with no mods that uses the plain game setup.
         /// </summary>
-        VanillaModpack
+        VanillaModpack,
+        /// <summary>
+        /// Not known when the operation starts (012's game instance installs).
+        /// </summary>
+        Unknown
     }
 }
