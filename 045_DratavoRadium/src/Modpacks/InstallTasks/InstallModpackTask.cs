@@ -178,7 +178,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 this._sentryService.CaptureException(e);
                 throw new InstallTaskFailedException(
                     e,
-                    new ModpackInstanceInstallCompletedEventArgs(null, ModpackInstallCode.UnexpectedError, e.Message));
+                    new ModpackInstanceInstallCompletedEventArgs(null, ModpackInstallCode.GeneralFailure, e.Message));
             }
             finally
             {
@@ -242,7 +242,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 // The first ReasonException anywhere in the exception chain supplies the reported
                 // reason. Without one, the reason is Unknown.
                 var exception = args?.Exception.GetFirstExceptionOfType<ReasonException>() as ReasonException;
-                await this._eventBusService.Publish(new ModpackInstallationFailedEvent("Failed to install modpack", this._projectId, exception?.Reason ?? OperationErrorReason.Unknown.ToString()));
+                await this._eventBusService.Publish(new ModpackInstallationFailedEvent("Failed to install modpack", this._projectId, exception?.Reason ?? OperationErrorReason.General.ToString()));
             }
             else
             {
@@ -252,7 +252,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                     this._projectId,
                     this._fileId,
                     this._instance?.Name,
-                    args.Reason == OperationCompletionReason.Cancelled ? Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Canceled : Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Complete,
+                    args.Reason == OperationCompletionReason.Cancelled ? Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Cancelled : Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Completed,
                     this._instance?.Authors.FirstOrDefault()?.Name,
                     this._instance?.ProfileImagePath,
                     this._instance?.Id.ToString(),
@@ -386,14 +386,14 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                     this._logger.Error(e, "Failed to delete modpack instance at " + installPath, relativeModpackInstallDir);
                 }
 
-                throw new ReasonException(ModpackInstallCode.Unknown.ToString(), "Failed to install modpack");
+                throw new ReasonException(ModpackInstallCode.GeneralFailure.ToString(), "Failed to install modpack");
             }
         }
 
         private ModpackInstance CreateModpack(Project project, string guid, string installPath)
         {
             if (installPath == null)
-                throw new ReasonException(OperationErrorReason.InvalidOrEmptyInstanceFolder.ToString(), "Invalid instance folder name");
+                throw new ReasonException(OperationErrorReason.General.ToString(), "Invalid instance folder name");
 
             // The project file is fetched only when both ids are positive. Otherwise _file stays
             // null, and the run method's first read of its DownloadUrl would fail.
@@ -417,8 +417,8 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 installPath,
                 (GameId)project.GameId,
                 this._projectId,
-                file: _file,
-                clientProjectFileId: modpackProjectFile?.Id ?? 0);
+                installedFile: _file, installedProjects: null, allowContentManagement: true, groupId: null,
+                latestFileId: modpackProjectFile?.Id ?? 0);
 
             // Both the install folder and the mods folder exist on disk before the instance is
             // registered, so later steps can write into them straight away.
@@ -437,7 +437,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
             if (file == null || !file.IsAvailable)
             {
                 _logger.Error("Cannot get AddonFile");
-                throw new ReasonException(ModpackInstallCode.InvalidModpackFile.ToString(),
+                throw new ReasonException(ModpackInstallCode.UnableToRetrieveAddonFile.ToString(),
                     $"ModpackInstallTask - Unable to get file: AddonId: {this._projectId}, FileID: {this._fileId}");
             }
             _logger.Info("Installing file - FileId: " + file.Id + ", FileName: " + file.FileName + ", DownloadURL: " + file.DownloadUrl);
@@ -476,7 +476,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                     this._instance.ProfileImagePath,
                     this._instance.Authors.FirstOrDefault()?.Name),
                 "installing...",
-                Dratavo_Radium_Localization_L.Status_Pending));
+                Dratavo_Radium_Localization_L.Status_Pending, 0));
         }
 
         private async Task ApplyManifestOverridesAsync()
@@ -501,7 +501,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                         overridesDirectory,
                         this._instance.InstallDirectory,
                         Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CopyingOverrideMask,
-                        reportType: ProgressReportType.Always);
+                        reportsStatus: ProgressReportType.Always);
                     // The relative paths gathered in this list are not read anywhere after the
                     // loop.
                     var filesInOverrides = new List<string>();
