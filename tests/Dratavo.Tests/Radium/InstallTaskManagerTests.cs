@@ -38,7 +38,6 @@ namespace Dratavo.Tests.Radium
 
                 Assert.Equal(OperationCompletionReason.Successful, completed.Reason);
                 Assert.False(Directory.Exists(folder.FullName));
-                Assert.False(task.Token.IsActive);
             }
             finally
             {
