@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using Autofac;
 using Dratavo.Domain.Games;
@@ -13,6 +14,7 @@ using Dratavo.Radium;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Modpacks;
+using Dratavo.Radium.Modpacks.InstallTasks;
 using Dratavo.Tests.Services;
 using Moq;
 using Xunit;
@@ -85,6 +87,40 @@ namespace Dratavo.Tests.Radium.Modpacks
             prerequisites.Verify(t => t.RunImmediatelyAsync());
             launcher.Verify(l => l.Launch("pack", "/games/sdv"));
             events.Verify(e => e.Publish(It.Is<LaunchModpackCompletedEvent>(x => x != null), default));
+        }
+    
+        [Fact]
+        public async Task DeletingAModpackRemovesItsFolderAndRecordAndReportsSuccess()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pack-" + Guid.NewGuid().ToString("N")));
+            System.IO.File.WriteAllText(Path.Combine(folder.FullName, "mods.txt"), "x");
+            var modpack = new ModpackInstance("pack", "Pack", null, null, null, null, folder.FullName, GameId.StardewValley, 42, null, null, true, null);
+            var modpacks = new Mock<IModpackInstanceRepository>();
+            modpacks.Setup(r => r.TryGet("pack", out modpack)).Returns(true);
+            var events = new Mock<IEventBusService>();
+            var previous = ElectronSettingsManager.Instance;
+            ElectronSettingsManager.SetInstance(new ElectronSettingsManager());
+            try
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterModule<ModpacksModule>();
+                builder.RegisterInstance(new RecordingLogger()).As<ILogger>();
+                builder.RegisterInstance(modpacks.Object).As<IModpackInstanceRepository>();
+                builder.RegisterInstance(events.Object).As<IEventBusService>();
+                builder.RegisterType<Dratavo.TechService.IO.FileSystemService>().As<Dratavo.Domain.IO.IFileSystemService>();
+                using var container = builder.Build();
+
+                await container.Resolve<IModpackTaskFactory>().DeleteModpackTask(null, "pack", Guid.NewGuid().ToString()).RunImmediatelyAsync();
+
+                Assert.False(Directory.Exists(folder.FullName));
+                modpacks.Verify(r => r.DeleteModpack("pack"));
+                events.Verify(e => e.Publish(It.Is<DeleteModpackCompletedEvent>(x => x.ModpackId == "pack" && x.ModpackProjectId == 42 && x.Reason == "Successful"), default));
+            }
+            finally
+            {
+                ElectronSettingsManager.SetInstance(previous);
+                if (folder.Exists) folder.Delete(true);
+            }
         }
     }
 }
