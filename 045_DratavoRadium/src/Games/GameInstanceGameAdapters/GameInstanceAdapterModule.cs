@@ -1,4 +1,5 @@
 using Autofac;
+using Dratavo.Radium.Games.GameInstanceGameAdapters.Civilization6;
 using Dratavo.Radium.Games.GameInstanceGameAdapters.MinecraftDungeons;
 
 namespace Dratavo.Radium.Games.GameInstanceGameAdapters
@@ -12,6 +13,7 @@ namespace Dratavo.Radium.Games.GameInstanceGameAdapters
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<GameInstanceGameAdapterMinecraftDungeons>().As<IClonableGameInstanceGameAdapter>();
+            builder.RegisterType<GameInstanceGameAdapterCiv6>().As<IClonableGameInstanceGameAdapter>();
 
             builder.RegisterType<GameInstanceGameAdapterFactory>();
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dratavo.Domain.Extensions;
 using Dratavo.Domain.Games;
-using Dratavo.Domain.Games.ModDeployment;
 using Dratavo.Radium.Core;
 using Dratavo.Radium.Extensions;
 using Dratavo.Radium.Games;
