@@ -69,6 +69,7 @@ namespace Dratavo.AppService
         private readonly Dratavo.Server.Communication.Networking.INetworkManager _networkManager;
         private readonly IOperationRepository _operationRepository;
         private readonly ISentryService _sentryService;
+        private readonly Domain.Projects.IProjectRepository _projectRepository;
 
         /// <summary>
         /// Operation ids for in-flight launch validations, keyed by their install token so the
@@ -100,8 +101,10 @@ namespace Dratavo.AppService
             IMinecraftContentWatcher minecraftContentWatcher,
             Dratavo.Server.Communication.Networking.INetworkManager networkManager,
             IOperationRepository operationRepository,
-            ISentryService sentryService)
+            ISentryService sentryService,
+            Domain.Projects.IProjectRepository projectRepository)
         {
+            _projectRepository = projectRepository;
             _logger = logger;
             _delegate = @delegate;
             this.periodicTasks = periodicTasks;
@@ -262,6 +265,12 @@ namespace Dratavo.AppService
             // pub-sub handlers below.
             var task = _minecraftInstallTaskFactory.CreateCloneModpackTask(null, args, instance.InstallPath);
             _gameInstanceInstallTaskManager.Enqueue(task);
+        }
+
+        public async Task CreateModpackAsync(int projectId, int fileId, string name, Domain.Games.InstallSource installSource, string operationId = null)
+        {
+            var project = await _projectRepository.GetProjectByIdAsync(projectId) ?? throw new Exception($"Project {projectId} not found");
+            _gameInstanceInstallTaskManager.Enqueue(_minecraftInstallTaskFactory.CreateModpackInstallTask(project, fileId, name, false, installSource, null, operationId));
         }
 
         #endregion

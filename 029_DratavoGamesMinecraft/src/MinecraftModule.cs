@@ -96,6 +96,10 @@ namespace Dratavo.Games.Minecraft
 				.As<IMinecraftModpackInstallService>()
 				.SingleInstance();
 
+			builder.RegisterType<Modpack.Import.MinecraftModpacksImportService>()
+				.As<Radium.Modpacks.Import.IConcreteModpacksImportService>()
+				.SingleInstance();
+
 			// Registered only as its concrete type, so consumers must depend on
 			// BackupFolderNameParser itself.
 			builder.RegisterType<BackupFolderNameParser>()

@@ -78,6 +78,11 @@ namespace Dratavo.AppService.Minecraft
 		/// </summary>
 		void CloneModpackAsync(CloneModpackRequestModel args);
 
+		/// <summary>
+		/// Queues the install of the modpack project's file as a new instance.
+		/// </summary>
+		Task CreateModpackAsync(int projectId, int fileId, string name, Dratavo.Domain.Games.InstallSource installSource, string operationId = null);
+
 		void RepairInstance(string guid);
 
 		/// <summary>

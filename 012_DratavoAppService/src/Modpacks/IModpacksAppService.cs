@@ -12,5 +12,13 @@ namespace Dratavo.AppService.Modpacks
 		void ChangeModpackProperties(string modpackId, UpdateModpackPropertiesRequest request);
 
 		void CancelModpackTask(string instanceId);
+
+		void InstallModpack(int projectId, int fileId, string operationId);
+
+		void ChangeProjectActiveState(int gameId, string instanceId, string projectInstanceId, bool enabled);
+
+		void EnableOrDisableProject(int gameId, string modpackId, int projectId, bool enabled);
+
+		void ChangeProfileOptions(string modpackId, string imagePath, string modpackName, bool? allowContentManagement);
 	}
 }

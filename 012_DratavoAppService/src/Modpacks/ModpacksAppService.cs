@@ -11,6 +11,7 @@ using Dratavo.Logging;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Modpacks.Delete;
 using Dratavo.Radium.Games.Instance;
+using System.Linq;
 
 namespace Dratavo.AppService.Modpacks
 {
@@ -31,6 +32,7 @@ namespace Dratavo.AppService.Modpacks
         private readonly IGameInstanceRepository _gameInstanceRepository;
         private readonly ICustomProfileAppService _customProfileAppService;
         private readonly InstallTaskManager _modpackInstanceInstallTaskManager;
+        private readonly IChangeProjectActiveStateTaskFactory _changeProjectActiveStateTaskFactory;
 
         public ModpacksAppService(
             ILogger logger,
@@ -43,8 +45,10 @@ namespace Dratavo.AppService.Modpacks
             ICancellationService cancellationService,
             IModpackInstanceRepository modpackInstanceRepository,
             IGameInstanceRepository gameInstanceRepository,
-            ICustomProfileAppService customProfileAppService)
+            ICustomProfileAppService customProfileAppService,
+            IChangeProjectActiveStateTaskFactory changeProjectActiveStateTaskFactory)
         {
+            _changeProjectActiveStateTaskFactory = changeProjectActiveStateTaskFactory;
             _logger = logger;
             _customProfileNameValidator = customProfileNameValidator;
             _modpackPropertiesService = modpackPropertiesService;
@@ -111,6 +115,34 @@ namespace Dratavo.AppService.Modpacks
         public void CancelModpackTask(string instanceId)
         {
             _cancellationService.CancelOperation(instanceId);
+        }
+
+        public void InstallModpack(int projectId, int fileId, string operationId)
+        {
+            _modpackInstanceInstallTaskManager.Enqueue(_modpackInstallTaskFactory.CreateInstallModpackTask(projectId, fileId, operationId));
+        }
+
+        public void ChangeProjectActiveState(int gameId, string instanceId, string projectInstanceId, bool enabled)
+        {
+            // Runs at once so a failure reaches the caller; then the store holding the instance is saved.
+            _changeProjectActiveStateTaskFactory.ChangeProjectActiveStateTask(null, gameId, instanceId, projectInstanceId, enabled).RunImmediatelyAsync().GetAwaiter().GetResult();
+            if (_modpackInstanceRepository.TryGet(instanceId, out _))
+                _modpackInstanceRepository.SaveToDisk();
+            else
+                _gameInstanceRepository.SaveToDisk();
+        }
+
+        public void EnableOrDisableProject(int gameId, string modpackId, int projectId, bool enabled)
+        {
+            // This request names the project by its project id; the task takes its instance id.
+            var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId) ?? throw new ModpackNotFoundException(modpackId);
+            var project = modpackInstance.InstalledProjects.First(p => p.ModID == projectId);
+            ChangeProjectActiveState(gameId, modpackId, project.InstanceID.ToString(), enabled);
+        }
+
+        public void ChangeProfileOptions(string modpackId, string imagePath, string modpackName, bool? allowContentManagement)
+        {
+            _modpackPropertiesService.ChangeProfileOptions(modpackId, imagePath, modpackName, null, null, null, allowContentManagement);
         }
     }
 }

@@ -97,5 +97,14 @@ namespace Dratavo.Domain.Modpacks
         /// </summary>
         Task InternalRestoreModpackInstanceAsync (string modpackId, string backupPath, string snapshot);
         Task InternalDeleteModpackBackupAsync (string backupPath);
+        /// <summary>
+        /// Builds the instance from the zip with the game's import flow and queues the rest of the import.
+        /// </summary>
+        Task ImportModpackAsync (int gameId, string sourceZipPath, bool deleteSource, System.Collections.Generic.IReadOnlyList<string> excludedFiles);
+        Task<Import.GetModpackZipInfoResult> GetModpackZipInfoAsync (string sourceZipPath);
+        /// <summary>
+        /// deleteBackups applies to Minecraft instances; a generic modpack is deleted with its folder.
+        /// </summary>
+        Task DeleteModpackAsync (string modpackId, bool deleteBackups, string operationId);
     }
 }

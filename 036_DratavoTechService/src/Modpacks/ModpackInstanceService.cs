@@ -48,6 +48,7 @@ using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Minecraft;
 using Dratavo.Radium.Modpacks.Delete;
+using Dratavo.Radium.Modpacks.Import;
 using Dratavo.Radium.Modpacks.InstallTasks;
 using Dratavo.Radium.Mods;
 using Dratavo.Radium.Utilities;
@@ -92,6 +93,8 @@ public class ModpackInstanceService : IModpackInstanceService
     private readonly IModpackOptionsService _modpackOptionsService;
     private readonly Dictionary<GameId, IConcreteProjectEnabler> _projectEnablers;
     private readonly IInstalledProjectEventProcessor _installedProjectEventProcessor;
+    private readonly IModpacksImportService _modpacksImportService;
+    private readonly IEnumerable<IConcreteModpacksImportService> _importStrategies;
 
     /// <summary>
     ///     Initializes a new instance of the <see cref="ModpackInstanceService" /> class with the specified dependencies.
@@ -146,8 +149,12 @@ public class ModpackInstanceService : IModpackInstanceService
         ISettingsRepository settingsRepository,
         IModpackOptionsService modpackOptionsService,
         IEnumerable<IConcreteProjectEnabler> projectEnablers,
-        IInstalledProjectEventProcessor installedProjectEventProcessor)
+        IInstalledProjectEventProcessor installedProjectEventProcessor,
+        IModpacksImportService modpacksImportService,
+        IEnumerable<IConcreteModpacksImportService> importStrategies)
     {
+        _modpacksImportService = modpacksImportService;
+        _importStrategies = importStrategies;
         _logger = logger;
         _modpackInstanceRepository = modpackInstanceRepository;
         _gameInstanceRepository = gameInstanceRepository;
@@ -1412,6 +1419,32 @@ public class ModpackInstanceService : IModpackInstanceService
             DeleteFolderInstallTask.Create(null,
                 new DirectoryInfo(backupPath),
                 null, false).RunImmediatelyAsync());
+    }
+
+    /// <inheritdoc />
+    public Task ImportModpackAsync(int gameId, string sourceZipPath, bool deleteSource, IReadOnlyList<string> excludedFiles)
+    {
+        var strategy = _importStrategies.FirstOrDefault(s => s.GameId == (GameId)gameId) ??
+                       throw new NotSupportedException($"No modpack import for game {gameId}");
+        strategy.InstallTaskManager.Enqueue(_modpackInstallTaskFactory.CreateImportModpackTask(strategy, sourceZipPath, deleteSource, excludedFiles));
+        return Task.CompletedTask;
+    }
+
+    /// <inheritdoc />
+    public Task<Dratavo.Domain.Modpacks.Import.GetModpackZipInfoResult> GetModpackZipInfoAsync(string sourceZipPath)
+    {
+        return Task.FromResult(_modpacksImportService.GetModpackZipInfo(sourceZipPath));
+    }
+
+    /// <inheritdoc />
+    public async Task DeleteModpackAsync(string modpackId, bool deleteBackups, string operationId)
+    {
+        if (GetInstanceForCleanup(modpackId) is MinecraftGameInstance minecraftGameInstance)
+        {
+            _minecraftInstanceService.Delete(minecraftGameInstance, deleteBackups, operationId);
+            return;
+        }
+        await _modpacksDeletionService.DeleteModpackAsync(modpackId, operationId);
     }
 
     #endregion

@@ -25,6 +25,7 @@ namespace Dratavo.Radium.Modpacks
       builder.RegisterType<ChangeProjectActiveStateTask>();
       builder.RegisterType<ExportModpackTask>();
       builder.RegisterType<ImportModpackTask>();
+      builder.RegisterType<InstallModpackTask>();
       builder.RegisterType<ExportStrategy>().As<IExportStrategy>().SingleInstance();
       builder.RegisterType<ModlistHtmlGenerator>().As<IModlistHtmlGenerator>().SingleInstance();
       builder.RegisterType<ExtraOverrideFilesService>().As<IExtraOverrideFilesService>().SingleInstance();

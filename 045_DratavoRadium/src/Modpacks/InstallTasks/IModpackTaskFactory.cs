@@ -5,6 +5,7 @@ using Dratavo.Domain.Modpacks.Export;
 using Dratavo.Domain.Modpacks.Projects;
 using Dratavo.Domain.Projects;
 using Dratavo.Radium.InstallManagement;
+using Dratavo.Radium.Modpacks.Import;
 
 namespace Dratavo.Radium.Modpacks.InstallTasks
 {
@@ -25,5 +26,13 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
         /// Exports the instance's selected files and projects to a modpack zip.
         /// </summary>
         ExportModpackTask CreateExportModpackTask(string installPath, GameId gameId, IEnumerable<IProjectInstance> projects, string instanceId, ExportModpackSelectionItem selectionRoot, string exportPath, string profileName, string packageVersion, string imagePath, int? recommendedRam = null, bool excludeJarsFromOverrides = false, string operationId = null);
+        /// <summary>
+        /// Installs the modpack project's file as a new modpack instance.
+        /// </summary>
+        IInstallTask CreateInstallModpackTask(int projectId, int fileId, string operationId);
+        /// <summary>
+        /// Imports a modpack zip through the game's import strategy; the instance is created when the task is built.
+        /// </summary>
+        IInstallTask CreateImportModpackTask(IConcreteModpacksImportService strategy, string sourceZipPath, bool deleteSource, IReadOnlyList<string> excludedFiles);
     }
 }

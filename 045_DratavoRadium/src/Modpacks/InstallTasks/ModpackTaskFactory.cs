@@ -7,6 +7,7 @@ using Dratavo.Domain.Modpacks.Projects;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects;
 using Dratavo.Radium.InstallManagement;
+using Dratavo.Radium.Modpacks.Import;
 
 namespace Dratavo.Radium.Modpacks.InstallTasks
 {
@@ -22,10 +23,16 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 
 		private readonly ExportModpackTask.Factory _exportModpackTaskFactory;
 
+		private readonly InstallModpackTask.Factory _installModpackTaskFactory;
+
+		private readonly ImportModpackTask.Factory _importModpackTaskFactory;
+
 		private readonly IModpackInstanceRepository _modpackInstanceRepository;
 
-		public ModpackTaskFactory(InstallProjectsToModpackTask.Factory installProjectsToModpackTask, DeleteModpackInstallTask.Factory deleteModpackInstallTaskFactory, ExportModpackTask.Factory exportModpackTaskFactory, IModpackInstanceRepository modpackInstanceRepository, IFileSystemService fileSystemService)
+		public ModpackTaskFactory(InstallProjectsToModpackTask.Factory installProjectsToModpackTask, DeleteModpackInstallTask.Factory deleteModpackInstallTaskFactory, ExportModpackTask.Factory exportModpackTaskFactory, InstallModpackTask.Factory installModpackTaskFactory, ImportModpackTask.Factory importModpackTaskFactory, IModpackInstanceRepository modpackInstanceRepository, IFileSystemService fileSystemService)
 		{
+			_installModpackTaskFactory = installModpackTaskFactory;
+			_importModpackTaskFactory = importModpackTaskFactory;
 			_installProjectsToModpackTaskFactory = installProjectsToModpackTask;
 			_deleteModpackInstallTaskFactory = deleteModpackInstallTaskFactory;
 			_exportModpackTaskFactory = exportModpackTaskFactory;
@@ -46,6 +53,16 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		public ExportModpackTask CreateExportModpackTask(string installPath, GameId gameId, IEnumerable<IProjectInstance> projects, string instanceId, ExportModpackSelectionItem selectionRoot, string exportPath, string profileName, string packageVersion, string imagePath, int? recommendedRam = null, bool excludeJarsFromOverrides = false, string operationId = null)
 		{
 			return _exportModpackTaskFactory(installPath, gameId, projects, instanceId, selectionRoot, exportPath, profileName, packageVersion, imagePath, recommendedRam, excludeJarsFromOverrides, operationId);
+		}
+
+		public IInstallTask CreateInstallModpackTask(int projectId, int fileId, string operationId)
+		{
+			return _installModpackTaskFactory(projectId, fileId, operationId);
+		}
+
+		public IInstallTask CreateImportModpackTask(IConcreteModpacksImportService strategy, string sourceZipPath, bool deleteSource, IReadOnlyList<string> excludedFiles)
+		{
+			return _importModpackTaskFactory(strategy, sourceZipPath, deleteSource, excludedFiles);
 		}
 	}
 }

@@ -4,6 +4,7 @@ using Dratavo.Plugin.API.Requests.Modpack;
 using Dratavo.Plugin.Request;
 using FenlaLia.Contract;
 using FenlaLia.Contract.Modpack;
+using Dratavo.Domain.Modpacks;
 using System.Threading.Tasks;
 
 namespace Dratavo.Plugin.API.Handlers.Modpack

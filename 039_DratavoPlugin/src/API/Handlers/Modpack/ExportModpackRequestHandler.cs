@@ -67,10 +67,10 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             }
             catch (System.OperationCanceledException operationCanceledException)
             {
-                // Cancellation carries the UserCancelled reason so the caller can tell it apart
+                // Cancellation carries the Cancelled reason so the caller can tell it apart
                 // from an error, and it is not logged.
                 request.Callback(new CallbackResult(false, operationCanceledException.Message,
-                    OperationCompletionReason.UserCancelled.ToString()));
+                    OperationCompletionReason.Cancelled.ToString()));
             }
             catch (System.Exception exception)
             {

@@ -46,7 +46,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
 
             if (requestModel.GameId == (int)GameId.Minecraft)
             {
-                await _minecraftAppService.CreateModpackAsync(requestModel.ProjectId, requestModel.FileId, requestModel.Name, requestModel.InstallSource, requestModel.OperationId);
+                await _minecraftAppService.CreateModpackAsync(requestModel.ProjectId, requestModel.FileId, requestModel.Name, (InstallSource)requestModel.InstallSource, requestModel.OperationId);
             }
             else
             {
