@@ -77,7 +77,7 @@ namespace Dratavo.Games.Minecraft
             {
                 // ParentAddon may be null for a mod with no known addon record; such mods
                 // contribute no file ids.
-                GameVersionLatestFile[] files = modInstance.ParentAddon?.GameVersionLatestFiles.Where(gv => gv.GameVersion == gameInstance.GameVersion)
+                GameVersionLatestFile[] files = modInstance.Mod?.GameVersionLatestFiles.Where(gv => gv.GameVersion == gameInstance.GameVersion)
                                                                    .OrderByDescending(gv => gv.ProjectFileId)
                                                                    .ToArray();
                 if (files is not null && !files.IsEmpty())
@@ -89,7 +89,7 @@ namespace Dratavo.Games.Minecraft
 
             // With no ids the server is not queried at all, and the empty case takes the same
             // early return as an empty response.
-            IEnumerable<ProjectFile> projectFiles = fileIds.IsEmpty() ? null : await _projectRepository.GetProjectFilesFromServerAsync(fileIds);
+            IEnumerable<ProjectFile> projectFiles = fileIds.IsEmpty() ? null : await Radium.Core.BadServiceLocator.Instance.AddonServiceClient.GetProjectFilesAsync(fileIds);
             if (projectFiles == null || projectFiles.IsEmpty())
             {
                 Logger.Warn("No latest files found for instance");
@@ -107,15 +107,15 @@ namespace Dratavo.Games.Minecraft
                 }
                 foreach (ProjectFile projectFile in modFilesGroup)
                 {
-                    if (addonInstance.ParentAddon.Files is null)
+                    if (addonInstance.Mod.Files is null)
                     {
-                        addonInstance.ParentAddon.Files = new Dictionary<int, ProjectFile>();
+                        addonInstance.Mod.Files = new Dictionary<int, ProjectFile>();
                     }
                     // Files already cached keep their existing entry; Add would throw on a
                     // duplicate key.
-                    if (!addonInstance.ParentAddon.Files.ContainsKey(projectFile.Id))
+                    if (!addonInstance.Mod.Files.ContainsKey(projectFile.Id))
                     {
-                        addonInstance.ParentAddon.Files.Add(projectFile.Id, projectFile);
+                        addonInstance.Mod.Files.Add(projectFile.Id, projectFile);
                     }
                 }
 

@@ -33,7 +33,7 @@ namespace Dratavo.Games.Minecraft.Export
             _settingsRepository     = settingsRepository;
         }
 
-        public GameId GameId => GameIds.Minecraft;
+        public GameId GameId => GameId.Minecraft;
 
         public Task TrackTaskProgressAsync(string instanceId, IInstallTask task)
         {
@@ -230,7 +230,7 @@ namespace Dratavo.Games.Minecraft.Export
             // Only the first loader is looked at; BuildManifestAsync adds at most one, the
             // primary.
             var modloader    = manifest.Minecraft.ModLoaders.First();
-            var modloaderType = modloader.ID.GetModloaderTypeFromName();
+            var modloaderType = MinecraftModloaderHelpers.GetModloaderTypeFromName(modloader.ID);
 
             // Any file already in the list from project 306612 or 634179 counts as the loader's
             // API mod being present, so nothing is added then; this check runs before the
@@ -242,7 +242,7 @@ namespace Dratavo.Games.Minecraft.Export
             }
 
             // Loader types with no API project id get no extra resource.
-            if (!modloaderType.TryGetModloaderApiProjectId(out var apiModId))
+            if (!MinecraftModloaderHelpers.TryGetModloaderApiProjectId(modloaderType, out var apiModId))
             {
                 return resources;
             }
@@ -283,12 +283,12 @@ namespace Dratavo.Games.Minecraft.Export
                 ID      = instance.BaseModLoader.Name
             };
 
-            var type = modloader.ID.GetModloaderTypeFromName();
+            var type = MinecraftModloaderHelpers.GetModloaderTypeFromName(modloader.ID);
             // Fabric and Quilt names are reduced with ExtractModLoaderName before being written.
             // Other loaders keep the full BaseModLoader name.
             if (type == ModLoaderType.Fabric || type == ModLoaderType.Quilt)
             {
-                modloader.ID = modloader.ID.ExtractModLoaderName();
+                modloader.ID = MinecraftModloaderHelpers.ExtractModLoaderName(modloader.ID);
             }
 
             return modloader;

@@ -20,6 +20,7 @@ namespace Dratavo.Domain.Projects.Files
         Baking = 13,
         AwaitingPublishing = 14,
         FailedPublishing = 15,
-        DependencyDownloadFailed = 16
+        DependencyDownloadFailed = 16,
+        Custom = 17
     }
 }
