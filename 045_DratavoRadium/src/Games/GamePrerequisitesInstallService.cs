@@ -29,7 +29,7 @@ namespace Dratavo.Radium.Games
 
             installTask.Completed += (args) =>
             {
-                if (args.Reason == InstallTaskCompletionReason.Successful)
+                if (args.Reason == Domain.Projects.Operation.OperationCompletionReason.Successful)
                 {
                     _eventBusService.Publish(new GamePrerequisitesInstallCompletedEvent(gameId), new CancellationToken());
                 }

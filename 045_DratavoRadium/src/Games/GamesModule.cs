@@ -2,6 +2,7 @@ using Autofac;
 using Dratavo.Domain.Games.Detection;
 using Dratavo.Domain.Games.Instance;
 using Dratavo.Domain.Games.Launch;
+using Dratavo.Domain.Games.Prerequisites;
 using Dratavo.Radium.Games.Adapters;
 using Dratavo.Radium.Games.GameInstanceGameAdapters;
 using Dratavo.Radium.Games.Instance;
@@ -23,6 +24,7 @@ namespace Dratavo.Radium.Games
             builder.RegisterType<GameDetectionService>().As<IGameDetectionService>().SingleInstance();
             builder.RegisterType<GameLaunchService>().As<IGameLaunchService>().SingleInstance();
             builder.RegisterType<GameService>().SingleInstance();
+            builder.RegisterType<GamePrerequisitesInstallService>().As<IGamePrerequisitesInstallService>().SingleInstance();
             builder.RegisterModule<GameAdapterModule>();
             builder.RegisterModule<GameInstanceAdapterModule>();
         }

@@ -7,9 +7,10 @@ using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Prerequisites;
 using Dratavo.Domain.Mods.Files;
 using Dratavo.Domain.Mods.Files.Integrity;
+using Dratavo.Domain.Projects;
+using Dratavo.Domain.Projects.Files;
 using Dratavo.Logging;
 using Dratavo.Radium.Addons;
-using Dratavo.Radium.Addons.Installation;
 using Dratavo.Radium.Mods;
 
 namespace Dratavo.Radium.InstallManagement
@@ -24,24 +25,24 @@ namespace Dratavo.Radium.InstallManagement
         private readonly GameId _gameId;
         private readonly string _guid;
 
-        private readonly IInstalledModRepository _installedModRepository;
-        private readonly IModFileVerificationService _modFileVerificationService;
+        private readonly IProjectRepository _projectRepository;
+        private readonly IProjectFileService _projectFileService;
         private readonly IGamePrerequisitesService _gamePrerequisitesService;
         private readonly ILogger _logger;
 
-        public GamePrerequisitesInstallTask(ILogger logger, IInstalledModRepository installedModRepository, IModFileVerificationService modFileVerificationService, IGamePrerequisitesService gamePrerequisitesService,
+        public GamePrerequisitesInstallTask(ILogger logger, IProjectRepository projectRepository, IProjectFileService projectFileService, IGamePrerequisitesService gamePrerequisitesService,
             IInstallTask parentInstallTask, GameId gameId, string guid) : base(parentInstallTask)
         {
             _logger = logger;
-            _installedModRepository = installedModRepository;
-            _modFileVerificationService = modFileVerificationService;
+            _projectRepository = projectRepository;
+            _projectFileService = projectFileService;
             _gamePrerequisitesService = gamePrerequisitesService;
             _gameId = gameId;
             _guid = guid;
         }
 
         /// <inheritdoc />
-        public override async Task<object> RunAsync()
+        protected override async Task<object> OnRunAsync()
         {
             try
             {
@@ -52,24 +53,10 @@ namespace Dratavo.Radium.InstallManagement
                 {
                     _logger.Info($"Found prerequisite: {prerequisiteId} for game {_gameId}");
 
-                    BrowsableAddon addon = _installedModRepository.GetAddonById(prerequisiteId, true);
-                    Uri downloadUrl = ModDownloadUrlBuilder.Build(addon.DefaultFile.DownloadUrl);
+                    Project addon = await _projectRepository.GetProjectByIdAsync(prerequisiteId, true);
 
-                    // Download prerequesite to temp location
-                    string zippedFilename = Utility.GetNextTempfile(".zip");
-                    await DownloadAsync(downloadUrl, zippedFilename);
-
-                    // Unzip prerequesite
-                    string unzippedFolder = Path.Combine(Utility.TempPath, Utility.UniqueNumber.ToString()); // folder name will be UniqueNumber
-                    ZipUtils.ExtractZipWithExecutables(new FileInfo(zippedFilename), new DirectoryInfo(unzippedFolder));
-
-                    // Verify file integrity
-                    var verificationStatus = _modFileVerificationService.VerifyFile(zippedFilename, addon.DefaultFile);
-                    if (verificationStatus != Dratavo.TechService.Mods.Files.Integrity.VerificationStatus.Success)
-                    {
-                        _logger.Error($"File {unzippedFolder} failed the integrity check. Aborting mod {addon?.Name} - ({addon?.ModID}) installation");
-                        throw new ModFileIntegrityCheckFailedException("Mod file integrity check failed");
-                    }
+                    // Download, verify and unzip the prerequisite's default file to a temp folder
+                    string unzippedFolder = await _projectFileService.GetAsync(new FileQueryArgs(addon, null, addon.DefaultFile, OperationContext));
 
                     extractedPrerequisitesFolders.Add(_gameId, unzippedFolder);
                 }

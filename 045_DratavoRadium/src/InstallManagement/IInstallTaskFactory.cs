@@ -36,5 +36,10 @@ namespace Dratavo.Radium.InstallManagement
         /// Installs what the project needs before the project itself.
         /// </summary>
         IInstallTask CreateProjectPrerequisitesInstallTask(IInstallTask parentInstallTask, GameId gameId, string gameInstanceId, int projectId);
+
+        /// <summary>
+        /// Installs the game's own prerequisites into the game instance with the given guid.
+        /// </summary>
+        IInstallTask CreateGamePrerequisitesInstallTask(IInstallTask parentInstallTask, GameId gameId, string guid);
     }
 }

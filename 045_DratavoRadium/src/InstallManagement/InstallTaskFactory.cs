@@ -15,13 +15,20 @@ namespace Dratavo.Radium.InstallManagement
 		private readonly AddOnInstallTask.Factory _addonInstallTaskFactory;
 		private readonly ProjectPrerequisitesInstallTask.Factory _projectPrerequisitesInstallTaskFactory;
 		private readonly ProjectInstallTask.Factory _projectInstallTaskFactory;
+		private readonly GamePrerequisitesInstallTask.Factory _gamePrerequisitesInstallTaskFactory;
 
-		public InstallTaskFactory(DeleteFilesInstallTask.Factory deleteFilesInstallTaskFactory, AddOnInstallTask.Factory addonInstallTaskFactory, ProjectPrerequisitesInstallTask.Factory projectPrerequisitesInstallTaskFactory, ProjectInstallTask.Factory projectInstallTaskFactory)
+		public InstallTaskFactory(DeleteFilesInstallTask.Factory deleteFilesInstallTaskFactory, AddOnInstallTask.Factory addonInstallTaskFactory, ProjectPrerequisitesInstallTask.Factory projectPrerequisitesInstallTaskFactory, ProjectInstallTask.Factory projectInstallTaskFactory, GamePrerequisitesInstallTask.Factory gamePrerequisitesInstallTaskFactory)
 		{
 			this._deleteFilesInstallTaskFactory = deleteFilesInstallTaskFactory;
 			this._addonInstallTaskFactory = addonInstallTaskFactory;
 			this._projectPrerequisitesInstallTaskFactory = projectPrerequisitesInstallTaskFactory;
 			this._projectInstallTaskFactory = projectInstallTaskFactory;
+			this._gamePrerequisitesInstallTaskFactory = gamePrerequisitesInstallTaskFactory;
+		}
+
+		public IInstallTask CreateGamePrerequisitesInstallTask(IInstallTask parentInstallTask, GameId gameId, string guid)
+		{
+			return _gamePrerequisitesInstallTaskFactory(parentInstallTask, gameId, guid);
 		}
 
 		public IInstallTask CreateProjectPrerequisitesInstallTask(IInstallTask parentInstallTask, GameId gameId, string gameInstanceId, int projectId)

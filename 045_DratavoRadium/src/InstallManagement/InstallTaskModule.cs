@@ -13,6 +13,7 @@ namespace Dratavo.Radium.InstallManagement
 			builder.RegisterType<AddOnInstallTask>();
 			builder.RegisterType<ProjectPrerequisitesInstallTask>();
 			builder.RegisterType<ProjectInstallTask>();
+			builder.RegisterType<GamePrerequisitesInstallTask>();
 			builder.RegisterType<InstallTaskManagerProvider>().As<IInstallTaskManagerProvider>().SingleInstance();
 		}
 	}
