@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Dratavo.Radium.DesktopService.Framework;
-using Dratavo.Radium.Minecraft.DesktopService.Extensions;
 
 namespace Dratavo.Radium.Minecraft.DesktopService
 {

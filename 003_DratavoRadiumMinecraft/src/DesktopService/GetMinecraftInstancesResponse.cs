@@ -1,5 +1,6 @@
 using Dratavo.Radium.DesktopService.Framework;
 using Dratavo.Radium.Minecraft.DesktopService.Models;
+using FenlaLia.Contract.Modpack;
 
 namespace Dratavo.Radium.Minecraft.DesktopService
 {
