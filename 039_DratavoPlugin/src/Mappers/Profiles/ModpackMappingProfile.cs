@@ -1,6 +1,7 @@
 using AutoMapper;
 using FenlaLia.Contract.Modpack;
 using Dratavo.Domain.Modpacks.Create;
+using Dratavo.Domain.Modpacks.Export;
 
 namespace Dratavo.Plugin.Mappers.Profiles;
 
@@ -16,5 +17,8 @@ internal class ModpackMappingProfile : Profile
         // the members both need.
         CreateMap<CreateModpackRequestModel, CreateModpackArgs>();
         CreateMap<CloneModpackRequestModel, CreateModpackArgs>();
+        // An export request's selection tree becomes the domain command the export service reads.
+        CreateMap<ExportModpackRequestModel, ExportModpackCommand>();
+        CreateMap<ExportModpackItemModel, ExportModpackItem>();
     }
 }
