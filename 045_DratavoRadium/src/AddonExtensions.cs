@@ -5,15 +5,11 @@ using System.Linq;
 using System.Text;
 using Dratavo.Common.IO;
 using Dratavo.Domain.Projects;
-using Dratavo.Domain.Extensions;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Projects.Files;
-using Dratavo.Domain.Projects.Directory;
 using Dratavo.Common.Extensions;
-using Dratavo.Domain.Projects.SlugProjects;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Dratavo.Domain.Profile;
 
 public static class AddonExtensions
 {
@@ -30,7 +26,7 @@ public static class AddonExtensions
 	/// <summary>
 	/// Never throws; any bad or empty input gives an all-zero Version (0.0).
 	/// </summary>
-	public static Version ParseGameVersion(string gameVersion)
+	public static Version ParseGameVersion(this string gameVersion)
 	{
         try
 		{

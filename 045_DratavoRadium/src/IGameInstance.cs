@@ -38,6 +38,11 @@ namespace Dratavo.Radium
 		bool IsInitialized { get; }
 		bool IsBusy { get; }
 		bool IsInstalling { get; }
+		/// <summary>
+		/// Collects the changes made on this thread until the returned scope is disposed, then
+		/// notifies them once.
+		/// </summary>
+		IDisposable BeginChange();
 		bool IsScanning { get; }
 		bool HasSufficientPermissions { get; }
 		bool RaisesLagunaEvents { get; }

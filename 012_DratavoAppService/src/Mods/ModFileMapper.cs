@@ -106,7 +106,7 @@ internal class ModFileMapper : IModFileMapper
 
         if (hasServer && hasClient)
         {
-            return FileEnvironmentTypeModel.Both;
+            return FileEnvironmentTypeModel.ClientAndServer;
         }
 
         if (hasClient)

@@ -423,6 +423,7 @@ namespace Dratavo.Radium.Addons
         }
 
         public IEnumerable<ModTags> Tags { get; set; }
+        public ModCategory Category { get; set; }
         public bool IsInstalling => this.InstallToken != null && this.InstallToken.IsActive;
 
         /// <summary>

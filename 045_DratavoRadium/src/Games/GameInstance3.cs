@@ -799,7 +799,34 @@ namespace Dratavo.Radium.Games
 				return;
 			}
 
+			// Inside a BeginChange scope on this thread the change is collected and notified once
+			// when the scope ends.
+			if (_notificationsAggregation.TryGetValue(Thread.CurrentThread.ManagedThreadId, out var changesInfo))
+			{
+				changesInfo.Reason.Add(reason);
+				if (!string.IsNullOrEmpty(info))
+				{
+					changesInfo.Info.Add(info);
+				}
+				return;
+			}
+
 			BadServiceLocator.Instance?.GameInstanceRepository?.NotifyGameInstanceChanged(this, new GameInstanceChangesInfo(reason, info));
+		}
+
+		private readonly ConcurrentDictionary<int, GameInstanceChangesInfo> _notificationsAggregation = new ConcurrentDictionary<int, GameInstanceChangesInfo>();
+
+		public IDisposable BeginChange()
+		{
+			var threadId = Thread.CurrentThread.ManagedThreadId;
+			_notificationsAggregation[threadId] = new GameInstanceChangesInfo();
+			return new DisposeAction(() =>
+			{
+				if (_notificationsAggregation.TryRemove(threadId, out var changesInfo) && changesInfo.Reason.Count > 0)
+				{
+					BadServiceLocator.Instance?.GameInstanceRepository?.NotifyGameInstanceChanged(this, changesInfo);
+				}
+			});
 		}
 
 		/// <summary>
