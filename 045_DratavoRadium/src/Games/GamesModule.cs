@@ -24,6 +24,11 @@ namespace Dratavo.Radium.Games
             builder.RegisterType<GameDetectionService>().As<IGameDetectionService>().SingleInstance();
             builder.RegisterType<GameLaunchService>().As<IGameLaunchService>().SingleInstance();
             builder.RegisterType<GameService>().SingleInstance();
+            builder.RegisterType<Steam.SteamService>().As<Steam.ISteamService>().SingleInstance();
+            builder.RegisterType<Steam.SteamGamePathRepository>().As<Steam.ISteamGamePathRepository>().SingleInstance();
+            builder.RegisterType<Steam.SteamGamePathExtractor>().As<Steam.ISteamGamePathExtractor>().SingleInstance();
+            builder.RegisterType<Detection.ScanFoldersResolver>().As<IScanFoldersResolver>().SingleInstance();
+            builder.RegisterType<AddonScan.AddonsScanService>().As<AddonScan.IAddonsScanService>().SingleInstance();
             builder.RegisterType<GamePrerequisitesInstallService>().As<IGamePrerequisitesInstallService>().SingleInstance();
             builder.RegisterModule<GameAdapterModule>();
             builder.RegisterModule<GameInstanceAdapterModule>();

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
+using WebSocketSharp;
+using Xunit;
+
+namespace Dratavo.Tests.Host
+{
+    /// <summary>
+    /// Starts the agent program as the UI does and drives it through its WebSocket.
+    /// </summary>
+    public class AgentHostTests : IDisposable
+    {
+        private readonly string _appData = Path.Combine(Path.GetTempPath(), "agent-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_appData, true); } catch { }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private Process StartAgent(string args)
+        {
+            var exe = Path.Combine(Path.GetDirectoryName(typeof(AgentHostTests).Assembly.Location), "Dratavo.Agent.exe");
+            var info = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "\"" + exe + "\" " + args)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(info);
+        }
+
+        [Fact]
+        public void TheAgentAnswersItsCallsAndEndsOnShutdown()
+        {
+            var port = FreePort();
+            using (var agent = StartAgent($"--port {port} --clientId Overwolf --appDataPath \"{_appData}\""))
+            {
+                var replies = new BlockingCollection<JObject>();
+                using (var socket = new WebSocket($"ws://127.0.0.1:{port}/LandeZo"))
+                {
+                    socket.OnMessage += (s, e) => replies.Add(JObject.Parse(e.Data));
+                    var deadline = DateTime.UtcNow.AddSeconds(60);
+                    while (true)
+                    {
+                        socket.Connect();
+                        if (socket.ReadyState == WebSocketState.Open || DateTime.UtcNow > deadline) break;
+                        System.Threading.Thread.Sleep(200);
+                    }
+                    Assert.Equal(WebSocketState.Open, socket.ReadyState);
+
+                    JObject Call(string name, int id, string args)
+                    {
+                        socket.Send($"{{\"type\":\"method\",\"name\":\"{name}\",\"id\":{id},\"args\":{args}}}");
+                        while (replies.TryTake(out var reply, TimeSpan.FromSeconds(60)))
+                        {
+                            if ((string)reply["type"] == "callback" && (int)reply["id"] == id) return reply;
+                        }
+                        throw new TimeoutException(name);
+                    }
+
+                    var state = Call("getAgentState", 1, "[]");
+                    Assert.Equal("getAgentState", (string)state["name"]);
+                    Assert.NotNull(state["result"]["success"]);
+
+                    var init = Call("init", 2, "[null]");
+                    Assert.Equal("init", (string)init["name"]);
+                    Assert.NotNull(init["result"]["success"]);
+
+                    var shutdown = Call("shutdown", 3, "[]");
+                    Assert.Equal("shutdown", (string)shutdown["name"]);
+                }
+                Assert.True(agent.WaitForExit(60000));
+                Assert.Equal(0, agent.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void AnUnknownClientIdEndsTheAgentWithItsError()
+        {
+            using (var agent = StartAgent($"--port {FreePort()} --clientId Nobody --appDataPath \"{_appData}\""))
+            {
+                var output = agent.StandardOutput.ReadToEnd();
+                Assert.True(agent.WaitForExit(30000));
+                Assert.Equal(1, agent.ExitCode);
+                Assert.Contains("Unknown client identifier Nobody", output);
+            }
+        }
+    }
+}
