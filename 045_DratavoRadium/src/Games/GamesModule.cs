@@ -7,6 +7,7 @@ using Dratavo.Radium.Games.Adapters;
 using Dratavo.Radium.Games.GameInstanceGameAdapters;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.Games.Services.Implementations;
+using Dratavo.Radium.Games.Steam;
 
 namespace Dratavo.Radium.Games
 {
@@ -24,6 +25,9 @@ namespace Dratavo.Radium.Games
             builder.RegisterType<GameDetectionService>().As<IGameDetectionService>().SingleInstance();
             builder.RegisterType<GameLaunchService>().As<IGameLaunchService>().SingleInstance();
             builder.RegisterType<GameService>().SingleInstance();
+            builder.RegisterType<SteamService>().As<ISteamService>().SingleInstance();
+            builder.RegisterType<SteamGamePathRepository>().As<ISteamGamePathRepository>().SingleInstance();
+            builder.RegisterType<SteamGamePathExtractor>().As<ISteamGamePathExtractor>().SingleInstance();
             builder.RegisterType<GamePrerequisitesInstallService>().As<IGamePrerequisitesInstallService>().SingleInstance();
             builder.RegisterModule<GameAdapterModule>();
             builder.RegisterModule<GameInstanceAdapterModule>();
