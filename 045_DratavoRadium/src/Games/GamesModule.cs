@@ -7,6 +7,7 @@ using Dratavo.Radium.Games.Adapters;
 using Dratavo.Radium.Games.GameInstanceGameAdapters;
 using Dratavo.Radium.Games.Instance;
 using Dratavo.Radium.Games.Services.Implementations;
+using Dratavo.Radium.Games.Steam;
 
 namespace Dratavo.Radium.Games
 {
@@ -24,9 +25,9 @@ namespace Dratavo.Radium.Games
             builder.RegisterType<GameDetectionService>().As<IGameDetectionService>().SingleInstance();
             builder.RegisterType<GameLaunchService>().As<IGameLaunchService>().SingleInstance();
             builder.RegisterType<GameService>().SingleInstance();
-            builder.RegisterType<Steam.SteamService>().As<Steam.ISteamService>().SingleInstance();
-            builder.RegisterType<Steam.SteamGamePathRepository>().As<Steam.ISteamGamePathRepository>().SingleInstance();
-            builder.RegisterType<Steam.SteamGamePathExtractor>().As<Steam.ISteamGamePathExtractor>().SingleInstance();
+            builder.RegisterType<SteamService>().As<ISteamService>().SingleInstance();
+            builder.RegisterType<SteamGamePathRepository>().As<ISteamGamePathRepository>().SingleInstance();
+            builder.RegisterType<SteamGamePathExtractor>().As<ISteamGamePathExtractor>().SingleInstance();
             builder.RegisterType<Detection.ScanFoldersResolver>().As<IScanFoldersResolver>().SingleInstance();
             builder.RegisterType<AddonScan.AddonsScanService>().As<AddonScan.IAddonsScanService>().SingleInstance();
             builder.RegisterType<GamePrerequisitesInstallService>().As<IGamePrerequisitesInstallService>().SingleInstance();

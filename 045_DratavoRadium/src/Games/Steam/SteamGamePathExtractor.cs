@@ -1,15 +1,15 @@
 using System;
+using System.IO;
+using System.Linq;
 
 namespace Dratavo.Radium.Games.Steam
 {
     /// <summary>
-    /// The part of a detection hint path below steamapps\common (the game's own folder and what
-    /// follows), or null when the hint does not point into a Steam library.
+    /// Keeps the part of a path from its steamapps folder on (e.g. steamapps\common\Game), which
+    /// stands under any Steam library; a path without a steamapps folder gives null.
     /// </summary>
-    public class SteamGamePathExtractor : ISteamGamePathExtractor
+    internal class SteamGamePathExtractor : ISteamGamePathExtractor
     {
-        private const string CommonFolder = "steamapps/common/";
-
         public string GetRelativeGamePath(string path)
         {
             if (string.IsNullOrEmpty(path))
@@ -17,15 +17,14 @@ namespace Dratavo.Radium.Games.Steam
                 return null;
             }
 
-            var normalized = path.Replace('\\', '/');
-            var index = normalized.IndexOf(CommonFolder, StringComparison.OrdinalIgnoreCase);
+            var parts = path.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var index = Array.FindIndex(parts, part => string.Equals(part, "steamapps", StringComparison.OrdinalIgnoreCase));
             if (index < 0)
             {
                 return null;
             }
 
-            var relative = normalized.Substring(index + CommonFolder.Length).Trim('/');
-            return relative.Length == 0 ? null : relative.Replace('/', System.IO.Path.DirectorySeparatorChar);
+            return Path.Combine(parts.Skip(index).ToArray());
         }
     }
 }

@@ -1,19 +1,16 @@
 using System.Collections.Generic;
+using Dratavo.Radium.Utilities;
 
 namespace Dratavo.Radium.Games.Steam
 {
     /// <summary>
-    /// The folders Steam installs games into (each library's steamapps\common).
+    /// The Steam library folders, to which a path from ISteamGamePathExtractor is relative.
     /// </summary>
-    public class SteamGamePathRepository : ISteamGamePathRepository
+    internal class SteamGamePathRepository : ISteamGamePathRepository
     {
-        private readonly ISteamService _steamService;
-
-        public SteamGamePathRepository(ISteamService steamService)
+        public IEnumerable<string> GetAll()
         {
-            _steamService = steamService;
+            return SteamFoldersUtility.GetAllSteamLibraries();
         }
-
-        public IEnumerable<string> GetAll() => _steamService.GetGameFolders();
     }
 }
