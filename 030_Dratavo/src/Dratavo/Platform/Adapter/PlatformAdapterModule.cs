@@ -13,6 +13,8 @@ namespace Dratavo.Platform.Adapter
         {
             builder.RegisterType<ForegroundWindowDetector>().As<IForegroundWindowDetector>().SingleInstance();
             builder.RegisterType<ExcludedPathsRepository>().As<IExcludedPathsRepository>().SingleInstance();
+            builder.RegisterType<Games.Minecraft.MinecraftPathResolver>().As<Dratavo.Domain.Minecraft.Launcher.IMinecraftPathResolver>().SingleInstance();
+            builder.RegisterType<Games.Minecraft.MCLauncherInstallationValidator>().As<Dratavo.Domain.Minecraft.Launcher.IMCLauncherInstallationValidator>().SingleInstance();
         }
     }
 }
