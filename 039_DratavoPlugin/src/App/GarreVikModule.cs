@@ -22,6 +22,7 @@ namespace Dratavo.Plugin.App
             builder.RegisterType<GarreVikWrapper>().SingleInstance();
             builder.RegisterType<ModSettingsService>().As<IModSettingsService>().SingleInstance();
             builder.RegisterType<InitializationService>().As<IInitializationService>().SingleInstance();
+            builder.RegisterType<TwitchMigration>().As<ITwitchMigration>().SingleInstance();
             builder.RegisterType<BasePeriodicTaskImplementation>().SingleInstance();
             builder.RegisterType<PeriodicTasks>().SingleInstance();
             

@@ -12,7 +12,7 @@ namespace Dratavo.Plugin.App
     /// Copies game-instance files and reads Minecraft settings from an earlier Twitch app folder
     /// under the user's Library/Application Support.
     /// </summary>
-    sealed class TwitchMigration
+    sealed class TwitchMigration : ITwitchMigration
     {
         private const string kTwitchUnInstallLocationKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\{DEE70742-F4E9-44CA-B2B9-EE95DCF37295}";
         private const string kInstallLocationKey = "InstallLocation";
@@ -21,6 +21,10 @@ namespace Dratavo.Plugin.App
         private const string kMinecraftUserSettings = "MinecraftSettings.json";
 
         private const string kMinecraftGameInstance = "MinecraftGameInstance.json";
+
+        void ITwitchMigration.Migrate(bool overrideExisting) => Migrate(overrideExisting);
+
+        MinecraftSettings ITwitchMigration.GetMinecraftSettings() => GetMinecraftSettings();
 
         public static void Migrate(bool overrideExisting = false)
         {

@@ -23,6 +23,7 @@ namespace Dratavo.Radium.Games
             builder.RegisterType<GameInstanceScanService>().As<IGameInstanceScanService>().SingleInstance();
             builder.RegisterType<GameDetectionService>().As<IGameDetectionService>().SingleInstance();
             builder.RegisterType<GameLaunchService>().As<IGameLaunchService>().SingleInstance();
+            builder.RegisterType<AddonScan.AddonsScanService>().As<AddonScan.IAddonsScanService>().SingleInstance();
             builder.RegisterType<GameService>().SingleInstance();
             builder.RegisterType<GamePrerequisitesInstallService>().As<IGamePrerequisitesInstallService>().SingleInstance();
             builder.RegisterModule<GameAdapterModule>();

@@ -25,6 +25,7 @@ namespace Dratavo.Tests.Host
             public bool IsInitialized => false;
             public Task Initialize(InitializationSettings settings) => Task.CompletedTask;
             public Task VerifyInitialization() => throw new InitializationException("not initialized");
+            public Task MigrateTwitchAsync(bool overrideExisting) => Task.CompletedTask;
             public void Dispose() { }
         }
 

@@ -14,4 +14,6 @@ internal interface IInitializationService : IDisposable
     Task Initialize(InitializationSettings settings);
 
     Task VerifyInitialization();
+
+    Task MigrateTwitchAsync(bool overrideExisting);
 }

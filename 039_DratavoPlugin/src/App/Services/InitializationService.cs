@@ -21,7 +21,7 @@ namespace Dratavo.Plugin.App.Services
     {
         public bool IsInitialized => _initialized;
 
-        public InitializationService(ILogger logger, ISentryService sentryService, GarreVikWrapper garreVikWrapper, IEventBusService eventBusService, IModSettingsService modSettingsService, IMinecraftSettingsService minecraftSettingsService, IModelMapper modelMapper)
+        public InitializationService(ILogger logger, ISentryService sentryService, GarreVikWrapper garreVikWrapper, IEventBusService eventBusService, IModSettingsService modSettingsService, IMinecraftSettingsService minecraftSettingsService, IModelMapper modelMapper, ITwitchMigration twitchMigration)
         {
             _logger = logger;
             _sentryService = sentryService;
@@ -30,6 +30,7 @@ namespace Dratavo.Plugin.App.Services
             _modSettingsService = modSettingsService;
             _minecraftSettingsService = minecraftSettingsService;
             _modelMapper = modelMapper;
+            _twitchMigration = twitchMigration;
         }
 
         /// <summary>
@@ -137,6 +138,11 @@ namespace Dratavo.Plugin.App.Services
             }
         }
 
+        public Task MigrateTwitchAsync(bool overrideExisting)
+        {
+            return Task.Run(() => _twitchMigration.Migrate(overrideExisting));
+        }
+
         private static InitializationSettings AssureSettingsObjectExists(InitializationSettings settings)
         {
             if (settings == null)
@@ -157,5 +163,6 @@ namespace Dratavo.Plugin.App.Services
         private readonly IModSettingsService _modSettingsService;
         private readonly IMinecraftSettingsService _minecraftSettingsService;
         private readonly IModelMapper _modelMapper;
+        private readonly ITwitchMigration _twitchMigration;
     }
 }

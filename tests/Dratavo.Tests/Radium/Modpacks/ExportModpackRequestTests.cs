@@ -22,6 +22,7 @@ namespace Dratavo.Tests.Radium.Modpacks
             public bool IsInitialized => true;
             public Task Initialize(Dratavo.Domain.Settings.InitializationSettings settings) => Task.CompletedTask;
             public Task VerifyInitialization() => Task.CompletedTask;
+            public Task MigrateTwitchAsync(bool overrideExisting) => Task.CompletedTask;
             public void Dispose() { }
         }
 
