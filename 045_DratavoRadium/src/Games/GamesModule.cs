@@ -29,6 +29,8 @@ namespace Dratavo.Radium.Games
             builder.RegisterType<SteamService>().As<ISteamService>().SingleInstance();
             builder.RegisterType<SteamGamePathRepository>().As<ISteamGamePathRepository>().SingleInstance();
             builder.RegisterType<SteamGamePathExtractor>().As<ISteamGamePathExtractor>().SingleInstance();
+            builder.RegisterType<Detection.ScanFoldersResolver>().As<IScanFoldersResolver>().SingleInstance();
+            builder.RegisterType<AddonScan.AddonsScanService>().As<AddonScan.IAddonsScanService>().SingleInstance();
             builder.RegisterType<GamePrerequisitesInstallService>().As<IGamePrerequisitesInstallService>().SingleInstance();
             builder.RegisterModule<GameAdapterModule>();
             builder.RegisterModule<GameInstanceAdapterModule>();
