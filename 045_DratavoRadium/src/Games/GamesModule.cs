@@ -24,7 +24,6 @@ namespace Dratavo.Radium.Games
             builder.RegisterType<GameInstanceScanService>().As<IGameInstanceScanService>().SingleInstance();
             builder.RegisterType<GameDetectionService>().As<IGameDetectionService>().SingleInstance();
             builder.RegisterType<GameLaunchService>().As<IGameLaunchService>().SingleInstance();
-            builder.RegisterType<AddonScan.AddonsScanService>().As<AddonScan.IAddonsScanService>().SingleInstance();
             builder.RegisterType<GameService>().SingleInstance();
             builder.RegisterType<SteamService>().As<ISteamService>().SingleInstance();
             builder.RegisterType<SteamGamePathRepository>().As<ISteamGamePathRepository>().SingleInstance();
