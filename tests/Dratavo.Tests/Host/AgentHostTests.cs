@@ -75,7 +75,8 @@ namespace Dratavo.Tests.Host
 
                     var state = Call("getAgentState", 1, "[]");
                     Assert.Equal("getAgentState", (string)state["name"]);
-                    Assert.NotNull(state["result"]["success"]);
+                    Assert.True((bool)state["result"]["success"]);
+                    Assert.Equal("Initializng", (string)state["result"]["data"]);
 
                     var init = Call("init", 2, "[null]");
                     Assert.Equal("init", (string)init["name"]);
