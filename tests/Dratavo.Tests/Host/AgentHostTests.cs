@@ -47,7 +47,14 @@ namespace Dratavo.Tests.Host
         [Fact]
         public void TheAgentAnswersItsCallsAndEndsOnShutdown()
         {
+            // The stand-in's own catalogue, copied beside the tests.
+            var catalogue = Path.Combine(Path.GetDirectoryName(typeof(AgentHostTests).Assembly.Location), "catalogue.json");
+            var addonServicePort = FreePort();
+            var addonService = new AddonService.AddonServiceStub(addonServicePort, catalogue);
+            addonService.Start();
             var port = FreePort();
+            try
+            {
             using (var agent = StartAgent($"--port {port} --clientId Overwolf --appDataPath \"{_appData}\""))
             {
                 var replies = new BlockingCollection<JObject>();
@@ -78,15 +85,34 @@ namespace Dratavo.Tests.Host
                     Assert.True((bool)state["result"]["success"]);
                     Assert.Equal("Initializng", (string)state["result"]["data"]);
 
-                    var init = Call("init", 2, "[null]");
-                    Assert.Equal("init", (string)init["name"]);
-                    Assert.NotNull(init["result"]["success"]);
+                    var url = "http://127.0.0.1:" + addonServicePort;
+                    var settings = new JObject
+                    {
+                        ["global"] = new JObject
+                        {
+                            ["communicationSettings"] = new JObject { ["cfCoreUrl"] = url, ["legendaryKey"] = "", ["analyticsUrl"] = url },
+                            ["appProperties"] = new JObject { ["appVersion"] = "1.0.0", ["userAgent"] = "agent-test" },
+                            ["advanced"] = new JObject { ["logLevel"] = 2 },
+                            ["priority"] = new JObject(),
+                            ["userInfo"] = new JObject(),
+                            ["appDataPath"] = _appData
+                        },
+                        ["games"] = new JArray()
+                    };
+                    var init = Call("init", 2, new JArray(settings).ToString(Newtonsoft.Json.Formatting.None));
+                    Assert.True((bool)init["result"]["success"], (string)init["result"]["error"]);
+                    Assert.Equal("Idle", (string)Call("getAgentState", 4, "[]")["result"]["data"]);
 
                     var shutdown = Call("shutdown", 3, "[]");
                     Assert.Equal("shutdown", (string)shutdown["name"]);
                 }
                 Assert.True(agent.WaitForExit(60000));
                 Assert.Equal(0, agent.ExitCode);
+            }
+            }
+            finally
+            {
+                addonService.Stop();
             }
         }
 
