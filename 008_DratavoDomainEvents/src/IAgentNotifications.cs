@@ -46,5 +46,7 @@ namespace Dratavo.Domain.Events
         void RaiseNetworkStatusChanged(bool isInternetAvailable);
         void RaiseProcessOutputReceived(int id, string output, bool isError);
         void RaiseProcessExited(int id, int? exitCode, bool terminatedByApp);
+        void RaiseExportModpackCompleted(bool success, string errorMessage, string exportedFilePath);
+        void RaiseGamePrerequisitesInstallCompleted(int gameId);
     }
 }

@@ -125,6 +125,18 @@ namespace Dratavo.Games.Minecraft
 				.As<IMinecraftLauncherService>()
 				.SingleInstance();
 
+			builder.RegisterType<MinecraftPathResolver>()
+				.As<IMinecraftPathResolver>()
+				.SingleInstance();
+
+			builder.RegisterType<MCLauncherInstallationValidator>()
+				.As<IMCLauncherInstallationValidator>()
+				.SingleInstance();
+
+			builder.RegisterType<MinecraftLauncherTypesResolver>()
+				.As<IMinecraftLauncherTypesResolver>()
+				.SingleInstance();
+
 			builder.RegisterType<ModloaderInstallService>()
 				.As<IModloaderInstallService>()
 				.SingleInstance();

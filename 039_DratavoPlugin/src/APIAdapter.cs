@@ -101,6 +101,8 @@ namespace Dratavo.Plugin {
     public event Action<object> onMinecraftLauncherInstallProgress;
     public event Action<object> onProcessOutputReceived;
     public event Action<object> onProcessExited;
+    public event Action<object> onExportModpackCompleted;
+    public event Action<object> onGamePrerequisitesInstallCompleted;
 
     private readonly IInstalledModsAppService _installedModsAppService;
     private readonly IExclusiveRequestExecutor _requestExecutor;
@@ -1408,6 +1410,20 @@ namespace Dratavo.Plugin {
         id,
         exitCode,
         terminatedByApp
+      });
+    }
+
+    public void RaiseExportModpackCompleted(bool success, string errorMessage, string exportedFilePath) {
+      onExportModpackCompleted?.Invoke(new {
+        success,
+        errorMessage,
+        exportedFilePath
+      });
+    }
+
+    public void RaiseGamePrerequisitesInstallCompleted(int gameId) {
+      onGamePrerequisitesInstallCompleted?.Invoke(new {
+        gameId
       });
     }
 

@@ -93,6 +93,8 @@ namespace Dratavo.Tests.Domain
             public void RaiseNetworkStatusChanged(bool isInternetAvailable) { }
             public void RaiseProcessOutputReceived(int id, string output, bool isError) { }
             public void RaiseProcessExited(int id, int? exitCode, bool terminatedByApp) { }
+            public void RaiseExportModpackCompleted(bool success, string errorMessage, string exportedFilePath) { }
+            public void RaiseGamePrerequisitesInstallCompleted(int gameId) { }
         }
     }
 }

@@ -104,5 +104,28 @@ namespace Dratavo.Tests.Minecraft
             Assert.Equal("latest-release", (string)json["profiles"]["Minecraft"]["type"]);
             Assert.Null(json["selectedProfile"]);
         }
+
+        private class Network : Dratavo.Server.Communication.Networking.INetworkManager
+        {
+            public bool IsOffline { get; set; }
+            public bool IsOnline => !IsOffline;
+            public void Initialize(System.Collections.Generic.IEnumerable<string> hosts) { }
+        }
+
+        [Fact]
+        public void LauncherInstallation_OfflineIsValidOnlyWithTheLauncherBinaryInTheRootsInstallFolder()
+        {
+            var network = new Network { IsOffline = true };
+            var service = new MinecraftLauncherService(null, null, null, null, network,
+                new Dratavo.Games.Minecraft.Launcher.MCLauncherInstallationValidator(), null, null);
+
+            Assert.False(service.IsLauncherInstallationValid());
+            network.IsOffline = false;
+            Assert.True(service.IsLauncherInstallationValid());
+
+            network.IsOffline = true;
+            File.WriteAllText(Path.Combine(_settings.InstallRoot, "minecraft-launcher"), "");
+            Assert.True(service.IsLauncherInstallationValid());
+        }
     }
 }

@@ -1,4 +1,4 @@
-using FenlaLia.Contract.Agent;
+using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.GamePrerequisites;
 using Dratavo.Domain.Games;
 
