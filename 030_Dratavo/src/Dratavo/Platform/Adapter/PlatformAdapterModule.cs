@@ -13,9 +13,6 @@ namespace Dratavo.Platform.Adapter
         {
             builder.RegisterType<ForegroundWindowDetector>().As<IForegroundWindowDetector>().SingleInstance();
             builder.RegisterType<ExcludedPathsRepository>().As<IExcludedPathsRepository>().SingleInstance();
-            builder.RegisterType<Games.Minecraft.MinecraftPathResolver>().As<Dratavo.Domain.Minecraft.Launcher.IMinecraftPathResolver>().SingleInstance();
-            builder.RegisterType<Games.Minecraft.MCLauncherInstallationValidator>().As<Dratavo.Domain.Minecraft.Launcher.IMCLauncherInstallationValidator>().SingleInstance();
-            builder.RegisterType<Games.Minecraft.MinecraftLauncherTypesResolver>().As<Dratavo.Domain.Minecraft.Launcher.IMinecraftLauncherTypesResolver>().SingleInstance();
         }
     }
 }
