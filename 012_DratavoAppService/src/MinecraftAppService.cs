@@ -70,6 +70,7 @@ namespace Dratavo.AppService
         private readonly IOperationRepository _operationRepository;
         private readonly ISentryService _sentryService;
         private readonly Domain.Projects.IProjectRepository _projectRepository;
+        private readonly Radium.Modpacks.IChangeProjectActiveStateTaskFactory _changeProjectActiveStateTaskFactory;
 
         /// <summary>
         /// Operation ids for in-flight launch validations, keyed by their install token so the
@@ -102,9 +103,11 @@ namespace Dratavo.AppService
             Dratavo.Server.Communication.Networking.INetworkManager networkManager,
             IOperationRepository operationRepository,
             ISentryService sentryService,
-            Domain.Projects.IProjectRepository projectRepository)
+            Domain.Projects.IProjectRepository projectRepository,
+            Radium.Modpacks.IChangeProjectActiveStateTaskFactory changeProjectActiveStateTaskFactory)
         {
             _projectRepository = projectRepository;
+            _changeProjectActiveStateTaskFactory = changeProjectActiveStateTaskFactory;
             _logger = logger;
             _delegate = @delegate;
             this.periodicTasks = periodicTasks;
@@ -698,6 +701,29 @@ namespace Dratavo.AppService
                 _logger.Error(e);
                 throw;
             }
+        }
+
+        public void UpdateInstalledAddonEnabled(string guid, int addonId, bool enabled)
+        {
+            var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid);
+            var addon = instance.InstalledMods.FirstOrDefault(a => a.ModID == addonId)
+                ?? throw new Exception($"Addon: {addonId} not found for instance: {guid}");
+            // Runs at once so a failure reaches the caller, then the instances are saved.
+            _changeProjectActiveStateTaskFactory.ChangeProjectActiveStateTask(null, (int)Domain.Games.GameId.Minecraft, guid, addon.InstanceID.ToString(), enabled)
+                .RunImmediatelyAsync().GetAwaiter().GetResult();
+            _gameInstanceRepository.SaveToDisk();
+        }
+
+        public string GetInstanceCrashlog(string guid)
+        {
+            var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid);
+            return instance.GetCrashlogCollection()?.OrderByDescending(f => f.CreationTime).FirstOrDefault()?.Name;
+        }
+
+        public Radium.Minecraft.DesktopService.Models.MinecraftJavaInfoModel GetJavaVersionInfoModel(string selectedJavaVersion)
+        {
+            var javaInfo = string.IsNullOrEmpty(selectedJavaVersion) ? null : JavaInfo.BuildFromJavaPath(selectedJavaVersion);
+            return javaInfo == null ? null : new Radium.Minecraft.DesktopService.Models.MinecraftJavaInfoModel(javaInfo, 0);
         }
 
         #endregion

@@ -100,6 +100,10 @@ namespace Dratavo.Games.Minecraft
 				.As<Radium.Modpacks.Import.IConcreteModpacksImportService>()
 				.SingleInstance();
 
+			builder.RegisterType<Export.ModpacksExportService>()
+				.As<Domain.Modpacks.Export.IConcreteModpacksExportService>()
+				.SingleInstance();
+
 			// Registered only as its concrete type, so consumers must depend on
 			// BackupFolderNameParser itself.
 			builder.RegisterType<BackupFolderNameParser>()

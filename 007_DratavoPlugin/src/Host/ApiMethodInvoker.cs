@@ -611,6 +611,42 @@ namespace Dratavo.Plugin.Host
         {
             _api.minecraftTaskSubmitInstanceCrashlog((string)message.Args[0], message.Args[1], res => InvokeCallback(message, res));
         }
+
+        void minecraftSaveCustomSkin(ExecuteMethodMessage message)
+        {
+            _api.minecraftSaveCustomSkin((string)message.Args[0], (string)message.Args[1], (string)message.Args[2], (string)message.Args[3], (string)message.Args[4], Convert.ToInt64(message.Args[5]), (string)message.Args[6], res => InvokeCallback(message, res));
+        }
+
+        void minecraftGetCustomSkins(ExecuteMethodMessage message)
+        {
+            _api.minecraftGetCustomSkins((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftDeleteCustomSkin(ExecuteMethodMessage message)
+        {
+            _api.minecraftDeleteCustomSkin((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void minecraftRenameCustomSkin(ExecuteMethodMessage message)
+        {
+            _api.minecraftRenameCustomSkin((string)message.Args[0], (string)message.Args[1], (string)message.Args[2], res => InvokeCallback(message, res));
+        }
+
+        void getMinecraftServers(ExecuteMethodMessage message)
+        {
+            _api.getMinecraftServers(res => InvokeCallback(message, res));
+        }
+
+        void addMinecraftServers(ExecuteMethodMessage message)
+        {
+            // The servers arrive as one JSON array; each entry is handed on as its JSON object.
+            _api.addMinecraftServers(((JArray)message.Args[0]).Cast<object>().ToArray(), res => InvokeCallback(message, res));
+        }
+
+        void deleteMinecraftServers(ExecuteMethodMessage message)
+        {
+            _api.deleteMinecraftServers(((JArray)message.Args[0]).ToObject<string[]>(), res => InvokeCallback(message, res));
+        }
         #endregion
 
         #region Protocol handling

@@ -135,5 +135,20 @@ namespace Dratavo.AppService.Minecraft
 		/// Writes the instance's modloader version.
 		/// </summary>
 		Task UpdateInstanceModloaderVersionAsync(string guid, string version);
+
+		/// <summary>
+		/// Enables or disables the installed addon (by project id) of an instance.
+		/// </summary>
+		void UpdateInstalledAddonEnabled(string guid, int addonId, bool enabled);
+
+		/// <summary>
+		/// File name of the instance's latest crash report, or null when it has none.
+		/// </summary>
+		string GetInstanceCrashlog(string guid);
+
+		/// <summary>
+		/// The Java installation of the given executable, or null when it cannot be probed.
+		/// </summary>
+		Dratavo.Radium.Minecraft.DesktopService.Models.MinecraftJavaInfoModel GetJavaVersionInfoModel(string selectedJavaVersion);
 	}
 }

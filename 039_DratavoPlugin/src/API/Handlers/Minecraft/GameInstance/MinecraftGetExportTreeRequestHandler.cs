@@ -1,8 +1,10 @@
-using Dratavo.AppService.Minecraft;
+using Dratavo.Domain.Games;
+using Dratavo.Domain.Modpacks.Export;
+using Dratavo.Model.Mapping;
+using FenlaLia.Contract.Modpack;
 using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
 using Dratavo.Plugin.App.Services;
 using FenlaLia.Contract;
-using Dratavo.Radium.Minecraft.DesktopService.Models;
 
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,14 +13,16 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance;
 
 internal class MinecraftGetExportTreeRequestHandler : AsyncApiRequestHandlerBase<MinecraftGetExportTreeRequest>
 {
-    private readonly IMinecraftAppService _minecraftAppService;
+    private readonly IModpacksExportService _modpacksExportService;
+    private readonly IModelMapper _modelMapper;
 
     public MinecraftGetExportTreeRequestHandler(
         IRequestExecutor requestExecutor,
         IInitializationService initializationService,
-        IMinecraftAppService minecraftAppService) : base(requestExecutor, initializationService, true)
+        IModpacksExportService modpacksExportService, IModelMapper modelMapper) : base(requestExecutor, initializationService, true)
     {
-        _minecraftAppService = minecraftAppService;
+        _modpacksExportService = modpacksExportService;
+        _modelMapper = modelMapper;
     }
 
     /// <summary>
@@ -26,8 +30,8 @@ internal class MinecraftGetExportTreeRequestHandler : AsyncApiRequestHandlerBase
     /// response.
     /// </summary>
     protected override async Task HandleRequest(MinecraftGetExportTreeRequest request, CancellationToken cancellationToken) {
-        MinecraftExportItemModel exportData = await _minecraftAppService.GetExportTreeAsync(request.Guid);
+        ExportModpackItem exportData = await _modpacksExportService.GetExportTreeAsync((int)GameId.Minecraft, request.Guid);
         // The tree is returned as the data of a successful result.
-        request.Callback(new CallbackResult<MinecraftExportItemModel>(true, "", "") { data = exportData });
+        request.Callback(new CallbackResult<ExportModpackItemModel>(true, "", "") { data = _modelMapper.Map<ExportModpackItemModel>(exportData) });
     }    
 }

@@ -1,4 +1,6 @@
-using Dratavo.AppService.Minecraft;
+using Dratavo.AppService.Mods;
+using FenlaLia.Contract;
+using FenlaLia.Contract.Modpack;
 using FenlaLia.Contract.Minecraft;
 using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
 using Dratavo.Plugin.App.Services;
@@ -12,11 +14,11 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance
 {
 	internal class MinecraftUpdateInstancePropertiesRequestHandler : AsyncApiRequestHandlerBase<MinecraftUpdateInstancePropertiesRequest>
 	{
-		private readonly IMinecraftAppService _minecraftAppService;
+		private readonly ICustomProfileAppService _customProfileAppService;
 
-		public MinecraftUpdateInstancePropertiesRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, IMinecraftAppService minecraftAppService) : base(requestExecutor, initializationService, true)
+		public MinecraftUpdateInstancePropertiesRequestHandler(IExclusiveRequestExecutor requestExecutor, IInitializationService initializationService, ICustomProfileAppService customProfileAppService) : base(requestExecutor, initializationService, true)
 		{
-			_minecraftAppService = minecraftAppService;
+			_customProfileAppService = customProfileAppService;
 		}
 
 		/// <summary>
@@ -25,10 +27,10 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance
 		/// </summary>
 		protected override Task HandleRequest(MinecraftUpdateInstancePropertiesRequest request, CancellationToken cancellationToken)
 		{
-			UpdateMinecraftInstancePropertiesRequest minecraftProperties = null;
+			UpdateModpackPropertiesRequest minecraftProperties = null;
 			try
 			{
-				minecraftProperties = BaseServiceRequest<UpdateMinecraftInstancePropertiesRequest>.FromJson(request.Properties);
+				minecraftProperties = BaseServiceRequest<UpdateModpackPropertiesRequest>.FromJson(request.Properties);
 			}
 			catch (Exception e)
 			{
@@ -39,7 +41,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance
 			}
 
 			// Reached only with successfully parsed properties.
-			_minecraftAppService.UpdateInstanceProperties(request.Guid, minecraftProperties);
+			_customProfileAppService.Update(request.Guid, minecraftProperties);
 
 			request.Callback(new Client.Contract.CallbackResult(true, "", ""));
 			return Task.CompletedTask;

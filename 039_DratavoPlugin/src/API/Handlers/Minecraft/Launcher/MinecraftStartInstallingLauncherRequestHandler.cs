@@ -24,7 +24,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.Launcher
         {
             // The callback fires only after the install start completes; if it throws, success is
             // never reported here.
-            await _minecraftAppService.StartInstallingLauncherAsync();
+            await _minecraftAppService.InstallLauncherAsync(null);
             // Success is reported with both string fields empty.
             request.Callback(new CallbackResult(true, "", ""));
         }
