@@ -70,6 +70,8 @@ namespace Dratavo.AppService
         private readonly IOperationRepository _operationRepository;
         private readonly ISentryService _sentryService;
         private readonly Domain.Projects.IProjectRepository _projectRepository;
+        private readonly Games.Minecraft.Modpack.IMinecraftModpackInstallService _minecraftModpackInstallService;
+        private readonly Domain.Modpacks.Export.IModpacksExportService _modpacksExportService;
 
         /// <summary>
         /// Operation ids for in-flight launch validations, keyed by their install token so the
@@ -102,9 +104,13 @@ namespace Dratavo.AppService
             Dratavo.Server.Communication.Networking.INetworkManager networkManager,
             IOperationRepository operationRepository,
             ISentryService sentryService,
-            Domain.Projects.IProjectRepository projectRepository)
+            Domain.Projects.IProjectRepository projectRepository,
+            Games.Minecraft.Modpack.IMinecraftModpackInstallService minecraftModpackInstallService,
+            Domain.Modpacks.Export.IModpacksExportService modpacksExportService)
         {
             _projectRepository = projectRepository;
+            _minecraftModpackInstallService = minecraftModpackInstallService;
+            _modpacksExportService = modpacksExportService;
             _logger = logger;
             _delegate = @delegate;
             this.periodicTasks = periodicTasks;
@@ -666,6 +672,55 @@ namespace Dratavo.AppService
                 _logger.Error(e);
                 throw;
             }
+        }
+
+        public void DeleteModpack(string guid, bool deleteBackups)
+        {
+            var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid) ?? throw new Exception("Minecraft Instance not found");
+            _gameInstanceInstallTaskManager.Enqueue(_minecraftInstallTaskFactory.CreateDeleteProfileInstallTask(instance, deleteBackups));
+        }
+
+        public async Task UpdateModpackAsync(string guid, int fileId, bool asNewInstance)
+        {
+            var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid) ?? throw new Exception("Minecraft Instance not found");
+            if (instance.InstalledModpack == null)
+                throw new Exception($"Minecraft Instance {guid} has no modpack");
+
+            // A negative fileId picks the instance's pending update file.
+            fileId = fileId < 0 ? instance.UpdateFileID : fileId;
+            if (asNewInstance)
+                await CreateModpackAsync(instance.ModpackProjectID, fileId, null, Domain.Games.InstallSource.Default);
+            else
+                _gameInstanceInstallTaskManager.Enqueue(_minecraftInstallTaskFactory.CreateModpackUpdateInstallTask(instance, fileId, true));
+        }
+
+        public async Task LaunchInstanceAsync(LaunchMinecraftInstanceRequest data)
+        {
+            var instance = GetLaunchInstance(data.MinecraftInstanceGuid);
+            var command = new LaunchModpackCommand((MinecraftLauncherVisibilityOption)data.LauncherVisibility, (LauncherType)data.LauncherType, data.ShowGameLog, data.ResolutionHeight, data.ResolutionWidth,
+                data.AdditionalJavaArguments, data.TerminateRunningProcesses, data.JavaInstallationPath, data.EnvironmentVariables);
+            await _minecraftInstallTaskFactory.CreateLaunchMinecraftTask(null, instance, command).RunImmediatelyAsync();
+        }
+
+        public void ImportInstance(string sourceZipPath, bool deleteSource)
+        {
+            if (!File.Exists(sourceZipPath))
+                throw new Exception("Import file not found");
+
+            _gameInstanceInstallTaskManager.Enqueue(_minecraftInstallTaskFactory.CreateMinecraftInstanceImportInstallTask(sourceZipPath, deleteSource));
+        }
+
+        public async Task<Guid> CreateCustomInstanceAsync(CreateModpackRequestModel data)
+        {
+            return Guid.Parse(await _minecraftModpackInstallService.CreateModpackAsync(_modelMapper.Map<Domain.Modpacks.Create.CreateModpackArgs>(data)));
+        }
+
+        public void ExportInstance(string guid, ExportModpackRequestModel request)
+        {
+            var command = _modelMapper.Map<Domain.Modpacks.Export.ExportModpackCommand>(request);
+            command.ModpackId = guid;
+            _modpacksExportService.ExportModpack((int)Domain.Games.GameId.Minecraft, command)
+                .ContinueWith(t => _logger.Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public async Task UpdateInstanceModloaderVersionAsync(string guid, string version)

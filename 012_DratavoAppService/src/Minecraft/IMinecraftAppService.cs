@@ -135,5 +135,36 @@ namespace Dratavo.AppService.Minecraft
 		/// Writes the instance's modloader version.
 		/// </summary>
 		Task UpdateInstanceModloaderVersionAsync(string guid, string version);
-	}
+	
+		/// <summary>
+		/// Queues the delete of the instance; deleteBackups removes its backups too.
+		/// </summary>
+		void DeleteModpack(string guid, bool deleteBackups);
+
+		/// <summary>
+		/// Queues the update of the instance's modpack to the file (a negative fileId picks the
+		/// pending update), or its install as a new instance.
+		/// </summary>
+		Task UpdateModpackAsync(string guid, int fileId, bool asNewInstance);
+
+		/// <summary>
+		/// Launches the instance through the launcher; returns when the launch task has run.
+		/// </summary>
+		Task LaunchInstanceAsync(LaunchMinecraftInstanceRequest data);
+
+		/// <summary>
+		/// Queues the import of an exported instance zip.
+		/// </summary>
+		void ImportInstance(string sourceZipPath, bool deleteSource);
+
+		/// <summary>
+		/// Queues the install of a new custom instance and returns its id at once.
+		/// </summary>
+		Task<System.Guid> CreateCustomInstanceAsync(CreateModpackRequestModel data);
+
+		/// <summary>
+		/// Starts the export of the instance; its outcome comes through the export completed event.
+		/// </summary>
+		void ExportInstance(string guid, ExportModpackRequestModel request);
+}
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using FenlaLia.Contract.Modpack;
 using Dratavo.Domain.Games;
+using Dratavo.Domain.Minecraft.Launcher;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects;
@@ -94,5 +95,14 @@ namespace Dratavo.Games.Minecraft.InstallTasks {
             InstallSource installSource = InstallSource.Default,
             string installPath = null,
             string operationId = null);
-    }
+    
+        LaunchMinecraftTask CreateLaunchMinecraftTask(IInstallTask rootTask, MinecraftGameInstance minecraftInstance, LaunchModpackCommand launchModpackCommand);
+
+        /// <summary>
+        /// Updates the instance's modpack to the file in place; backupInstance keeps a backup first.
+        /// </summary>
+        ModpackUpdateInstallTask CreateModpackUpdateInstallTask(MinecraftGameInstance minecraftInstance, int fileID, bool backupInstance);
+
+        MinecraftInstanceImportInstallTask CreateMinecraftInstanceImportInstallTask(string fileName, bool deleteSource, bool skipOverrides = false);
+}
 }

@@ -32,6 +32,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             builder.RegisterType<DeleteProfileInstallTask>();
             builder.RegisterType<TrimBackupsInstallTask>();
             builder.RegisterType<ModpackInstallTask>();
+            builder.RegisterType<LaunchMinecraftTask>();
+            builder.RegisterType<ModpackUpdateInstallTask>();
+            builder.RegisterType<MinecraftInstanceImportInstallTask>();
+            builder.RegisterType<Launcher.Profiles.LauncherProfilesHelper>();
         }
     }
 }

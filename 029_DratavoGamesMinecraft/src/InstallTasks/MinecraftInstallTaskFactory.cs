@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using FenlaLia.Contract.Modpack;
 using Dratavo.Domain.Games;
+using Dratavo.Domain.Minecraft.Launcher;
 using Dratavo.Domain.Minecraft.ModLoader;
 using Dratavo.Domain.Operation;
 using Dratavo.Domain.Projects;
@@ -27,6 +28,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private readonly DeleteProfileInstallTask.Factory _deleteProfileInstallTaskFactory;
         private readonly TrimBackupsInstallTask.Factory _trimBackupsInstallTask;
         private readonly ModpackInstallTask.Factory _modpackInstallTaskFactory;
+        private readonly LaunchMinecraftTask.Factory _launchMinecraftTaskFactory;
+        private readonly ModpackUpdateInstallTask.Factory _modpackUpdateInstallTaskFactory;
+        private readonly MinecraftInstanceImportInstallTask.Factory _minecraftInstanceImportInstallTaskFactory;
 
         /// <summary>
         /// Null until the container activates the factory through SetInstance.
@@ -41,7 +45,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             ProfileInstallTask.Factory profileInstallTaskFactory, 
             DeleteProfileInstallTask.Factory deleteProfileInstallTaskFactory,
             TrimBackupsInstallTask.Factory trimBackupsInstallTask,
-            ModpackInstallTask.Factory modpackInstallTaskFactory)
+            ModpackInstallTask.Factory modpackInstallTaskFactory,
+            LaunchMinecraftTask.Factory launchMinecraftTaskFactory,
+            ModpackUpdateInstallTask.Factory modpackUpdateInstallTaskFactory,
+            MinecraftInstanceImportInstallTask.Factory minecraftInstanceImportInstallTaskFactory)
         {
             _minecraftModpackInstllerProviderFactory = minecraftModpackInstllerProviderFactory;
             _minecraftInstallTaskFactory = minecraftInstallTaskFactory;
@@ -51,6 +58,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             _deleteProfileInstallTaskFactory = deleteProfileInstallTaskFactory;
             _trimBackupsInstallTask = trimBackupsInstallTask;
             _modpackInstallTaskFactory = modpackInstallTaskFactory;
+            _launchMinecraftTaskFactory = launchMinecraftTaskFactory;
+            _modpackUpdateInstallTaskFactory = modpackUpdateInstallTaskFactory;
+            _minecraftInstanceImportInstallTaskFactory = minecraftInstanceImportInstallTaskFactory;
         }
 
         public static void SetInstance(MinecraftInstallTaskFactory minecraftInstallTaskFactory)
@@ -124,5 +134,20 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         {
             return _modpackInstallTaskFactory.Invoke(new ProjectAdapter(project), fileId, profileNameOverride, ignoreAvailableSpace, installSource, installPath, operationId);
         }
-    }
+    
+        public LaunchMinecraftTask CreateLaunchMinecraftTask(IInstallTask rootTask, MinecraftGameInstance minecraftInstance, LaunchModpackCommand launchModpackCommand)
+        {
+            return _launchMinecraftTaskFactory.Invoke(rootTask, minecraftInstance, launchModpackCommand);
+        }
+
+        public ModpackUpdateInstallTask CreateModpackUpdateInstallTask(MinecraftGameInstance minecraftInstance, int fileID, bool backupInstance)
+        {
+            return _modpackUpdateInstallTaskFactory.Invoke(minecraftInstance, fileID, backupInstance);
+        }
+
+        public MinecraftInstanceImportInstallTask CreateMinecraftInstanceImportInstallTask(string fileName, bool deleteSource, bool skipOverrides = false)
+        {
+            return _minecraftInstanceImportInstallTaskFactory.Invoke(fileName, deleteSource, skipOverrides);
+        }
+}
 }

@@ -1,6 +1,7 @@
 using Dratavo.AppService.Minecraft;
 using FenlaLia.Contract;
 using FenlaLia.Contract.Minecraft;
+using FenlaLia.Contract.Modpack;
 using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
@@ -22,7 +23,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance
 		{
 			// A parse failure throws before anything is created, so the callback is not invoked on
 			// that path.
-			var data = BaseServiceRequest<CreateMinecraftCustomInstanceRequest>.FromJson(request.DataObj);
+			var data = BaseServiceRequest<CreateModpackRequestModel>.FromJson(request.DataObj);
 
 			var guid = await _minecraftAppService.CreateCustomInstanceAsync(data);
 

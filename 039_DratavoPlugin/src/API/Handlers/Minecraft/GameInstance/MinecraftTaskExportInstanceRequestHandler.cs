@@ -2,7 +2,7 @@ using Dratavo.AppService.Minecraft;
 using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
 using Dratavo.Plugin.App.Services;
 using FenlaLia.Contract;
-using Dratavo.Radium.Minecraft.DesktopService;
+using FenlaLia.Contract.Modpack;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -26,12 +26,12 @@ internal class MinecraftTaskExportInstanceRequestHandler : AsyncApiRequestHandle
     /// </summary>
     protected override Task HandleRequest(MinecraftTaskExportInstanceRequest request, CancellationToken cancellationToken)
     {
-        ExportMinecraftInstanceRequest exportOptions = null;
+        ExportModpackRequestModel exportOptions = null;
         try
         {
             // Malformed export data must not reach the export call, so any parse exception ends
             // the request here.
-            exportOptions = ExportMinecraftInstanceRequest.FromJson(request.ExportData);
+            exportOptions = ExportModpackRequestModel.FromJson(request.ExportData);
         }
         catch (System.Exception e)
         {

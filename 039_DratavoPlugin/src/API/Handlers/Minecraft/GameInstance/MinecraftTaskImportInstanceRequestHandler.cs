@@ -1,5 +1,6 @@
 using Dratavo.AppService.Minecraft;
 using FenlaLia.Contract.Minecraft;
+using FenlaLia.Contract.Modpack;
 using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
@@ -24,7 +25,7 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance
 		/// </summary>
 		protected override Task HandleRequest(MinecraftTaskImportInstanceRequest request, CancellationToken cancellationToken)
 		{
-			var convertedArgs = ImportInstanceArgs.FromJson(request.Args);
+			var convertedArgs = ImportModpackArgs.FromJson(request.Args);
 			// Runs synchronously; success is reported only if the import returns without throwing.
 			_minecraftAppService.ImportInstance(convertedArgs.SourceZipPath, convertedArgs.DeleteSource);
 
