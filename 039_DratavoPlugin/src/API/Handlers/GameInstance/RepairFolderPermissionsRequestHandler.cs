@@ -43,7 +43,9 @@ namespace Dratavo.Plugin.API.Handlers.GameInstance
                 return false;
             }
 
-            return await gameInstance.RepairFolderPermissionsAsync();
+            var repaired = new TaskCompletionSource<bool>();
+            gameInstance.RepairFolderPermissions((success, error) => repaired.TrySetResult(success));
+            return await repaired.Task;
         }
     }
 }

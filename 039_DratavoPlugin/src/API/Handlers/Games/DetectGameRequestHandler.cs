@@ -1,5 +1,5 @@
 using Dratavo.Plugin.API.Requests.Games;
-using Dratavo.Plugin.App.Parts;
+using Dratavo.Radium.Games;
 using Dratavo.Plugin.App.Services;
 using FenlaLia.Contract;
 
@@ -7,40 +7,39 @@ namespace Dratavo.Plugin.API.Handlers.Games
 {
 	internal class DetectGameRequestHandler : AsyncApiRequestHandlerBase<DetectGameRequest>
 	{
-		private readonly GameDetectionWrapper _gameDetectionWrapper;
+		private readonly GameService _gameService;
 
 		public DetectGameRequestHandler(
 			IRequestExecutor requestExecutor,
 			IInitializationService initializationService,
-			GameDetectionWrapper gameDetectionWrapper
+			GameService gameService
 		)
 			: base(requestExecutor, initializationService, true)
 		{
-			_gameDetectionWrapper = gameDetectionWrapper;
+			_gameService = gameService;
 		}
 
-		protected override Task HandleRequest(DetectGameRequest request, CancellationToken cancellationToken)
+		protected override async Task HandleRequest(DetectGameRequest request, CancellationToken cancellationToken)
 		{
-			var gameResult = _gameDetectionWrapper.DetectGame(request.GameID, request.Path);
+			var detected = await _gameService.DetectGameByGameIdAsync(request.GameID, request.Path);
+			var gameResult = new { Status = detected?.Status, GameID = detected?.Instance?.GameTypeID ?? -1, GameInstanceGuid = detected?.Instance?.Guid.ToString() };
 
-			// Success requires a non-null result whose status is Added; any other status reports
+			// Success requires a non-null result whose status is Successful; any other status reports
 			// failure but still carries the status back.
-			var isSuccess = gameResult is not null && gameResult.Status == Radium.Addons.Enumerations.AddGameInstanceStatus.Added;
+			var isSuccess = gameResult is not null && gameResult.Status == Radium.Addons.Enumerations.DetectGameInstanceStatus.Successful;
 
 			// The status name is sent as the error text even on success, so callers read the
 			// outcome from the success flag, not from an empty error.
-			request.Callback(new CallbackResult<Radium.DesktopService.Features.Mods.Models.AddGameFromPathResult>(isSuccess, "", "")
+			request.Callback(new CallbackResult<Radium.DesktopService.Features.Mods.Models.DetectGameFromPathResult>(isSuccess, "", "")
 			{
 				error = gameResult.Status.ToString(),
-				data = new Radium.DesktopService.Features.Mods.Models.AddGameFromPathResult()
+				data = new Radium.DesktopService.Features.Mods.Models.DetectGameFromPathResult()
 				{
 					Status = gameResult.Status,
 					GameID = gameResult.GameID,
 					GameInstanceGuid = gameResult.GameInstanceGuid
 				}
 			});
-
-			return Task.CompletedTask;
 		}
 	}
 }

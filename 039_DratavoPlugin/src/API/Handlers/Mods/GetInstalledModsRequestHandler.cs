@@ -15,19 +15,17 @@ namespace Dratavo.Plugin.API.Handlers.Mods
             _installedModsAppService = installedModsAppService;
 	    }
 
-		protected override Task HandleRequest(GetInstalledModsRequest request, CancellationToken cancellationToken)
+		protected override async Task HandleRequest(GetInstalledModsRequest request, CancellationToken cancellationToken)
 		{
 			// The list is returned as-is and the callback always reports success, so an empty
 			// array means no mods, not a failure.
-			var installedMods = _installedModsAppService.GetAll(request.GameInstanceID);
+			var installedMods = await _installedModsAppService.GetAll(request.GameInstanceID);
 			// The array type must match what the callback consumer deserializes; changing it
 			// changes the payload shape.
-			request.Callback(new CallbackResult<Radium.DesktopService.Features.Mods.Models.InstalledModModel[]>(true, "", "")
+			request.Callback(new CallbackResult<global::FenlaLia.Contract.Project.InstalledModModel[]>(true, "", "")
 			{
 				data = installedMods,
 			});
-
-			return Task.CompletedTask;
 		}
 	}
 }
