@@ -36,6 +36,12 @@ namespace Dratavo.AppService.Mods
 		/// </summary>
 		Task<CommonAddonResponse> InstallModAsync(string gameInstanceGuid, int addonId, int fileId, InstallSource installSource);
 
+		Task<CommonAddonResponse> InstallProjectToModpackAsync(string modpackId, int projectId, int fileId, InstallSource InstallSource);
+
+		Task<CommonAddonResponse> UpdateProjectInModpackAsync(string modpackId, int addonId, int fileId);
+
+		IEnumerable<RemoveProjectsFromModpackResponse> RemoveProjectsFromModpack(string modpackId, int[] projectIds);
+
 		/// <summary>
 		/// Returns an int array, one entry for the files passed in.
 		/// </summary>

@@ -183,7 +183,7 @@ namespace Dratavo.AppService.Mods
             }
         }
 
-        private Task<CommonAddonResponse> InstallProjectToModpackAsync(string modpackId, int projectId, int fileId, InstallSource InstallSource)
+        public Task<CommonAddonResponse> InstallProjectToModpackAsync(string modpackId, int projectId, int fileId, InstallSource InstallSource)
         {
             return InstallOrUpdateProjectInModpackAsync(modpackId, projectId, fileId, false, InstallSource);
         }
@@ -198,6 +198,16 @@ namespace Dratavo.AppService.Mods
                 return UninstallFromModpack(modpackInstance, installedProjectIds);
             }
             return await UninstallFromGameInstanceAsync(collectionId, installedProjectIds);
+        }
+
+        public IEnumerable<RemoveProjectsFromModpackResponse> RemoveProjectsFromModpack(string modpackId, int[] projectIds)
+        {
+            var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId);
+            var installedProjectIds = modpackInstance.InstalledProjects.Where(project => projectIds.Contains(project.ModID)).Select(project => project.InstanceID.ToString()).ToArray();
+            return UninstallFromModpack(modpackInstance, installedProjectIds).Select(response => new RemoveProjectsFromModpackResponse
+            {
+                success = response.success, modName = response.modName, modId = response.modId, error = response.error
+            });
         }
 
         private UninstallAddonResponse[] UninstallFromModpack(ModpackInstance modpackInstance, string[] installedProjectIds)
@@ -467,7 +477,7 @@ namespace Dratavo.AppService.Mods
             }
         }
 
-        private Task<CommonAddonResponse> UpdateProjectInModpackAsync(string modpackId, int addonId, int fileId)
+        public Task<CommonAddonResponse> UpdateProjectInModpackAsync(string modpackId, int addonId, int fileId)
         {
             var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId);
             if(modpackInstance is not null && modpackInstance.InstalledProjectsByModId.TryGetValue(addonId, out var installedProject))
