@@ -4,6 +4,7 @@ using FenlaLia.Contract;
 using FenlaLia.Contract.Modpack;
 using Dratavo.Domain.Minecraft.Profile;
 using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Modpacks.Create;
 using Dratavo.Model.Mapping;
 using Dratavo.Plugin.API.Requests.Modpack;
 using Dratavo.Plugin.App.Services;
@@ -12,8 +13,8 @@ using Dratavo.Plugin.Request;
 namespace Dratavo.Plugin.API.Handlers.Modpack
 {
     /// <summary>
-    /// Creates a modpack instance under a profile name that does not clash with existing profiles,
-    /// and returns the mapped instance.
+    /// Creates a modpack from the request's data (mapped onto CreateModpackArgs) and returns the id
+    /// of the modpack being created.
     /// </summary>
     internal class CreateModpackRequestHandler : AsyncApiRequestHandlerBase<CreateModpackRequest>
     {
@@ -30,15 +31,10 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
 
         protected async override Task HandleRequest(CreateModpackRequest request, CancellationToken cancellationToken)
         {
-            // The requested name may be adjusted here to make it unique, and that adjusted name is
-            // the one used to create the modpack.
-            var name = await _customProfileNameValidator.GetUniqueProfileNameAsync(request.Name);
-            var createModpackResult = await _modpackInstanceService.CreateModpackInstanceAsync(name, request.GameId, request.ProjectId, request.FileId, request.GameVersion, request.GameVersionTypeId, request.Author, request.ManifestImage, request.TempFolderPath);
-            // The unique name is also stored as the modpack id on the result.
-            createModpackResult.ModpackId = name;
-            // Only the created item is mapped and returned to the caller, not the whole result
-            // object.
-            request.Callback(new CallbackResult<ModpackInstanceModel>(_modelMapper.Map<ModpackInstanceModel>(createModpackResult.ResultItem)));
+            var requestModel = BaseServiceRequest<CreateModpackRequestModel>.FromJson(request.DataObj);
+            // The profile install is queued; the callback carries the id of the modpack it creates.
+            var modpackId = await _modpackInstanceService.CreateModpackAsync(_modelMapper.Map<CreateModpackArgs>(requestModel));
+            request.Callback(new CallbackResult<string>(modpackId));
         }
     }
 }
