@@ -7,6 +7,8 @@ namespace Dratavo.AppService.Modpacks
 	/// </summary>
 	public interface IModpacksAppService
 	{
+		System.Threading.Tasks.Task<Dratavo.Radium.Modpacks.Models.ExportModpackItemModel> GetExportTreeAsync(string modpackId);
+
 		void LaunchModpack(string modpackId, string gameInstanceId);
 
 		void ChangeModpackProperties(string modpackId, UpdateModpackPropertiesRequest request);

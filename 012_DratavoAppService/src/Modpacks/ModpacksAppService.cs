@@ -12,6 +12,9 @@ using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Modpacks.Delete;
 using Dratavo.Radium.Games.Instance;
 using System.Linq;
+using System.Threading.Tasks;
+using Dratavo.Domain.Modpacks.Export;
+using ExportModpackItemModel = Dratavo.Radium.Modpacks.Models.ExportModpackItemModel;
 
 namespace Dratavo.AppService.Modpacks
 {
@@ -33,6 +36,7 @@ namespace Dratavo.AppService.Modpacks
         private readonly ICustomProfileAppService _customProfileAppService;
         private readonly InstallTaskManager _modpackInstanceInstallTaskManager;
         private readonly IChangeProjectActiveStateTaskFactory _changeProjectActiveStateTaskFactory;
+        private readonly IModpacksExportService _modpacksExportService;
 
         public ModpacksAppService(
             ILogger logger,
@@ -46,8 +50,10 @@ namespace Dratavo.AppService.Modpacks
             IModpackInstanceRepository modpackInstanceRepository,
             IGameInstanceRepository gameInstanceRepository,
             ICustomProfileAppService customProfileAppService,
-            IChangeProjectActiveStateTaskFactory changeProjectActiveStateTaskFactory)
+            IChangeProjectActiveStateTaskFactory changeProjectActiveStateTaskFactory,
+            IModpacksExportService modpacksExportService)
         {
+            _modpacksExportService = modpacksExportService;
             _changeProjectActiveStateTaskFactory = changeProjectActiveStateTaskFactory;
             _logger = logger;
             _customProfileNameValidator = customProfileNameValidator;
@@ -63,6 +69,15 @@ namespace Dratavo.AppService.Modpacks
             _gameInstanceRepository = gameInstanceRepository;
             _customProfileAppService = customProfileAppService;
         }
+
+        public async Task<ExportModpackItemModel> GetExportTreeAsync(string modpackId)
+        {
+            var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId) ?? throw new ModpackNotFoundException(modpackId);
+            return ToExportModpackItemModel(await _modpacksExportService.GetExportTreeAsync((int)modpackInstance.GameId, modpackId));
+        }
+
+        private static ExportModpackItemModel ToExportModpackItemModel(ExportModpackItem item) =>
+            new ExportModpackItemModel(item.Name, item.Path, item.IsSelected, item.IsDisabled, item.IsValid, item.IsUnknown, item.Children?.Select(ToExportModpackItemModel).ToArray());
 
         public void LaunchModpack(string modpackId, string gameInstanceId)
         {
