@@ -7,23 +7,23 @@ namespace Dratavo.Domain.Minecraft.Version
     /// </summary>
     public class MinecraftGameVersion
     {
-        public int Id { get; private set; }
+        public int Id { get; set; }
 
-        public int GameVersionId { get; private set; }
+        public int GameVersionId { get; set; }
 
         /// <summary>
         /// Gets the version name (for example "1.20.1"); it keys the local version cache.
         /// </summary>
-        public string VersionString { get; private set; }
+        public string VersionString { get; set; }
 
-        public string JarDownloadUrl { get; private set; }
+        public string JarDownloadUrl { get; set; }
 
-        public string JsonDownloadUrl { get; private set; }
+        public string JsonDownloadUrl { get; set; }
 
-        public DateTime DateModified { get; private set; }
+        public DateTime DateModified { get; set; }
 
-        public GameVersionStatus GameVersionStatus { get; private set; }
+        public GameVersionStatus GameVersionStatus { get; set; }
 
-        public GameVersionTypeStatus GameVersionTypeStatus { get; private set; }
+        public GameVersionTypeStatus GameVersionTypeStatus { get; set; }
     }
 }
