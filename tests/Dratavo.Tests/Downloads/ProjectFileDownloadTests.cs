@@ -93,22 +93,8 @@ namespace Dratavo.Tests.Downloads
             var builder = new ContainerBuilder();
             builder.RegisterModule<Dratavo.Plugin.App.DomainModule>();
             builder.RegisterModule<Dratavo.Games.Core.CoreModule>();
-            // WowModule's and TechServiceModule's lines for these services (those modules are not in the build yet).
-            builder.RegisterInstance(new Dratavo.Games.Core.Specifications.GameSpecificationsService(GameId.WorldOfWarcraft, new Dratavo.Games.Wow.Specifications.GameSpecifications()))
-                .As<Dratavo.Domain.Games.Specifications.IConcreteGameSpecificationsService>();
-            builder.RegisterType<Dratavo.TechService.IO.FileSystemService>().As<IFileSystemService>().SingleInstance();
-            builder.RegisterType<Dratavo.TechService.IO.FileDownloadService>().As<IFileDownloadService>().SingleInstance();
-            builder.RegisterType<Dratavo.TechService.IO.FileArchiveService>().As<IFileArchiveService>().SingleInstance();
-            builder.RegisterType<Dratavo.TechService.Processes.ProcessRunner>().As<Dratavo.TechService.Processes.IProcessRunner>().SingleInstance();
-            builder.RegisterType<ModFileVerificationService>().As<IModFileVerificationService>().SingleInstance();
-            builder.RegisterType<FileCacheRepository>().As<IFileCacheRepository>().SingleInstance();
-            builder.RegisterType<DeltaDiffService>().As<Dratavo.Domain.Projects.Files.DeltaDiff.IDeltaDiffService>().SingleInstance();
-            builder.RegisterType<ProjectFileDownloadHeadersBuilder>().As<IProjectFileDownloadHeadersBuilder>().SingleInstance();
-            builder.RegisterType<ProjectFileDownloadUrlBuilder>().As<IProjectFileDownloadUrlBuilder>().SingleInstance();
-            builder.RegisterType<HttpRefererHeaderResolver>().As<IHttpRefererHeaderResolver>().As<Dratavo.Domain.Mods.Files.IHttpRefererHeaderResolver>().SingleInstance();
-            builder.RegisterType<ProjectFileDeltaDiffRepository>().As<Dratavo.Domain.Projects.Files.DeltaDiff.IProjectFileDeltaDiffRepository>().SingleInstance();
-            builder.RegisterType<PlatformCapabilitiesService>().As<IPlatformCapabilitiesService>().SingleInstance();
-            builder.RegisterType<PlatformResolver>().As<IPlatformResolver>().SingleInstance();
+            builder.RegisterModule<Dratavo.Games.Wow.WowModule>();
+            builder.RegisterModule<Dratavo.TechService.TechServiceModule>();
             if (platformResolver != null)
             {
                 builder.RegisterInstance(platformResolver).As<IPlatformResolver>();
