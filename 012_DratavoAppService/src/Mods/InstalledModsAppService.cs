@@ -202,7 +202,7 @@ namespace Dratavo.AppService.Mods
 
         public IEnumerable<RemoveProjectsFromModpackResponse> RemoveProjectsFromModpack(string modpackId, int[] projectIds)
         {
-            var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId);
+            var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId) ?? throw new Dratavo.AppService.Minecraft.Errors.ModpackNotFoundException(modpackId);
             var installedProjectIds = modpackInstance.InstalledProjects.Where(project => projectIds.Contains(project.ModID)).Select(project => project.InstanceID.ToString()).ToArray();
             return UninstallFromModpack(modpackInstance, installedProjectIds).Select(response => new RemoveProjectsFromModpackResponse
             {
