@@ -63,6 +63,8 @@ namespace Dratavo.AppService.Mods
 
 		CommonAddonResponse UpdateInstalledModProperties(UpdateInstalledAddonPropertiesChange request);
 
+		CommonAddonResponse UpdateInstalledModProperties(Dratavo.Radium.DesktopService.Features.Mods.Contracts.UpdateInstalledAddonPropertiesChange request);
+
 		InstalledModModel ToInstalledModModel(AddonInstance addonInstance);
 
 		InstalledModModel ToInstalledModModel(ProjectInstance addonInstance);

@@ -499,6 +499,22 @@ namespace Dratavo.AppService.Mods
         #endregion
 
         #region UpdateInstalledMod
+        public CommonAddonResponse UpdateInstalledModProperties(Dratavo.Radium.DesktopService.Features.Mods.Contracts.UpdateInstalledAddonPropertiesChange request)
+        {
+            // The change names the mod by its project id; the change by installed mod id applies it.
+            var change = new UpdateInstalledAddonPropertiesChange
+            {
+                GameInstanceGuid = request.GameInstanceGuid,
+                InstalledModId = _gameInstanceRepository.Get(request.GameInstanceGuid)?.GetInstalledModByModID(request.AddonId)?.ID,
+                AlternateFile = request.AlternateFile,
+                IsIgnored = request.IsIgnored,
+                ReleaseType = (global::FenlaLia.Contract.Project.ProjectFileReleaseType?)request.ReleaseType
+            };
+            if (request.AutoInstallUpdates.HasValue)
+                change.AutoInstallUpdates = request.AutoInstallUpdates;
+            return UpdateInstalledModProperties(change);
+        }
+
         public CommonAddonResponse UpdateInstalledModProperties(UpdateInstalledAddonPropertiesChange request)
         {
             try

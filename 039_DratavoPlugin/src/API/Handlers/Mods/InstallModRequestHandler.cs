@@ -12,7 +12,6 @@ namespace Dratavo.Plugin.API.Handlers.Mods
 		private readonly IInstalledModsAppService _installedModsAppService;
 
 		public InstallModRequestHandler(
-			IInstalledAddonDatabaseDelegate callback,
 			IRequestExecutor requestExecutor,
 			IInstalledModsAppService installedModsAppService,
 			IInitializationService initializationService
@@ -33,7 +32,7 @@ namespace Dratavo.Plugin.API.Handlers.Mods
 				projectExtraInfo = JsonConvert.DeserializeObject<ProjectExtraInfo>(request.Extra.ToString()!)!;
 			}
 
-			var installModResult = await _installedModsAppService.InstallModAsync(request.GameInstanceID, request.ModID, request.FileID, request.InstallSource, projectExtraInfo);
+			var installModResult = await _installedModsAppService.InstallModAsync(request.GameInstanceID, request.ModID, request.FileID, request.InstallSource);
 			// Only success and error text are forwarded; the error code field is always empty
 			// here.
 			request.Callback(new CallbackResult(installModResult.Success, installModResult.Error, ""));
