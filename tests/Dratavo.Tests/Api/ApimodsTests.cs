@@ -167,6 +167,39 @@ namespace Dratavo.Tests.Api
             Assert.Equal("locked", result.error);
         }
 
+        [Fact]
+        public async Task InstallingAModAnswersTheInstallsOutcome()
+        {
+            var mods = new Mock<IInstalledModsAppService>();
+            mods.Setup(m => m.InstallModAsync("g", 7, 70, InstallSource.Default))
+                .ReturnsAsync(new Dratavo.Radium.DesktopService.Features.Mods.Contracts.CommonAddonResponse(false) { Error = "no file" });
+
+            var result = await Send(b => b.RegisterInstance(mods.Object),
+                cb => new Dratavo.Plugin.API.Requests.Mods.InstallModRequest("g", 7, 70, InstallSource.Default, "{\"name\":\"Mod\"}", cb));
+
+            Assert.False(result.success);
+            Assert.Equal("no file", result.error);
+        }
+
+        [Fact]
+        public void APropertyChangeNamingAModByProjectIdReachesThatInstalledMod()
+        {
+            var guid = Guid.NewGuid();
+            var addon = new Dratavo.Radium.Addons.AddonInstance();
+            addon.SetInstanceID(Guid.NewGuid());
+            var instance = new Mock<IGameInstance>();
+            instance.Setup(i => i.GetInstalledModByModID(7)).Returns(addon);
+            var found = instance.Object;
+            var instances = new Mock<Dratavo.Radium.Games.Instance.IGameInstanceRepository>();
+            instances.Setup(r => r.Get(guid.ToString())).Returns(found);
+            instances.Setup(r => r.TryGet(guid, out found)).Returns(true);
+            var service = Make<InstalledModsAppService>(new RecordingLogger(), instances.Object);
+
+            service.UpdateInstalledModProperties(new Dratavo.Radium.DesktopService.Features.Mods.Contracts.UpdateInstalledAddonPropertiesChange { GameInstanceGuid = guid.ToString(), AddonId = 7, IsIgnored = true });
+
+            instance.Verify(i => i.GetInstalledModByID(addon.ID));
+        }
+
         /// <summary>The service over the given objects, and a loose mock for each other interface it takes.</summary>
         private static T Make<T>(params object[] given)
         {

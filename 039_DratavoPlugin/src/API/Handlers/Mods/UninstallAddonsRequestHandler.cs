@@ -16,19 +16,17 @@ namespace Dratavo.Plugin.API.Handlers.Mods
 			_installedModsAppService = installedModsAppService;
 		}
 
-		protected override Task HandleRequest(UninstallAddonsRequest request, CancellationToken cancellationToken)
+		protected override async Task HandleRequest(UninstallAddonsRequest request, CancellationToken cancellationToken)
 		{
 			// The result enumerable is materialized with ToArray before sending, so each per-mod
 			// response is produced once.
-			var uninstallMods = _installedModsAppService.UninstallMods(request.GameInstanceID, request.InstalledModsIDs);
+			var uninstallMods = await _installedModsAppService.UninstallAsync(request.GameInstanceID, request.InstalledModsIDs);
 
 			// Overall success is always true; per-mod outcomes live inside the returned responses.
 			request.Callback(new CallbackResult<Radium.DesktopService.Features.Mods.Contracts.UninstallAddonResponse[]>(true, "", "")
 			{
 				data = uninstallMods.ToArray()
 			});
-
-			return Task.CompletedTask;
 		}
 	}
 }

@@ -16,15 +16,13 @@ namespace Dratavo.Plugin.API.Handlers.Mods
             _installedModsAppService = installedModsAppService;
         }
 
-        protected override Task HandleRequest(UpdateAllAddonsRequest request, CancellationToken cancellationToken)
+        protected override async Task HandleRequest(UpdateAllAddonsRequest request, CancellationToken cancellationToken)
         {
             // Updates every mod in the instance in one call; the result's error code is wrapped in
             // AddonTaskResult instead of being stringified.
-            var updateResult = _installedModsAppService.UpdateAllMods(request.GameInstanceID);
+            var updateResult = await _installedModsAppService.UpdateAllModsAsync(request.GameInstanceID);
 
             request.Callback(new CallbackResult<AddonTaskResult>(updateResult.Success, updateResult.Error, new AddonTaskResult(updateResult.ErrorCode)));
-
-            return Task.CompletedTask;
         }
     }
 }
