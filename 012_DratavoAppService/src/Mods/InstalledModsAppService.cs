@@ -183,7 +183,7 @@ namespace Dratavo.AppService.Mods
             }
         }
 
-        private Task<CommonAddonResponse> InstallProjectToModpackAsync(string modpackId, int projectId, int fileId, InstallSource InstallSource)
+        public Task<CommonAddonResponse> InstallProjectToModpackAsync(string modpackId, int projectId, int fileId, InstallSource InstallSource)
         {
             return InstallOrUpdateProjectInModpackAsync(modpackId, projectId, fileId, false, InstallSource);
         }
@@ -198,6 +198,16 @@ namespace Dratavo.AppService.Mods
                 return UninstallFromModpack(modpackInstance, installedProjectIds);
             }
             return await UninstallFromGameInstanceAsync(collectionId, installedProjectIds);
+        }
+
+        public IEnumerable<RemoveProjectsFromModpackResponse> RemoveProjectsFromModpack(string modpackId, int[] projectIds)
+        {
+            var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId) ?? throw new Dratavo.AppService.Minecraft.Errors.ModpackNotFoundException(modpackId);
+            var installedProjectIds = modpackInstance.InstalledProjects.Where(project => projectIds.Contains(project.ModID)).Select(project => project.InstanceID.ToString()).ToArray();
+            return UninstallFromModpack(modpackInstance, installedProjectIds).Select(response => new RemoveProjectsFromModpackResponse
+            {
+                success = response.success, modName = response.modName, modId = response.modId, error = response.error
+            });
         }
 
         private UninstallAddonResponse[] UninstallFromModpack(ModpackInstance modpackInstance, string[] installedProjectIds)
@@ -467,7 +477,7 @@ namespace Dratavo.AppService.Mods
             }
         }
 
-        private Task<CommonAddonResponse> UpdateProjectInModpackAsync(string modpackId, int addonId, int fileId)
+        public Task<CommonAddonResponse> UpdateProjectInModpackAsync(string modpackId, int addonId, int fileId)
         {
             var modpackInstance = _modpackInstanceRepository.GetModpack(modpackId);
             if(modpackInstance is not null && modpackInstance.InstalledProjectsByModId.TryGetValue(addonId, out var installedProject))
@@ -489,6 +499,22 @@ namespace Dratavo.AppService.Mods
         #endregion
 
         #region UpdateInstalledMod
+        public CommonAddonResponse UpdateInstalledModProperties(Dratavo.Radium.DesktopService.Features.Mods.Contracts.UpdateInstalledAddonPropertiesChange request)
+        {
+            // The change names the mod by its project id; the change by installed mod id applies it.
+            var change = new UpdateInstalledAddonPropertiesChange
+            {
+                GameInstanceGuid = request.GameInstanceGuid,
+                InstalledModId = _gameInstanceRepository.Get(request.GameInstanceGuid)?.GetInstalledModByModID(request.AddonId)?.ID,
+                AlternateFile = request.AlternateFile,
+                IsIgnored = request.IsIgnored,
+                ReleaseType = (global::FenlaLia.Contract.Project.ProjectFileReleaseType?)request.ReleaseType
+            };
+            if (request.AutoInstallUpdates.HasValue)
+                change.AutoInstallUpdates = request.AutoInstallUpdates;
+            return UpdateInstalledModProperties(change);
+        }
+
         public CommonAddonResponse UpdateInstalledModProperties(UpdateInstalledAddonPropertiesChange request)
         {
             try
