@@ -1,7 +1,5 @@
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Modpacks.Export;
-using Dratavo.Model.Mapping;
-using FenlaLia.Contract.Modpack;
 using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
 using Dratavo.Plugin.App.Services;
 using FenlaLia.Contract;
@@ -14,15 +12,13 @@ namespace Dratavo.Plugin.API.Handlers.Minecraft.GameInstance;
 internal class MinecraftGetExportTreeRequestHandler : AsyncApiRequestHandlerBase<MinecraftGetExportTreeRequest>
 {
     private readonly IModpacksExportService _modpacksExportService;
-    private readonly IModelMapper _modelMapper;
 
     public MinecraftGetExportTreeRequestHandler(
         IRequestExecutor requestExecutor,
         IInitializationService initializationService,
-        IModpacksExportService modpacksExportService, IModelMapper modelMapper) : base(requestExecutor, initializationService, true)
+        IModpacksExportService modpacksExportService) : base(requestExecutor, initializationService, true)
     {
         _modpacksExportService = modpacksExportService;
-        _modelMapper = modelMapper;
     }
 
     /// <summary>
@@ -32,6 +28,6 @@ internal class MinecraftGetExportTreeRequestHandler : AsyncApiRequestHandlerBase
     protected override async Task HandleRequest(MinecraftGetExportTreeRequest request, CancellationToken cancellationToken) {
         ExportModpackItem exportData = await _modpacksExportService.GetExportTreeAsync((int)GameId.Minecraft, request.Guid);
         // The tree is returned as the data of a successful result.
-        request.Callback(new CallbackResult<ExportModpackItemModel>(true, "", "") { data = _modelMapper.Map<ExportModpackItemModel>(exportData) });
+        request.Callback(new CallbackResult<ExportModpackItem>(true, "", "") { data = exportData });
     }    
 }
