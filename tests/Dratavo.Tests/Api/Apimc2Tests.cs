@@ -168,8 +168,8 @@ namespace Dratavo.Tests.Api
             Assert.Null(missing.data);
         }
 
-        [Fact]
-        public async Task InstanceCrashlogIsTheNewestClientCrashReportOfTheInstance()
+        /// <summary>Runs the body with a Minecraft instance (no mods) under a Minecraft root in the test folder.</summary>
+        private async Task WithInstance(Func<MinecraftGameInstance, string, Task> body)
         {
             var previousSettings = ElectronSettingsManager.Instance;
             var previousLocator = BadServiceLocator.Instance;
@@ -182,17 +182,7 @@ namespace Dratavo.Tests.Api
                 var installPath = Path.Combine(_dir, "Instances", "Pack");
                 var instance = new MinecraftGameInstance("Pack", installPath, "1.20.1", 0, null, null);
                 _instances.Setup(r => r.Get<MinecraftGameInstance>(Guid1)).Returns(instance);
-
-                Assert.Null(((CallbackResult<string>)await Send(cb => new MinecraftGetInstanceCrashlogRequest(Guid1, cb), Minecraft)).data);
-
-                var reports = Directory.CreateDirectory(Path.Combine(installPath, "crash-reports")).FullName;
-                File.WriteAllText(Path.Combine(reports, "crash-2024-01-01_10.00.00-client.txt"), "old");
-                File.SetCreationTime(Path.Combine(reports, "crash-2024-01-01_10.00.00-client.txt"), DateTime.Now.AddDays(-2));
-                File.WriteAllText(Path.Combine(reports, "crash-2024-01-03_10.00.00-client.txt"), "new");
-                File.WriteAllText(Path.Combine(reports, "crash-2024-01-04_10.00.00-server.txt"), "not a client report");
-
-                var result = (CallbackResult<string>)await Send(cb => new MinecraftGetInstanceCrashlogRequest(Guid1, cb), Minecraft);
-                Assert.Equal("crash-2024-01-03_10.00.00-client.txt", result.data);
+                await body(instance, installPath);
             }
             finally
             {
@@ -200,6 +190,30 @@ namespace Dratavo.Tests.Api
                 BadServiceLocator.SetInstance(previousLocator);
             }
         }
+
+        [Fact]
+        public Task InstanceCrashlogIsTheNewestClientCrashReportOfTheInstance() => WithInstance(async (instance, installPath) =>
+        {
+            Assert.Null(((CallbackResult<string>)await Send(cb => new MinecraftGetInstanceCrashlogRequest(Guid1, cb), Minecraft)).data);
+
+            var reports = Directory.CreateDirectory(Path.Combine(installPath, "crash-reports")).FullName;
+            File.WriteAllText(Path.Combine(reports, "crash-2024-01-01_10.00.00-client.txt"), "old");
+            File.SetCreationTime(Path.Combine(reports, "crash-2024-01-01_10.00.00-client.txt"), DateTime.Now.AddDays(-2));
+            File.WriteAllText(Path.Combine(reports, "crash-2024-01-03_10.00.00-client.txt"), "new");
+            File.WriteAllText(Path.Combine(reports, "crash-2024-01-04_10.00.00-server.txt"), "not a client report");
+
+            var result = (CallbackResult<string>)await Send(cb => new MinecraftGetInstanceCrashlogRequest(Guid1, cb), Minecraft);
+            Assert.Equal("crash-2024-01-03_10.00.00-client.txt", result.data);
+        });
+
+        [Fact]
+        public Task EnablingAnAddonTheInstanceDoesNotHoldAnswersItsError() => WithInstance(async (instance, installPath) =>
+        {
+            var result = await Send(cb => new MinecraftUpdateInstalledAddonEnabledRequest(Guid1, 5, true, cb), Minecraft);
+
+            Assert.False(result.success);
+            Assert.Equal("Addon: 5 not found for instance: " + Guid1, result.error);
+        });
 
         [Fact]
         public async Task InstancePropertiesGoToTheCustomProfileAndMalformedOnesAnswerTheParseError()
