@@ -23,35 +23,11 @@ namespace Dratavo.Tests.Api
     /// </summary>
     public class Apimc1Tests
     {
-        private class Initialized : IInitializationService
-        {
-            public bool IsInitialized => true;
-            public Task Initialize(Dratavo.Domain.Settings.InitializationSettings settings) => Task.CompletedTask;
-            public Task VerifyInitialization() => Task.CompletedTask;
-            public Task MigrateTwitchAsync(bool overrideExisting) => Task.CompletedTask;
-            public void Dispose() { }
-        }
-
         private const string Guid1 = "3f2504e0-4f89-11d3-9a0c-0305e82c3301";
         private readonly Mock<IMinecraftAppService> _minecraft = new Mock<IMinecraftAppService>();
 
-        private async Task<CallbackResult> Send(Func<Action<object>, ApiRequestBase> request)
-        {
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<Dratavo.TechService.Events.EventsModule>();
-            builder.RegisterModule<Dratavo.Plugin.App.MediatorModule>();
-            builder.RegisterType<Dratavo.Plugin.SafeMediator>().As<ISafeMediator>();
-            builder.RegisterType<ExclusiveRequestExecutor>().As<IExclusiveRequestExecutor>().As<Dratavo.Plugin.IRequestExecutor>().SingleInstance();
-            builder.RegisterType<ExclusiveTaskScheduler>().As<IExclusiveTaskScheduler>().SingleInstance();
-            builder.RegisterInstance(new Dratavo.TechService.Sentry.SentryService(false)).As<ISentryService>();
-            builder.RegisterInstance(new Dratavo.Tests.Services.RecordingLogger()).As<ILogger>();
-            builder.RegisterInstance(new Initialized()).As<IInitializationService>();
-            builder.RegisterInstance(_minecraft.Object).As<IMinecraftAppService>();
-            using var container = builder.Build();
-            var answer = new TaskCompletionSource<CallbackResult>();
-            await container.Resolve<ISafeMediator>().SafeSend(request(r => answer.TrySetResult((CallbackResult)r)));
-            return await answer.Task;
-        }
+        private Task<CallbackResult> Send(Func<Action<object>, ApiRequestBase> request)
+            => ApiMediator.Send(b => b.RegisterInstance(_minecraft.Object).As<IMinecraftAppService>(), request);
 
         [Fact]
         public async Task DeleteModpackDeletesTheInstanceWithItsBackups()

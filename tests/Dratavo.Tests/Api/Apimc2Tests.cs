@@ -44,15 +44,6 @@ namespace Dratavo.Tests.Api
     [Collection(nameof(Dratavo.Tests.Minecraft.MinecraftRulesTests))]
     public class Apimc2Tests : IDisposable
     {
-        private class Initialized : IInitializationService
-        {
-            public bool IsInitialized => true;
-            public Task Initialize(Dratavo.Domain.Settings.InitializationSettings settings) => Task.CompletedTask;
-            public Task VerifyInitialization() => Task.CompletedTask;
-            public Task MigrateTwitchAsync(bool overrideExisting) => Task.CompletedTask;
-            public void Dispose() { }
-        }
-
         private class TaskManagers : IInstallTaskManagerProvider
         {
             public InstallTaskManager AddonInstallTaskManager => null;
@@ -71,23 +62,8 @@ namespace Dratavo.Tests.Api
                 Directory.Delete(_dir, true);
         }
 
-        private async Task<CallbackResult> Send(Func<Action<object>, ApiRequestBase> request, Action<ContainerBuilder> services)
-        {
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<Dratavo.TechService.Events.EventsModule>();
-            builder.RegisterModule<Dratavo.Plugin.App.MediatorModule>();
-            builder.RegisterType<Dratavo.Plugin.SafeMediator>().As<ISafeMediator>();
-            builder.RegisterType<ExclusiveRequestExecutor>().As<IExclusiveRequestExecutor>().As<Dratavo.Plugin.IRequestExecutor>().SingleInstance();
-            builder.RegisterType<ExclusiveTaskScheduler>().As<IExclusiveTaskScheduler>().SingleInstance();
-            builder.RegisterInstance(new Dratavo.TechService.Sentry.SentryService(false)).As<ISentryService>();
-            builder.RegisterInstance(new RecordingLogger()).As<ILogger>();
-            builder.RegisterInstance(new Initialized()).As<IInitializationService>();
-            services(builder);
-            using var container = builder.Build();
-            var answer = new TaskCompletionSource<CallbackResult>();
-            await container.Resolve<ISafeMediator>().SafeSend(request(r => answer.TrySetResult((CallbackResult)r)));
-            return await answer.Task;
-        }
+        private Task<CallbackResult> Send(Func<Action<object>, ApiRequestBase> request, Action<ContainerBuilder> services)
+            => ApiMediator.Send(services, request);
 
         private SqliteService _db;
 

@@ -37,33 +37,8 @@ namespace Dratavo.Tests.Api
     /// </summary>
     public class ApimodsTests
     {
-        private class Initialized : IInitializationService
-        {
-            public bool IsInitialized => true;
-            public Task Initialize(Dratavo.Domain.Settings.InitializationSettings settings) => Task.CompletedTask;
-            public Task VerifyInitialization() => Task.CompletedTask;
-            public Task MigrateTwitchAsync(bool overrideExisting) => Task.CompletedTask;
-            public void Dispose() { }
-        }
-
-        private static async Task<CallbackResult> Send(Action<ContainerBuilder> register, Func<Action<object>, Dratavo.Plugin.API.Requests.ApiRequestBase> request)
-        {
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<Dratavo.TechService.Events.EventsModule>();
-            builder.RegisterModule<Dratavo.Plugin.App.MediatorModule>();
-            builder.RegisterModule<Dratavo.Plugin.Mappers.MappersModule>();
-            builder.RegisterType<Dratavo.Plugin.SafeMediator>().As<ISafeMediator>();
-            builder.RegisterType<ExclusiveRequestExecutor>().As<IExclusiveRequestExecutor>().As<Dratavo.Plugin.IRequestExecutor>().SingleInstance();
-            builder.RegisterType<ExclusiveTaskScheduler>().As<IExclusiveTaskScheduler>().SingleInstance();
-            builder.RegisterInstance(new Dratavo.TechService.Sentry.SentryService(false)).As<ISentryService>();
-            builder.RegisterInstance(new RecordingLogger()).As<ILogger>();
-            builder.RegisterInstance(new Initialized()).As<IInitializationService>();
-            register(builder);
-            using var container = builder.Build();
-            var answer = new TaskCompletionSource<CallbackResult>();
-            await container.Resolve<ISafeMediator>().SafeSend(request(r => answer.TrySetResult((CallbackResult)r)));
-            return await answer.Task;
-        }
+        private static Task<CallbackResult> Send(Action<ContainerBuilder> register, Func<Action<object>, Dratavo.Plugin.API.Requests.ApiRequestBase> request)
+            => ApiMediator.Send(register, request);
 
         [Fact]
         public async Task APathNoSupportedGameClaimsIsAnsweredAsNotFound()

@@ -17,15 +17,6 @@ namespace Dratavo.Tests.Radium.Modpacks
 {
     public class ExportModpackRequestTests
     {
-        private class Initialized : IInitializationService
-        {
-            public bool IsInitialized => true;
-            public Task Initialize(Dratavo.Domain.Settings.InitializationSettings settings) => Task.CompletedTask;
-            public Task VerifyInitialization() => Task.CompletedTask;
-            public Task MigrateTwitchAsync(bool overrideExisting) => Task.CompletedTask;
-            public void Dispose() { }
-        }
-
         [Fact]
         public async Task AnExportRequestReachesTheExportServiceAsTheMappedCommandWithItsSelectionTree()
         {
@@ -36,25 +27,14 @@ namespace Dratavo.Tests.Radium.Modpacks
             export.Setup(e => e.ExportModpack(7, It.IsAny<ExportModpackCommand>(), It.IsAny<string>()))
                 .Callback<int, ExportModpackCommand, string>((g, c, o) => command = c).Returns(Task.CompletedTask);
 
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<Dratavo.TechService.Events.EventsModule>();
-            builder.RegisterModule<Dratavo.Plugin.App.MediatorModule>();
-            builder.RegisterModule<Dratavo.Plugin.Mappers.MappersModule>();
-            builder.RegisterType<Dratavo.Plugin.SafeMediator>().As<ISafeMediator>();
-            builder.RegisterType<ExclusiveRequestExecutor>().As<IExclusiveRequestExecutor>().As<Dratavo.Plugin.IRequestExecutor>().SingleInstance();
-            builder.RegisterType<ExclusiveTaskScheduler>().As<IExclusiveTaskScheduler>().SingleInstance();
-            builder.RegisterInstance(new Dratavo.TechService.Sentry.SentryService(false)).As<ISentryService>();
-            builder.RegisterInstance(new Dratavo.Tests.Services.RecordingLogger()).As<ILogger>();
-            builder.RegisterInstance(new Initialized()).As<IInitializationService>();
-            builder.RegisterInstance(names.Object).As<ICustomProfileNameValidator>();
-            builder.RegisterInstance(export.Object).As<IModpacksExportService>();
-            using var container = builder.Build();
 
             var json = "{\"gameId\":7,\"modpackId\":\"pack\",\"targetPath\":\"/out/pack.zip\",\"packageName\":\"My Pack\",\"packageVersion\":\"1.0\",\"rootNode\":" +
                        "{\"Name\":\"pack\",\"Path\":\"\",\"IsValid\":true,\"Children\":[{\"Name\":\"config\",\"Path\":\"config\",\"IsSelected\":true,\"IsValid\":true,\"Children\":[]}]}}";
-            var answer = new TaskCompletionSource<CallbackResult>();
-            await container.Resolve<ISafeMediator>().SafeSend(new ExportModpackRequest(json, Guid.NewGuid().ToString(), r => answer.TrySetResult((CallbackResult)r)));
-            var result = await answer.Task;
+            var result = await Dratavo.Tests.Api.ApiMediator.Send(b =>
+            {
+                b.RegisterInstance(names.Object).As<ICustomProfileNameValidator>();
+                b.RegisterInstance(export.Object).As<IModpacksExportService>();
+            }, cb => new ExportModpackRequest(json, Guid.NewGuid().ToString(), cb));
 
             Assert.True(result.success, result.error);
             Assert.Equal("pack", command.ModpackId);
