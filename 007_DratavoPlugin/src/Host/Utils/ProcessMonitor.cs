@@ -30,7 +30,11 @@ namespace Dratavo.Plugin.Host.Utils
             try
             {
                 var parentProcess = Process.GetProcessById(parentProcessId);
-                parentProcess.WaitForExit();
+                // WaitForExit returns at once under Mono for a process that is not the agent's child.
+                while (!parentProcess.HasExited)
+                {
+                    Thread.Sleep(1000);
+                }
             }
             catch
             {
