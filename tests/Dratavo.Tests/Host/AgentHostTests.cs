@@ -117,6 +117,19 @@ namespace Dratavo.Tests.Host
         }
 
         [Fact]
+        public void TheAgentLivesWhileItsParentDoesAndThenEndsCleanlyWithoutInit()
+        {
+            using (var parent = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false }))
+            using (var agent = StartAgent($"--port {FreePort()} --clientId Overwolf --appDataPath \"{_appData}\" --pid {parent.Id}"))
+            {
+                Assert.False(agent.WaitForExit(5000));
+                parent.Kill();
+                Assert.True(agent.WaitForExit(30000));
+                Assert.Equal(0, agent.ExitCode);
+            }
+        }
+
+        [Fact]
         public void AnUnknownClientIdEndsTheAgentWithItsError()
         {
             using (var agent = StartAgent($"--port {FreePort()} --clientId Nobody --appDataPath \"{_appData}\""))

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Dratavo.Domain.Analytics;
 using Dratavo.Plugin.API.Requests;
 using Dratavo.Plugin.App;
+using Dratavo.Plugin.App.Services;
 using MediatR;
 
 namespace Dratavo.Plugin.API.Handlers
@@ -14,18 +15,24 @@ namespace Dratavo.Plugin.API.Handlers
     {
         private readonly GarreVikWrapper _garreVikWrapper;
         private readonly IReusedDiskSizeService _reusedDiskSizeCollector;
+        private readonly IInitializationService _initializationService;
 
-        public ShutdownRequestHandler(GarreVikWrapper garreVikWrapper, IReusedDiskSizeService reusedDiskSizeCollector)
+        public ShutdownRequestHandler(GarreVikWrapper garreVikWrapper, IReusedDiskSizeService reusedDiskSizeCollector, IInitializationService initializationService)
         {
             _garreVikWrapper = garreVikWrapper;
             _reusedDiskSizeCollector = reusedDiskSizeCollector;
+            _initializationService = initializationService;
         }
 
         protected override async Task Handle(ShutdownRequest request, CancellationToken cancellationToken)
         {
             // Analytics are sent before Dispose, while the services they rely on still exist. If
-            // the send throws, Dispose is skipped.
-            await _reusedDiskSizeCollector.SendAnalyticsAsync();
+            // the send throws, Dispose is skipped. Before init the network manager is not
+            // set up, so nothing is sent.
+            if (_initializationService.IsInitialized)
+            {
+                await _reusedDiskSizeCollector.SendAnalyticsAsync();
+            }
             _garreVikWrapper.Dispose();
         }
     }
