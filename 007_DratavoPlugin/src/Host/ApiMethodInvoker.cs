@@ -647,6 +647,211 @@ namespace Dratavo.Plugin.Host
         {
             _api.deleteMinecraftServers(((JArray)message.Args[0]).ToObject<string[]>(), res => InvokeCallback(message, res));
         }
+
+        void runningTasksCount(ExecuteMethodMessage message)
+        {
+            _api.runningTasksCount(res => InvokeCallback(message, res));
+        }
+
+        void updateGamesSettings(ExecuteMethodMessage message)
+        {
+            _api.updateGamesSettings(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void copyFolder(ExecuteMethodMessage message)
+        {
+            _api.copyFolder((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void moveFolder(ExecuteMethodMessage message)
+        {
+            _api.moveFolder((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void moveDirectoryWithRetries(ExecuteMethodMessage message)
+        {
+            _api.moveDirectoryWithRetries((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void deleteFolder(ExecuteMethodMessage message)
+        {
+            _api.deleteFolder((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getSpecialFolder(ExecuteMethodMessage message)
+        {
+            _api.getSpecialFolder(Convert.ToInt32(message.Args[0]), res => InvokeCallback(message, res));
+        }
+
+        void copyFile(ExecuteMethodMessage message)
+        {
+            _api.copyFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void writeFileBytes(ExecuteMethodMessage message)
+        {
+            _api.writeFileBytes(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void renameFile(ExecuteMethodMessage message)
+        {
+            _api.renameFile((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void replaceFile(ExecuteMethodMessage message)
+        {
+            _api.replaceFile((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void deleteFile(ExecuteMethodMessage message)
+        {
+            _api.deleteFile((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void readFile(ExecuteMethodMessage message)
+        {
+            _api.readFile((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void appendFile(ExecuteMethodMessage message)
+        {
+            _api.appendFile((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void extractFile(ExecuteMethodMessage message)
+        {
+            _api.extractFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void downloadFile(ExecuteMethodMessage message)
+        {
+            _api.downloadFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void uploadFile(ExecuteMethodMessage message)
+        {
+            _api.uploadFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void putFile(ExecuteMethodMessage message)
+        {
+            _api.putFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getFileHash(ExecuteMethodMessage message)
+        {
+            _api.getFileHash((string)message.Args[0], Convert.ToInt32(message.Args[1]), res => InvokeCallback(message, res));
+        }
+
+        void getFileInfo(ExecuteMethodMessage message)
+        {
+            _api.getFileInfo((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getDirectoryInfo(ExecuteMethodMessage message)
+        {
+            _api.getDirectoryInfo((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void isFolderLocked(ExecuteMethodMessage message)
+        {
+            _api.isFolderLocked((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getDriveInfo(ExecuteMethodMessage message)
+        {
+            _api.getDriveInfo((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void createShortcut(ExecuteMethodMessage message)
+        {
+            _api.createShortcut((string)message.Args[0], (string)message.Args[1], (string)message.Args[2], (string)message.Args[3], res => InvokeCallback(message, res));
+        }
+
+        void createZip(ExecuteMethodMessage message)
+        {
+            _api.createZip(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void zipFolder(ExecuteMethodMessage message)
+        {
+            _api.zipFolder(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getHiddenDirectories(ExecuteMethodMessage message)
+        {
+            _api.getHiddenDirectories((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void runProcess(ExecuteMethodMessage message)
+        {
+            _api.runProcess(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void killProcess(ExecuteMethodMessage message)
+        {
+            _api.killProcess(Convert.ToInt32(message.Args[0]), res => InvokeCallback(message, res));
+        }
+
+        void processExists(ExecuteMethodMessage message)
+        {
+            _api.processExists(Convert.ToInt32(message.Args[0]), res => InvokeCallback(message, res));
+        }
+
+        void getProcessInfo(ExecuteMethodMessage message)
+        {
+            _api.getProcessInfo(Convert.ToInt32(message.Args[0]), res => InvokeCallback(message, res));
+        }
+
+        void getProcessesByName(ExecuteMethodMessage message)
+        {
+            _api.getProcessesByName(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getProcessesCommandLineByName(ExecuteMethodMessage message)
+        {
+            _api.getProcessesCommandLineByName(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getProcessCommandLineById(ExecuteMethodMessage message)
+        {
+            _api.getProcessCommandLineById(Convert.ToInt32(message.Args[0]), res => InvokeCallback(message, res));
+        }
+
+        void convertImageToIcon(ExecuteMethodMessage message)
+        {
+            _api.convertImageToIcon((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void httpPostRequest(ExecuteMethodMessage message)
+        {
+            _api.httpPostRequest((string)message.Args[0], (string)message.Args[1], (string)message.Args[2], message.Args[3], res => InvokeCallback(message, res));
+        }
+
+        void httpGetRequest(ExecuteMethodMessage message)
+        {
+            _api.httpGetRequest((string)message.Args[0], message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void tcpTransact(ExecuteMethodMessage message)
+        {
+            _api.tcpTransact((string)message.Args[0], Convert.ToInt32(message.Args[1]), (string)message.Args[2], (string)message.Args[3], Convert.ToInt32(message.Args[4]), res => InvokeCallback(message, res));
+        }
+
+        void getZipEntries(ExecuteMethodMessage message)
+        {
+            _api.getZipEntries(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void readZipEntry(ExecuteMethodMessage message)
+        {
+            _api.readZipEntry(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getForegroundWindowFromPoint(ExecuteMethodMessage message)
+        {
+            _api.getForegroundWindowFromPoint(Convert.ToInt32(message.Args[0]), Convert.ToInt32(message.Args[1]), res => InvokeCallback(message, res));
+        }
         #endregion
 
         #region Protocol handling

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 using Xunit;
@@ -102,6 +103,17 @@ namespace Dratavo.Tests.Host
                     var init = Call("init", 2, new JArray(settings).ToString(Newtonsoft.Json.Formatting.None));
                     Assert.True((bool)init["result"]["success"], (string)init["result"]["error"]);
                     Assert.Equal("Idle", (string)Call("getAgentState", 4, "[]")["result"]["data"]);
+
+                    // The file, zip and process calls, with their arguments in the adapter's order.
+                    var file = JsonConvert.ToString(Path.Combine(_appData, "a.txt"));
+                    var zip = JsonConvert.ToString(Path.Combine(_appData, "a.zip"));
+                    Assert.True((bool)Call("writeFileBytes", 5, $"[{{\"filePath\":{file},\"base64\":\"aGVsbG8=\"}}]")["result"]["success"]);
+                    Assert.Equal("hello", (string)Call("readFile", 6, $"[{file}]")["result"]["data"]);
+                    Assert.Equal("AAF4C61DDCC5E8A2DABEDE0F3B482CD9AEA9434D", (string)Call("getFileHash", 7, $"[{file},1]")["result"]["data"]);
+                    Assert.True((bool)Call("createZip", 8, $"[{{\"zipFilePath\":{zip},\"entries\":[{{\"name\":\"a.txt\",\"sourcePath\":{file},\"archivePath\":\"\"}}]}}]")["result"]["success"]);
+                    Assert.Equal("a.txt", (string)Call("getZipEntries", 9, $"[{{\"filePath\":{zip}}}]")["result"]["data"][0]["Path"]);
+                    var echo = Call("runProcess", 10, "[{\"filePath\":\"echo\",\"arguments\":[\"hi\"],\"waitForExit\":true,\"readStdout\":true}]");
+                    Assert.Equal("hi", ((string)echo["result"]["data"]["Stdout"]).Trim());
 
                     var shutdown = Call("shutdown", 3, "[]");
                     Assert.Equal("shutdown", (string)shutdown["name"]);
