@@ -225,7 +225,7 @@ namespace Dratavo.Radium.AddonSync
         {
             var backupZip = Path.Combine(Common.IO.Utility.TempPath, Common.IO.Utility.UniqueNumber + ".zip");
             // Every cached file is stored in the zip under its path relative to the root folder.
-            ZipUtils.ZipFiles(backupZip, CachedScans.Select(scan => new ZipItem(scan.GetFullPath(RootFolder).FullName, scan.RelativePath)));
+            ZipUtils.ZipFiles(backupZip, CachedScans.Select(scan => new ZipItem(scan.RelativePath, scan.GetFullPath(RootFolder).FullName)));
             try
             {
                 using (var fileStream = File.OpenRead(backupZip))

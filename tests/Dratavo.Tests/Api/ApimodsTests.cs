@@ -157,6 +157,20 @@ namespace Dratavo.Tests.Api
         }
 
         [Fact]
+        public async Task UpdatingAModAnswersTheUpdatesOutcome()
+        {
+            var mods = new Mock<IInstalledModsAppService>();
+            mods.Setup(m => m.UpdateModAsync("g", 7, 71))
+                .ReturnsAsync(new Dratavo.Radium.DesktopService.Features.Mods.Contracts.CommonAddonResponse(false) { Error = "locked" });
+
+            var result = await Send(b => b.RegisterInstance(mods.Object),
+                cb => new Dratavo.Plugin.API.Requests.Mods.UpdateModRequest("g", 7, 71, null, cb));
+
+            Assert.False(result.success);
+            Assert.Equal("locked", result.error);
+        }
+
+        [Fact]
         public void APropertyChangeNamingAModByProjectIdReachesThatInstalledMod()
         {
             var guid = Guid.NewGuid();

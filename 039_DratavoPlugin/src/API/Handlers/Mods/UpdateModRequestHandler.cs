@@ -1,6 +1,6 @@
 using Dratavo.AppService.Mods;
 using FenlaLia.Contract;
-using Dratavo.Plugin.API.Requests.Project;
+using Dratavo.Plugin.API.Requests.Mods;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
 using System.Threading;
