@@ -35,7 +35,7 @@ namespace Dratavo.Tests.Api
     /// The games, modpack-project and create-modpack API methods, through the mediator as the API
     /// adapter sends them, or through the app service they call.
     /// </summary>
-    public class ApimodsTests
+    public class GameModAndModpackCallsTests
     {
         private static Task<CallbackResult> Send(Action<ContainerBuilder> register, Func<Action<object>, Dratavo.Plugin.API.Requests.ApiRequestBase> request)
             => ApiMediator.Send(register, request);

@@ -21,7 +21,7 @@ namespace Dratavo.Tests.Api
     /// The Minecraft instance task calls (minecraftTask*) as the API adapter sends them: through the
     /// mediator to their handler, which reads the call's JSON and hands it to the Minecraft app service.
     /// </summary>
-    public class Apimc1Tests
+    public class MinecraftInstanceTaskCallsTests
     {
         private const string Guid1 = "3f2504e0-4f89-11d3-9a0c-0305e82c3301";
         private readonly Mock<IMinecraftAppService> _minecraft = new Mock<IMinecraftAppService>();

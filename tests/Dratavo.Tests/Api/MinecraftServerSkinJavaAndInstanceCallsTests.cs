@@ -42,7 +42,7 @@ namespace Dratavo.Tests.Api
     /// API adapter sends them: through the mediator to their handler and on to the services.
     /// </summary>
     [Collection(nameof(Dratavo.Tests.Minecraft.MinecraftRulesTests))]
-    public class Apimc2Tests : IDisposable
+    public class MinecraftServerSkinJavaAndInstanceCallsTests : IDisposable
     {
         private class TaskManagers : IInstallTaskManagerProvider
         {
