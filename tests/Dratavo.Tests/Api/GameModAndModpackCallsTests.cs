@@ -35,7 +35,7 @@ namespace Dratavo.Tests.Api
     /// The games, modpack-project and create-modpack API methods, through the mediator as the API
     /// adapter sends them, or through the app service they call.
     /// </summary>
-    public class ApimodsTests
+    public class GameModAndModpackCallsTests
     {
         private static Task<CallbackResult> Send(Action<ContainerBuilder> register, Func<Action<object>, Dratavo.Plugin.API.Requests.ApiRequestBase> request)
             => ApiMediator.Send(register, request);
@@ -154,6 +154,20 @@ namespace Dratavo.Tests.Api
 
             Assert.False(result.success);
             Assert.Equal("no file", result.error);
+        }
+
+        [Fact]
+        public async Task UpdatingAModAnswersTheUpdatesOutcome()
+        {
+            var mods = new Mock<IInstalledModsAppService>();
+            mods.Setup(m => m.UpdateModAsync("g", 7, 71))
+                .ReturnsAsync(new Dratavo.Radium.DesktopService.Features.Mods.Contracts.CommonAddonResponse(false) { Error = "locked" });
+
+            var result = await Send(b => b.RegisterInstance(mods.Object),
+                cb => new Dratavo.Plugin.API.Requests.Mods.UpdateModRequest("g", 7, 71, null, cb));
+
+            Assert.False(result.success);
+            Assert.Equal("locked", result.error);
         }
 
         [Fact]
