@@ -111,7 +111,7 @@ namespace Dratavo.Plugin.Host
                 Logger.Error(ex, "invalid message");
                 // Falls back to the raw text, because the message may not have deserialized at
                 // all.
-                TryToInvokeErrorCallbackFromMessage(messageText, ex);
+                TryToInvokeErrorCallbackFromMessage(clientSessionId, messageText, ex);
             }
         }
 
@@ -882,7 +882,7 @@ namespace Dratavo.Plugin.Host
             }
         }
 
-        void TryToInvokeErrorCallbackFromMessage(string messageText, Exception ex)
+        void TryToInvokeErrorCallbackFromMessage(string clientSessionId, string messageText, Exception ex)
         {
             try
             {
@@ -892,7 +892,8 @@ namespace Dratavo.Plugin.Host
                 var msg = new ExecuteMethodMessage()
                 {
                     Id = (int)parsedMessage["id"],
-                    Name = (string)parsedMessage["name"]
+                    Name = (string)parsedMessage["name"],
+                    ClientSessionId = clientSessionId
                 };
 
                 var result = new CallbackResult(false, "parse error:" + ex.Message, "");

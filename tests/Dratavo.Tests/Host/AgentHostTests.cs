@@ -142,6 +142,29 @@ namespace Dratavo.Tests.Host
         }
 
         [Fact]
+        public void ACallWithAWrongApiKeyIsAnsweredWithItsError()
+        {
+            var port = FreePort();
+            using (var agent = StartAgent($"--port {port} --clientId Overwolf --appDataPath \"{_appData}\" --api-key right"))
+            using (var socket = new WebSocket($"ws://127.0.0.1:{port}/LandeZo"))
+            {
+                var replies = new BlockingCollection<JObject>();
+                socket.OnMessage += (s, e) => replies.Add(JObject.Parse(e.Data));
+                for (var tries = 0; socket.ReadyState != WebSocketState.Open && tries < 300; tries++)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    socket.Connect();
+                }
+                socket.Send("{\"type\":\"method\",\"name\":\"getAgentState\",\"id\":5,\"apiKey\":\"wrong\",\"args\":[]}");
+
+                Assert.True(replies.TryTake(out var reply, TimeSpan.FromSeconds(30)));
+                Assert.Equal(5, (int)reply["id"]);
+                Assert.False((bool)reply["result"]["success"]);
+                agent.Kill();
+            }
+        }
+
+        [Fact]
         public void AnUnknownClientIdEndsTheAgentWithItsError()
         {
             using (var agent = StartAgent($"--port {FreePort()} --clientId Nobody --appDataPath \"{_appData}\""))
