@@ -852,6 +852,136 @@ namespace Dratavo.Plugin.Host
         {
             _api.getForegroundWindowFromPoint(Convert.ToInt32(message.Args[0]), Convert.ToInt32(message.Args[1]), res => InvokeCallback(message, res));
         }
+
+        void deleteInstanceFiles(ExecuteMethodMessage message)
+        {
+            _api.deleteInstanceFiles((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void removeInstanceFromStore(ExecuteMethodMessage message)
+        {
+            _api.removeInstanceFromStore((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void trimInstanceBackups(ExecuteMethodMessage message)
+        {
+            _api.trimInstanceBackups((string)message.Args[0], Convert.ToInt32(message.Args[1]), res => InvokeCallback(message, res));
+        }
+
+        void installProjectsBatch(ExecuteMethodMessage message)
+        {
+            _api.installProjectsBatch(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void resolveModloaderApiMod(ExecuteMethodMessage message)
+        {
+            _api.resolveModloaderApiMod(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void refreshInstalledFileAvailability(ExecuteMethodMessage message)
+        {
+            _api.refreshInstalledFileAvailability(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void cancelModpackTask(ExecuteMethodMessage message)
+        {
+            _api.cancelModpackTask((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void changeProjectsLockedState(ExecuteMethodMessage message)
+        {
+            _api.changeProjectsLockedState(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void updateInstalledProjectsProperties(ExecuteMethodMessage message)
+        {
+            _api.updateInstalledProjectsProperties(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void updateDiscordRichPresence(ExecuteMethodMessage message)
+        {
+            _api.updateDiscordRichPresence(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void enableDiscordRichPresence(ExecuteMethodMessage message)
+        {
+            _api.enableDiscordRichPresence((bool)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void changeModpackProperties(ExecuteMethodMessage message)
+        {
+            _api.changeModpackProperties((string)message.Args[0], message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void downloadProjectFile(ExecuteMethodMessage message)
+        {
+            _api.downloadProjectFile((string)message.Args[0], Convert.ToInt32(message.Args[1]), Convert.ToInt32(message.Args[2]), res => InvokeCallback(message, res));
+        }
+
+        void getGameInstancesByIds(ExecuteMethodMessage message)
+        {
+            _api.getGameInstancesByIds(((JArray)message.Args[0]).ToObject<string[]>(), res => InvokeCallback(message, res));
+        }
+
+        void detectGameFromPath(ExecuteMethodMessage message)
+        {
+            _api.detectGameFromPath(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getInstalledProjects(ExecuteMethodMessage message)
+        {
+            _api.getInstalledProjects(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getInstalledProjectById(ExecuteMethodMessage message)
+        {
+            _api.getInstalledProjectById(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getInstalledProjectByProjectId(ExecuteMethodMessage message)
+        {
+            _api.getInstalledProjectByProjectId(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getInstalledProjectsByGroupId(ExecuteMethodMessage message)
+        {
+            _api.getInstalledProjectsByGroupId(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void installProjects(ExecuteMethodMessage message)
+        {
+            _api.installProjects(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getAllProjectOperations(ExecuteMethodMessage message)
+        {
+            _api.getAllProjectOperations(res => InvokeCallback(message, res));
+        }
+
+        void cancelOperation(ExecuteMethodMessage message)
+        {
+            _api.cancelOperation((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void deleteProjectOperations(ExecuteMethodMessage message)
+        {
+            _api.deleteProjectOperations(((JArray)message.Args[0]).ToObject<string[]>(), res => InvokeCallback(message, res));
+        }
+
+        void upsertProjectOperation(ExecuteMethodMessage message)
+        {
+            _api.upsertProjectOperation(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void getModpacksByProjectId(ExecuteMethodMessage message)
+        {
+            _api.getModpacksByProjectId(Convert.ToInt32(message.Args[0]), Convert.ToInt32(message.Args[1]), res => InvokeCallback(message, res));
+        }
+
+        void cloneModpack(ExecuteMethodMessage message)
+        {
+            _api.cloneModpack(message.Args[0], res => InvokeCallback(message, res));
+        }
         #endregion
 
         #region Protocol handling

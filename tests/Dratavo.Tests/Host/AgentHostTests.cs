@@ -114,6 +114,8 @@ namespace Dratavo.Tests.Host
                     Assert.Equal("a.txt", (string)Call("getZipEntries", 9, $"[{{\"filePath\":{zip}}}]")["result"]["data"][0]["Path"]);
                     var echo = Call("runProcess", 10, "[{\"filePath\":\"echo\",\"arguments\":[\"hi\"],\"waitForExit\":true,\"readStdout\":true}]");
                     Assert.Equal("hi", ((string)echo["result"]["data"]["Stdout"]).Trim());
+                    Assert.True((bool)Call("upsertProjectOperation", 11, "[{\"operationId\":\"op-1\",\"gameId\":1,\"status\":1,\"projectId\":5,\"projectType\":0,\"operationType\":1}]")["result"]["success"]);
+                    Assert.Equal("op-1", (string)Call("getAllProjectOperations", 12, "[]")["result"]["data"][0]["OperationId"]);
 
                     var shutdown = Call("shutdown", 3, "[]");
                     Assert.Equal("shutdown", (string)shutdown["name"]);
