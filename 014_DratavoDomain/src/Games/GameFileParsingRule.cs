@@ -13,27 +13,27 @@ namespace Dratavo.Domain.Games
         /// <summary>
         /// Gets the id of the rule.
         /// </summary>
-        public int Id { get; private set; }
+        public int Id { get; set; }
 
         /// <summary>
         /// Gets the game id that this rule is used with.
         /// </summary>
-        public int GameId { get; private set; }
+        public int GameId { get; set; }
 
         /// <summary>
         /// Gets the lowercased file extension, with its leading dot, that the rule applies to.
         /// </summary>
-        public string FileExtension { get; private set; }
+        public string FileExtension { get; set; }
 
         /// <summary>
         /// Gets the pattern of the comments to remove before matching includes.
         /// </summary>
-        public string CommentStripPattern { get; private set; }
+        public string CommentStripPattern { get; set; }
 
         /// <summary>
         /// Gets the pattern whose first group captures an included path.
         /// </summary>
-        public string InclusionPattern { get; private set; }
+        public string InclusionPattern { get; set; }
 
         /// <summary>
         /// Gets the comment pattern as a regex, or null when there is none.

@@ -99,7 +99,7 @@ namespace Dratavo.Radium.Games
 		public int? GameVersionTypeId { get; set; }
 		public bool WasGameVersionTypeIdManuallyChanged { get; set; }
 		public bool WasNameManuallyChanged { get; set; }
-		public GameInstanceConversionData ConversionData { get; set; }
+		public GameInstanceConversionData ConversionData { get; set; } = new GameInstanceConversionData();
 		public GameInstanceScanStatus ScanStatus { get; set; }
 		public DateTime LastPreviousMatchUpdate { get; set; }
 		public DateTime LastRefreshAttempt { get; set; }

@@ -961,7 +961,15 @@ namespace Dratavo.Radium.Games
 
         private static bool IsGameInstance(Type type)
         {
-            return typeof(IGameInstance).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract;
+            try
+            {
+                return typeof(IGameInstance).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract;
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose fields name an assembly that is not there (WPF under Mono).
+                return false;
+            }
         }
 
         #endregion Private

@@ -119,6 +119,23 @@ namespace Dratavo.Tests.Server
         }
 
         [Fact]
+        public async Task AGamesFilesAndParsingRulesArriveWithTheirValues()
+        {
+            const string games = "[{\"id\":669,\"gameFiles\":[{\"id\":1,\"gameId\":669,\"isRequired\":true,\"fileName\":\"StardewValley\",\"fileType\":2,\"platformType\":1}]," +
+                "\"fileParsingRules\":[{\"id\":2,\"gameId\":669,\"fileExtension\":\".toc\",\"commentStripPattern\":\"#.*\",\"inclusionPattern\":\"(.+)\"}]}]";
+            using (var server = new Server(200, games))
+            {
+                var game = Assert.Single((await new Client(server.Url).GetAsyncOf<List<Dratavo.Server.Contract.Games.Game>>("legacy/game")).Response);
+
+                var file = Assert.Single(game.GameFiles);
+                Assert.Equal((1, 669, true, "StardewValley"), (file.Id, file.GameId, file.IsRequired, file.FileName));
+                Assert.Equal(((Dratavo.Domain.Games.GameFileType)2, (Dratavo.Domain.Games.GamePlatformType)1), (file.FileType, file.PlatformType));
+                var rule = Assert.Single(game.FileParsingRules);
+                Assert.Equal((2, 669, ".toc", "#.*", "(.+)"), (rule.Id, rule.GameId, rule.FileExtension, rule.CommentStripPattern, rule.InclusionPattern));
+            }
+        }
+
+        [Fact]
         public async Task AnErrorStatusIsReturnedWithoutABody()
         {
             using (var server = new Server(404, "{\"data\":{\"id\":7}}"))

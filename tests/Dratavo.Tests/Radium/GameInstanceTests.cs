@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using Autofac;
+using Dratavo.Domain.Games;
+using Dratavo.Domain.IO;
+using Dratavo.Domain.Platform;
+using Dratavo.Domain.Settings;
+using Dratavo.Logging;
+using Dratavo.Plugin.Mappers.Extensions;
+using Dratavo.Radium.Addons;
+using Dratavo.Radium.Core;
+using Dratavo.Radium.Games;
+using Dratavo.Radium.Games.GameInstanceGameAdapters;
+using Dratavo.Domain.Games.Instance;
+using Dratavo.Radium.InstallManagement;
+using Dratavo.Tests.Games;
+using Moq;
+using Xunit;
+
+namespace Dratavo.Tests.Radium
+{
+    /// <summary>
+    /// Add-on game instances over install folders the tests create, with their game from the game
+    /// repository and their game adapter from the adapter factory, as the agent joins them.
+    /// </summary>
+    public class GameInstanceTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "instances-" + Guid.NewGuid().ToString("N"));
+        private readonly BadServiceLocator _previous = BadServiceLocator.Instance;
+
+        private class TaskManagers : IInstallTaskManagerProvider
+        {
+            public InstallTaskManager AddonInstallTaskManager => null;
+            public InstallTaskManager MinecraftInstallTaskManager => null;
+        }
+
+        private static Game GameWithSection(int id, string sectionPath)
+        {
+            var game = new Game();
+            typeof(Game).GetProperty(nameof(Game.Id)).SetValue(game, id);
+            typeof(Game).GetProperty(nameof(Game.CategorySections)).SetValue(game, new[] { new CategorySection { Id = id * 10, GameId = id, Name = "Mods", Path = sectionPath } });
+            return game;
+        }
+
+        public GameInstanceTests()
+        {
+            var games = new Mock<IGameRepository>();
+            var stardew = GameWithSection(669, "Mods");
+            var wow = GameWithSection(1, "Interface/AddOns");
+            games.Setup(g => g.TryGet(669, out stardew)).Returns(true);
+            games.Setup(g => g.TryGet(1, out wow)).Returns(true);
+
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Dratavo.Games.Wow.WowModule>();
+            builder.RegisterModule<Dratavo.Games.Core.CoreModule>();
+            builder.RegisterInstance(GameFolder.Logger).As<ILogger>();
+            builder.RegisterType<Dratavo.TechService.IO.FileSystemService>().As<IFileSystemService>();
+            builder.RegisterInstance(GameFolder.Settings()).As<ISettingsRepository>();
+            builder.RegisterInstance(new Mock<IPlatformResolver>().Object).As<IPlatformResolver>();
+            builder.RegisterType<GameInstanceGameAdapterFactory>();
+            var adapters = builder.Build().Resolve<GameInstanceGameAdapterFactory>();
+
+            var instances = new GameInstanceRepository(GameFolder.Logger, new Lazy<IGameInstanceScanService>(() => null), GameFolder.Settings());
+            BadServiceLocator.SetInstance(new BadServiceLocator(null, null, games.Object, instances, null, null, new TaskManagers(), null, adapters, null, null));
+        }
+
+        private string Folder(string relativePath)
+        {
+            var path = Path.Combine(_root, relativePath);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            BadServiceLocator.SetInstance(_previous);
+            Directory.Delete(_root, true);
+        }
+
+        [Fact]
+        public void ANewInstanceMapsToItsModelWithNoFlavorConversion()
+        {
+            var model = new AddonGameInstance(669, "Stardew Valley", Folder("Stardew Valley")).ToGameInstanceModel();
+
+            Assert.False(model.migrationInfo.isFlavorConverted);
+        }
+    }
+}
