@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 using Xunit;
@@ -103,6 +104,19 @@ namespace Dratavo.Tests.Host
                     Assert.True((bool)init["result"]["success"], (string)init["result"]["error"]);
                     Assert.Equal("Idle", (string)Call("getAgentState", 4, "[]")["result"]["data"]);
 
+                    // The file, zip and process calls, with their arguments in the adapter's order.
+                    var file = JsonConvert.ToString(Path.Combine(_appData, "a.txt"));
+                    var zip = JsonConvert.ToString(Path.Combine(_appData, "a.zip"));
+                    Assert.True((bool)Call("writeFileBytes", 5, $"[{{\"filePath\":{file},\"base64\":\"aGVsbG8=\"}}]")["result"]["success"]);
+                    Assert.Equal("hello", (string)Call("readFile", 6, $"[{file}]")["result"]["data"]);
+                    Assert.Equal("AAF4C61DDCC5E8A2DABEDE0F3B482CD9AEA9434D", (string)Call("getFileHash", 7, $"[{file},1]")["result"]["data"]);
+                    Assert.True((bool)Call("createZip", 8, $"[{{\"zipFilePath\":{zip},\"entries\":[{{\"name\":\"a.txt\",\"sourcePath\":{file},\"archivePath\":\"\"}}]}}]")["result"]["success"]);
+                    Assert.Equal("a.txt", (string)Call("getZipEntries", 9, $"[{{\"filePath\":{zip}}}]")["result"]["data"][0]["Path"]);
+                    var echo = Call("runProcess", 10, "[{\"filePath\":\"echo\",\"arguments\":[\"hi\"],\"waitForExit\":true,\"readStdout\":true}]");
+                    Assert.Equal("hi", ((string)echo["result"]["data"]["Stdout"]).Trim());
+                    Assert.True((bool)Call("upsertProjectOperation", 11, "[{\"operationId\":\"op-1\",\"gameId\":1,\"status\":1,\"projectId\":5,\"projectType\":0,\"operationType\":1}]")["result"]["success"]);
+                    Assert.Equal("op-1", (string)Call("getAllProjectOperations", 12, "[]")["result"]["data"][0]["OperationId"]);
+
                     var shutdown = Call("shutdown", 3, "[]");
                     Assert.Equal("shutdown", (string)shutdown["name"]);
                 }
@@ -113,6 +127,19 @@ namespace Dratavo.Tests.Host
             finally
             {
                 addonService.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheAgentLivesWhileItsParentDoesAndThenEndsCleanlyWithoutInit()
+        {
+            using (var parent = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false }))
+            using (var agent = StartAgent($"--port {FreePort()} --clientId Overwolf --appDataPath \"{_appData}\" --pid {parent.Id}"))
+            {
+                Assert.False(agent.WaitForExit(5000));
+                parent.Kill();
+                Assert.True(agent.WaitForExit(30000));
+                Assert.Equal(0, agent.ExitCode);
             }
         }
 
