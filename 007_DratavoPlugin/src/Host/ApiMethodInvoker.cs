@@ -982,6 +982,241 @@ namespace Dratavo.Plugin.Host
         {
             _api.cloneModpack(message.Args[0], res => InvokeCallback(message, res));
         }
+
+        void internalCreateInstance(ExecuteMethodMessage message)
+        {
+            _api.internalCreateInstance(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalSaveInstanceToDisk(ExecuteMethodMessage message)
+        {
+            _api.internalSaveInstanceToDisk(res => InvokeCallback(message, res));
+        }
+
+        void internalDeleteInstance(ExecuteMethodMessage message)
+        {
+            _api.internalDeleteInstance((string)message.Args[0], (string)message.Args[1], res => InvokeCallback(message, res));
+        }
+
+        void internalCreateMcInstance(ExecuteMethodMessage message)
+        {
+            _api.internalCreateMcInstance(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalResolveModLoaderVersion(ExecuteMethodMessage message)
+        {
+            _api.internalResolveModLoaderVersion(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalRunModpackInstallerForImport(ExecuteMethodMessage message)
+        {
+            _api.internalRunModpackInstallerForImport(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcSaveInstanceToDisk(ExecuteMethodMessage message)
+        {
+            _api.internalMcSaveInstanceToDisk((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalSetInstanceInstallActive(ExecuteMethodMessage message)
+        {
+            _api.internalSetInstanceInstallActive(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalResolveMcInstancePaths(ExecuteMethodMessage message)
+        {
+            _api.internalResolveMcInstancePaths(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdatePrepare(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdatePrepare(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateGetAddonFile(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateGetAddonFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateBackupInstance(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateBackupInstance(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateReadInstalledPackProjects(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateReadInstalledPackProjects(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateDeleteOverrides(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateDeleteOverrides(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateInstallAddon(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateInstallAddon(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateInstallModpack(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateInstallModpack(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateApplyMetadata(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateApplyMetadata(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcUpdateComplete(ExecuteMethodMessage message)
+        {
+            _api.internalMcUpdateComplete(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcInstallPrepare(ExecuteMethodMessage message)
+        {
+            _api.internalMcInstallPrepare(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcInstallModpack(ExecuteMethodMessage message)
+        {
+            _api.internalMcInstallModpack(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcInstallCancelCleanup(ExecuteMethodMessage message)
+        {
+            _api.internalMcInstallCancelCleanup(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalModpackInstallPrepare(ExecuteMethodMessage message)
+        {
+            _api.internalModpackInstallPrepare(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalCreateCustomInstance(ExecuteMethodMessage message)
+        {
+            _api.internalCreateCustomInstance(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalModpackUpdatePrepare(ExecuteMethodMessage message)
+        {
+            _api.internalModpackUpdatePrepare(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalGetModpackFile(ExecuteMethodMessage message)
+        {
+            _api.internalGetModpackFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalBackupModpackInstance(ExecuteMethodMessage message)
+        {
+            _api.internalBackupModpackInstance(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalSetModpackInstalledFile(ExecuteMethodMessage message)
+        {
+            _api.internalSetModpackInstalledFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalRestoreModpackInstance(ExecuteMethodMessage message)
+        {
+            _api.internalRestoreModpackInstance(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalDeleteModpackBackup(ExecuteMethodMessage message)
+        {
+            _api.internalDeleteModpackBackup(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcLaunchGetLayout(ExecuteMethodMessage message)
+        {
+            _api.internalMcLaunchGetLayout(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcLaunchValidateVersion(ExecuteMethodMessage message)
+        {
+            _api.internalMcLaunchValidateVersion(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftApplyForgeHotfix(ExecuteMethodMessage message)
+        {
+            _api.minecraftApplyForgeHotfix(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftWriteVersionJsonFields(ExecuteMethodMessage message)
+        {
+            _api.minecraftWriteVersionJsonFields(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftInjectJarArchive(ExecuteMethodMessage message)
+        {
+            _api.minecraftInjectJarArchive(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftStartLauncher(ExecuteMethodMessage message)
+        {
+            _api.minecraftStartLauncher(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcLaunchReportStep(ExecuteMethodMessage message)
+        {
+            _api.internalMcLaunchReportStep(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalMcLaunchReportProgress(ExecuteMethodMessage message)
+        {
+            _api.internalMcLaunchReportProgress(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftIsCmdAutorunSet(ExecuteMethodMessage message)
+        {
+            _api.minecraftIsCmdAutorunSet(res => InvokeCallback(message, res));
+        }
+
+        void internalMcLaunchComplete(ExecuteMethodMessage message)
+        {
+            _api.internalMcLaunchComplete(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalGetAvailableInstancePath(ExecuteMethodMessage message)
+        {
+            _api.internalGetAvailableInstancePath(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalDuplicateMcInstanceFile(ExecuteMethodMessage message)
+        {
+            _api.internalDuplicateMcInstanceFile(message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void internalImportMcInstanceFromPath(ExecuteMethodMessage message)
+        {
+            _api.internalImportMcInstanceFromPath((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftGetLauncherTypes(ExecuteMethodMessage message)
+        {
+            _api.minecraftGetLauncherTypes(res => InvokeCallback(message, res));
+        }
+
+        void minecraftLauncherProcesses(ExecuteMethodMessage message)
+        {
+            _api.minecraftLauncherProcesses((bool)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftInstallLauncher(ExecuteMethodMessage message)
+        {
+            _api.minecraftInstallLauncher((string)message.Args[0], res => InvokeCallback(message, res));
+        }
+
+        void minecraftRefreshInstances(ExecuteMethodMessage message)
+        {
+            _api.minecraftRefreshInstances(res => InvokeCallback(message, res));
+        }
+
+        void minecraftInstallModloader(ExecuteMethodMessage message)
+        {
+            _api.minecraftInstallModloader((string)message.Args[0], res => InvokeCallback(message, res));
+        }
         #endregion
 
         #region Protocol handling

@@ -116,6 +116,7 @@ namespace Dratavo.Tests.Host
                     Assert.Equal("hi", ((string)echo["result"]["data"]["Stdout"]).Trim());
                     Assert.True((bool)Call("upsertProjectOperation", 11, "[{\"operationId\":\"op-1\",\"gameId\":1,\"status\":1,\"projectId\":5,\"projectType\":0,\"operationType\":1}]")["result"]["success"]);
                     Assert.Equal("op-1", (string)Call("getAllProjectOperations", 12, "[]")["result"]["data"][0]["OperationId"]);
+                    Assert.Equal("Classic", (string)Call("minecraftGetLauncherTypes", 13, "[]")["result"]["data"][0]);
 
                     var shutdown = Call("shutdown", 3, "[]");
                     Assert.Equal("shutdown", (string)shutdown["name"]);
