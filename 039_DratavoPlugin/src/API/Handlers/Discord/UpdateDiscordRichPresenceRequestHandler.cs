@@ -17,10 +17,11 @@ internal class UpdateDiscordRichPresenceRequestHandler(IExclusiveRequestExecutor
 {
     protected override Task HandleRequest(UpdateDiscordRichPresenceRequest request, CancellationToken cancellationToken)
     {
-        // A null payload clears the presence and returns without invoking the callback.
+        // A null payload clears the presence.
         if (request.DataObj == null)
         {
             _discordRPCService.ClearPresence();
+            request.Callback(new CallbackResult(true));
             return Task.CompletedTask;
         }
 
