@@ -34,7 +34,7 @@ public class ProcessChecker : IProcessChecker
         {
             var process = Process.GetProcessById(processId);
             
-            return process != null;
+            return process != null && !process.HasExited;
         }
         catch
         {

@@ -27,6 +27,16 @@ namespace Dratavo.Tests.Services
 
             Assert.True(checker.ProcessExists(self.Id));
             Assert.False(checker.ProcessExists(-1));
+            // A process not of this one, whose parent does not reap it once killed.
+            using (var parent = Process.Start(new ProcessStartInfo("sh", "-c \"sleep 60 & echo $!; exec sleep 60\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var pid = int.Parse(parent.StandardOutput.ReadLine());
+                Assert.True(checker.ProcessExists(pid));
+                Assert.True(new ProcessKiller().Kill(pid));
+                System.Threading.Thread.Sleep(500);
+                Assert.False(checker.ProcessExists(pid));
+                parent.Kill();
+            }
             Assert.Equal(self.Id, checker.GetProcessInfo(self.Id).Id);
             Assert.Null(checker.GetProcessInfo(-1));
             Assert.Throws<System.Exception>(() => checker.GetProcessWithCommandLineById(self.Id));
