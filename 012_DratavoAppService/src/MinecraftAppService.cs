@@ -705,6 +705,23 @@ namespace Dratavo.AppService
             await _minecraftInstallTaskFactory.CreateLaunchMinecraftTask(null, instance, command).RunImmediatelyAsync();
         }
 
+        public async Task LaunchVanillaAsync(bool terminateRunningProcesses)
+        {
+            var command = new LaunchModpackCommand(default, default, false, 0, 0, null, terminateRunningProcesses);
+            await _minecraftInstallTaskFactory.CreateLaunchVanillaMinecraftTask(null, command).RunImmediatelyAsync();
+        }
+
+        public async Task RepairInstallationAsync(bool terminateRunningProcesses)
+        {
+            await _minecraftInstallTaskFactory.CreateMinecraftRepairInstallTask(null, terminateRunningProcesses).RunImmediatelyAsync();
+        }
+
+        public void DuplicateModpack(string guid)
+        {
+            var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid) ?? throw new Exception("Minecraft Instance not found");
+            _gameInstanceInstallTaskManager.Enqueue(_minecraftInstallTaskFactory.CreateDuplicateProfileInstallTask(instance, instance.Name));
+        }
+
         public void ImportInstance(string sourceZipPath, bool deleteSource)
         {
             if (!File.Exists(sourceZipPath))

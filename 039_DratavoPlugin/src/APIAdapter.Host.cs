@@ -175,17 +175,26 @@ namespace Dratavo.Plugin {
         new MinecraftUpdateInstancePropertiesRequest(guid, properties, callback));
     }
 
+    public async void minecraftTaskDuplicateModpack(string guid, Action<object> callback) {
+      await _safeMediator.SafeSend(
+        new MinecraftTaskDuplicateModpackRequest(guid, callback));
+    }
+
+    public async void minecraftTaskLaunchVanilla(bool terminateRunningProcesses, Action<object> callback) {
+      await _safeMediator.SafeSend(
+        new MinecraftTaskLaunchVanillaRequest(terminateRunningProcesses, callback));
+    }
+
+    public async void minecraftTaskRepairInstallation(bool terminateRunningProcesses, Action<object> callback) {
+      await _safeMediator.SafeSend(
+        new MinecraftTaskRepairInstallationRequest(terminateRunningProcesses, callback));
+    }
+
     /// <summary>
-    /// No request or handler of the agent serves these calls; each answers with a failure that
+    /// No request or handler of the agent serves this call; it answers with a failure that
     /// names the call.
     /// </summary>
     public void getSystemProperties(Action<object> callback) => NotServed(nameof(getSystemProperties), callback);
-
-    public void minecraftTaskDuplicateModpack(string guid, Action<object> callback) => NotServed(nameof(minecraftTaskDuplicateModpack), callback);
-
-    public void minecraftTaskLaunchVanilla(bool terminateRunningProcesses, Action<object> callback) => NotServed(nameof(minecraftTaskLaunchVanilla), callback);
-
-    public void minecraftTaskRepairInstallation(bool terminateRunningProcesses, Action<object> callback) => NotServed(nameof(minecraftTaskRepairInstallation), callback);
 
     private static void NotServed(string name, Action<object> callback) {
       callback(new CallbackResult(false, name + " is not served by this agent", ""));

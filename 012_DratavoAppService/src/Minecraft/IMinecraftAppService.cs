@@ -168,6 +168,21 @@ namespace Dratavo.AppService.Minecraft
 		Task LaunchInstanceAsync(LaunchMinecraftInstanceRequest data);
 
 		/// <summary>
+		/// Launches the game through the launcher with its own profile; returns when the launch task has run.
+		/// </summary>
+		Task LaunchVanillaAsync(bool terminateRunningProcesses);
+
+		/// <summary>
+		/// Moves the launcher's install folder to the backups and installs the launcher again; returns when done.
+		/// </summary>
+		Task RepairInstallationAsync(bool terminateRunningProcesses);
+
+		/// <summary>
+		/// Queues the copy of the instance into a new sibling instance.
+		/// </summary>
+		void DuplicateModpack(string guid);
+
+		/// <summary>
 		/// Queues the import of an exported instance zip.
 		/// </summary>
 		void ImportInstance(string sourceZipPath, bool deleteSource);

@@ -23,6 +23,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 {
     public class DuplicateProfileInstallTask : BaseInstallTask
     {
+        public delegate DuplicateProfileInstallTask Factory(MinecraftGameInstance instance, string name);
+
         public DuplicateProfileInstallTask(
             MinecraftGameInstance instance,
             string name,

@@ -104,5 +104,14 @@ namespace Dratavo.Games.Minecraft.InstallTasks {
         ModpackUpdateInstallTask CreateModpackUpdateInstallTask(MinecraftGameInstance minecraftInstance, int fileID, bool backupInstance);
 
         MinecraftInstanceImportInstallTask CreateMinecraftInstanceImportInstallTask(string fileName, bool deleteSource, bool skipOverrides = false);
+
+        LaunchVanillaMinecraftTask CreateLaunchVanillaMinecraftTask(IInstallTask rootTask, LaunchModpackCommand launchModpackCommand);
+
+        MinecraftRepairInstallTask CreateMinecraftRepairInstallTask(IInstallTask rootTask, bool terminateRunningProcesses = false);
+
+        /// <summary>
+        /// Copies the instance's folder into a new sibling instance named name.
+        /// </summary>
+        DuplicateProfileInstallTask CreateDuplicateProfileInstallTask(MinecraftGameInstance instance, string name);
 }
 }

@@ -35,6 +35,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             builder.RegisterType<LaunchMinecraftTask>();
             builder.RegisterType<ModpackUpdateInstallTask>();
             builder.RegisterType<MinecraftInstanceImportInstallTask>();
+            builder.RegisterType<LaunchVanillaMinecraftTask>();
+            builder.RegisterType<MinecraftRepairInstallTask>();
+            builder.RegisterType<DuplicateProfileInstallTask>();
             builder.RegisterType<Launcher.Profiles.LauncherProfilesHelper>();
         }
     }

@@ -31,6 +31,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private readonly LaunchMinecraftTask.Factory _launchMinecraftTaskFactory;
         private readonly ModpackUpdateInstallTask.Factory _modpackUpdateInstallTaskFactory;
         private readonly MinecraftInstanceImportInstallTask.Factory _minecraftInstanceImportInstallTaskFactory;
+        private readonly LaunchVanillaMinecraftTask.Factory _launchVanillaMinecraftTaskFactory;
+        private readonly MinecraftRepairInstallTask.Factory _minecraftRepairInstallTaskFactory;
+        private readonly DuplicateProfileInstallTask.Factory _duplicateProfileInstallTaskFactory;
 
         /// <summary>
         /// Null until the container activates the factory through SetInstance.
@@ -48,7 +51,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             ModpackInstallTask.Factory modpackInstallTaskFactory,
             LaunchMinecraftTask.Factory launchMinecraftTaskFactory,
             ModpackUpdateInstallTask.Factory modpackUpdateInstallTaskFactory,
-            MinecraftInstanceImportInstallTask.Factory minecraftInstanceImportInstallTaskFactory)
+            MinecraftInstanceImportInstallTask.Factory minecraftInstanceImportInstallTaskFactory,
+            LaunchVanillaMinecraftTask.Factory launchVanillaMinecraftTaskFactory,
+            MinecraftRepairInstallTask.Factory minecraftRepairInstallTaskFactory,
+            DuplicateProfileInstallTask.Factory duplicateProfileInstallTaskFactory)
         {
             _minecraftModpackInstllerProviderFactory = minecraftModpackInstllerProviderFactory;
             _minecraftInstallTaskFactory = minecraftInstallTaskFactory;
@@ -61,6 +67,9 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             _launchMinecraftTaskFactory = launchMinecraftTaskFactory;
             _modpackUpdateInstallTaskFactory = modpackUpdateInstallTaskFactory;
             _minecraftInstanceImportInstallTaskFactory = minecraftInstanceImportInstallTaskFactory;
+            _launchVanillaMinecraftTaskFactory = launchVanillaMinecraftTaskFactory;
+            _minecraftRepairInstallTaskFactory = minecraftRepairInstallTaskFactory;
+            _duplicateProfileInstallTaskFactory = duplicateProfileInstallTaskFactory;
         }
 
         public static void SetInstance(MinecraftInstallTaskFactory minecraftInstallTaskFactory)
@@ -148,6 +157,21 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         public MinecraftInstanceImportInstallTask CreateMinecraftInstanceImportInstallTask(string fileName, bool deleteSource, bool skipOverrides = false)
         {
             return _minecraftInstanceImportInstallTaskFactory.Invoke(fileName, deleteSource, skipOverrides);
+        }
+
+        public LaunchVanillaMinecraftTask CreateLaunchVanillaMinecraftTask(IInstallTask rootTask, LaunchModpackCommand launchModpackCommand)
+        {
+            return _launchVanillaMinecraftTaskFactory.Invoke(rootTask, launchModpackCommand);
+        }
+
+        public MinecraftRepairInstallTask CreateMinecraftRepairInstallTask(IInstallTask rootTask, bool terminateRunningProcesses = false)
+        {
+            return _minecraftRepairInstallTaskFactory.Invoke(rootTask, terminateRunningProcesses);
+        }
+
+        public DuplicateProfileInstallTask CreateDuplicateProfileInstallTask(MinecraftGameInstance instance, string name)
+        {
+            return _duplicateProfileInstallTaskFactory.Invoke(instance, name);
         }
 }
 }

@@ -1,0 +1,181 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using Dratavo.Domain.Games;
+using Dratavo.Domain.IO;
+using Dratavo.Domain.Minecraft.Launcher;
+using Dratavo.Domain.Modpacks;
+using Dratavo.Domain.Modpacks.Export;
+using Dratavo.Domain.Projects.Enabler;
+using Dratavo.Domain.Settings.Minecraft;
+using Dratavo.Games.Minecraft;
+using Dratavo.Games.Minecraft.DesktopService;
+using Dratavo.Logging;
+using Dratavo.Plugin.API.Requests;
+using Dratavo.Plugin.API.Requests.Minecraft.GameInstance;
+using Dratavo.Plugin.API.Requests.Minecraft.Launch;
+using Dratavo.Plugin.API.Requests.Settings;
+using Dratavo.Radium;
+using Dratavo.Radium.Addons;
+using Dratavo.Radium.Core;
+using Dratavo.Radium.Games.Instance;
+using Dratavo.Radium.InstallManagement;
+using Dratavo.Radium.Modpacks;
+using Dratavo.Radium.Modpacks.Export;
+using Dratavo.TechService.Operation;
+using Dratavo.Tests.Services;
+using FenlaLia.Contract;
+using ICSharpCode.SharpZipLib.Zip;
+using ZipEntry = ICSharpCode.SharpZipLib.Zip.ZipEntry;
+using Moq;
+using Xunit;
+
+namespace Dratavo.Tests.Api
+{
+    /// <summary>
+    /// Minecraft calls that run the game's install tasks: through the mediator to the Minecraft app
+    /// service, whose task factory comes from the Minecraft modules as the program registers them,
+    /// on a Minecraft root in the test folder.
+    /// </summary>
+    [Collection(nameof(Dratavo.Tests.Minecraft.MinecraftRulesTests))]
+    public class MinecraftTasksTests : IDisposable
+    {
+        private const string Guid1 = "3f2504e0-4f89-11d3-9a0c-0305e82c3301";
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mctasks-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly Mock<IGameInstanceRepository> _instances = new Mock<IGameInstanceRepository>();
+        private readonly Mock<IMinecraftLauncherService> _launcher = new Mock<IMinecraftLauncherService>();
+        private readonly Mock<IProjectEnablerService> _enabler = new Mock<IProjectEnablerService>();
+        private readonly InstallTaskManagerProvider _managers = new InstallTaskManagerProvider(new OperationRepository(new RecordingLogger()));
+        private readonly ElectronSettingsManager _previousSettings = ElectronSettingsManager.Instance;
+        private readonly BadServiceLocator _previousLocator = BadServiceLocator.Instance;
+        private readonly IContainer _services;
+        private readonly Dratavo.AppService.MinecraftAppService _minecraft;
+
+        public MinecraftTasksTests()
+        {
+            var settings = new ElectronSettingsManager();
+            settings.UpdateSettings(new ElectronSettings { MinecraftSettings = new MinecraftSettings { MinecraftRoot = _dir } });
+            ElectronSettingsManager.SetInstance(settings);
+            BadServiceLocator.SetInstance(new BadServiceLocator(null, null, null, null, null, null, _managers, null, null, null, null));
+            _launcher.Setup(l => l.IsValid).Returns(true);
+
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MinecraftModule>();
+            builder.RegisterModule<ModpacksModule>();
+            builder.RegisterModule<Dratavo.Plugin.Mappers.MappersModule>();
+            builder.RegisterModule<Dratavo.Compression.CompressionModule>();
+            builder.RegisterInstance(new RecordingSentry()).As<Dratavo.Common.Sentry.ISentryService>();
+            builder.RegisterInstance(new RecordingLogger()).As<ILogger>();
+            builder.RegisterType<Dratavo.TechService.IO.FileSystemService>().As<IFileSystemService>();
+            builder.RegisterType<Dratavo.TechService.IO.PathExService>().As<IPathExService>();
+            builder.RegisterType<ModpackNameSanitizer>().As<IModpackNameSanitizer>();
+            builder.RegisterInstance(_instances.Object).As<IGameInstanceRepository>();
+            builder.RegisterInstance(_launcher.Object).As<IMinecraftLauncherService>();
+            builder.RegisterInstance(_enabler.Object).As<IProjectEnablerService>();
+            builder.RegisterInstance(_managers).As<IInstallTaskManagerProvider>();
+            builder.RegisterInstance(new Mock<Dratavo.Server.Communication.IAddonServiceClient>().Object).As<Dratavo.Server.Communication.IAddonServiceClient>();
+            builder.RegisterInstance(new Mock<IMinecraftInstanceService>().Object).As<IMinecraftInstanceService>();
+            builder.RegisterInstance(new Mock<IModpackInstanceRepository>().Object).As<IModpackInstanceRepository>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Settings.ISettingsRepository>().Object).As<Dratavo.Domain.Settings.ISettingsRepository>();
+            _services = builder.Build();
+            // What the app service takes and these calls do not reach is a mock (or null for a class).
+            var ctor = typeof(Dratavo.AppService.MinecraftAppService).GetConstructors().Single();
+            _minecraft = (Dratavo.AppService.MinecraftAppService)ctor.Invoke(ctor.GetParameters().Select(p => Service(p.ParameterType)).ToArray());
+        }
+
+        private object Service(Type type)
+        {
+            try
+            {
+                return _services.Resolve(type);
+            }
+            catch (Autofac.Core.DependencyResolutionException)
+            {
+                return type.IsInterface ? ((Mock)Activator.CreateInstance(typeof(Mock<>).MakeGenericType(type))).Object : null;
+            }
+        }
+
+        public void Dispose()
+        {
+            _minecraft.Dispose();
+            _services.Dispose();
+            _managers.MinecraftInstallTaskManager.Shutdown();
+            _managers.AddonInstallTaskManager.Shutdown();
+            ElectronSettingsManager.SetInstance(_previousSettings);
+            BadServiceLocator.SetInstance(_previousLocator);
+            Directory.Delete(_dir, true);
+        }
+
+        private Task<CallbackResult> Send(Func<Action<object>, ApiRequestBase> request)
+            => ApiMediator.Send(b => b.RegisterInstance(_minecraft).As<Dratavo.AppService.Minecraft.IMinecraftAppService>().ExternallyOwned(), request);
+
+        private string InstallRoot => Path.Combine(_dir, "Install");
+
+        private MinecraftGameInstance Instance()
+        {
+            var instance = new MinecraftGameInstance("Pack", Path.Combine(_dir, "Instances", "Pack"), "1.20.1", 0, null, null);
+            _instances.Setup(r => r.Get<MinecraftGameInstance>(Guid1)).Returns(instance);
+            return instance;
+        }
+
+        [Fact]
+        public async Task LaunchVanillaWritesTheVanillaProfileAndStartsTheLauncher()
+        {
+            Directory.CreateDirectory(InstallRoot);
+            var launcher = Path.Combine(InstallRoot, "minecraft-launcher");
+            File.WriteAllText(launcher, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/launched\"\n");
+            Process.Start("chmod", "+x " + launcher).WaitForExit();
+
+            var result = await Send(cb => new MinecraftTaskLaunchVanillaRequest(false, cb));
+
+            Assert.True(result.success, result.error);
+            Assert.Contains("latest-release", File.ReadAllText(Path.Combine(InstallRoot, "launcher_profiles.json")));
+            for (var i = 0; i < 50 && !File.Exists(Path.Combine(InstallRoot, "launched")); i++)
+                await Task.Delay(100);
+            Assert.Equal("--workDir " + InstallRoot, File.ReadAllText(Path.Combine(InstallRoot, "launched")).Trim());
+        }
+
+        [Fact]
+        public async Task RepairInstallationMovesTheInstallToTheBackupsReinstallsAndKeepsTheLogin()
+        {
+            Directory.CreateDirectory(InstallRoot);
+            File.WriteAllText(Path.Combine(InstallRoot, "launcher_accounts.json"), "accounts");
+            File.WriteAllText(Path.Combine(InstallRoot, "launcher_msa_credentials.bin"), "credentials");
+            File.WriteAllText(Path.Combine(InstallRoot, "broken.jar"), "x");
+            _launcher.Setup(l => l.InstallLauncherAsync(true, null, It.IsAny<string>()))
+                .Callback(() => Directory.CreateDirectory(InstallRoot)).Returns(Task.CompletedTask);
+
+            var result = await Send(cb => new MinecraftTaskRepairInstallationRequest(false, cb));
+
+            Assert.True(result.success, result.error);
+            var backup = Assert.Single(Directory.GetDirectories(Path.Combine(_dir, "Backups", "Installs")));
+            Assert.True(File.Exists(Path.Combine(backup, "broken.jar")));
+            Assert.False(File.Exists(Path.Combine(InstallRoot, "broken.jar")));
+            Assert.Equal("accounts", File.ReadAllText(Path.Combine(InstallRoot, "launcher_accounts.json")));
+        }
+
+        [Fact]
+        public async Task DuplicateModpackCopiesTheInstanceIntoASiblingFolderWithItsSettings()
+        {
+            var instance = Instance();
+            Directory.CreateDirectory(Path.Combine(instance.InstallPath, "config"));
+            File.WriteAllText(Path.Combine(instance.InstallPath, "config", "a.cfg"), "a=1");
+            File.WriteAllText(Path.Combine(instance.InstallPath, "minecraftinstance.json"), Newtonsoft.Json.JsonConvert.SerializeObject(
+                _services.Resolve<Dratavo.Model.Mapping.IModelMapper>().Map<MinecraftGameInstanceLocalDatabaseModel>(instance)));
+            var done = new TaskCompletionSource<string>();
+            MinecraftPubSub.MinecraftInstanceTaskCompleted += (s, e) => done.TrySetResult(e.Message);
+
+            var result = await Send(cb => new MinecraftTaskDuplicateModpackRequest(Guid1, cb));
+
+            Assert.True(result.success, result.error);
+            Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(TimeSpan.FromSeconds(20))));
+            Assert.Equal("", await done.Task);
+            var copy = Directory.GetDirectories(Path.Combine(_dir, "Instances")).Single(d => d != instance.InstallPath);
+            Assert.Equal("a=1", File.ReadAllText(Path.Combine(copy, "config", "a.cfg")));
+            Assert.Contains("\"name\":\"Pack\"", File.ReadAllText(Path.Combine(copy, "minecraftinstance.json")));
+        }
+    }
+}
