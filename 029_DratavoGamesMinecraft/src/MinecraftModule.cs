@@ -104,6 +104,10 @@ namespace Dratavo.Games.Minecraft
 				.As<Domain.Modpacks.Export.IConcreteModpacksExportService>()
 				.SingleInstance();
 
+			builder.RegisterType<Export.ExportStrategy>()
+				.As<Radium.Modpacks.Export.IConcreteExportStrategy>()
+				.SingleInstance();
+
 			// Registered only as its concrete type, so consumers must depend on
 			// BackupFolderNameParser itself.
 			builder.RegisterType<BackupFolderNameParser>()

@@ -177,5 +177,20 @@ namespace Dratavo.Tests.Api
             Assert.Equal("a=1", File.ReadAllText(Path.Combine(copy, "config", "a.cfg")));
             Assert.Contains("\"name\":\"Pack\"", File.ReadAllText(Path.Combine(copy, "minecraftinstance.json")));
         }
+
+        [Fact]
+        public void ExportOfAMinecraftInstanceTakesTheSelectedFilesAsOverrides()
+        {
+            var root = new ExportModpackSelectionItem("Pack", "/p");
+            var config = new ExportModpackSelectionItem("config", "/p/config");
+            config.Children.Add(new ExportModpackSelectionItem("a.cfg", "/p/config/a.cfg") { IsSelected = true });
+            root.Children.Add(config);
+            root.Children.Add(new ExportModpackSelectionItem("x.jar", "/p/x.jar") { IsSelected = true });
+            root.Children.Add(new ExportModpackSelectionItem("b.txt", "/p/b.txt"));
+
+            var targets = _services.Resolve<IExportStrategy>().SelectOverrideTargets(GameId.Minecraft, Guid1, root, true);
+
+            Assert.Equal(new[] { "a.cfg" }, targets.Select(t => t.Name));
+        }
     }
 }
