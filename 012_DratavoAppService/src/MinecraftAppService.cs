@@ -781,7 +781,7 @@ namespace Dratavo.AppService
             var addon = instance.InstalledMods.FirstOrDefault(a => a.ModID == addonId)
                 ?? throw new Exception($"Addon: {addonId} not found for instance: {guid}");
             // Runs at once so a failure reaches the caller, then the instances are saved.
-            _changeProjectActiveStateTaskFactory.ChangeProjectActiveStateTask(null, (int)Domain.Games.GameId.Minecraft, guid, addon.InstanceID.ToString(), enabled)
+            _changeProjectActiveStateTaskFactory.ChangeProjectActiveStateTask(null, (int)Domain.Games.GameId.Minecraft, guid, addon.ID, enabled)
                 .RunImmediatelyAsync().GetAwaiter().GetResult();
             _gameInstanceRepository.SaveToDisk();
         }

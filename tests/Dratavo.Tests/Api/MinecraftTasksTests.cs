@@ -179,6 +179,23 @@ namespace Dratavo.Tests.Api
         }
 
         [Fact]
+        public async Task EnablingAnInstalledAddonChangesTheStateOfThatAddon()
+        {
+            var instance = Instance();
+            // A mod added from a local file (its project id is -1), in the instance's mods folder.
+            var addon = new AddonInstance(Dratavo.Tests.Domain.DomainFixtures.File(70, DateTime.UtcNow), instance, null, null, Guid.Empty,
+                Path.Combine(instance.InstallPath, "mods"), "Mod", null, true);
+            instance.AddModInstance(addon);
+            IGameInstance found = instance;
+            _instances.Setup(r => r.TryGet(Guid.Parse(Guid1), out found)).Returns(true);
+
+            var result = await Send(cb => new MinecraftUpdateInstalledAddonEnabledRequest(Guid1, -1, false, cb));
+
+            Assert.True(result.success, result.error);
+            _enabler.Verify(e => e.ChangeProjectActiveState(GameId.Minecraft, Guid1, addon, It.IsAny<Dratavo.Domain.Projects.IProjectInstance[]>(), false, It.IsAny<string>()));
+        }
+
+        [Fact]
         public void ExportOfAMinecraftInstanceTakesTheSelectedFilesAsOverrides()
         {
             var root = new ExportModpackSelectionItem("Pack", "/p");
