@@ -209,5 +209,26 @@ namespace Dratavo.Tests.Api
 
             Assert.Equal(new[] { "a.cfg" }, targets.Select(t => t.Name));
         }
+
+        [Fact]
+        public async Task ForgeHotfixOfABuildWithAPatchClearsTheSignaturesOfItsJar()
+        {
+            var jar = Path.Combine(InstallRoot, "libraries", "net\\minecraftforge\\forge\\1.7.2-10.12.2.1147\\forge-1.7.2-10.12.2.1147.jar");
+            Directory.CreateDirectory(Path.GetDirectoryName(jar));
+            using (var zip = new ZipOutputStream(File.Create(jar)))
+            {
+                foreach (var name in new[] { "META-INF/FORGE.SF", "net/Forge.class" })
+                {
+                    zip.PutNextEntry(new ZipEntry(name));
+                    zip.CloseEntry();
+                }
+            }
+
+            var result = await Send(cb => new McApplyForgeHotfixRequest("{\"build\":\"1147\"}", cb));
+
+            Assert.True(result.success, result.exception);
+            using (var zip = new ZipFile(jar))
+                Assert.Equal(new[] { "net/Forge.class" }, zip.Cast<ZipEntry>().Select(e => e.Name));
+        }
     }
 }
