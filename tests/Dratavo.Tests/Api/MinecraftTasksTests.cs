@@ -230,5 +230,15 @@ namespace Dratavo.Tests.Api
             using (var zip = new ZipFile(jar))
                 Assert.Equal(new[] { "net/Forge.class" }, zip.Cast<ZipEntry>().Select(e => e.Name));
         }
+
+        [Fact]
+        public async Task MinecraftSettingsOfNullAnswerAFailure()
+        {
+            var settings = new Mock<Dratavo.AppService.Minecraft.IMinecraftSettingsService>();
+            var answer = ApiMediator.Send(b => b.RegisterInstance(settings.Object).As<Dratavo.AppService.Minecraft.IMinecraftSettingsService>(), cb => new UpdateMinecraftSettingsRequest("null", cb));
+
+            Assert.Same(answer, await Task.WhenAny(answer, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.False((await answer).success);
+        }
     }
 }

@@ -28,11 +28,10 @@ namespace Dratavo.Plugin.API.Handlers.Settings
         protected override Task HandleRequest(UpdateMinecraftSettingsRequest request, CancellationToken cancellationToken)
         {
             var contractModel = MinecraftSettings.FromJson(request.Settings);
-            // When parsing yields null, this returns without calling the callback at all, so the
-            // caller gets no reply of any kind.
+            // When parsing yields null, the failure is answered as for settings that do not parse.
             if (contractModel == null)
             {
-                return Task.CompletedTask;
+                throw new System.ArgumentException("No Minecraft settings given");
             }
 
             // The contract model is mapped to the domain model before it is stored. A mapping
