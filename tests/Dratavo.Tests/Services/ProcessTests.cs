@@ -27,15 +27,14 @@ namespace Dratavo.Tests.Services
 
             Assert.True(checker.ProcessExists(self.Id));
             Assert.False(checker.ProcessExists(-1));
-            // A process not of this one, whose parent does not reap it once killed.
-            using (var parent = Process.Start(new ProcessStartInfo("sh", "-c \"sleep 60 & echo $!; exec sleep 60\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            // A process not of this one: once killed, its parent reaps it, yet its pid still finds it.
+            using (var parent = Process.Start(new ProcessStartInfo("sh", "-c \"sleep 60 & echo $!; wait\"") { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 var pid = int.Parse(parent.StandardOutput.ReadLine());
                 Assert.True(checker.ProcessExists(pid));
                 Assert.True(new ProcessKiller().Kill(pid));
-                System.Threading.Thread.Sleep(500);
+                Assert.True(parent.WaitForExit(10000));
                 Assert.False(checker.ProcessExists(pid));
-                parent.Kill();
             }
             Assert.Equal(self.Id, checker.GetProcessInfo(self.Id).Id);
             Assert.Null(checker.GetProcessInfo(-1));
