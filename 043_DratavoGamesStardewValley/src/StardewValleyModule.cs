@@ -51,6 +51,12 @@ namespace Dratavo.Games.StardewValley
             builder.RegisterType<SmapiInstaller>()
                    .As<ISmapiInstaller>()
                    .SingleInstance();
+            builder.RegisterType<Modpack.Export.ModpacksExportService>()
+                   .As<Domain.Modpacks.Export.IConcreteModpacksExportService>()
+                   .SingleInstance();
+            builder.RegisterType<Export.ExportStrategy>()
+                   .As<Radium.Modpacks.Export.IConcreteExportStrategy>()
+                   .SingleInstance();
         }
     }
 }

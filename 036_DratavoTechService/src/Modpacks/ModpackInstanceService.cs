@@ -1425,6 +1425,7 @@ public class ModpackInstanceService : IModpackInstanceService
     public Task ImportModpackAsync(int gameId, string sourceZipPath, bool deleteSource, IReadOnlyList<string> excludedFiles)
     {
         var strategy = _importStrategies.FirstOrDefault(s => s.GameId == (GameId)gameId) ??
+                       _importStrategies.FirstOrDefault(s => s.GameId == GameId.Unknown) ??
                        throw new NotSupportedException($"No modpack import for game {gameId}");
         strategy.InstallTaskManager.Enqueue(_modpackInstallTaskFactory.CreateImportModpackTask(strategy, sourceZipPath, deleteSource, excludedFiles));
         return Task.CompletedTask;

@@ -10,9 +10,7 @@ using Dratavo.Common.Extensions;
 using Dratavo.Radium;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.Radium.Modpacks;
-using Dratavo.Radium.Localization;
 using Dratavo.Radium.Modpacks.Export;
-using Dratavo.Radium.Models;
 using Dratavo.Radium.Extensions;
 using Dratavo.Radium.Modpacks.Models;
 using System;
@@ -20,12 +18,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ExportModpackSelectionItem = Dratavo.Domain.Modpacks.Export.ExportModpackSelectionItem;
 
 namespace Dratavo.Games.StardewValley.Export
 {
 	class ExportStrategy : IConcreteExportStrategy
 	{
-		public GameId GameId => GameConstants.GameId;
+		public GameId GameId => GameId.StardewValley;
 
 		private readonly IModpackInstanceRepository _modpackInstanceRepository;
 		private readonly IOperationRepository _operationRepository;
@@ -59,7 +58,7 @@ namespace Dratavo.Games.StardewValley.Export
 				(int)GameId,
 				instance?.ProjectId ?? 0,
 				instance?.InstalledFile?.Id ?? 0,
-				OperationType.Export,
+				ProjectOperationType.Export,
 				ProjectType.Mod,
 				instance.Name,
 				instance.ProfileImagePath,
@@ -85,7 +84,7 @@ namespace Dratavo.Games.StardewValley.Export
 			{
 				Name = profileName,
 				Author = instance.Authors.FirstOrDefault()?.Name ?? "",
-				ManifestType = ManifestType.TModLoader.ToString(),
+				ManifestType = ManifestType.modpack.ToString(),
 				ManifestVersion = 1,
 				Version = packageVersion,
 				Overrides = "overrides",

@@ -30,6 +30,7 @@ namespace Dratavo.Radium.Modpacks
       builder.RegisterType<ModlistHtmlGenerator>().As<IModlistHtmlGenerator>().SingleInstance();
       builder.RegisterType<ExtraOverrideFilesService>().As<IExtraOverrideFilesService>().SingleInstance();
       builder.RegisterType<ModpacksImportService>().As<IModpacksImportService>().SingleInstance();
+      builder.RegisterType<GenericModpacksImportService>().As<IConcreteModpacksImportService>().SingleInstance();
       builder.RegisterType<Domain.Modpacks.Export.ModpacksExportService>().As<Domain.Modpacks.Export.IModpacksExportService>().SingleInstance();
       builder.RegisterType<ModpacksDeletionService>().As<IModpacksDeletionService>().SingleInstance();
 

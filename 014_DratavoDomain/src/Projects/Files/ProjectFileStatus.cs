@@ -21,6 +21,8 @@ namespace Dratavo.Domain.Projects.Files
         AwaitingPublishing = 14,
         FailedPublishing = 15,
         DependencyDownloadFailed = 16,
-        Custom = 17
+        Custom = 17,
+        FileSanitization = 18,
+        PendingInstall = 19
     }
 }

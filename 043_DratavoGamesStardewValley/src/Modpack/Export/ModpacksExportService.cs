@@ -73,7 +73,6 @@ namespace Dratavo.Games.StardewValley.Modpack.Export
                                                                              command.PackageName,
                                                                              command.PackageVersion,
                                                                              instance.ProfileImagePath,
-                                                                             exportThreads: null,
                                                                              operationId: operationId);
             // The task manager runs the export; awaiting completion afterwards means the caller
             // only resumes once the package has been written.
@@ -144,7 +143,7 @@ namespace Dratavo.Games.StardewValley.Modpack.Export
             var modIds = modpackInstance.InstalledProjects.Select(addon => addon.ModID).ToArray();
             // The catalog entries for the installed mods are updated first so the file lookup that
             // follows sees current availability.
-            await this._projectRepository.UpdateProjectsAsync(modIds);
+            await this._projectRepository.UpdateProjectsAsync(modIds, false);
             var filePairs = this.GetInstanceInstalledModFilePairs(modpackInstance);
 
             var allFiles = await this._projectRepository.GetProjectFilesAsync(filePairs);

@@ -48,7 +48,7 @@ namespace Dratavo.Radium.Modpacks.Import
         private readonly IGameSpecificationsService _gameSpecificationsService;
         private readonly InstallTaskManager _modpackInstanceInstallTaskManager;
 
-        public GameId GameId => GameId.Generic;
+        public GameId GameId => GameId.Unknown;
 
         public InstallTaskManager InstallTaskManager => _modpackInstanceInstallTaskManager;
 
@@ -119,11 +119,11 @@ namespace Dratavo.Radium.Modpacks.Import
                     _logger.Error(e, $"Failed to delete modpack instance at {installPath}", installBaseDir);
                 }
 
-                throw new ReasonException(ModpackInstallCode.CouldNotReadManifest.ToString(), "Failed to install modpack");
+                throw new ReasonException(ModpackInstallCode.InvalidImportFile.ToString(), "Failed to install modpack");
             }
             // The instance is registered and saved before any events name its id. Later steps look
             // it up by that id and throw if it is missing.
-            _modpackInstanceRepository.AddModpack(instance, notifyProfileChanged: true, updateSave: true);
+            _modpackInstanceRepository.AddModpack(instance, saveToDisk: true, publishDetectedEvent: true);
 
             Logger.Info($"Profile created at {instance.InstallPath}");
             // The operation is keyed by instance id. PublishCompletionAsync removes it again.
@@ -136,28 +136,26 @@ namespace Dratavo.Radium.Modpacks.Import
                 gameId: (int)instance.GameId,
                 projectId: 0,
                 fileId: instance.FileId,
-                name: instance.Name,
-                status: ProjectOperationStatus.Queued,
+                title: instance.Name,
+                status: ProjectOperationStatus.Pending,
                 author: manifest.Author,
-                imageUrl: instance.ProfileImagePath,
+                thumbnailUrl: instance.ProfileImagePath,
                 instanceId: instance.Id.ToString(),
                 projectType: ProjectType.Modpack,
-                packageId: null,
-                showLogButton: false,
                 operationType: ProjectOperationType.Import
             )));
 
             await _eventBusService.Publish(new ProjectOperationProgressEvent(new(
                 operationId: task.OperationContext.OperationId,
-                collectionSource: new ProjectCollection(instance.Id.ToString(), Domain.Projects.InstanceType.Modpack),
+                projectCollection: new ProjectCollection(instance.Id.ToString(), Domain.Projects.InstanceType.ModpackInstance),
                 gameId: (int)instance.GameId,
                 projectId: 0,
                 fileId: instance.FileId,
-                operation: ProjectOperationType.Import,
+                operationType: ProjectOperationType.Import,
                 projectType: ProjectType.Modpack,
                 name: instance.Name,
-                imageUrl: instance.ProfileImagePath,
-                packageId: null
+                thumbnailUrl: instance.ProfileImagePath,
+                authorName: manifest.Author
             ), "importing...", Dratavo_Radium_Localization_L.Status_Pending, 0));
 
             return instance.Id;
@@ -181,28 +179,26 @@ namespace Dratavo.Radium.Modpacks.Import
                     gameId: (int)instance.GameId,
                     projectId: 0,
                     fileId: instance.FileId,
-                    name: instance.Name,
-                    status: ProjectOperationStatus.Processing,
+                    title: instance.Name,
+                    status: ProjectOperationStatus.InProgress,
                     author: manifest.Author,
-                    imageUrl: instance.ProfileImagePath,
+                    thumbnailUrl: instance.ProfileImagePath,
                     instanceId: instance.Id.ToString(),
                     projectType: ProjectType.Modpack,
-                    packageId: null,
-                    showLogButton: false,
                     operationType: ProjectOperationType.Import
                 )));
 
                 await _eventBusService.Publish(new ProjectOperationProgressEvent(new(
                     operationId: task.OperationContext.OperationId,
-                    collectionSource: new ProjectCollection(instance.Id.ToString(), Domain.Projects.InstanceType.Modpack),
+                    projectCollection: new ProjectCollection(instance.Id.ToString(), Domain.Projects.InstanceType.ModpackInstance),
                     gameId: (int)instance.GameId,
                     projectId: 0,
                     fileId: instance.FileId,
-                    operation: ProjectOperationType.Import,
+                    operationType: ProjectOperationType.Import,
                     projectType: ProjectType.Modpack,
                     name: instance.Name,
-                    imageUrl: instance.ProfileImagePath,
-                    packageId: null
+                    thumbnailUrl: instance.ProfileImagePath,
+                    authorName: manifest.Author
                 ), "importing...", "", 0));
 
                 var installModsToModpackTask = _modpackTaskFactory.CreateInstallProjectsToModpackTask(
@@ -306,14 +302,12 @@ namespace Dratavo.Radium.Modpacks.Import
                     gameId: (int)(instance?.GameId ?? 0),
                     projectId: 0,
                     fileId: instance?.InstalledFile?.Id ?? instance?.FileId ?? 0,
-                    name: instance?.Name,
+                    title: instance?.Name,
                     status: ProjectOperationStatus.Cancelled,
                     author: instance?.Authors.FirstOrDefault()?.Name ?? manifest?.Author,
-                    imageUrl: instance?.ProfileImagePath,
+                    thumbnailUrl: instance?.ProfileImagePath,
                     instanceId: instance?.Id.ToString(),
                     projectType: ProjectType.Modpack,
-                    packageId: null,
-                    showLogButton: false,
                     operationType: ProjectOperationType.Import
                 )));
             }
@@ -324,14 +318,12 @@ namespace Dratavo.Radium.Modpacks.Import
                     gameId: (int)(instance?.GameId ?? 0),
                     projectId: 0,
                     fileId: instance?.InstalledFile?.Id ?? instance?.FileId ?? 0,
-                    name: instance?.Name,
+                    title: instance?.Name,
                     status: ProjectOperationStatus.Failed,
                     author: instance?.Authors.FirstOrDefault()?.Name ?? manifest?.Author,
-                    imageUrl: instance?.ProfileImagePath,
+                    thumbnailUrl: instance?.ProfileImagePath,
                     instanceId: instance?.Id.ToString(),
                     projectType: ProjectType.Modpack,
-                    packageId: null,
-                    showLogButton: false,
                     operationType: ProjectOperationType.Import
                 )));
 
@@ -346,14 +338,12 @@ namespace Dratavo.Radium.Modpacks.Import
                     gameId: (int)instance.GameId,
                     projectId: 0,
                     fileId: instance.InstalledFile?.Id ?? instance.FileId,
-                    name: instance.Name,
-                    status: ProjectOperationStatus.Complete,
+                    title: instance.Name,
+                    status: ProjectOperationStatus.Completed,
                     author: instance.Authors.FirstOrDefault()?.Name,
-                    imageUrl: instance.ProfileImagePath,
+                    thumbnailUrl: instance.ProfileImagePath,
                     instanceId: instance.Id.ToString(),
                     projectType: ProjectType.Modpack,
-                    packageId: null,
-                    showLogButton: false,
                     operationType: ProjectOperationType.Import
                 )));
 
@@ -377,13 +367,13 @@ namespace Dratavo.Radium.Modpacks.Import
 
         /// <summary>
         /// Install exceptions keep their own install code. Any other exception is reported with
-        /// ModpackInstallCode.Unknown and its message.
+        /// ModpackInstallCode.GeneralFailure and its message.
         /// </summary>
         public InstallTaskFailedException ToInstallTaskFailedException(Exception ex)
         {
             return ex is ModpackInstanceInstallException mie
                ? new InstallTaskFailedException(mie.Message, new ModpackInstanceInstallCompletedEventArgs(null, mie.ModpackInstallCode, mie.Message))
-               : new InstallTaskFailedException(ex, new ModpackInstanceInstallCompletedEventArgs(null, ModpackInstallCode.Unknown, ex.Message));
+               : new InstallTaskFailedException(ex, new ModpackInstanceInstallCompletedEventArgs(null, ModpackInstallCode.GeneralFailure, ex.Message));
         }
 
         /// <summary>
@@ -460,6 +450,8 @@ namespace Dratavo.Radium.Modpacks.Import
                                                (GameId)manifest.GameId,
                                                0,
                                                null,
+                                               null,
+                                               true,
                                                null);
 
             // The mods directory is created here as well, so installing projects can assume it

@@ -101,8 +101,6 @@ namespace Dratavo.Tests.Radium.Modpacks
             strategy.Verify(s => s.ApplyManifestOverridesAsync(It.IsAny<IModpackImportTask>(), It.IsAny<DirectoryInfo>(), excluded, "inst-1"));
             strategy.Verify(s => s.SaveToDiskAsync(It.IsAny<IModpackImportTask>(), "inst-1"));
             Assert.False(System.IO.File.Exists(zipPath));
-            // A game without an import flow is refused before anything is unzipped.
-            await Assert.ThrowsAsync<NotSupportedException>(() => service.ImportModpackAsync((int)GameId.StardewValley, zipPath, false, excluded));
         }
 
         [Fact]
