@@ -84,6 +84,7 @@ namespace Dratavo.Radium.Games
 			InstallDate = DateTime.UtcNow;
 			InitializeSyncProfile();
 			InitializeSections();
+			BadServiceLocator.Instance?.GameInstanceGameAdapterFactory?.Create(this).InitAfterCreation();
 		}
 
 		protected override Dictionary<string, string[]> PropertyMap => null;
@@ -657,8 +658,8 @@ namespace Dratavo.Radium.Games
 		}
 
 		/// <summary>
-		/// Takes the game's category sections whose folder stands on this platform, each pointed
-		/// at this instance's install path.
+		/// Takes copies of the game's category sections whose folder stands on this platform, each
+		/// pointed at this instance's install path (the game's own sections stay as they are).
 		/// </summary>
 		public void InitializeSections()
 		{
@@ -673,11 +674,16 @@ namespace Dratavo.Radium.Games
 						continue;
 					}
 
+					var copy = new CategorySection
+					{
+						Id = section.Id, GameId = section.GameId, Name = section.Name, PackageType = section.PackageType, Path = section.Path,
+						InitialInclusionPattern = section.InitialInclusionPattern, ExtraIncludePattern = section.ExtraIncludePattern, GameCategoryId = section.GameCategoryId
+					};
 					if (InstallPath != null)
 					{
-						section.SetDirectory(InstallPath);
+						copy.SetDirectory(InstallPath);
 					}
-					sections.Add(section);
+					sections.Add(copy);
 				}
 			}
 			_sections = sections.ToArray();
@@ -750,12 +756,16 @@ namespace Dratavo.Radium.Games
 
 		public void InitAfterLoadFromDisk()
 		{
+			var previous = (TSelf)MemberwiseClone();
 			InitializeSyncProfile();
 			foreach (TAddon mod in _installedMods.Values)
 			{
 				mod.GameInstance = this;
 			}
 			InitializeSections();
+			var adapter = BadServiceLocator.Instance?.GameInstanceGameAdapterFactory?.Create(this);
+			adapter?.Init();
+			adapter?.PerformMigration(previous);
 		}
 
 		public virtual void PrepareForSerialization()

@@ -85,5 +85,33 @@ namespace Dratavo.Tests.Radium
 
             Assert.False(model.migrationInfo.isFlavorConverted);
         }
+
+        [Fact]
+        public void TwoInstallsOfOneGameKeepTheirOwnModFolders()
+        {
+            var first = new AddonGameInstance(669, "Stardew Valley", Folder("one"));
+            var second = new AddonGameInstance(669, "Stardew Valley", Folder("two"));
+
+            Assert.Equal(Path.Combine(_root, "one", "Mods"), first.GetAddonInstallPath(null).FullName);
+            Assert.Equal(Path.Combine(_root, "two", "Mods"), second.GetAddonInstallPath(null).FullName);
+        }
+
+        [Fact]
+        public void TheGameAdapterSetsAWowInstallsFlavorAndNameWhenItIsCreatedAndLoaded()
+        {
+            var retail = Folder(Path.Combine("World of Warcraft", "_retail_"));
+            File.WriteAllText(Path.Combine(retail, ".flavor.info"), "Flavor!STRING:0\nwow\n");
+
+            var instance = new AddonGameInstance(1, "World of Warcraft", retail);
+            Assert.Equal("Retail", instance.Name);
+            Assert.Equal(517, instance.GameVersionTypeId);
+
+            // A record read from disk with another flavor takes the folder's, and the conversion is recorded.
+            instance.Name = "Classic";
+            instance.GameVersionTypeId = 67408;
+            instance.InitAfterLoadFromDisk();
+            Assert.Equal(("Retail", 517), (instance.Name, instance.GameVersionTypeId));
+            Assert.Equal((true, "Classic"), (instance.ConversionData.IsFlavorConverted, instance.ConversionData.OldFlavor));
+        }
     }
 }
