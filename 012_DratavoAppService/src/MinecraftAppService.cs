@@ -705,6 +705,23 @@ namespace Dratavo.AppService
             await _minecraftInstallTaskFactory.CreateLaunchMinecraftTask(null, instance, command).RunImmediatelyAsync();
         }
 
+        public async Task LaunchVanillaAsync(bool terminateRunningProcesses)
+        {
+            var command = new LaunchModpackCommand(default, default, false, 0, 0, null, terminateRunningProcesses);
+            await _minecraftInstallTaskFactory.CreateLaunchVanillaMinecraftTask(null, command).RunImmediatelyAsync();
+        }
+
+        public async Task RepairInstallationAsync(bool terminateRunningProcesses)
+        {
+            await _minecraftInstallTaskFactory.CreateMinecraftRepairInstallTask(null, terminateRunningProcesses).RunImmediatelyAsync();
+        }
+
+        public void DuplicateModpack(string guid)
+        {
+            var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid) ?? throw new Exception("Minecraft Instance not found");
+            _gameInstanceInstallTaskManager.Enqueue(_minecraftInstallTaskFactory.CreateDuplicateProfileInstallTask(instance, instance.Name));
+        }
+
         public void ImportInstance(string sourceZipPath, bool deleteSource)
         {
             if (!File.Exists(sourceZipPath))
@@ -764,7 +781,7 @@ namespace Dratavo.AppService
             var addon = instance.InstalledMods.FirstOrDefault(a => a.ModID == addonId)
                 ?? throw new Exception($"Addon: {addonId} not found for instance: {guid}");
             // Runs at once so a failure reaches the caller, then the instances are saved.
-            _changeProjectActiveStateTaskFactory.ChangeProjectActiveStateTask(null, (int)Domain.Games.GameId.Minecraft, guid, addon.InstanceID.ToString(), enabled)
+            _changeProjectActiveStateTaskFactory.ChangeProjectActiveStateTask(null, (int)Domain.Games.GameId.Minecraft, guid, addon.ID, enabled)
                 .RunImmediatelyAsync().GetAwaiter().GetResult();
             _gameInstanceRepository.SaveToDisk();
         }
