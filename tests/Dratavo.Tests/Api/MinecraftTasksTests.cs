@@ -79,6 +79,8 @@ namespace Dratavo.Tests.Api
             builder.RegisterInstance(new Mock<Dratavo.Server.Communication.IAddonServiceClient>().Object).As<Dratavo.Server.Communication.IAddonServiceClient>();
             builder.RegisterInstance(new Mock<IMinecraftInstanceService>().Object).As<IMinecraftInstanceService>();
             builder.RegisterInstance(new Mock<IModpackInstanceRepository>().Object).As<IModpackInstanceRepository>();
+            builder.RegisterInstance(new Mock<IGameInstanceService>().Object).As<IGameInstanceService>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Projects.IProjectRepository>().Object).As<Dratavo.Domain.Projects.IProjectRepository>();
             builder.RegisterInstance(new Mock<Dratavo.Domain.Settings.ISettingsRepository>().Object).As<Dratavo.Domain.Settings.ISettingsRepository>();
             _services = builder.Build();
             // What the app service takes and these calls do not reach is a mock (or null for a class).
@@ -196,18 +198,32 @@ namespace Dratavo.Tests.Api
         }
 
         [Fact]
-        public void ExportOfAMinecraftInstanceTakesTheSelectedFilesAsOverrides()
+        public async Task ExportOfAMinecraftInstanceZipsItsManifestAndTheSelectedFilesAsOverrides()
         {
-            var root = new ExportModpackSelectionItem("Pack", "/p");
-            var config = new ExportModpackSelectionItem("config", "/p/config");
-            config.Children.Add(new ExportModpackSelectionItem("a.cfg", "/p/config/a.cfg") { IsSelected = true });
-            root.Children.Add(config);
-            root.Children.Add(new ExportModpackSelectionItem("x.jar", "/p/x.jar") { IsSelected = true });
-            root.Children.Add(new ExportModpackSelectionItem("b.txt", "/p/b.txt"));
+            var instance = Instance();
+            var config = Directory.CreateDirectory(Path.Combine(instance.InstallPath, "config")).FullName;
+            File.WriteAllText(Path.Combine(config, "a.cfg"), "a=1");
+            File.WriteAllText(Path.Combine(config, "b.cfg"), "b=1");
+            var root = new ExportModpackItem("Pack", instance.InstallPath, null, false, null, true, null, null, null, new[]
+            {
+                new ExportModpackItem("config", config, true, false, null, true, null, null, null, new[]
+                {
+                    new ExportModpackItem("a.cfg", Path.Combine(config, "a.cfg"), true, false, null, true, null, null, null, new ExportModpackItem[0]),
+                    new ExportModpackItem("b.cfg", Path.Combine(config, "b.cfg"), false, false, null, true, null, null, null, new ExportModpackItem[0]),
+                }),
+            });
+            var zipPath = Path.Combine(_dir, "Pack.zip");
 
-            var targets = _services.Resolve<IExportStrategy>().SelectOverrideTargets(GameId.Minecraft, Guid1, root, true);
+            await _services.Resolve<Dratavo.Domain.Modpacks.Export.IModpacksExportService>().ExportModpack((int)GameId.Minecraft,
+                new ExportModpackCommand { ModpackId = Guid1, RootNode = root, TargetPath = zipPath, PackageName = "Pack", PackageVersion = "1.0" });
 
-            Assert.Equal(new[] { "a.cfg" }, targets.Select(t => t.Name));
+            using (var zip = new ZipFile(zipPath))
+            {
+                var names = zip.Cast<ZipEntry>().Where(e => e.IsFile).Select(e => e.Name.Replace('\\', '/')).OrderBy(n => n).ToArray();
+                Assert.Equal(new[] { "manifest.json", "modlist.html", "overrides/config/a.cfg" }, names);
+                using var reader = new StreamReader(zip.GetInputStream(zip.GetEntry("manifest.json")));
+                Assert.Contains("\"version\": \"1.20.1\"", reader.ReadToEnd());
+            }
         }
 
         [Fact]
