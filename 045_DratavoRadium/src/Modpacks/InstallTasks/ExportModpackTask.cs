@@ -243,7 +243,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
             {
                 CheckCancellation();
                 //All of these paths are fully qualified, starting at the C, so we substring off the fully qualified prefix
-                var localRelativePath = item.Path.Substring(_installPath.Length);
+                var localRelativePath = item.Path.Substring(_installPath.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 //Replace the path of the source with the overriden directory
                 var overrideTargetPath = Path.Combine(overridesDirectory.FullName, localRelativePath);
                 var local = new FileInfo(overrideTargetPath);

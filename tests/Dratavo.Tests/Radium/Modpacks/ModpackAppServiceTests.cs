@@ -104,6 +104,53 @@ namespace Dratavo.Tests.Radium.Modpacks
         }
 
         [Fact]
+        public async Task AStardewZipGoesToTheGenericImportWhichAddsAModpackInstallingTheManifestsMods()
+        {
+            var zipPath = Path.Combine(_root, "valley.zip");
+            using (var zip = new ZipOutputStream(System.IO.File.Create(zipPath)))
+            {
+                var manifest = System.Text.Encoding.UTF8.GetBytes("{\"manifestType\":\"modpack\",\"name\":\"Valley Pack\",\"author\":\"checker\",\"gameId\":669,\"overrides\":\"overrides\",\"files\":[{\"projectID\":7,\"fileID\":11,\"required\":true}]}");
+                zip.PutNextEntry(new ZipEntry("manifest.json"));
+                zip.Write(manifest, 0, manifest.Length);
+                zip.CloseEntry();
+            }
+            var file = File(11, new DateTime(2026, 1, 1));
+            var projects = new Mock<Dratavo.Domain.Projects.IProjectRepository>();
+            projects.Setup(p => p.GetProjectFilesAsync(It.IsAny<IEnumerable<Dratavo.Domain.Projects.ModFilePair>>())).ReturnsAsync(new[] { file });
+            projects.Setup(p => p.GetProjectByIdAsync(7, true, false)).ReturnsAsync(Project(7, (int)GameId.StardewValley, file));
+            var installs = new Mock<IInstallTaskFactory>();
+            installs.Setup(f => f.CreateProjectInstallTask(It.IsAny<IInstallTask>(), It.IsAny<Dratavo.Domain.Projects.Project>(), It.IsAny<string>(), 7, 11, 0, false, true))
+                .Returns(new Mock<IInstallTask>().Object);
+            var content = new Mock<Dratavo.Domain.Settings.IModSettingsService>();
+            content.Setup(c => c.GetAppContentPath()).Returns(_root);
+            var games = new Mock<Dratavo.Domain.Games.Specifications.IGameSpecificationsService>();
+            games.Setup(g => g.GetGameSpecifications(GameId.StardewValley).DefaultContentFolderName).Returns("stardew-valley");
+            ModpackInstance added = null;
+            _modpacks.Setup(r => r.AddModpack(It.IsAny<ModpackInstance>(), true, true)).Callback<ModpackInstance, bool, bool>((m, save, publish) => added = m);
+            _modpacks.Setup(r => r.GetModpack(It.IsAny<string>())).Returns(() => added);
+            var installed = new TaskCompletionSource<bool>();
+            _events.Setup(e => e.Publish(It.IsAny<ModpackInstalledEvent>(), default)).Callback(() => installed.TrySetResult(true));
+            using var container = Build(b =>
+            {
+                b.RegisterModule<Dratavo.Plugin.Mappers.MappersModule>();
+                b.RegisterType<Dratavo.TechService.IO.PathExService>().As<Dratavo.Domain.IO.IPathExService>();
+                b.RegisterInstance(projects.Object).As<Dratavo.Domain.Projects.IProjectRepository>();
+                b.RegisterInstance(installs.Object).As<IInstallTaskFactory>();
+                b.RegisterInstance(content.Object).As<Dratavo.Domain.Settings.IModSettingsService>();
+                b.RegisterInstance(games.Object).As<Dratavo.Domain.Games.Specifications.IGameSpecificationsService>();
+            });
+            new Dratavo.Compression.Zip.ZipUtils(new RecordingSentry());
+
+            await container.Resolve<IModpackInstanceService>().ImportModpackAsync((int)GameId.StardewValley, zipPath, false, Array.Empty<string>());
+            Assert.Same(installed.Task, await Task.WhenAny(installed.Task, Task.Delay(TimeSpan.FromSeconds(10))));
+
+            Assert.Equal(("Valley Pack", GameId.StardewValley), (added.Name, added.GameId));
+            Assert.Equal(Path.Combine(_root, "stardew-valley", "modpacks", "Valley Pack", "mods"), added.ModsDirectory.FullName);
+            Assert.True(added.ModsDirectory.Exists);
+            installs.Verify(f => f.CreateProjectInstallTask(It.IsAny<IInstallTask>(), It.IsAny<Dratavo.Domain.Projects.Project>(), added.Id, 7, 11, 0, false, true));
+        }
+
+        [Fact]
         public async Task DeletingAModpackQueuesTheRemovalOfItsFolderAndRecordAndAnUnknownIdFails()
         {
             var folder = Directory.CreateDirectory(Path.Combine(_root, "pack"));
