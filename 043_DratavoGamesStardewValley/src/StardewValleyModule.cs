@@ -24,17 +24,19 @@ namespace Dratavo.Games.StardewValley
             builder.RegisterType<ProjectPrerequisitesService>()
                    .As<IConcreteProjectPrerequisitesService>()
                    .SingleInstance();
+            builder.RegisterType<Services.StardewValleyPrerequisitesService>()
+                   .As<IConcreteGamePrerequisitesService>()
+                   .SingleInstance();
             builder.RegisterType<ModpackLauncher>()
                    .As<IModpackLauncher>()
                    .SingleInstance();
             builder.RegisterType<ProjectEnabler>()
                    .As<IConcreteProjectEnabler>()
                    .SingleInstance();
-            // Also registered as its concrete type because ProjectPrerequisitesService needs
-            // GetMissingPrerequisites, which the interface does not expose.
+            // Registered as its concrete type because ProjectPrerequisitesService needs
+            // GetMissingPrerequisites; the game's detector is 045's StardewVallyPrerequisiteDetector.
             builder.RegisterType<PrerequisiteDetector>()
                    .As<PrerequisiteDetector>()
-                   .As<IGamePrerequisiteDetector>()
                    .SingleInstance();
             // One shared queue, so all SMAPI checks and installs go through the same serial order.
             builder.RegisterType<PrerequisitesSerialExecutionQueue>()

@@ -1,5 +1,6 @@
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Games.Prerequisites;
+using Dratavo.Domain.IO;
 using Dratavo.Domain.Platform;
 using Dratavo.Logging;
 using Dratavo.Radium.Games.Instance;
@@ -74,7 +75,7 @@ namespace Dratavo.Games.StardewValley.Services {
                 _logger.Info($"Attempting to run '{filePath} {arguments}'");
                 // The returned Task is already complete when this returns; nothing here awaits the
                 // installer process.
-                _processRunner.Run(filePath, arguments);
+                _processRunner.Run(new RunProcessCommand(filePath, new[] { "--install", "--no-prompt", "--game-path", installPath }));
             }
             return Task.CompletedTask;
         }

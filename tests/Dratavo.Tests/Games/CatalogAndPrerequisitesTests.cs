@@ -56,6 +56,34 @@ namespace Dratavo.Tests.Games
         }
 
         [Fact]
+        public async Task StardewsGamePrerequisiteIsSmapiAndItsInstallerRunsOnTheGameFolder()
+        {
+            using var folder = new GameFolder();
+            var instances = new Mock<IGameInstanceRepository>();
+            instances.Setup(r => r.Get("stardew")).Returns(folder.Instance.Object);
+            var log = Path.Combine(folder.Root, "installer.log");
+            var installer = Path.Combine(folder.Root, "smapi", "SMAPI 4.0.0 installer", "internal", "linux", "SMAPI.Installer");
+            Directory.CreateDirectory(Path.GetDirectoryName(installer));
+            File.WriteAllText(installer, "#!/bin/sh\necho \"$@\" > \"" + log + ".part\" && mv \"" + log + ".part\" \"" + log + "\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + installer + "\"").WaitForExit();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Dratavo.Games.StardewValley.StardewValleyModule>();
+            builder.RegisterType<GamePrerequisitesService>().As<IGamePrerequisitesService>();
+            builder.RegisterType<Dratavo.TechService.Processes.ProcessRunner>().As<Dratavo.TechService.Processes.IProcessRunner>();
+            builder.RegisterType<Dratavo.TechService.Platform.PlatformResolver>().As<IPlatformResolver>();
+            builder.RegisterInstance(GameFolder.Logger).As<ILogger>();
+            builder.RegisterInstance(instances.Object).As<IGameInstanceRepository>();
+            using var container = builder.Build();
+            var prerequisites = container.Resolve<IGamePrerequisitesService>();
+
+            Assert.Equal(new[] { 898372 }, prerequisites.GetPrerequisites(GameId.StardewValley));
+            await prerequisites.InstallPrerequisites("stardew", GameId.StardewValley,
+                new Dictionary<GameId, string> { [GameId.StardewValley] = Path.Combine(folder.Root, "smapi") });
+            for (var i = 0; i < 100 && !File.Exists(log); i++) await Task.Delay(100);
+            Assert.Equal("--install --no-prompt --game-path " + folder.Root + "\n", File.ReadAllText(log));
+        }
+
+        [Fact]
         public void StardewNeedsSmapiUntilItsProgramAndInternalFolderAreInTheGameFolder()
         {
             using var folder = new GameFolder();
