@@ -762,7 +762,7 @@ namespace Dratavo.AppService.Mods
 
                 try
                 {
-                    CheckGamePrerequisites(gameInstance.GameTypeID, gameInstanceGuid);
+                    CheckGamePrerequisites(gameInstance.GameTypeID, gameInstance.InstallPath);
                 }
                 catch (PrerequisiteFailedException e)
                 {
@@ -986,7 +986,7 @@ namespace Dratavo.AppService.Mods
             }
         }
         #region Prerequisites
-        private void CheckGamePrerequisites(int gameTypeID, string gameInstanceId)
+        private void CheckGamePrerequisites(int gameTypeID, string installPath)
         {
             IGamePrerequisiteDetector detector = _gamePrerequisiteDetectorFactory.Create((GameId)gameTypeID);
             // Games without a detector have no prerequisites, and the check passes.
@@ -994,7 +994,7 @@ namespace Dratavo.AppService.Mods
             {
                 return;
             }
-            detector.Detect(gameInstanceId);
+            detector.Detect(installPath);
         }
         #endregion
 

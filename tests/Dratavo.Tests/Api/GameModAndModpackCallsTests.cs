@@ -189,6 +189,39 @@ namespace Dratavo.Tests.Api
             instance.Verify(i => i.GetInstalledModByID(addon.ID));
         }
 
+        [Fact]
+        public void AStardewInstallFailsItsPrerequisitesCheckUntilSmapiIsInItsFolder()
+        {
+            using var folder = new Dratavo.Tests.Games.GameFolder();
+            var guid = Guid.NewGuid();
+            folder.Instance.SetupGet(i => i.GameTypeID).Returns((int)GameId.StardewValley);
+            var found = folder.Instance.Object;
+            var instances = new Mock<Dratavo.Radium.Games.Instance.IGameInstanceRepository>();
+            instances.Setup(r => r.TryGet(guid, out found)).Returns(true);
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Dratavo.Radium.Games.Adapters.GameAdapterModule>();
+            builder.RegisterInstance(new RecordingLogger()).As<ILogger>();
+            builder.RegisterInstance(instances.Object).As<Dratavo.Radium.Games.Instance.IGameInstanceRepository>();
+            builder.RegisterType<Dratavo.TechService.Platform.PlatformResolver>().As<Dratavo.Domain.Platform.IPlatformResolver>();
+            builder.RegisterType<Dratavo.TechService.IO.FileSystemService>().AsImplementedInterfaces();
+            builder.RegisterInstance(new Mock<Dratavo.Radium.Games.Steam.ISteamService>().Object).As<Dratavo.Radium.Games.Steam.ISteamService>();
+            builder.RegisterInstance(new Mock<Dratavo.Common.IO.IJsonFileParser>().Object).As<Dratavo.Common.IO.IJsonFileParser>();
+            builder.RegisterInstance(new Mock<IGameModSyncService>().Object).As<IGameModSyncService>();
+            using var container = builder.Build();
+            var service = Make<InstalledModsAppService>(new RecordingLogger(), instances.Object,
+                container.Resolve<Dratavo.Domain.Games.Prerequisites.IGamePrerequisiteDetectorFactory>());
+
+            var missing = service.CheckGamePrerequisites(guid.ToString());
+            folder.File("StardewModdingAPI.exe");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder.Root, "smapi-internal"));
+            var installed = service.CheckGamePrerequisites(guid.ToString());
+
+            Assert.True(missing.Success);
+            Assert.Equal(Dratavo.Domain.Projects.Operation.OperationErrorReason.SMAPINotFound, missing.ErrorCode);
+            Assert.True(installed.Success);
+            Assert.Null(installed.Error);
+        }
+
         /// <summary>The service over the given objects, and a loose mock for each other interface it takes.</summary>
         private static T Make<T>(params object[] given)
         {

@@ -3,8 +3,8 @@ namespace Dratavo.Domain.Games.Prerequisites
     public interface IGamePrerequisiteDetector : IGameSpecific
     {
         /// <summary>
-        /// Returns nothing and takes the instance id as a string.
+        /// Checks the game installed at the given path; throws PrerequisiteFailedException when one is missing.
         /// </summary>
-        void Detect(string gameInstanceId);
+        void Detect(string path);
     }
 }

@@ -16,6 +16,7 @@ namespace Dratavo.Radium.Games.Adapters
             // parameters.
             builder.RegisterModule<DefaultModule>();
             builder.RegisterModule<MinecraftDungeonsModule>();
+            builder.RegisterModule<StardewValley.StardewModule>();
         }
     }
 }
