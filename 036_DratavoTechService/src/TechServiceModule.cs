@@ -79,7 +79,7 @@ namespace Dratavo.TechService
             // Events get their own module, so their registrations live outside this list and are
             // loaded together with it.
             builder.RegisterModule<EventsModule>();
-            builder.RegisterType<FileSystemService>().As<IFileSystemService>().SingleInstance();
+            builder.RegisterType<FileSystemService>().As<IFileSystemService>().As<Dratavo.Common.IO.IFileSystemService>().SingleInstance();
             builder.RegisterType<PathExService>().As<Dratavo.Domain.IO.IPathExService>().SingleInstance();
             builder.RegisterType<FileDownloadService>().As<IFileDownloadService>().SingleInstance();
             builder.RegisterType<FileUploadService>().As<IFileUploadService>().SingleInstance();
