@@ -164,7 +164,11 @@ namespace Dratavo.TechService.IO
 				return;
 			}
 
-			DeleteFileIfExists(destinationPath);
+			if (File.Exists(sourcePath))
+			{
+				DeleteFileIfExists(destinationPath);
+			}
+
 			File.Move(sourcePath, destinationPath);
 		}
 
