@@ -93,11 +93,13 @@ namespace Dratavo.Tests.Host
                         {
                             ["communicationSettings"] = new JObject { ["cfCoreUrl"] = url, ["legendaryKey"] = "", ["analyticsUrl"] = url },
                             ["appProperties"] = new JObject { ["appVersion"] = "1.0.0", ["userAgent"] = "agent-test" },
-                            ["advanced"] = new JObject { ["logLevel"] = 2 },
+                            ["advanced"] = new JObject { ["logLevel"] = 2, ["fileScanJobsCount"] = 2 },
+                            ["cache"] = new JObject { ["enableModsCache"] = true },
                             ["priority"] = new JObject(),
                             ["userInfo"] = new JObject(),
                             ["appDataPath"] = _appData
                         },
+                        ["addons"] = new JObject { ["backupSpaceInBytes"] = 2097152, ["simultaneousDownloads"] = 2, ["updateFrequencyInSecs"] = 3600 },
                         ["games"] = new JArray()
                     };
                     var init = Call("init", 2, new JArray(settings).ToString(Newtonsoft.Json.Formatting.None));
