@@ -126,18 +126,17 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
             _groupId = groupId;
 
-            // Initialize can throw, either because the file is unavailable or because the profile
-            // name is empty, so a failed construction never yields a task. It reads
-            // _profileNameOverride, which is only assigned afterwards in this constructor, so the
-            // override it sees is whatever value the field already holds at that point.
-            Initialize();
-
             if (!string.IsNullOrEmpty(profileNameOverride))
             {
                 // The override is cleaned with CleanFilename because it can end up as a profile or
                 // folder name on disk.
                 _profileNameOverride = FileUtility.CleanFilename(profileNameOverride);
             }
+
+            // Initialize can throw, either because the file is unavailable or because the profile
+            // name is empty, so a failed construction never yields a task. It reads
+            // _profileNameOverride, so the override is assigned before it.
+            Initialize();
         }
 
         protected override async Task<object> OnRunAsync()

@@ -48,6 +48,7 @@ namespace Dratavo.Tests.Api
         private readonly Mock<IGameInstanceRepository> _instances = new Mock<IGameInstanceRepository>();
         private readonly Mock<IMinecraftLauncherService> _launcher = new Mock<IMinecraftLauncherService>();
         private readonly Mock<IProjectEnablerService> _enabler = new Mock<IProjectEnablerService>();
+        private readonly Mock<Dratavo.Domain.Projects.IProjectRepository> _projects = new Mock<Dratavo.Domain.Projects.IProjectRepository>();
         private readonly InstallTaskManagerProvider _managers = new InstallTaskManagerProvider(new OperationRepository(new RecordingLogger()));
         private readonly ElectronSettingsManager _previousSettings = ElectronSettingsManager.Instance;
         private readonly BadServiceLocator _previousLocator = BadServiceLocator.Instance;
@@ -59,7 +60,7 @@ namespace Dratavo.Tests.Api
             var settings = new ElectronSettingsManager();
             settings.UpdateSettings(new ElectronSettings { MinecraftSettings = new MinecraftSettings { MinecraftRoot = _dir } });
             ElectronSettingsManager.SetInstance(settings);
-            BadServiceLocator.SetInstance(new BadServiceLocator(null, null, null, null, null, null, _managers, null, null, null, null));
+            BadServiceLocator.SetInstance(new BadServiceLocator(null, null, null, _instances.Object, null, null, _managers, null, null, null, null));
             _launcher.Setup(l => l.IsValid).Returns(true);
 
             var builder = new ContainerBuilder();
@@ -80,8 +81,11 @@ namespace Dratavo.Tests.Api
             builder.RegisterInstance(new Mock<IMinecraftInstanceService>().Object).As<IMinecraftInstanceService>();
             builder.RegisterInstance(new Mock<IModpackInstanceRepository>().Object).As<IModpackInstanceRepository>();
             builder.RegisterInstance(new Mock<IGameInstanceService>().Object).As<IGameInstanceService>();
-            builder.RegisterInstance(new Mock<Dratavo.Domain.Projects.IProjectRepository>().Object).As<Dratavo.Domain.Projects.IProjectRepository>();
+            builder.RegisterInstance(_projects.Object).As<Dratavo.Domain.Projects.IProjectRepository>();
             builder.RegisterInstance(new Mock<Dratavo.Domain.Settings.ISettingsRepository>().Object).As<Dratavo.Domain.Settings.ISettingsRepository>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Games.Instance.IGameInstanceScanService>().Object).As<Dratavo.Domain.Games.Instance.IGameInstanceScanService>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Events.IEventBusService>().Object).As<Dratavo.Domain.Events.IEventBusService>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Modpacks.Journal.IInstallJournalService>().Object).As<Dratavo.Domain.Modpacks.Journal.IInstallJournalService>();
             _services = builder.Build();
             // What the app service takes and these calls do not reach is a mock (or null for a class).
             var ctor = typeof(Dratavo.AppService.MinecraftAppService).GetConstructors().Single();
@@ -178,6 +182,24 @@ namespace Dratavo.Tests.Api
             var copy = Directory.GetDirectories(Path.Combine(_dir, "Instances")).Single(d => d != instance.InstallPath);
             Assert.Equal("a=1", File.ReadAllText(Path.Combine(copy, "config", "a.cfg")));
             Assert.Contains("\"name\":\"Pack\"", File.ReadAllText(Path.Combine(copy, "minecraftinstance.json")));
+        }
+
+        [Fact]
+        public async Task CreateModpackNamesTheNewInstanceAfterTheNameOfTheCall()
+        {
+            var file = Dratavo.Tests.Domain.DomainFixtures.File(70, DateTime.UtcNow);
+            file.GameVersion.Add("1.20.1");
+            _projects.Setup(r => r.GetProjectByIdAsync(7, It.IsAny<bool>(), It.IsAny<bool>())).ReturnsAsync(Dratavo.Tests.Domain.DomainFixtures.Project(7, (int)GameId.Minecraft, file));
+            _projects.Setup(r => r.GetAddonFileById(7, 70, false)).Returns(file);
+            var done = new TaskCompletionSource<bool>();
+            MinecraftPubSub.MinecraftInstanceTaskCompleted += (s, e) => done.TrySetResult(true);
+
+            var result = await Send(cb => new MinecraftTaskCreateModpackRequest(7, 70, "Pack One", InstallSource.Default, cb));
+
+            Assert.True(result.success, result.error);
+            // The pack's file is not served here: the install runs on and ends in an error.
+            Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(TimeSpan.FromSeconds(20))));
+            _instances.Verify(r => r.AddGameInstance(It.Is<IGameInstance>(i => i.Name == "Pack One"), true, true));
         }
 
         [Fact]
