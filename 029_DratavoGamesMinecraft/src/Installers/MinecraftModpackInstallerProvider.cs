@@ -316,6 +316,7 @@ namespace Dratavo.Games.Minecraft.Installers
                             overridesDirectory,
                             MinecraftGameInstance.InstallDirectory,
                             Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_CopyingOverrideMask,
+                            overwrite: true,
                             reportsStatus: ProgressReportType.NumericOnly,
                             excludedFiles: _excludedFiles);
 

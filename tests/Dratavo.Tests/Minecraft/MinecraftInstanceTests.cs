@@ -37,7 +37,7 @@ namespace Dratavo.Tests.Minecraft
             var manager = new ElectronSettingsManager();
             manager.UpdateSettings(new ElectronSettings { MinecraftSettings = _settings });
             ElectronSettingsManager.SetInstance(manager);
-            BadServiceLocator.SetInstance(new BadServiceLocator(null, null, null, null, null, null, new TaskManagers(), null, null, null, null));
+            BadServiceLocator.SetInstance(new BadServiceLocator(new Moq.Mock<Dratavo.Model.Mapping.IModelMapper>().Object, new Moq.Mock<Dratavo.Domain.Events.IEventBusService>().Object, null, null, null, null, new TaskManagers(), null, null, null, null));
             Directory.CreateDirectory(_settings.InstallRoot);
         }
 
@@ -67,6 +67,34 @@ namespace Dratavo.Tests.Minecraft
             Assert.True(Directory.Exists(Path.Combine(installPath, "saves")));
             // No Forge or Fabric loader, so no mods folder.
             Assert.False(Directory.Exists(Path.Combine(installPath, "mods")));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ModpackUpdateInPlaceReplacesTheFilesAtTheRootOfTheOverrides()
+        {
+            // As an update in place leaves it: the newer pack's archive extracted into the instance folder.
+            var instance = new MinecraftGameInstance("My Pack", Path.Combine(_settings.InstanceRoot, "My Pack"), "1.20.1", 0, null, null);
+            Directory.CreateDirectory(Path.Combine(instance.InstallPath, "overrides"));
+            File.WriteAllText(Path.Combine(instance.InstallPath, "options.txt"), "old");
+            File.WriteAllText(Path.Combine(instance.InstallPath, "overrides", "options.txt"), "new");
+            File.WriteAllText(Path.Combine(instance.InstallPath, "manifest.json"), @"{""manifestType"":""minecraftModpack"",""manifestVersion"":1,""name"":""My Pack"",
+                ""version"":""2"",""overrides"":""overrides"",""minecraft"":{""version"":""1.20.1"",""modLoaders"":[]},""files"":[]}");
+            var tasks = new Moq.Mock<Dratavo.Games.Minecraft.InstallTasks.IMinecraftInstallTaskFactory>();
+            tasks.Setup(f => f.CreateMinecraftInstallTask(Moq.It.IsAny<IInstallTask>(), instance)).Returns(new Moq.Mock<IInstallTask>().Object);
+            var previous = Dratavo.Games.Minecraft.ModLoader.ModLoaderRepository.Instance;
+            Dratavo.Games.Minecraft.ModLoader.ModLoaderRepository.SetInstance(new Dratavo.Games.Minecraft.ModLoader.ModLoaderRepository(null, null, null, null, null, null, null));
+            try
+            {
+                await new Dratavo.Games.Minecraft.Installers.MinecraftModpackInstallerProvider(null, null, tasks.Object, null, null, null,
+                    instance.InstallDirectory, null, instance, null, Dratavo.Games.Minecraft.Installers.ModpackInstallOptions.Update, true).RunImmediatelyAsync();
+            }
+            finally
+            {
+                Dratavo.Games.Minecraft.ModLoader.ModLoaderRepository.SetInstance(previous);
+            }
+
+            Assert.Equal("new", File.ReadAllText(Path.Combine(instance.InstallPath, "options.txt")));
+            Assert.False(Directory.Exists(Path.Combine(instance.InstallPath, "overrides")));
         }
 
         private LauncherProfilesHelper Helper(MinecraftLauncherVisibilityOption visibility) =>
