@@ -102,6 +102,10 @@ namespace Dratavo.Tests.Host
                         ["addons"] = new JObject { ["backupSpaceInBytes"] = 2097152, ["simultaneousDownloads"] = 2, ["updateFrequencyInSecs"] = 3600 },
                         ["games"] = new JArray()
                     };
+                    // An init that fails at once leaves no failed start behind: each is tried, and a good one then succeeds.
+                    var bad = new JArray(new JObject { ["global"] = new JObject { ["appDataPath"] = _appData } }).ToString(Newtonsoft.Json.Formatting.None);
+                    for (var i = 0; i < 60; i++)
+                        Assert.False((bool)Call("init", 100 + i, bad)["result"]["success"]);
                     var init = Call("init", 2, new JArray(settings).ToString(Newtonsoft.Json.Formatting.None));
                     Assert.True((bool)init["result"]["success"], (string)init["result"]["error"]);
                     Assert.Equal("Idle", (string)Call("getAgentState", 4, "[]")["result"]["data"]);

@@ -44,7 +44,9 @@ namespace Dratavo.Plugin.App.Services
                 return Task.CompletedTask;
             }
 
-            if (_initTask != null)
+            // A start that fails fast can clear _initTask before it is stored below, so a stored
+            // task is handed back only while it is still running.
+            if (_initTask != null && !_initTask.IsCompleted)
             {
                 return _initTask;
             }
