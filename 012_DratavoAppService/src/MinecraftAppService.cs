@@ -792,6 +792,15 @@ namespace Dratavo.AppService
             return instance.GetCrashlogCollection()?.OrderByDescending(f => f.CreationTime).FirstOrDefault()?.Name;
         }
 
+        public async Task SubmitInstanceCrashlogAsync(string guid, SubmitMinecraftInstanceCrashlogRequest request)
+        {
+            var instance = _gameInstanceRepository.Get<MinecraftGameInstance>(guid) ?? throw new Exception("Minecraft Instance not found");
+            // The service answers the address to upload to; when it answers none, nothing is queued.
+            var uploadAddress = await _addonServiceClient.CreateCrashlogAsync(DateTime.UtcNow, request.Reporter, instance.ModpackProjectID, instance.ModpackFileID, request.Message, request.Filename)
+                ?? throw new Exception($"Crash log of Minecraft Instance {guid} was not registered");
+            _gameInstanceInstallTaskManager.Enqueue(new MinecraftSubmitCrashlogTask(null, instance, request.Filename, request.Reporter, request.Message, uploadAddress));
+        }
+
         public Radium.Minecraft.DesktopService.Models.MinecraftJavaInfoModel GetJavaVersionInfoModel(string selectedJavaVersion)
         {
             var javaInfo = string.IsNullOrEmpty(selectedJavaVersion) ? null : JavaInfo.BuildFromJavaPath(selectedJavaVersion);

@@ -74,6 +74,10 @@ namespace Dratavo.Server.Communication
 		/// The backup is stored with its fingerprint and the screen size.
 		/// </summary>
 		Task<ServiceResponse<SaveUserBackupStatus>> SaveUserBackupAsync(int instanceId, long fingerprint, int screenWidth, int screenHeight, byte[] data);
+		/// <summary>
+		/// Registers a crash log of a modpack's instance; the answer is the address its zip is uploaded to.
+		/// </summary>
+		Task<string> CreateCrashlogAsync(DateTime date, string reporter, int projectId, int fileId, string message, string filename);
 	}
 
 	/// <summary>

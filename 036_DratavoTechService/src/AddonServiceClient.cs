@@ -333,6 +333,12 @@ namespace Dratavo.TechService
             return response;
         }
 
+        public async Task<string> CreateCrashlogAsync(DateTime date, string reporter, int projectId, int fileId, string message, string filename)
+        {
+            var response = await PostAsync<string>("legacy/crashlog", new { date, reporter, projectId, fileId, message, filename });
+            return HandleResponse(response, () => "creating crash log");
+        }
+
         /// <summary>
         /// Sends all fingerprints in one request. The mapper turns the server's Data into the
         /// domain match result.

@@ -2,7 +2,9 @@
 // answers the routes the agent's IAddonServiceClient calls, computed from a JSON catalogue
 // ({"games":[],"mods":[],"files":[],"minecraftVersions":[],"modloaders":[]}, objects in the
 // service's JSON shape). The timestamps are the catalogue file's last write time. Sync groups
-// (legacy/addonsync) are kept in memory from the requests that create and change them.
+// (legacy/addonsync) are kept in memory from the requests that create and change them. A crash
+// log registered with POST legacy/crashlog is answered the address crashlog/N on this server; the
+// zip PUT there is kept as crashlogs/N.zip beside the catalogue.
 using System;
 using System.IO;
 using System.Linq;
@@ -21,12 +23,18 @@ namespace AddonService
         private readonly string _cataloguePath;
         private readonly JArray _groups = new JArray();
         private int _nextId = 1;
+        private readonly string _address;
+        private int _crashlogs;
 
         public AddonServiceStub(int port, string cataloguePath)
         {
             _cataloguePath = cataloguePath;
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _address = $"http://127.0.0.1:{port}/";
+            CrashlogFolder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(cataloguePath)), "crashlogs");
+            _listener.Prefixes.Add(_address);
         }
+
+        public string CrashlogFolder { get; }
 
         public static void Main(string[] args)
         {
@@ -39,7 +47,7 @@ namespace AddonService
             }
             var stub = new AddonServiceStub(port, catalogue);
             stub.Start();
-            Console.WriteLine($"Addon service stand-in on http://127.0.0.1:{port} serving {catalogue}");
+            Console.WriteLine($"Addon service stand-in on http://127.0.0.1:{port} serving {catalogue}; crash log uploads go to {stub.CrashlogFolder}");
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -67,12 +75,25 @@ namespace AddonService
             var response = context.Response;
             try
             {
+                var path = context.Request.Url.AbsolutePath.Trim('/');
+                Match upload = Regex.Match(path, @"^crashlog/(\d+)$");
+                if (context.Request.HttpMethod == "PUT" && upload.Success)
+                {
+                    // Only an address this server answered takes an upload; the zip is kept byte for byte.
+                    response.StatusCode = int.Parse(upload.Groups[1].Value) <= _crashlogs ? 200 : 404;
+                    if (response.StatusCode == 200)
+                    {
+                        Directory.CreateDirectory(CrashlogFolder);
+                        using (var file = File.Create(Path.Combine(CrashlogFolder, upload.Groups[1].Value + ".zip")))
+                            context.Request.InputStream.CopyTo(file);
+                    }
+                    return;
+                }
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     body = reader.ReadToEnd();
                 // The catalogue is read on each request, so a run can change it while the stand-in runs.
                 var catalogue = JObject.Parse(File.ReadAllText(_cataloguePath));
-                var path = context.Request.Url.AbsolutePath.Trim('/');
                 var result = Answer(context.Request.HttpMethod, path, context.Request.QueryString["supportsAddons"], body, catalogue);
                 response.StatusCode = result == null ? 404 : 200;
                 var bytes = Encoding.UTF8.GetBytes(result == null ? "" : result.ToString(Formatting.None));
@@ -135,6 +156,8 @@ namespace AddonService
             else if (method == "POST")
             {
                 var request = string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body);
+                if (path == "legacy/crashlog")
+                    return _address + "crashlog/" + Interlocked.Increment(ref _crashlogs);
                 if (path == "v2/mods/get-mods-by-ids")
                     return Data(new JArray(mods.Where(x => Ids(request, "modIds").Contains((long)x["id"]))));
                 if (path == "v1/mods/files")

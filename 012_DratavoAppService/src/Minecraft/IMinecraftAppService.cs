@@ -147,6 +147,11 @@ namespace Dratavo.AppService.Minecraft
 		string GetInstanceCrashlog(string guid);
 
 		/// <summary>
+		/// Registers the named crash log of the instance with the mods web service and queues its upload.
+		/// </summary>
+		Task SubmitInstanceCrashlogAsync(string guid, SubmitMinecraftInstanceCrashlogRequest request);
+
+		/// <summary>
 		/// The Java installation of the given executable, or null when it cannot be probed.
 		/// </summary>
 		Dratavo.Radium.Minecraft.DesktopService.Models.MinecraftJavaInfoModel GetJavaVersionInfoModel(string selectedJavaVersion);

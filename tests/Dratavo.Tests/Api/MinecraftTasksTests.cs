@@ -48,6 +48,7 @@ namespace Dratavo.Tests.Api
         private readonly Mock<IGameInstanceRepository> _instances = new Mock<IGameInstanceRepository>();
         private readonly Mock<IMinecraftLauncherService> _launcher = new Mock<IMinecraftLauncherService>();
         private readonly Mock<IProjectEnablerService> _enabler = new Mock<IProjectEnablerService>();
+        private readonly Mock<Dratavo.Server.Communication.IAddonServiceClient> _addons = new Mock<Dratavo.Server.Communication.IAddonServiceClient>();
         private readonly Mock<Dratavo.Domain.Projects.IProjectRepository> _projects = new Mock<Dratavo.Domain.Projects.IProjectRepository>();
         private readonly InstallTaskManagerProvider _managers = new InstallTaskManagerProvider(new OperationRepository(new RecordingLogger()));
         private readonly ElectronSettingsManager _previousSettings = ElectronSettingsManager.Instance;
@@ -77,7 +78,7 @@ namespace Dratavo.Tests.Api
             builder.RegisterInstance(_launcher.Object).As<IMinecraftLauncherService>();
             builder.RegisterInstance(_enabler.Object).As<IProjectEnablerService>();
             builder.RegisterInstance(_managers).As<IInstallTaskManagerProvider>();
-            builder.RegisterInstance(new Mock<Dratavo.Server.Communication.IAddonServiceClient>().Object).As<Dratavo.Server.Communication.IAddonServiceClient>();
+            builder.RegisterInstance(_addons.Object).As<Dratavo.Server.Communication.IAddonServiceClient>();
             builder.RegisterInstance(new Mock<IMinecraftInstanceService>().Object).As<IMinecraftInstanceService>();
             builder.RegisterInstance(new Mock<IModpackInstanceRepository>().Object).As<IModpackInstanceRepository>();
             builder.RegisterInstance(new Mock<IGameInstanceService>().Object).As<IGameInstanceService>();
@@ -267,6 +268,48 @@ namespace Dratavo.Tests.Api
             Assert.True(result.success, result.exception);
             using (var zip = new ZipFile(jar))
                 Assert.Equal(new[] { "net/Forge.class" }, zip.Cast<ZipEntry>().Select(e => e.Name));
+        }
+
+        [Fact]
+        public async Task SubmitCrashlogUploadsTheZippedLogToTheAddressTheServiceAnswersAndAnUnknownInstanceFails()
+        {
+            const string name = "crash-2026-12-13_10.00.00-client.txt";
+            var instance = Instance();
+            var log = Path.Combine(Directory.CreateDirectory(Path.Combine(instance.InstallPath, "crash-reports")).FullName, name);
+            File.WriteAllText(log, "java.lang.NullPointerException");
+            File.WriteAllText(Path.Combine(_dir, "catalogue.json"), "{}");
+            var port = Dratavo.Tests.Minecraft.ModLoaderResolutionTests.FreePort();
+            var stub = new AddonService.AddonServiceStub(port, Path.Combine(_dir, "catalogue.json"));
+            stub.Start();
+            var previousAuth = Dratavo.Server.Communication.ServicesConfiguration.AuthenticationDataProvider;
+            Dratavo.Server.Communication.ServicesConfiguration.AuthenticationDataProvider = new Dratavo.Tests.Minecraft.ModLoaderResolutionTests.Auth();
+            var uploaded = new TaskCompletionSource<bool>();
+            _managers.MinecraftInstallTaskManager.QueueItemFinished += (s, e) => uploaded.TrySetResult(true);
+            try
+            {
+                // The app service's client is the program's own, against the mods web service stand-in.
+                var client = new Dratavo.TechService.AddonServiceClient(new RecordingLogger(), new Lazy<Dratavo.TechService.Mappers.IProjectMapper>(() => null),
+                    new Lazy<Dratavo.TechService.Mappers.IFingerprintsMapper>(() => null), null, null, new Dratavo.Tests.Minecraft.ModLoaderResolutionTests.Online());
+                client.Initialize("http://127.0.0.1:" + port, "key", "agent-test");
+                _addons.Setup(a => a.CreateCrashlogAsync(It.IsAny<DateTime>(), It.IsAny<string>(), It.IsAny<int>(), It.IsAny<int>(), It.IsAny<string>(), It.IsAny<string>()))
+                    .Returns((DateTime d, string r, int p, int f, string m, string n) => client.CreateCrashlogAsync(d, r, p, f, m, n));
+                var data = "{\"reporter\":\"me\",\"message\":\"it crashed\",\"filename\":\"" + name + "\"}";
+
+                var result = await Send(cb => new MinecraftTaskSubmitInstanceCrashlogRequest(Guid1, data, cb));
+                var unknown = await Send(cb => new MinecraftTaskSubmitInstanceCrashlogRequest(Guid.NewGuid().ToString(), data, cb));
+
+                Assert.True(result.success, result.error);
+                Assert.False(unknown.success);
+                Assert.Same(uploaded.Task, await Task.WhenAny(uploaded.Task, Task.Delay(TimeSpan.FromSeconds(20))));
+                using (var zip = new ZipFile(Path.Combine(stub.CrashlogFolder, "1.zip")))
+                using (var reader = new StreamReader(zip.GetInputStream(zip.GetEntry(name))))
+                    Assert.Equal("java.lang.NullPointerException", reader.ReadToEnd());
+            }
+            finally
+            {
+                Dratavo.Server.Communication.ServicesConfiguration.AuthenticationDataProvider = previousAuth;
+                stub.Stop();
+            }
         }
 
         [Fact]

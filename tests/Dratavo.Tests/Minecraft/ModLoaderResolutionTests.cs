@@ -27,19 +27,19 @@ namespace Dratavo.Tests.Minecraft
     [Collection(nameof(MinecraftRulesTests))]
     public class ModLoaderResolutionTests
     {
-        private class Online : INetworkManager
+        internal class Online : INetworkManager
         {
             public bool IsOffline => false;
             public bool IsOnline => true;
             public void Initialize(IEnumerable<string> hosts) { }
         }
 
-        private class Auth : IServicesAuthenticationDataProvider
+        internal class Auth : IServicesAuthenticationDataProvider
         {
             public ServiceAuthenticationData GetAuthenticationData() => new ServiceAuthenticationData { Token = "tok" };
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
