@@ -85,7 +85,7 @@ namespace Dratavo.Bindings
 		/// </summary>
 		public BindingValue<TTo> LatestValue
 		{
-			get { return this.GetValue(this._previous); }
+			get { var previous = this._previous; return previous == null ? BindingValue<TTo>.TargetNull : this.GetValue(previous); }
 		}
 
 		public WeakDelegate<BindingValue<TFrom>> WeakOnNext
