@@ -186,7 +186,10 @@ namespace Dratavo.Radium.Html.Providers
 
 						byte[] dumpData = null;
 						try{
-						    dumpData = System.IO.File.ReadAllBytes(fileName);
+						    if (string.Equals(Path.GetExtension(fileName), ".dmp", StringComparison.OrdinalIgnoreCase))
+						    {
+						        dumpData = System.IO.File.ReadAllBytes(fileName);
+						    }
 						}
 						catch(Exception wtf)
 						{
