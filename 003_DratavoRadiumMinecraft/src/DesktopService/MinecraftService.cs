@@ -422,7 +422,7 @@ namespace Dratavo.Radium.Minecraft.DesktopService
 				// The launch task runs on the calling thread through RunSynchronously, so this
 				// request does not return until the launch task finishes. Exceptions from the task
 				// reach the catch blocks below.
-				TaskEx.TryRun(() => (object)task.RunSynchronously());
+				task.RunSynchronously();
 
 				return new StartMinecraftInstanceTaskResponse()
 				{
