@@ -175,7 +175,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 			try
 			{
 				Logger.Info($"Extracting {launcherZip.Name}");
-				ZipUtils.ExtractZipWithExecutables(launcherZip, new DirectoryInfo(launcherBinary));
+				ZipUtils.ExtractZipWithExecutables(launcherZip, new DirectoryInfo(Path.GetDirectoryName(launcherBinary)));
 			}
 			catch (Exception exception)
 			{
