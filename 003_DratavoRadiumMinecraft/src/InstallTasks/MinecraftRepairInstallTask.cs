@@ -513,7 +513,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 				Token.IsActive = false;
 				Token.IsComplete = true;
 
-				MinecraftPubSub.RaiseMinecrafInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, installId: _instance.Guid.ToString()));
+				MinecraftPubSub.RaiseMinecrafInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, installId: _instance?.Guid.ToString()));
 				if (_addon != null && _instance != null)
 				{
 					_addon.ParentAddon.PrimaryCategory();
@@ -549,7 +549,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 				Token.IsActive = false;
 				Token.IsComplete = true;
 
-				MinecraftPubSub.RaiseMinecrafInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, installId: _instance.Guid.ToString()));
+				MinecraftPubSub.RaiseMinecrafInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, installId: _instance?.Guid.ToString()));
 				return;
 			}
 
@@ -576,7 +576,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 				Token.IsActive = false;
 				Token.IsComplete = true;
 
-				MinecraftPubSub.RaiseMinecrafInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, errorMessage, _instance.Guid.ToString(),
+				MinecraftPubSub.RaiseMinecrafInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, errorMessage, _instance?.Guid.ToString(),
 					Token.ErrorReason ?? InstallTaskErrorReason.Unknown));
 				return;
 			}
