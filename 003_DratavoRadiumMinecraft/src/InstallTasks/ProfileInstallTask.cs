@@ -136,9 +136,11 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
                     completionReason: args.Reason,
                     errorMessage: args.Exception != null ? args.Exception.Message : string.Empty,
                     profileUuid: instance.Guid.ToString()));
-                // Runs on every completion reason, including after a failed install has removed
-                // the profile.
-                InstallFabricApiIfNeeded(instance);
+                // Runs only when the install completed, so a removed profile is left untouched.
+                if (args.Reason == InstallTaskCompletionReason.Complete)
+                {
+                    InstallFabricApiIfNeeded(instance);
+                }
             }
         }
 
@@ -146,7 +148,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
         {
             // Only Fabric profiles get the companion API mod; any other loader type returns
             // without doing anything.
-            if (MinecraftModloaderHelpers.GetModloaderTypeFromName(_modLoaderVersion.Name) != ModLoaderType.Fabric)
+            if (_modLoaderVersion == null || MinecraftModloaderHelpers.GetModloaderTypeFromName(_modLoaderVersion.Name) != ModLoaderType.Fabric)
             {
                 return;
             }
