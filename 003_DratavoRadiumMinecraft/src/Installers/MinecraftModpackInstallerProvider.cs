@@ -218,10 +218,9 @@ namespace Dratavo.Radium.Minecraft.Installers
       if ( addon == null || addon.ParentAddon == null || addon.DefaultFile == null )
       {
         Logger.Info( $"Pre-fetching addon dependency {addonId}" );
-        // Only a null result aborts the install; an addon returned without a default file is still
-        // passed on.
+        // A null result or an addon returned without a default file aborts the install.
         addon = installedAddonDatabase.UpdateAddon( addonId, false );
-        if ( addon == null )
+        if ( addon == null || addon.DefaultFile == null )
         {
           throw new Exception( $"This modpack requires a dependency that is missing or no longer available. Missing Addon ID: {addonId}" );
         }
