@@ -1355,12 +1355,13 @@ namespace Dratavo.Radium.Minecraft
 
         #region Private Methods
         /// <summary>
-        /// Parses the base mod loader's version JSON into _minecraftVersionJson. Nothing is cleared
-        /// here, so after the loader is set to null or to one without version JSON, the previously
-        /// parsed JSON stays cached.
+        /// Parses the base mod loader's version JSON into _minecraftVersionJson. Any previously
+        /// parsed JSON is cleared first, so a null loader or one without version JSON leaves
+        /// nothing cached.
         /// </summary>
         private void TryExtractMinecraftVersionJson()
         {
+            _minecraftVersionJson = null;
             if (IsVersionJsonSet())
             {
                 return;
