@@ -144,12 +144,12 @@ public abstract class MavenPackageStringBase
         Extension = packageName.Contains("@") ? packageName.Substring(packageName.LastIndexOf('@') + 1) : extension;
         Package = split[0];
         Name = split[1];
-        // The '@' suffix is only stripped when the extension differs from "jar"; "x:y:1.0@jar"
-        // keeps Version "1.0@jar".
-        Version = Extension == IMPLIED_EXTENSION ? split[2] : split[2].Split('@')[0];
+        // The '@' suffix is always stripped; "x:y:1.0@jar"
+        // gives Version "1.0".
+        Version = split[2].Split('@')[0];
         // Fields past the fourth are ignored; with no fourth field Tag is null and no "-tag" goes
         // into the file name.
-        Tag = split.Length > 3 ? (Extension == IMPLIED_EXTENSION ? split[3] : split[3].Split('@')[0]) : (string?)null;
+        Tag = split.Length > 3 ? split[3].Split('@')[0] : (string?)null;
         // Maven layout: "a.b:lib:1.0:client" gives "a/b/lib/1.0/lib-1.0-client.jar".
         RelativeUrlString = Package.Replace('.', '/') + "/" + Name + "/" + Version + "/" + Name + "-" + Version + (Tag == null ? "" : "-" + Tag) + "." + Extension;
         RelativeUrl = new Uri(RelativeUrlString, UriKind.Relative);
