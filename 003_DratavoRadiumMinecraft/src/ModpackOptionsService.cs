@@ -39,6 +39,11 @@ namespace Dratavo.Radium.Minecraft
             }
 
             var settings = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.MinecraftModpackDefaultOptions, null);
+            if (settings == null)
+            {
+                return;
+            }
+
             var filePath = Path.Combine(instance.InstallPath, "options.txt");
 
             this.SaveOptionsTxtToFile(settings, filePath, instance.GameVersion);
@@ -121,8 +126,6 @@ namespace Dratavo.Radium.Minecraft
             // Add new options if they're not in the existing options or modify existing options
             this.UpdateOptionsFile(filePath, existingOptions, optionValues);
 
-            // A null settings object throws a NullReferenceException while building optionValues,
-            // before anything is written.
             Logger.Info("Options saved to " + filePath);
         }
 

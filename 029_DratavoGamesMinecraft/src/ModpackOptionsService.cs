@@ -19,7 +19,7 @@ public class ModpackOptionsService : IModpackOptionsService
 
     /// <summary>
     /// Writes options.txt only for game versions 1.12 or later and only when the modpack default
-    /// settings toggle is on; otherwise the file is left untouched.
+    /// settings toggle is on and default options are stored; otherwise the file is left untouched.
     /// </summary>
     public void CreateOptionsFile (MinecraftGameInstance instance)
     {
@@ -30,6 +30,8 @@ public class ModpackOptionsService : IModpackOptionsService
         if (!ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.EnableModpackDefaultSettings).GetValueOrDefault())
             return;
         var minecraftModpackOptions = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings.MinecraftModpackDefaultOptions);
+        if (minecraftModpackOptions == null)
+            return;
 
         var optionsPath = Path.Combine(instance.InstallPath, "options.txt");
         SaveOptionsTxtToFile(minecraftModpackOptions, optionsPath, instance.GameVersion);
