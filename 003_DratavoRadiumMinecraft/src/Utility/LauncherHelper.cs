@@ -16,17 +16,29 @@ namespace Dratavo.Radium.Minecraft.Utility
 		private static readonly string kMacMinecraftAppPathPrefix = "Minecraft.app/Content";
 
 		/// <summary>
-		/// The public entry points use the Mac lookup; the Win variants are reached only through
-		/// their own private methods.
+		/// The public entry points use the Win lookup on Windows and the Mac lookup elsewhere.
 		/// </summary>
 		public static bool AreProcessesRunning()
 		{
-			return AreProcessesRunningMac();
+			return IsWindows() ? AreProcessesRunningWin() : AreProcessesRunningMac();
 		}
 
 		public static void KillAllRunningProcesses()
 		{
-			KillMinecraftLauncherMac();
+			if (IsWindows())
+			{
+				KillMinecraftLauncherWin();
+			}
+			else
+			{
+				KillMinecraftLauncherMac();
+			}
+		}
+
+		private static bool IsWindows()
+		{
+			var platform = Environment.OSVersion.Platform;
+			return platform != PlatformID.Unix && platform != PlatformID.MacOSX;
 		}
 
 		private static bool AreProcessesRunningMac()

@@ -6,8 +6,7 @@ using System.Linq;
 namespace Dratavo.Games.Minecraft.Launcher
 {
     /// <summary>
-    /// Only the Mac variants are wired into the public methods; the Windows helpers are not called
-    /// from them.
+    /// The public methods use the Windows variants on Windows and the Mac variants elsewhere.
     /// </summary>
     class LauncherHelper
     {
@@ -20,13 +19,16 @@ namespace Dratavo.Games.Minecraft.Launcher
 
         public static bool AreProcessesRunning()
         {
-            // Any error while enumerating processes is reported as not running.
-            return AreProcessesRunningMac();
+            // On the Mac path, any error while enumerating processes is reported as not running.
+            return Environment.OSVersion.Platform == PlatformID.Win32NT ? AreProcessesRunningWin() : AreProcessesRunningMac();
         }
 
         public static void KillAllRunningProcesses()
         {
-            KillMinecraftLauncherMac();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                KillMinecraftLauncherWin();
+            else
+                KillMinecraftLauncherMac();
         }
 
         private static bool AreProcessesRunningMac()
