@@ -73,7 +73,9 @@ namespace Dratavo.Tools.IPC
             }
             public override void Close()
             {
+                if (_fd == -1) return;
                 Syscall.close(_fd);
+                _fd = -1;
             }
             public virtual FileInfo FileInfo()
             {
@@ -231,7 +233,13 @@ namespace Dratavo.Tools.IPC
         public void Server()
         {
             // The mode 0600 limits the FIFO to the owning user.
-            Syscall.mkfifo(_pipename, FilePermissions.S_IRUSR | FilePermissions.S_IWUSR);
+            // A FIFO left at the path by this user (a restart with the same key) is reused; any
+            // other file there is refused.
+            Mono.Unix.Native.Stat st;
+            if (Syscall.mkfifo(_pipename, FilePermissions.S_IRUSR | FilePermissions.S_IWUSR) != 0
+                && (Stdlib.GetLastError() != Errno.EEXIST || Syscall.lstat(_pipename, out st) != 0
+                    || (st.st_mode & FilePermissions.S_IFMT) != FilePermissions.S_IFIFO || st.st_uid != Syscall.getuid()))
+                throw new Exception("error: mkfifo() failed for "+_pipename);
             // Opening the read end with O_NONBLOCK returns at once even with no writer yet. A
             // blocking open would wait here until a client opened the write end.
             int fdsr        = Syscall.open(_pipename, OpenFlags.O_RDONLY | OpenFlags.O_NONBLOCK);
@@ -305,6 +313,6 @@ namespace Dratavo.Tools.IPC
             }
         }
 
-        static int FCNTL_O_NONBLOCK = 0x0004;
+        static int FCNTL_O_NONBLOCK = NativeConvert.FromOpenFlags(OpenFlags.O_NONBLOCK);
     }
 }
