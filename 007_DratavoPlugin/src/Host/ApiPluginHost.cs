@@ -80,7 +80,7 @@ namespace Dratavo.Plugin.Host
 
                 Init(options.ApplicationDataPath, options.ClientID);
 
-                Logger.Info("Running Mods Agent with args: " + string.Join(",", args));
+                Logger.Info($"Running Mods Agent with client: {options.ClientID}, data path: {options.ApplicationDataPath}, process id: {options.ProcessId}, port: {options.Port}, to-port: {options.PortRange}");
 
                 if (options.ProcessId != null)
                 {
