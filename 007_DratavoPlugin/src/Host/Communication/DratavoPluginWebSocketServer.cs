@@ -19,6 +19,7 @@ namespace Dratavo.Plugin.Host.Communication
     {
         private WebSocketServer _webSocketServer;
         private Dictionary<Guid, DratavoWebSocketConnection> _connections;
+        private readonly object _connectionsLock = new object();
         private IMessageHandler _messageHandler;
         public event EventHandler OnDisconnected;
         public DratavoPluginWebSocketServer()
@@ -38,7 +39,10 @@ namespace Dratavo.Plugin.Host.Communication
                 // session id later passed to SendAsync.
                 var dratavoWebSocketConnection = new DratavoWebSocketConnection(socket,_messageHandler);
                 dratavoWebSocketConnection.Disconnected += _dratavoWebSocketConnection_Disconnected;
-                _connections.Add(dratavoWebSocketConnection.Id,dratavoWebSocketConnection);
+                lock (_connectionsLock)
+                {
+                    _connections.Add(dratavoWebSocketConnection.Id,dratavoWebSocketConnection);
+                }
             });
         }
 
@@ -64,7 +68,12 @@ namespace Dratavo.Plugin.Host.Communication
         /// </summary>
         public async Task SendAsync(JObject message)
         {
-            foreach (var connection in _connections.Values)
+            List<DratavoWebSocketConnection> snapshot;
+            lock (_connectionsLock)
+            {
+                snapshot = _connections.Values.ToList();
+            }
+            foreach (var connection in snapshot)
             {
                 await connection.SendAsync(message);
             }
@@ -76,7 +85,13 @@ namespace Dratavo.Plugin.Host.Communication
         /// </summary>
         public async Task SendAsync(string clientSessionId, JObject message)
         {
-            if (!_connections.TryGetValue(Guid.Parse(clientSessionId), out DratavoWebSocketConnection connection))
+            DratavoWebSocketConnection connection;
+            bool found;
+            lock (_connectionsLock)
+            {
+                found = _connections.TryGetValue(Guid.Parse(clientSessionId), out connection);
+            }
+            if (!found)
             {
                 Logger.Warn("Unable to find WebSocket connection "+clientSessionId+". Aborting send operation");
                 return;
@@ -103,17 +118,23 @@ namespace Dratavo.Plugin.Host.Communication
                 return;
             }
 
-            // Remove the connection
-            if (_connections.TryGetValue(connection.Id, out DratavoWebSocketConnection dratavoWebSocket))
+            bool anyLeft;
+            lock (_connectionsLock)
             {
-                // Unsubscribing before removal keeps the server from holding a reference to a
-                // dropped connection.
-                dratavoWebSocket.Disconnected -= _dratavoWebSocketConnection_Disconnected;
-                _connections.Remove(connection.Id);
+                // Remove the connection
+                if (_connections.TryGetValue(connection.Id, out DratavoWebSocketConnection dratavoWebSocket))
+                {
+                    // Unsubscribing before removal keeps the server from holding a reference to a
+                    // dropped connection.
+                    dratavoWebSocket.Disconnected -= _dratavoWebSocketConnection_Disconnected;
+                    _connections.Remove(connection.Id);
+                }
+
+                anyLeft = _connections.Count > 0;
             }
 
             // OnDisconnected fires only when the last connection drops.
-            if (_connections.Count > 0)
+            if (anyLeft)
             {
                 return;
             }
