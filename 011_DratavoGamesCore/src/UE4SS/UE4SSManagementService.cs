@@ -169,7 +169,7 @@ internal class UE4SSManagementService : IUE4SSManagementService
             }
 
             string currentContent = File.ReadAllText(modsTxtFile);
-            if (currentContent.Contains(modFolder))
+            if (Array.Exists(currentContent.Split('\n'), line => line.Split(':')[0].Trim() == modFolder))
             {
                 _logger.Debug($"The mod {modFolder} already exists in {modsTxtFile}");
                 return Task.CompletedTask;

@@ -40,6 +40,8 @@ namespace Dratavo.Tests.Games
 
             Assert.True(management.IsInstalled(win64));
             Assert.Equal(new[] { "MyMod : 1" }, File.ReadAllLines(Path.Combine(mods, "mods.txt")));
+            await management.EnableMod(mods, "My");
+            Assert.Equal(new[] { "My : 1", "MyMod : 1" }, File.ReadAllLines(Path.Combine(mods, "mods.txt")));
         }
 
         [Fact]
