@@ -229,7 +229,7 @@ namespace Dratavo.AppService.Mods
         {
             var specs = _gameSpecificationsService.GetGameSpecifications((GameId)addon.GameID);
 
-            if (!specs.SupportsBrowseByFile)
+            if (specs?.SupportsBrowseByFile != true)
                 return GetModuleModels(addon);
             
             if (addon == null || addon.InstalledFile == null || addon.FilePaths.IsEmpty())
