@@ -291,9 +291,9 @@ namespace Dratavo.Domain.Modpacks
         /// </summary>
         public ProjectInstance(Mod project, ModFile projectFile)
         {
+            InstalledFile = projectFile;
             SetProject(project);
             DateUpdated = DateTime.UtcNow;
-            InstalledFile = projectFile;
             _status = ModStatus.Normal;
         }
 
@@ -524,9 +524,9 @@ namespace Dratavo.Domain.Modpacks
                 return true;
             }
 
-            // The new file's Modules must be non-null here, since only the installed list was
-            // checked.
-            if (InstalledFile.Modules.Count != file.Modules.Count)
+            // A missing module list on the new file counts as different; otherwise the counts are
+            // compared.
+            if (file.Modules == null || InstalledFile.Modules.Count != file.Modules.Count)
             {
 
                 return true;

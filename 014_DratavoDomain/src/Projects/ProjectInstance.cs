@@ -432,8 +432,8 @@ namespace Dratavo.Domain.Projects
 			if (InstalledFile.Modules == null)
 				return true;
 
-			// Throws if the other file's Modules is null.
-			if (InstalledFile.Modules.Count != file.Modules.Count)
+			// A missing module list on the other file counts as different.
+			if (file.Modules == null || InstalledFile.Modules.Count != file.Modules.Count)
 				return true;
 
 			// Holds fingerprints present on only one side; duplicates collapse, so the count check

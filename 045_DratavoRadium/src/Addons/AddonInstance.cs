@@ -737,7 +737,7 @@ namespace Dratavo.Radium.Addons
                 return true;
             if (this.InstalledFile.Modules == null)
                 return true;
-            if (this.InstalledFile.Modules.Count != file.Modules.Count)
+            if (file.Modules == null || this.InstalledFile.Modules.Count != file.Modules.Count)
                 return true;
 
             // Comparing fingerprints as sets ignores order: {1,2} against {2,1} leaves an empty

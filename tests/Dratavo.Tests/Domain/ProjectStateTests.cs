@@ -1,5 +1,6 @@
 using System;
 using Dratavo.Domain.Projects;
+using Dratavo.Domain.Projects.Files;
 using Xunit;
 using static Dratavo.Tests.Domain.DomainFixtures;
 
@@ -60,6 +61,15 @@ namespace Dratavo.Tests.Domain
 
             instance.SetInstallFile(File(1, Old, fingerprint: 6));
             Assert.Equal("file1.zip", instance.FileNameOnDisk);
+        }
+
+        [Fact]
+        public void AFileOfTheSameIdWithoutModulesIsDifferent()
+        {
+            var installed = File(0, Old);
+            var instance = Installed(Project(10, 432, installed), installed);
+
+            Assert.True(instance.IsFileDifferent(ProjectFile.CreateLocalModFile("file0.zip", 10, null, 1)));
         }
     }
 }
