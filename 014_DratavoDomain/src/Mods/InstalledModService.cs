@@ -107,6 +107,7 @@ namespace Dratavo.Domain.Mods
                     {
                         return true;
                     }
+                    return false;
                 }
                 else if (instance.Project.PackageType == GameSectionPackageMapPackageType.ModPack)
                 {
@@ -131,7 +132,7 @@ namespace Dratavo.Domain.Mods
                 }
 
 
-                // Any other package type, and a Folder with no module on disk, reaches here.
+                // Any other package type reaches here.
                 return true;
             }
             catch (Exception ex)
