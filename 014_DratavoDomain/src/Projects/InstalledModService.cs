@@ -119,6 +119,8 @@ namespace Dratavo.Domain.Projects
                     {
                         return true;
                     }
+
+                    return false;
                 }
                 else if (instance.Project.PackageType == GameSectionPackageMapPackageType.ModPack)
                 {
