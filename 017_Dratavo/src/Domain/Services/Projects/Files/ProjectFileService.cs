@@ -113,7 +113,7 @@ namespace Dratavo.Domain.Services.Projects.Files
             var extension = GetCompressionFileExtension(downloadDetails.Type);
             var sw = System.Diagnostics.Stopwatch.StartNew();
             var tmpDir = await DownloadAndExtractAsync(fileQueryArgs, downloadDetails.Url, extension, downloadDetails.Hashes);
-            _logger.Info($"Full download for project {fileQueryArgs.Project.Name} (project ID: {fileQueryArgs.Project.Id}) ({fileQueryArgs.Project.GameId}/{fileQueryArgs.Project.PackageType}/{fileQueryArgs.Project.PackageSubtype}) took {sw.Elapsed} to file ID {fileQueryArgs.NewProjectFile.Id}. Current file ID is {fileQueryArgs.CurrentProjectFile.Id}");
+            _logger.Info($"Full download for project {fileQueryArgs.Project.Name} (project ID: {fileQueryArgs.Project.Id}) ({fileQueryArgs.Project.GameId}/{fileQueryArgs.Project.PackageType}/{fileQueryArgs.Project.PackageSubtype}) took {sw.Elapsed} to file ID {fileQueryArgs.NewProjectFile.Id}. Current file ID is {fileQueryArgs.CurrentProjectFile?.Id}");
 
             // When caching, the cache is fed from tmpDir before the copy below, so the content
             // returned to the caller is a separate copy from the one packed into the cache.
@@ -122,7 +122,7 @@ namespace Dratavo.Domain.Services.Projects.Files
               AddToCache(fileQueryArgs, tmpDir);
 
               // Create a new temporary directory to prevent corruption of downloaded mod files in "content" cache folder
-              var tmpDirWithinContent = Path.Combine(tmpDir, Utility.UniqueNumber.ToString());
+              var tmpDirWithinContent = Path.Combine(Utility.TempPath, Utility.UniqueNumber.ToString());
               Directory.CreateDirectory(tmpDirWithinContent);
               IOExtensions.RetryCopyDirectory(tmpDir, tmpDirWithinContent);
               tmpDir = tmpDirWithinContent;
@@ -266,7 +266,19 @@ namespace Dratavo.Domain.Services.Projects.Files
         }
         else
         {
-          var tmpDir = Extract(fileQueryArgs.CurrentProjectFile.DownloadUrl, fileQueryArgs.OperationContext, "zip");
+          var currentFilePath = await DownloadFileAsync(fileQueryArgs.CurrentProjectFile.DownloadUrl,
+            fileQueryArgs.ParentModpackProjectId,
+            ".zip",
+            fileQueryArgs.OperationContext);
+          string tmpDir;
+          try
+          {
+            tmpDir = Extract(currentFilePath, fileQueryArgs.OperationContext, "zip");
+          }
+          finally
+          {
+            DeleteTempFileQuietly(currentFilePath);
+          }
           (previousFileName, _) = await _deltaDiffService.PackageAsync(fileQueryArgs, tmpDir);
         }
 
