@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace FenlaLia.Contract.Modpacks
 {
 	/// <summary>
@@ -18,11 +20,13 @@ namespace FenlaLia.Contract.Modpacks
 		}
 
 		/// <summary>
-		/// Private setters carry no JsonProperty here, unlike ProjectFileModel, so a serializer may
-		/// leave them unset.
+		/// Private setters carry JsonProperty, as in ProjectFileModel, so a serializer can fill them.
 		/// </summary>
+		[JsonProperty]
 		public string GameVersion { get; private set; }
+		[JsonProperty]
 		public string GameVersionName { get; private set; }
+		[JsonProperty]
 		public int GameVersionTypeId { get; private set; }
 	}
 }
