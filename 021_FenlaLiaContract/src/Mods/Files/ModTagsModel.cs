@@ -11,11 +11,13 @@ namespace FenlaLia.Contract.Mods.Files
         /// <summary>
         /// Null when the JSON has no category.
         /// </summary>
+        [JsonProperty]
         public string Category { get; private set; }
 
         /// <summary>
         /// Null, not an empty array, when the JSON has no tags.
         /// </summary>
+        [JsonProperty]
         public string[] Tags { get; private set; }
     }
 }
