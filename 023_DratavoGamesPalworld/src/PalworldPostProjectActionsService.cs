@@ -48,9 +48,8 @@ namespace Dratavo.Games.Palworld
                     // This throws if mods.txt does not exist yet.
                     var existingContent = File.ReadAllText(modsTxtFile);
 
-                    // The check is a substring match, so a folder name contained in another entry
-                    // counts as already present.
-                    if (existingContent.Contains(module.Foldername))
+                    // The check compares the entry name of each line with the folder name.
+                    if (Array.Exists(existingContent.Split('\n'), (line) => IsEntryFor(line, module.Foldername)))
                     {
                         _logger.Info($"The mod {module.Foldername} already exists in {modsTxtFile}");
                         return;
@@ -80,8 +79,7 @@ namespace Dratavo.Games.Palworld
                     continue;
                 }
 
-                // Every line containing the folder name is dropped, including other entries whose
-                // names contain it.
+                // Every line whose entry name matches the folder name is dropped.
                 RemoveLinesContainingString(modsTxtFile, module.Foldername);
             }
 
@@ -95,8 +93,8 @@ namespace Dratavo.Games.Palworld
                 // Read all lines from the file
                 string[] lines = File.ReadAllLines(filePath);
 
-                // Filter out lines containing the specified string
-                lines = Array.FindAll(lines, (line) => !line.Contains(stringToRemove));
+                // Filter out lines whose entry name matches the specified string
+                lines = Array.FindAll(lines, (line) => !IsEntryFor(line, stringToRemove));
 
                 // Write the remaining lines back to the file
                 File.WriteAllLines(filePath, lines);
@@ -115,6 +113,13 @@ namespace Dratavo.Games.Palworld
         private bool SupportsPostActions(IModInstance instance)
         {
             return instance.ParentAddon.CategorySection.GameCategoryId == 6839;
+        }
+
+        private static bool IsEntryFor(string line, string folderName)
+        {
+            var colon = line.IndexOf(':');
+            var name = colon >= 0 ? line.Substring(0, colon) : line;
+            return name.Trim().Equals(folderName, StringComparison.Ordinal);
         }
 
     }

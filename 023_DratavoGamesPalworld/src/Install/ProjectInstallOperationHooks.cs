@@ -67,8 +67,7 @@ internal class ProjectInstallOperationHooks : IConcreteProjectInstallOperationHo
             if (!Directory.Exists(modulePath))
             { continue; }
 
-            // The match is a plain substring test, so any line containing the folder name is
-            // removed, including entries for other modules whose names contain it.
+            // Only the lines whose entry name before the colon is the folder name are removed.
             RemoveLinesContainingString(modsTxtFile, module.Foldername);
         }
 
@@ -82,8 +81,8 @@ internal class ProjectInstallOperationHooks : IConcreteProjectInstallOperationHo
             // Read in all the lines of the file.
             string[] allLines = File.ReadAllLines(filePath);
 
-            // Filter out the lines that contain the string to remove.
-            allLines = Array.FindAll(allLines, line => !line.Contains(stringToRemove));
+            // Filter out the lines whose entry name is the string to remove.
+            allLines = Array.FindAll(allLines, line => line.Split(':')[0].Trim() != stringToRemove);
 
             // Write the modified collection of lines back to the file.
             File.WriteAllLines(filePath, allLines);
