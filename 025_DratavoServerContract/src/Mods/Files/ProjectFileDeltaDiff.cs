@@ -48,10 +48,10 @@ namespace Dratavo.Server.Contract.Mods.Files
 		public string DateModified { get; set; }
 
 		[JsonProperty("fileLength", NullValueHandling = NullValueHandling.Ignore, Required = Required.Default)]
-		public int FileLength { get; set; }
+		public long FileLength { get; set; }
 
 		[JsonProperty("fileSizeOnDisk", NullValueHandling = NullValueHandling.Ignore, Required = Required.Default)]
-		public int FileSizeOnDisk { get; set; }
+		public long FileSizeOnDisk { get; set; }
 
 		/// <summary>
 		/// Left null, not empty, when "hashes" is absent; callers must check before iterating.
