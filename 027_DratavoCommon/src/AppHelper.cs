@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 
 namespace Dratavo.Common
@@ -25,10 +27,30 @@ namespace Dratavo.Common
         {
             get
             {
-                var dispatcher = Dispatcher.CurrentDispatcher;
+                var dispatcher = ApplicationDispatcher() ?? Dispatcher.CurrentDispatcher;
                 if (dispatcher == null) { throw new Exception("No dispatcher!"); }
                 return dispatcher;
             }
+        }
+
+        // Without a WPF application (the macOS shell, or Mono, which has no PresentationFramework)
+        // the calling thread's own dispatcher is used.
+        private static Dispatcher ApplicationDispatcher()
+        {
+            try
+            {
+                return CurrentApplicationDispatcher();
+            }
+            catch (FileNotFoundException)
+            {
+                return null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Dispatcher CurrentApplicationDispatcher()
+        {
+            return Application.Current?.Dispatcher;
         }
 
         public static SynchronizationContext UIContext { get; set; }
@@ -190,7 +212,8 @@ namespace Dratavo.Common
         {
             // A timed-out wait does not cancel the operation. It stays queued and may still run
             // later, but the caller gets null.
-            if(op.Wait(TimeSpan.FromMilliseconds(timeout)) == DispatcherOperationStatus.Pending)
+            var status = op.Wait(TimeSpan.FromMilliseconds(timeout));
+            if(status == DispatcherOperationStatus.Pending || status == DispatcherOperationStatus.Executing)
             {
                 // Skips two frames, this method and the Invoke that called it, so the logged trace
                 // starts at that Invoke's caller.
@@ -200,7 +223,7 @@ namespace Dratavo.Common
                 return null;
             }
 
-            // The status is no longer pending here, so this wait returns without blocking.
+            // The operation is neither pending nor executing here, so this wait returns without blocking.
             op.Wait();
 
             return op.Result;
