@@ -75,7 +75,7 @@ namespace Dratavo.Common.Base
                 return;
             }
 
-            if ( PropertyMap.TryGetValue( e.PropertyName, out string[] mapped ) ) {
+            if ( e.PropertyName != null && PropertyMap.TryGetValue( e.PropertyName, out string[] mapped ) ) {
                 foreach ( string property in mapped ) {
                     changedHandler.Invoke( this, new PropertyChangedEventArgs( property ) );
                 }
