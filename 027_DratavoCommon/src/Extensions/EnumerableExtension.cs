@@ -268,7 +268,7 @@ namespace Dratavo.Common.Extensions
 
 		public static IEnumerable<T> TraverseInOrder<T, TKey>(this T root, Func<T, TKey> orderKeySeletor) where T : IChildren<T>
 		{
-			return root.Traverse(r => r.Children.OrderBy(orderKeySeletor));
+			return root.Traverse(r => r.Children.OrderByDescending(orderKeySeletor));
 		}
 
 		public static IEnumerable<T> Traverse<T>(this IEnumerable<T> roots, Func<T, IEnumerable<T>> getChildren)
@@ -305,12 +305,12 @@ namespace Dratavo.Common.Extensions
 		{
 			// Roots are items whose parent key equals rootKey, which is default(TKey) unless
 			// given. Each node rescans all of items, so pass a materialized collection.
-			return items.Where(x => parentKeySelector(x).Equals(rootKey)).Select(x =>
+			return items.Where(x => EqualityComparer<TKey>.Default.Equals(parentKeySelector(x), rootKey)).Select(x =>
 			{
 				var itemKey = keySelector(x);
 				// An item that is its own parent gets no children, which stops endless recursion
 				// on it.
-				var children = !parentKeySelector(x).Equals(itemKey)
+				var children = !EqualityComparer<TKey>.Default.Equals(parentKeySelector(x), itemKey)
 					? items.ProduceTrees(keySelector, parentKeySelector, itemKey, depth + 1)
 					: new ImmutableTreeNode<T>[]{};
 
