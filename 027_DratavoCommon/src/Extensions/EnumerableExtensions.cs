@@ -41,6 +41,7 @@ namespace Dratavo.Common.Extensions
 					var completedTask = await Task.WhenAny(currentlyProcessing);
 					// ...and remove it from the list of currently processing tasks.
 					currentlyProcessing.Remove(completedTask);
+					await completedTask;
 				}
 			}
 
