@@ -26,10 +26,10 @@ namespace Dratavo.Common.Extensions
         public static void SubscribeToChange<T>( this T ObjectThatNotifies, Expression<Func<object>> Property, PropertyChangedHandler<T> Handler ) where T : INotifyPropertyChanged {
             ObjectThatNotifies.PropertyChanged += delegate (object s, PropertyChangedEventArgs e) {
                 var InnerProperty = Property;
-                // The name is looked up on every event, and the handler runs only on an exact,
-                // case-sensitive match.
+                // The name is looked up on every event, and the handler runs on an exact,
+                // case-sensitive match, or when a null name signals that all properties changed.
                 var Info = ( ( ( InnerProperty.Body is UnaryExpression ) ? ( (UnaryExpression)InnerProperty.Body ).Operand as MemberExpression : InnerProperty.Body as MemberExpression ).Member as PropertyInfo );
-                if ( e.PropertyName.Equals( Info.Name ) ) {
+                if ( e.PropertyName == null || e.PropertyName.Equals( Info.Name ) ) {
                     Handler.Invoke( ObjectThatNotifies );
                 }
             };
