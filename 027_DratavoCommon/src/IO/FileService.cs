@@ -184,7 +184,7 @@ namespace Dratavo.Common.IO
 
         public FileInfo[] GetFiles(DirectoryInfo directoryInfo, string searchPattern, SearchOption searchOption)
         {
-            return directoryInfo.GetFiles("*.*", SearchOption.AllDirectories); //we don't currently use the search pattern, but this overload is still being used
+            return directoryInfo.GetFiles(searchPattern, searchOption);
         }
 
         public long GetFileLength(FileInfo pFile)
