@@ -609,7 +609,7 @@ namespace Dratavo.Common
             _exited = false;
             _exitCode = null;
             _exitTime = null;
-            _process.Refresh();
+            _process?.Refresh();
         }
 
         public bool Start()
