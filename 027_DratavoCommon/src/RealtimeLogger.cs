@@ -118,7 +118,14 @@ namespace Dratavo.Common
                 {
                     // The message is a format string, so literal braces in it need escaping when
                     // args are given.
-                    sw.WriteLine( log + logMessage, args );
+                    if( args.Length == 0 )
+                    {
+                        sw.WriteLine( log + logMessage );
+                    }
+                    else
+                    {
+                        sw.WriteLine( log + logMessage, args );
+                    }
                 }
             }
             catch
