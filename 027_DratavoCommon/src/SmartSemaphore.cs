@@ -14,9 +14,9 @@ namespace Dratavo.Common
 
         public SmartSemaphore( int maximumEntries, int timeoutMilliseconds = 1000 )
         {
-            // The initial count is 1, so only one caller can enter at first whatever
-            // maximumEntries is.
-            _semaphore = new SemaphoreSlim( 1, maximumEntries );
+            // The initial count is maximumEntries, so up to that many callers can enter
+            // at once.
+            _semaphore = new SemaphoreSlim( maximumEntries, maximumEntries );
             _timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
         }
 
