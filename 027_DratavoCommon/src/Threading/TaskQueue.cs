@@ -30,7 +30,7 @@ public class TaskQueue : ITaskQueue, IDisposable
 			() => ProcessQueue(),
 			queueCancellationTokenSource.Token,
 			TaskCreationOptions.LongRunning,
-			TaskScheduler.Default);
+			TaskScheduler.Default).Unwrap();
 
         _logger = logger;
     }
@@ -77,6 +77,7 @@ public class TaskQueue : ITaskQueue, IDisposable
         // Cancelling only ends this wait. The queued work is not removed and still runs when
         // reached.
         using (cancellationToken.Register(() => taskCompletionSource.TrySetCanceled()))
+        using (taskInfo.CancellationTokenSource.Token.Register(() => taskCompletionSource.TrySetCanceled()))
         {
             await taskCompletionSource.Task;
         }
@@ -89,7 +90,7 @@ public class TaskQueue : ITaskQueue, IDisposable
         semaphore.Release();
 
         // To clear the queue, dequeue all pending tasks.
-        while (taskQueue.TryDequeue(out _)) { }
+        while (taskQueue.TryDequeue(out var pending)) { pending.CancellationTokenSource.Cancel(); }
     }
 
     /// <summary>
@@ -118,6 +119,7 @@ public class TaskQueue : ITaskQueue, IDisposable
         foreach (var task in remainingTasks)
         {
             taskQueue.Enqueue(task);
+            semaphore.Release();
         }
 
         return canceled;
