@@ -22,6 +22,7 @@ namespace Dratavo.Common.Url
 
 		public void SetValues(string key, IEnumerable<string> values)
 		{
+			Remove(key);
 			foreach (string value in values)
 			{
 				Add(key, value);
@@ -85,7 +86,7 @@ namespace Dratavo.Common.Url
 
 				foreach (string value in values)
 				{
-					queryString += key + '=' + Uri.EscapeDataString(value) + '&';
+					queryString += Uri.EscapeDataString(key) + '=' + Uri.EscapeDataString(value) + '&';
 				}
 			}
 			queryString = queryString.Trim('&');
