@@ -130,7 +130,7 @@ namespace Dratavo.Games.Palworld
                     if (scanResult != null)
                     {
                         // Foldername is set to the relative file path, which the next stale-entry
-                        // removal checks for existence as a directory.
+                        // removal checks for existence as a file.
                         scanResult.Foldername = filePath;
                         gameInstance.AddScanResult(scanResult);
                     }
@@ -146,9 +146,9 @@ namespace Dratavo.Games.Palworld
             try
             {
                 // An entry is dropped if it is in this section and is either not Success, points to a
-                // missing folder, or has no full folder name.
+                // missing file, or has no full folder name.
                 gameInstance.RemoveInvalidScans(p => p.SectionID == categorySection.Id && (!(p.Status == ScanResultStatus.Success
-                && Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername))) ||
+                && File.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername))) ||
                     p.FoldernameFull == null));
             }
             catch(Exception ex)

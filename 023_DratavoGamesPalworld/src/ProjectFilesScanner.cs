@@ -160,11 +160,11 @@ namespace Dratavo.Games.Palworld
         {
             try
             {
-                // Drops results of this section that are not Success, whose folder no longer exists,
+                // Drops results of this section that are not Success, whose file no longer exists,
                 // or whose full folder name is null.
                 gameInstance.RemoveInvalidScans(p => p.SectionID == categorySection.Id && (
                     !(p.Status == Radium.Addons.Enumerations.ScanResultStatus.Success &&
-                         System.IO.Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername))) ||
+                         System.IO.File.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername))) ||
                     p.FoldernameFull == null
                 ));
             }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.Platform;
@@ -42,6 +43,11 @@ namespace Dratavo.Tests.Games
             foreach (var section in sections) scanner.ScanForModFiles(folder.Instance.Object, section);
 
             Assert.Equal(new[] { "0x00000001!0x0000000000000001.trayitem", "hair.package", "script.ts4script" }, folder.ScannedNames);
+
+            // A second scan keeps the cached results of files that are still there.
+            var cached = folder.Scans.Values.ToArray();
+            foreach (var section in sections) scanner.ScanForModFiles(folder.Instance.Object, section);
+            Assert.All(cached, r => Assert.Same(r, folder.Scans[r.Foldername]));
         }
 
         [Fact]

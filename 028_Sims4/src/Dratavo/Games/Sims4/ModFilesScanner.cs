@@ -134,7 +134,7 @@ namespace Dratavo.Games.Sims4
                 // Errors while pruning fall back to clearing all cached results, which forces a
                 // full rescan.
                 gameInstance.RemoveInvalidScans(p => p.SectionID == categorySection.Id &&
-                    (p.Status != ScanResultStatus.Success || !Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername)) || p.FoldernameFull == null));
+                    (p.Status != ScanResultStatus.Success || !File.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername)) || p.FoldernameFull == null));
             }
             catch (Exception e)
             {

@@ -118,7 +118,7 @@ namespace Dratavo.Games.Sims4
 		{
 			try
 			{
-				gameInstance.RemoveInvalidScans((ScanResult p) => p.SectionID == categorySection.Id && (p.Status != ScanResultStatus.Success || !Directory.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername)) || p.FoldernameFull == null));
+				gameInstance.RemoveInvalidScans((ScanResult p) => p.SectionID == categorySection.Id && (p.Status != ScanResultStatus.Success || !File.Exists(Path.Combine(categorySection.Directory.FullName, p.Foldername)) || p.FoldernameFull == null));
 			}
 			catch (Exception exc)
 			{
