@@ -140,7 +140,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 
             // Refreshes the profile list after the event is raised, so the new folder can appear
             // in it.
-            _minecraftInstanceService.Refresh();
+            _minecraftInstanceService?.Refresh();
 
             return Task.CompletedTask;
         }
