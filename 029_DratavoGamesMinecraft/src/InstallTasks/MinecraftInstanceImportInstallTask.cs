@@ -125,7 +125,14 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     // import leaves the user's file intact.
                     if (_deleteSource)
                     {
-                        _source.Delete();
+                        try
+                        {
+                            _source.Delete();
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Error(ex, "Failed to delete source file " + _source.FullName);
+                        }
                     }
 
                     return _instance;

@@ -102,7 +102,14 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 // leaves it available for retry.
                 if (_deleteSource)
                 {
-                    _source.Delete();
+                    try
+                    {
+                        _source.Delete();
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex, "Failed to delete source file " + _source.FullName);
+                    }
                 }
 
                 return null;
