@@ -325,8 +325,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             try
             {
                 Logger.Info($"Extracting {localZipFile.Name}");
-                // Extraction uses the binary path as a folder.
-                ZipUtils.ExtractZipWithExecutables(localZipFile, new DirectoryInfo(launcherBinary));
+                // Extraction uses the folder that holds the binary path.
+                ZipUtils.ExtractZipWithExecutables(localZipFile, new DirectoryInfo(Path.GetDirectoryName(launcherBinary)));
             }
             catch (Exception ex)
             {

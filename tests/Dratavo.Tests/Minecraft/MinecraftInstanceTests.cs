@@ -141,6 +141,32 @@ namespace Dratavo.Tests.Minecraft
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task LauncherInstallation_FromAZipPutsTheLauncherBinaryInTheRootsInstallFolder()
+        {
+            new Dratavo.Compression.Zip.ZipUtils(new Dratavo.Tests.Services.RecordingSentry());
+            var launcher = new Moq.Mock<IMinecraftLauncherService>();
+            launcher.Setup(l => l.IsValidLauncherFolder(Moq.It.IsAny<string>())).Returns(new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.Valid));
+            var urls = new Moq.Mock<IMinecraftLauncherDownloadUrlResolver>();
+            urls.Setup(u => u.ResolveFromLauncherOverride(Moq.It.IsAny<Dratavo.Domain.Settings.Minecraft.MinecraftLauncherOverride>())).Returns(new[] { "http://127.0.0.1/launcher.zip" });
+            var downloads = new Moq.Mock<Dratavo.Domain.IO.IFileDownloadService>();
+            downloads.Setup(d => d.DownloadAsync(Moq.It.IsAny<Uri>(), Moq.It.IsAny<string>(), Moq.It.IsAny<Dratavo.Domain.Operation.IOperationContext>(), Moq.It.IsAny<System.Net.WebHeaderCollection>(), Moq.It.IsAny<int>(), Moq.It.IsAny<int>(), Moq.It.IsAny<TimeSpan?>()))
+                .Callback<Uri, string, Dratavo.Domain.Operation.IOperationContext, System.Net.WebHeaderCollection, int, int, TimeSpan?>((url, path, c, h, p, r, b) =>
+                {
+                    using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(path)))
+                    {
+                        zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("minecraft-launcher"));
+                        zip.WriteByte(1);
+                    }
+                })
+                .Returns(System.Threading.Tasks.Task.CompletedTask);
+
+            await new Dratavo.Games.Minecraft.InstallTasks.MinecraftLauncherInstallTask(launcher.Object, urls.Object, downloads.Object,
+                new Moq.Mock<Dratavo.Domain.Settings.ISettingsRepository>().Object, null, null, null).RunImmediatelyAsync();
+
+            Assert.True(File.Exists(Path.Combine(_settings.InstallRoot, "minecraft-launcher")));
+        }
+
+        [Fact]
         public void LauncherInstallation_OfflineIsValidOnlyWithTheLauncherBinaryInTheRootsInstallFolder()
         {
             var network = new Network { IsOffline = true };
