@@ -101,8 +101,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                 _instance.SaveToDisk();
             }, new SequentialStrategy(3, 2), nameof(MinecraftVersionInstallTask) + ".Run -> _instance.SaveToDisk", ex => global::Dratavo.Common.IO.Utility.IsExceptionIsDiskFull(ex));
 
-            // The Task is wrapped inside the task's result object.
-            return Task.FromResult(_instance);
+            // The instance is the task's result object.
+            return _instance;
         }
     }
 }
