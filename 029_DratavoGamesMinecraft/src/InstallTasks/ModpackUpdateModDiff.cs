@@ -11,8 +11,8 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 	{
 		/// <summary>
 		/// Returns the project ids to remove: mods the new pack dropped while the installed file is
-		/// still the old pack's, plus every mod whose installed file differs from the new pack's
-		/// file.
+		/// still the old pack's, plus every mod still on the old pack's file whose file differs from
+		/// the new pack's file.
 		/// </summary>
 		public static IReadOnlyList<int> GetProjectIdsToRemove(
 			IReadOnlyDictionary<int, PackModState> installedPackModByProjectId,
@@ -40,9 +40,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 					continue;
 				}
 
-				// Any file mismatch with the new pack means removal, so the new file can replace
-				// it, even if the user picked that file.
-				if (installedMod.InstalledFileId != newPackMod.FileId)
+				// A file mismatch with the new pack means removal, so the new file can replace
+				// it, unless the user picked that file.
+				if (installedMod.InstalledFileId != newPackMod.FileId
+					&& IsStillThePacksCopy(installedPackModByProjectId, installedMod, out _))
 				{
 					removedProjectIds.Add(installedMod.ProjectId);
 				}
