@@ -145,6 +145,31 @@ namespace Dratavo.Tests.Minecraft
         }
 
         [Fact]
+        public async Task ForgeV2FailsWhenAnInstallProcessorFailsAndPassesItATokenTheProfileLacksAsWritten()
+        {
+            // A java that prints its version banner, and as a processor records its arguments and fails.
+            var java = Path.Combine(_root, "jre", "java");
+            Directory.CreateDirectory(Path.GetDirectoryName(java));
+            File.WriteAllText(java, "#!/bin/sh\nif [ \"$1\" = -version ]; then echo 'openjdk version \"17.0.2\"' >&2; exit 0; fi\necho \"$@\" > \"$0.args\"\nexit 1\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + java).WaitForExit();
+            _settings.ForgeJavaExecutable = java;
+            var tools = Path.Combine(_settings.LibraryRoot, "org", "example", "tools", "1.0", "tools-1.0.jar");
+            Directory.CreateDirectory(Path.GetDirectoryName(tools));
+            using (var zip = new ZipOutputStream(File.Create(tools)))
+            {
+                zip.PutNextEntry(new ZipEntry("META-INF/MANIFEST.MF"));
+                var manifest = System.Text.Encoding.ASCII.GetBytes("Main-Class: org.example.Tool\n");
+                zip.Write(manifest, 0, manifest.Length);
+            }
+            var forge = V2Loader("forge-47.2.0", ModLoaderInstallMethod.ForgeInstaller_v2);
+            typeof(MinecraftModLoaderVersion).GetProperty(nameof(MinecraftModLoaderVersion.InstallProfileJson)).SetValue(forge,
+                forge.InstallProfileJson.Replace("\"processors\":[]", "\"processors\":[{\"jar\":\"org.example:tools:1.0\",\"classpath\":[],\"args\":[\"--side\",\"{SIDE}\"]}]"));
+
+            await Assert.ThrowsAnyAsync<InstallTaskFailedException>(() => _repository.GetInstaller(null, forge, Instance("Forge Pack", "1.20.1")).RunImmediatelyAsync());
+            Assert.Contains("--side {SIDE}", File.ReadAllText(java + ".args"));
+        }
+
+        [Fact]
         public async Task ForgeJarInjectsTheArchiveIntoABackupOfTheGameJarAndKeepsItAsTheInstancesJarmod()
         {
             var instance = Instance("Old Pack", "1.5.2");
