@@ -46,12 +46,20 @@ namespace Dratavo.Games.Minecraft.Installers
             // Check if the backup of the jar exists, which would mean Forge was already installed or our vanilla install permissions was fine
             if (File.Exists(_instance.MinecraftVersionJarOriginal))
                 return null;
-            // Made before the download, so once this copy exists every later run returns early at
-            // the check above, even when a step after this line fails.
+            // Made before the download; if a step below fails, this copy is removed so a later run
+            // tries again.
             File.Copy(_instance.MinecraftVersionJar, _instance.MinecraftVersionJarOriginal);
-            var url = _modloader.DownloadUrl.FixBadCdnDomain();
-            await _fileDownloadService.DownloadAsync(new Uri(url), DownloadFilePath, OperationContext);
-            await ProcessForgeDownloadAsync(DownloadFilePath);
+            try
+            {
+                var url = _modloader.DownloadUrl.FixBadCdnDomain();
+                await _fileDownloadService.DownloadAsync(new Uri(url), DownloadFilePath, OperationContext);
+                await ProcessForgeDownloadAsync(DownloadFilePath);
+            }
+            catch
+            {
+                File.Delete(_instance.MinecraftVersionJarOriginal);
+                throw;
+            }
             await DoPostInstallTasksAsync();
             return null;
         }

@@ -38,6 +38,7 @@ namespace Dratavo.Tests.Minecraft
         private readonly Mock<IFakeLuxorProjectDownloadService> _luxor = new Mock<IFakeLuxorProjectDownloadService>();
         private readonly ModLoaderRepository _repository;
         private readonly MinecraftSettings _settings;
+        private int _failingDownloads;
 
         public ForgeModloaderInstallTests()
         {
@@ -54,6 +55,11 @@ namespace Dratavo.Tests.Minecraft
             downloads.Setup(d => d.DownloadAsync(It.IsAny<Uri>(), It.IsAny<string>(), It.IsAny<IOperationContext>(), It.IsAny<WebHeaderCollection>(), It.IsAny<int>(), It.IsAny<int>(), It.IsAny<TimeSpan?>()))
                 .Callback<Uri, string, IOperationContext, WebHeaderCollection, int, int, TimeSpan?>((url, path, c, h, p, r, b) =>
                 {
+                    if (_failingDownloads > 0)
+                    {
+                        _failingDownloads--;
+                        throw new WebException("offline");
+                    }
                     _downloaded.Add(url.AbsolutePath);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     if (!url.AbsolutePath.EndsWith(".zip"))
@@ -188,6 +194,22 @@ namespace Dratavo.Tests.Minecraft
             _downloaded.Clear();
             await _repository.GetInstaller(null, loader, instance).RunImmediatelyAsync();
             Assert.Empty(_downloaded);
+        }
+
+        [Fact]
+        public async Task ForgeJarWhoseDownloadFailedIsInstalledOnTheNextRun()
+        {
+            var instance = Instance("Old Pack", "1.5.2");
+            File.WriteAllText(instance.MinecraftVersionJson, "{\"id\":\"1.5.2\"}");
+            Zip(instance.MinecraftVersionJar, "net/minecraft/client/Minecraft.class");
+            var loader = Loader(new { Name = "forge-1.5.2", InstallMethod = ModLoaderInstallMethod.ForgeJarInstall, Filename = "forge-1.5.2.zip", DownloadUrl = "http://127.0.0.1/forge-1.5.2.zip" });
+
+            _failingDownloads = 1;
+            await Assert.ThrowsAnyAsync<WebException>(() => _repository.GetInstaller(null, loader, instance).RunImmediatelyAsync());
+
+            await _repository.GetInstaller(null, loader, instance).RunImmediatelyAsync();
+            using (var backup = new ZipFile(instance.MinecraftVersionJarOriginal))
+                Assert.NotNull(backup.GetEntry("net/minecraftforge/Forge.class"));
         }
     }
 }
