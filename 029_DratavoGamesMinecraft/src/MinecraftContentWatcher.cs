@@ -232,7 +232,7 @@ namespace Dratavo.Games.Minecraft
 								return;
                             }
 
-							_instancesAdded[e.FullPath] = e.FullPath;
+							_instancesAdded[instanceSettingsFile.FullName] = instanceSettingsFile.FullName;
 						}
 						catch (Exception ex)
 						{
