@@ -900,8 +900,8 @@ namespace Dratavo.Games.Minecraft
 					BaseModLoader = prevModLoader;
 				}
 			};
-			// Logs the loader name, not minecraftVersionKey; modLoader must be non-null here.
-			Logger.Info("Changing Minecraft version on profile {0} to {1}".FormatWith(Name, modLoader.Name));
+			// Logs the loader name, or minecraftVersionKey when no loader is given.
+			Logger.Info("Changing Minecraft version on profile {0} to {1}".FormatWith(Name, modLoader?.Name ?? minecraftVersionKey));
 			_installTaskManager.Enqueue(changeMinecraftVersion);
 			return changeMinecraftVersion;
 		}
@@ -959,13 +959,13 @@ namespace Dratavo.Games.Minecraft
 		/// </summary>
 		private void TryExtractMinecraftVersionJson()
 		{
+			// Cleared first, so no loader or a loader without version json leaves nothing parsed.
+			_minecraftVersionJson = null;
 			if (IsVersionJsonSet())
 			{
 				return;
 			}
 
-			// A loader without version json leaves any previously parsed _minecraftVersionJson in
-			// place; it is not cleared when the loader changes.
 			if (BaseModLoader.VersionJson == null)
 			{
 				return;
@@ -990,7 +990,7 @@ namespace Dratavo.Games.Minecraft
 			TryExtractMinecraftVersionJson();
 			if (_minecraftVersionJson == null)
 			{
-				return GameVersion;
+				return null;
 			}
 			return _minecraftVersionJson.Id;
 		}

@@ -70,6 +70,25 @@ namespace Dratavo.Tests.Minecraft
         }
 
         [Fact]
+        public void Instance_WithALoaderWithoutVersionJsonKeepsItsVersionFilesUnderTheLoadersName()
+        {
+            Dratavo.Domain.Minecraft.ModLoader.MinecraftModLoaderVersion Loader(string name, string versionJson)
+            {
+                var loader = new Dratavo.Domain.Minecraft.ModLoader.MinecraftModLoaderVersion { VersionJson = versionJson };
+                loader.GetType().GetProperty("Name").SetValue(loader, name);
+                return loader;
+            }
+
+            var instance = new MinecraftGameInstance("Old Pack", Path.Combine(_settings.InstanceRoot, "Old Pack"), "1.5.1", 0, null, null);
+            instance.ChangeModLoader(Loader("fabric-1.5.1", "{\"id\":\"fabric-loader-1.5.1\"}"));
+            Assert.Equal("fabric-loader-1.5.1", instance.ProfileVersion);
+
+            // Neither the game version's folder nor the id of the loader set before.
+            instance.ChangeModLoader(Loader("forge-1.5.1", null));
+            Assert.Equal(Path.Combine(_root, "Install", "versions", "forge-1.5.1", "forge-1.5.1.jar"), instance.MinecraftVersionJar);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task ModpackUpdateInPlaceReplacesTheFilesAtTheRootOfTheOverrides()
         {
             // As an update in place leaves it: the newer pack's archive extracted into the instance folder.
