@@ -77,7 +77,7 @@ namespace Dratavo.Games.Minecraft
 		{
 			foreach (MinecraftGameVersion minecraftGameVersion in items)
 			{
-				_collection.AddOrUpdate(minecraftGameVersion.VersionString, minecraftGameVersion, (s, serverVersion) => serverVersion);
+				_collection.AddOrUpdate(minecraftGameVersion.VersionString, minecraftGameVersion, (s, cachedVersion) => minecraftGameVersion);
 			}
 
 			return true;
