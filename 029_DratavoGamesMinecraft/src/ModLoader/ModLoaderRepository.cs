@@ -189,8 +189,8 @@ namespace Dratavo.Games.Minecraft.ModLoader
 			var _modLoader = modLoader!;
 
 			var versionJson = JsonConvert.DeserializeObject<MinecraftVersionJson>(_modLoader.VersionJson);
-			// With no Minecraft settings mcSetting is null, and OverrideCreateDebugLog then throws
-			// on it.
+			// With no Minecraft settings mcSetting is null, and OverrideCreateDebugLog then treats
+			// CreateDebugLog as not set.
 			var mcSetting = ElectronSettingsManager.Instance.GetSetting<MinecraftSettings>(s => s.MinecraftSettings, null);
 
 			// override setting here are put here instead of BaseMinecraftInstallTask so that we don't need to rewrite the
@@ -209,7 +209,7 @@ namespace Dratavo.Games.Minecraft.ModLoader
 		private static void OverrideCreateDebugLog(MinecraftVersionJson versionJson, MinecraftSettings mcSetting)
 		{
 			//default to false if not set
-			if (!(mcSetting.CreateDebugLog ?? false))
+			if (!(mcSetting?.CreateDebugLog ?? false))
 			{
 				return;
 			}
