@@ -20,7 +20,7 @@ public abstract class MavenPackageStringBase
     {
         new Uri("https://maven-mirror.example/maven/"),
         new Uri("https://repo1.maven.org/maven2/"),
-        new Uri("http://files.mincraftforge.com/maven/"),
+        new Uri("https://files.mincraftforge.com/maven/"),
         new Uri("https://libraries.minecraft.net/")
     };
 

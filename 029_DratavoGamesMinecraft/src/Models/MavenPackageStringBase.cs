@@ -22,7 +22,7 @@ namespace Dratavo.Games.Minecraft.Models
         {
             new Uri("https://modloaders.cdn.example/maven/"),
             new Uri("https://repo1.maven.org/maven2/"),
-            new Uri("http://files.mincraftforge.com/maven/"),
+            new Uri("https://files.mincraftforge.com/maven/"),
             new Uri("https://libraries.minecraft.net/")
         };
 
@@ -63,14 +63,13 @@ namespace Dratavo.Games.Minecraft.Models
             string[] packagePieces = packageName.Split(':');
 
             PackageName = packageName;
-            // "a:b:1.0@zip" gives Extension "zip", and the "@zip" is then cut off Version or Tag.
-            // If "@jar" is written out explicitly, Extension is "jar" and the suffix is not
-            // removed.
+            // "a:b:1.0@zip" gives Extension "zip", and the "@zip" is then cut off Version or Tag,
+            // as is an "@jar" written out explicitly.
             Extension = packageName.Contains("@") ? packageName.Substring(packageName.LastIndexOf('@') + 1) : extension;
             Package = packagePieces[0];
             Name = packagePieces[1];
-            Version = Extension == IMPLIED_EXTENSION ? packagePieces[2] : packagePieces[2].Split('@')[0];
-            Tag = packagePieces.Length > 3 ? (Extension == IMPLIED_EXTENSION ? packagePieces[3] : packagePieces[3].Split('@')[0]) : null;
+            Version = packagePieces[2].Split('@')[0];
+            Tag = packagePieces.Length > 3 ? packagePieces[3].Split('@')[0] : null;
 
             // Maven layout, e.g. a.b:c:1.0:client gives a/b/c/1.0/c-1.0-client.jar.
             RelativeUrlString = Package.Replace('.','/') + "/" +

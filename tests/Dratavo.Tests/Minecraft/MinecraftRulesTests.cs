@@ -102,6 +102,7 @@ namespace Dratavo.Tests.Minecraft
             Assert.Equal("1.20.1", data.Version);
             Assert.Equal("mcp_config-1.20.1.zip", data.FileName);
             Assert.Equal("de.oceanlabs.mcp:mcp_config:1.20.1@zip", data.ToString());
+            Assert.Equal("net/minecraft/client/1.20.1/client-1.20.1.jar", new Package("net.minecraft:client:1.20.1@jar").RelativeUrlString);
             Assert.Null(data.AllBaseUrls);
             Assert.ThrowsAny<IndexOutOfRangeException>(() => new Package("no-colons"));
         }
