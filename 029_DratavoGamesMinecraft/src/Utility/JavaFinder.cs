@@ -130,6 +130,10 @@ namespace Dratavo.Games.Minecraft.Utility
 
                 p.Start();
 
+                // Both streams are drained while waiting so the process cannot block on a full pipe.
+                var standardOutputTask = p.StandardOutput.ReadToEndAsync();
+                var standardErrorTask = p.StandardError.ReadToEndAsync();
+
                 // On timeout the process is killed and null is returned. Null is also returned on
                 // any exception, which distinguishes both cases from empty output.
                 if (!p.WaitForExit(waitTimeout))
@@ -141,17 +145,11 @@ namespace Dratavo.Games.Minecraft.Utility
 
                 if (useStandardError)
                 {
-                    while (!p.StandardError.EndOfStream)
-                    {
-                        result += p.StandardError.ReadLine();
-                    }
+                    result += standardErrorTask.Result.Replace("\r", string.Empty).Replace("\n", string.Empty);
                 }
                 else
                 {
-                    while (!p.StandardOutput.EndOfStream)
-                    {
-                        result += p.StandardOutput.ReadLine();
-                    }
+                    result += standardOutputTask.Result.Replace("\r", string.Empty).Replace("\n", string.Empty);
                 }
 
                 return result;

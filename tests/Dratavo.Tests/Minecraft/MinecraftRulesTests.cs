@@ -108,6 +108,13 @@ namespace Dratavo.Tests.Minecraft
         }
 
         [Fact]
+        public void ShellOutput_ReadsAnOutputLargerThanThePipeHolds()
+        {
+            var output = Dratavo.Games.Minecraft.Utility.JavaFinder.ShellOutput("sh", "-c \"yes | head -c 200000\"", false, 20000);
+            Assert.Equal(new string('y', 100000), output);
+        }
+
+        [Fact]
         public void LaunchProfileResolution_IsClampedAndDefaultedWhenReadFromLauncherProfiles()
         {
             var profile = JsonConvert.DeserializeObject<LauncherProfileVersion1>(
