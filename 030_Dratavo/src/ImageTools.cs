@@ -29,7 +29,9 @@ public static class ImageTools
     {
         using (FileStream fileStream = ImageTools.OpenRead(filename, 4096, FileOptions.None))
         {
-            return ImageTools.LoadImageWithAlpha(fileStream, -1L);
+            MemoryStream memoryStream = new MemoryStream();
+            fileStream.CopyTo(memoryStream);
+            return ImageTools.LoadImageWithAlpha(memoryStream, -1L);
         }
     }
 
@@ -69,8 +71,9 @@ public static class ImageTools
 
         /// Formats that are read natively are returned as they are.
         input.Seek(0, SeekOrigin.Begin);
-        Image image = Image.FromStream(input, true, true);
-        if (image.RawFormat.Equals(ImageFormat.Png) || image.RawFormat.Equals(ImageFormat.Gif) || image.RawFormat.Equals(ImageFormat.Bmp) || image.RawFormat.Equals(ImageFormat.Tiff))
+        Image image = null;
+        try { image = Image.FromStream(input, true, true); } catch (ArgumentException) { }
+        if (image != null && (image.RawFormat.Equals(ImageFormat.Png) || image.RawFormat.Equals(ImageFormat.Gif) || image.RawFormat.Equals(ImageFormat.Bmp) || image.RawFormat.Equals(ImageFormat.Tiff)))
         {
             input.Seek(0, SeekOrigin.Begin);
             return image;
@@ -261,7 +264,7 @@ public static class ImageTools
         using (var dec = new WebP())
         {
             var image = dec.Load(input);
-            using (MemoryStream output = new MemoryStream())
+            MemoryStream output = new MemoryStream();
             {
                 image.Save(output, ImageFormat.Png);
                 output.Seek(0, SeekOrigin.Begin);
