@@ -34,7 +34,7 @@ namespace Dratavo.ServiceClients.Dratavo.ServiceClients
         public void TurnOnExtraProtocols()
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls |
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls |
                                                    SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
