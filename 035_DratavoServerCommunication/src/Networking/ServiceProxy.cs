@@ -65,9 +65,10 @@ namespace Dratavo.Server.Communication.Networking
 
         public void LoginUserOffline()
         {
-            // A failed TryEnter is only logged, yet the finally block still calls Exit, which
-            // throws SynchronizationLockException when the lock is not held.
-            if (!Monitor.TryEnter(TokenLock , 3000))
+            // A failed TryEnter is only logged; the finally block calls Exit only when
+            // the lock is held.
+            bool lockTaken = Monitor.TryEnter(TokenLock , 3000);
+            if (!lockTaken)
             {
                 Logger.Warn("Failed to acquire lock to renew token!");
             }
@@ -89,7 +90,10 @@ namespace Dratavo.Server.Communication.Networking
             }
             finally
             {
-                Monitor.Exit(TokenLock);
+                if (lockTaken)
+                {
+                    Monitor.Exit(TokenLock);
+                }
             }
         }
 
