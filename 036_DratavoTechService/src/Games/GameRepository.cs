@@ -100,7 +100,7 @@ namespace Dratavo.TechService.Games
 			{
 				Game game = _modelMapper.Map<Game>(item);
 				// Existing entries are replaced by a fresh mapping of the server item.
-				_collection.AddOrUpdate(item.Id, game, (int i, Game serverGame) => _modelMapper.Map<Game>(serverGame));
+				_collection.AddOrUpdate(item.Id, game, (int i, Game existingGame) => game);
 			}
 			return true;
 		}
