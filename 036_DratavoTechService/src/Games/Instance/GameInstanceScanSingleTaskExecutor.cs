@@ -30,10 +30,12 @@ namespace Dratavo.TechService.Games.Instance
         {
             try
             {
-                // The outer serial queue serializes access to _pendingTaskCountRegistry, which is
-                // a plain Dictionary.
+                // Access to _pendingTaskCountRegistry, which is a plain Dictionary, is guarded by
+                // a lock on it.
                 await _serialQueue.Enqueue(() =>
                 {
+                    lock (_pendingTaskCountRegistry)
+                    {
                     if (!_pendingTaskCountRegistry.TryGetValue(
                         key: gameInstanceID,
                         value: out var pendingTasks))
@@ -50,13 +52,20 @@ namespace Dratavo.TechService.Games.Instance
                     }
 
                     _pendingTaskCountRegistry[gameInstanceID]++;
+                    }
 
                     var gameInstanceTaskScheduler = _gameInstanceTaskSchedulerRepository.GetOrCreate(gameInstanceID);
                     // The returned task is not awaited, so the caller only waits for admission,
                     // not the scan itself. The ContinueWith decrement runs outside the outer
                     // serial queue and also runs if the action faults.
                     gameInstanceTaskScheduler.Enqueue(async () => await action())
-                    .ContinueWith((task) => _pendingTaskCountRegistry[gameInstanceID]--);
+                    .ContinueWith((task) =>
+                    {
+                        lock (_pendingTaskCountRegistry)
+                        {
+                            _pendingTaskCountRegistry[gameInstanceID]--;
+                        }
+                    });
 
                     return Task.CompletedTask;
                 });
