@@ -151,6 +151,8 @@ namespace Dratavo.TechService.IO
                 return;
             }
 
+            // Waits until the async stdout/stderr readers have delivered their last lines.
+            _process.WaitForExit();
             _eventBusService.Publish(new ProcessExitedEvent(Id, _process.ExitCode, false));
             // A null prefix writes the exit line unprefixed, and without an added newline.
             WriteLogLine(null, $"[EXIT] code={_process.ExitCode}, terminatedByApp=false");
