@@ -723,8 +723,8 @@ public class ModpackInstanceService : IModpackInstanceService
             case ModpackImportCode.DependencyMissingLicenseKey: return OperationErrorReason.SatisfySubscriptionRequired;
             case ModpackImportCode.ModpackExpired: return OperationErrorReason.ModpackExpired;
             case ModpackImportCode.MissingZipFile: return OperationErrorReason.General;
-            // An existing instance is reported under the disk-space reason.
-            case ModpackImportCode.InstanceAlreadyExists: return OperationErrorReason.NotEnoughSpaceOnTheDisk;
+            // An existing instance is reported under the general reason.
+            case ModpackImportCode.InstanceAlreadyExists: return OperationErrorReason.General;
             case ModpackImportCode.UnavailableFile: return OperationErrorReason.MissingDependencyFiles;
             default: return OperationErrorReason.General;
         }
@@ -1130,7 +1130,7 @@ public class ModpackInstanceService : IModpackInstanceService
                 project.Authors,
                 gameVersion: null,
                 gameVersionTypeId: null,
-                profileImagePath: project.DefaultAttachment.ThumbnailUrl,
+                profileImagePath: project.DefaultAttachment?.ThumbnailUrl,
                 installPath,
                 (GameId)project.GameId,
                 projectId,

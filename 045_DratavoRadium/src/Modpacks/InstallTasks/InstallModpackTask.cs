@@ -413,7 +413,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 project.Authors,
                 null,
                 null,
-                project.DefaultAttachment.ThumbnailUrl,
+                project.DefaultAttachment?.ThumbnailUrl,
                 installPath,
                 (GameId)project.GameId,
                 this._projectId,
