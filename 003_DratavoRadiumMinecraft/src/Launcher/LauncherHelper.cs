@@ -128,11 +128,17 @@ namespace Dratavo.Radium.Minecraft.Launcher
 			var processes = Process.GetProcessesByName(kMacMinecraftLauncherProcName);
 			foreach (var process in processes)
 			{
-				// Reading MainModule can throw for processes that cannot be accessed; the Mac
-				// callers catch this.
-				if (process.MainModule.FileName.Contains(kMacMinecraftAppPathPrefix))
+				// Reading MainModule can throw for processes that cannot be accessed; such a
+				// process is skipped.
+				try
 				{
-					return process;
+					if (process.MainModule.FileName.Contains(kMacMinecraftAppPathPrefix))
+					{
+						return process;
+					}
+				}
+				catch
+				{
 				}
 			}
 

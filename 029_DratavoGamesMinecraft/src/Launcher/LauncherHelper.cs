@@ -143,11 +143,17 @@ namespace Dratavo.Games.Minecraft.Launcher
             foreach (var process in processes)
             {
                 // Filters the generic process name "launcher" down to ones whose executable lives
-                // inside the Minecraft app bundle; reading MainModule can throw, which callers
-                // catch.
-                if (process.MainModule.FileName.Contains(kMacMinecraftAppPathPrefix))
+                // inside the Minecraft app bundle; a process whose MainModule cannot be read is
+                // skipped.
+                try
                 {
-                    return process;
+                    if (process.MainModule.FileName.Contains(kMacMinecraftAppPathPrefix))
+                    {
+                        return process;
+                    }
+                }
+                catch
+                {
                 }
             }
             return null;

@@ -88,15 +88,26 @@ public class ProcessChecker : IProcessChecker
             // A null substring skips the path filter; when set, the match is case-sensitive.
             if (processPathSubstring != null)
             {
-                // If reading any one process path throws, the catch below returns an empty array
-                // for the whole call.
-                processes = processes.Where(p => p.MainModule.FileName.Contains(processPathSubstring)).ToArray();             
+                // A process whose path cannot be read is left out of the result.
+                processes = processes.Where(p => MainModulePathContains(p, processPathSubstring)).ToArray();
             }
             return processes.Select(p => p.Id).ToArray();
         }
         catch
         {
             return Array.Empty<int>();
+        }
+    }
+
+    private static bool MainModulePathContains(Process process, string substring)
+    {
+        try
+        {
+            return process.MainModule.FileName.Contains(substring);
+        }
+        catch
+        {
+            return false;
         }
     }
 
