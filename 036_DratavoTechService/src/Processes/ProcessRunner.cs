@@ -61,23 +61,26 @@ public class ProcessRunner : IProcessRunner
         
         if (runProcessCommand.WaitForExit)
         {
+            var stdoutTask = runProcessCommand.ReadStdout ? process.StandardOutput.ReadToEndAsync() : null;
+            var stderrTask = runProcessCommand.ReadStderr ? process.StandardError.ReadToEndAsync() : null;
+
             // A null Timeout waits with no limit.
-            process.WaitForExit(runProcessCommand.Timeout ?? -1);
+            var exited = process.WaitForExit(runProcessCommand.Timeout ?? -1);
 
             if (runProcessCommand.ReadStdout)
             {
-                // The output is read only after the wait, so the streams are drained once the
-                // process has stopped or the timeout has passed.
-                stdout = process.StandardOutput.ReadToEnd();
+                // The streams are drained while waiting; the output is taken only once the
+                // process has stopped.
+                stdout = exited ? stdoutTask!.Result : null;
             }
 
             if (runProcessCommand.ReadStderr)
             {
-                stderr = process.StandardError.ReadToEnd();
+                stderr = exited ? stderrTask!.Result : null;
             }
 
-            // Reading ExitCode after a timeout throws if the process is still running.
-            exitCode = process.ExitCode;
+            // The exit code is only available when the process has stopped.
+            exitCode = exited ? process.ExitCode : (int?)null;
         }
 
         var runResult = new RunProcessResult(process, process.Id, stdout, stderr, exitCode);

@@ -20,6 +20,28 @@ namespace Dratavo.Tests.Services
         }
 
         [Fact]
+        public void RunDrainsOutputLargerThanThePipeWhileWaiting()
+        {
+            // The output fills the pipe; stdout is then closed and the process lives on briefly.
+            var result = new ProcessRunner().Run(new RunProcessCommand(
+                "/bin/sh", new[] { "-c", "head -c 200000 /dev/zero | tr '\\0' a; exec >&-; sleep 1" },
+                waitForExit: true, timeout: 5000, readStdout: true));
+
+            Assert.Equal(0, result.ExitCode);
+            Assert.Equal(200000, result.Stdout.Length);
+        }
+
+        [Fact]
+        public void RunGivesNoExitCodeWhenTheTimeoutPasses()
+        {
+            var result = new ProcessRunner().Run(new RunProcessCommand(
+                "/bin/sh", new[] { "-c", "exec sleep 5" }, waitForExit: true, timeout: 200));
+            result.Process.Kill();
+
+            Assert.Null(result.ExitCode);
+        }
+
+        [Fact]
         public void CheckerFindsRunningProcessesAndRefusesWindowsOnlyLookupsElsewhere()
         {
             var checker = new ProcessChecker(null, new PlatformResolver());
