@@ -33,11 +33,16 @@ public class ModpackScreenshotChangedEventHandler : INotificationHandler<Modpack
 
         string filePath = screenshotChangeEvent.Path;
 
-        // A file that still cannot be opened exclusively is skipped without any retry. MaxRetries
-        // and RetryDelayMs are not used here.
-        if (!IsImageFileComplete(filePath))
+        // A file that cannot yet be opened exclusively is checked up to MaxRetries times, waiting
+        // RetryDelayMs between attempts, and is skipped if it never becomes available.
+        int attempt = 0;
+        while (!IsImageFileComplete(filePath))
         {
-            return;
+            if (++attempt >= MaxRetries)
+            {
+                return;
+            }
+            await Task.Delay(RetryDelayMs, cancellationToken);
         }
 
         _agentNotifications.RaiseModpackScreenshotsChanged(screenshotChangeEvent.ModpackId);
