@@ -143,7 +143,7 @@ namespace Dratavo.Plugin
         /// still being copied. The lock then re-checks the flag, so calls that overlap run the
         /// set-up only once and later ones just report success.
         /// </summary>
-        private async void InitAsync(InitializationSettings settings, Callback callback)
+        private async Task InitAsync(InitializationSettings settings, Callback callback)
         {
             if (_migrateWithTwitchTask != null)
                 await _migrateWithTwitchTask;
