@@ -105,6 +105,30 @@ namespace Dratavo.Tests.Api
         }
 
         [Fact]
+        public async Task RenamingAGameInstanceKeepsItsModdingFolderAndAddons()
+        {
+            var guid = Guid.NewGuid();
+            var instance = new Mock<IGameInstance>();
+            instance.SetupGet(i => i.PreferenceModdingFolderPath).Returns("/games/mods");
+            var instances = new Mock<Dratavo.Radium.Games.Instance.IGameInstanceRepository>();
+            var found = instance.Object;
+            instances.Setup(r => r.TryGet(guid, out found)).Returns(true);
+
+            var result = await Send(b =>
+            {
+                b.RegisterInstance(instances.Object);
+                b.RegisterInstance(new Mock<Dratavo.Radium.Mods.IProjectUpdateService>().Object);
+                b.RegisterInstance(new Mock<Dratavo.Radium.Games.Instance.IGameInstanceService>().Object);
+                b.RegisterInstance(new Mock<Dratavo.Domain.Games.Instance.IGameInstanceScanService>().Object);
+            }, cb => new Dratavo.Plugin.API.Requests.GameInstance.UpdateGameInstancePropertiesRequest(guid.ToString(), "{\"name\":\"Renamed\"}", cb));
+
+            Assert.True(result.success);
+            instance.VerifySet(i => i.Name = "Renamed");
+            instance.Verify(i => i.RemoveAllAddons(), Times.Never());
+            instance.VerifySet(i => i.PreferenceModdingFolderPath = It.IsAny<string>(), Times.Never());
+        }
+
+        [Fact]
         public async Task InstalledModsAreAnsweredAsTheAppServiceListsThem()
         {
             var mods = new Mock<IInstalledModsAppService>();

@@ -117,9 +117,8 @@ internal class UpdateGameInstancePropertiesRequestHandler(
                 await projectUpdateService.CheckForUpdatesAsync(gameInstance, false);
             }
 
-            // Null counts as a value here, so a request without a modding folder clears one that
-            // is set, and this block then runs.
-            if (change.ModdingFolderPath != gameInstance.PreferenceModdingFolderPath)
+            // A request without a modding folder keeps the current one, so this block does not run.
+            if (change.ModdingFolderPath is not null && change.ModdingFolderPath != gameInstance.PreferenceModdingFolderPath)
             {
                 // Addons are removed before the folder changes and sections are rebuilt after, so
                 // nothing from the old folder is kept.
