@@ -65,6 +65,13 @@ namespace Dratavo.Plugin.API.Handlers.IO
             {
                 request.Callback(new CallbackResult(false, "Failed uploading file: " + uploadFileArgs.FilePath, FileSystemErrorReason.GeneralError.ToString()));
             }
+            finally
+            {
+                if (uploadFileArgs.OperationId != null)
+                {
+                    _operationRepository.TryRemove(uploadFileArgs.OperationId, out _);
+                }
+            }
         }
     }
 }
