@@ -93,9 +93,9 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
 
 		private void SaveInstance(string instanceId)
 		{
-			// Guid.Parse throws on an id that is not a GUID, so the modpack repository is then
-			// never saved and no callback is sent.
-			if (_gameInstanceRepository.TryGet(Guid.Parse(instanceId), out _))
+			// An id that is not a GUID names no game instance, so only the modpack repository is
+			// then checked.
+			if (Guid.TryParse(instanceId, out var gameInstanceId) && _gameInstanceRepository.TryGet(gameInstanceId, out _))
 			{
 				_gameInstanceRepository.SaveToDisk();
 			}
