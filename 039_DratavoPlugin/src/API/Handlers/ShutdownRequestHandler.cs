@@ -27,13 +27,19 @@ namespace Dratavo.Plugin.API.Handlers
         protected override async Task Handle(ShutdownRequest request, CancellationToken cancellationToken)
         {
             // Analytics are sent before Dispose, while the services they rely on still exist. If
-            // the send throws, Dispose is skipped. Before init the network manager is not
+            // the send throws, Dispose still runs. Before init the network manager is not
             // set up, so nothing is sent.
-            if (_initializationService.IsInitialized)
+            try
             {
-                await _reusedDiskSizeCollector.SendAnalyticsAsync();
+                if (_initializationService.IsInitialized)
+                {
+                    await _reusedDiskSizeCollector.SendAnalyticsAsync();
+                }
             }
-            _garreVikWrapper.Dispose();
+            finally
+            {
+                _garreVikWrapper.Dispose();
+            }
         }
     }
 }
