@@ -1149,7 +1149,7 @@ namespace Dratavo.Plugin {
       // Lowercase "gameinstance" is part of the payload contract and differs from the
       // "gameInstance" used by the scan events.
       onGameInstanceAddonDetected?.Invoke(new {
-        gameinstance = addon.GameInstance?.ToGameInstanceModel(),
+        gameinstance = addon?.GameInstance?.ToGameInstanceModel(),
         addon = detected
       });
     }
