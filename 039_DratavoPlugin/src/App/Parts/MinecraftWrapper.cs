@@ -302,7 +302,7 @@ namespace Dratavo.Plugin.App.Parts
                 LaunchVanillaMinecraftTask task = new LaunchVanillaMinecraftTask(null, terminateRunningProcesses);
                 // The launch runs synchronously on the calling thread, so this method returns only
                 // after the launch task ends.
-                TaskEx.TryRun(() => task.RunSynchronously());
+                task.RunSynchronously();
             }
             catch (InstallTaskCancelledException)
             {
@@ -320,7 +320,7 @@ namespace Dratavo.Plugin.App.Parts
             try
             {
                 MinecraftRepairInstallTask task = new MinecraftRepairInstallTask(null);
-                TaskEx.TryRun(() => task.RunSynchronously());
+                task.RunSynchronously();
             }
             catch (InstallTaskCancelledException)
             {
@@ -617,7 +617,7 @@ namespace Dratavo.Plugin.App.Parts
                 throw new Exception("Minecraft Instance not found");
             }
             LaunchMinecraftTask task = new LaunchMinecraftTask(null, instance, data.IsOffline, data.TerminateRunningProcesses);
-            TaskEx.TryRun(() => task.RunSynchronously());
+            task.RunSynchronously();
         }
 
         private static string getLaunchInstanceErrorMessage(bool isOffline, InstallTaskFailedException ex)
