@@ -147,8 +147,8 @@ namespace Dratavo.Plugin.App.Services
             }
 
             var settings = _electronSettingsManager.Settings;
-            // Settings is not null-checked here, unlike the other updates.
-            if (appContentPath == settings.AddonSettings.AppContentPath)
+            // Settings is null-checked here, like the other updates.
+            if (settings is null || appContentPath == settings.AddonSettings.AppContentPath)
             {
                 return;
             }
