@@ -71,9 +71,9 @@ namespace Dratavo.Games.Wow.Versions
 			List<ClientEnvironmentOverride> list = new List<ClientEnvironmentOverride>();
 			try
 			{
-				// If the JSON has no "clientEnvironments" array, the list comes back null and the
-				// loop below throws.
-				list = JsonConvert.DeserializeObject<ClientEnvironmentOverride.ClientEnvironments>(gameConfig.ToString()).ClientEnvironmentsOverrides;
+				// If the JSON has no "clientEnvironments" array, the list comes back null and is
+				// treated as empty.
+				list = JsonConvert.DeserializeObject<ClientEnvironmentOverride.ClientEnvironments>(gameConfig.ToString()).ClientEnvironmentsOverrides ?? new List<ClientEnvironmentOverride>();
 			}
 			catch (System.Exception exception)
 			{
@@ -82,7 +82,7 @@ namespace Dratavo.Games.Wow.Versions
 			}
 			foreach (ClientEnvironmentOverride item in list)
 			{
-				// Only the branch is checked; a null path would make the path indexer throw.
+				// Only the branch is checked; an entry without a path is not added to the path map.
 				if (string.IsNullOrWhiteSpace(item.Branch))
 				{
 					_logger.Warn("Skipping invalid override entry");
@@ -97,7 +97,10 @@ namespace Dratavo.Games.Wow.Versions
 				ClientEnvironment clientEnvironment = new ClientEnvironment(item.Name, item.FriendlyName, item.Path, item.Branch, byFlavorType);
 				// A later entry with the same branch or path replaces an earlier one.
 				_overrideEnvironmentsByBranch[item.Branch] = clientEnvironment;
-				_overrideEnvironmentsByPath[item.Path] = clientEnvironment;
+				if (item.Path != null)
+				{
+					_overrideEnvironmentsByPath[item.Path] = clientEnvironment;
+				}
 			}
 		}
 	}

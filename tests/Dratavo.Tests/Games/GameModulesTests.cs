@@ -138,6 +138,22 @@ namespace Dratavo.Tests.Games
         }
 
         [Fact]
+        public void WowEnvironmentOverridesOfTheGameConfigAddToTheBuiltInTable()
+        {
+            ClientEnvironmentsRepository Repository(string gameConfig)
+            {
+                var settings = new Mock<ISettingsRepository>();
+                settings.Setup(s => s.GetGameSettings(1)).Returns(new GameSettings { GameID = 1, GameConfig = gameConfig });
+                return new ClientEnvironmentsRepository(settings.Object, GameFolder.Logger);
+            }
+
+            Assert.Equal(FlavorType.ClassicEra, Repository("{}").GetByPath("_classic_era_").Flavor.FlavorType);
+            var custom = Repository("{\"clientEnvironments\":[{\"name\":\"Custom\",\"branch\":\"wow_custom\",\"flavorType\":2}]}");
+            Assert.Equal(FlavorType.ClassicEra, custom.GetByBranch("wow_custom").Flavor.FlavorType);
+            Assert.Equal(FlavorType.Retail, custom.GetByPath("_ptr_").Flavor.FlavorType);
+        }
+
+        [Fact]
         public void TheGameVersionIsTheFileVersionOfTheGamesExecutable()
         {
             using var folder = new GameFolder();
