@@ -175,11 +175,15 @@ namespace Dratavo.Games.Wow
 		}
 
 		/// <summary>
-		/// The first file in enumeration order whose name matches wins; this throws if the folder
-		/// does not exist.
+		/// The first file in enumeration order whose name matches wins; a folder that does not
+		/// exist gives null.
 		/// </summary>
 		private static FlavorType? ExtractFlavorStringFromProcess(DirectoryInfo installPath)
 		{
+			if (!installPath.Exists)
+			{
+				return null;
+			}
 			foreach (FileInfo item in installPath.EnumerateFiles())
 			{
 				foreach (KeyValuePair<string[], FlavorType> item2 in FlavorByFile.kWoWProcessesToFlavorsMappings)

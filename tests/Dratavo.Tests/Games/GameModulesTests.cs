@@ -134,6 +134,7 @@ namespace Dratavo.Tests.Games
             Assert.Equal(FlavorType.ClassicMistsOfPandaria, Flavor(f => { }, "_classic_"));
             Assert.Equal(FlavorType.ClassicEra, Flavor(f => f.File("WowClassic.exe")));
             Assert.Equal(FlavorType.Retail, Flavor(f => { }));
+            Assert.Equal(FlavorType.Retail, Flavor(f => Directory.Delete(Path.Combine(f.Root, "gone")), "gone"));
             Assert.Null(Flavor(f => { }, gameId: 2));
         }
 
