@@ -26,9 +26,11 @@ namespace Dratavo.Games.StardewValley.Services {
         /// </summary>
         public void Detect(string path) {
             var exeFileName = "";
-            // Every non-macOS platform, Linux included, is checked for the Windows file name here.
+            // Linux is checked for its own file name, without the Windows extension.
             if (_platformResolver.IsMacOS()) {
                 exeFileName = Path.Combine(path, StardewValleyConstants.SMAPIMacOSFileName);
+            }else if (_platformResolver.IsLinux()) {
+                exeFileName = Path.Combine(path, StardewValleyConstants.SMAPILinuxFileName);
             }else{
                 exeFileName = Path.Combine(path, StardewValleyConstants.SMAPIWindowsFileName);
             }

@@ -236,7 +236,7 @@ namespace Dratavo.Tests.Api
                 container.Resolve<Dratavo.Domain.Games.Prerequisites.IGamePrerequisiteDetectorFactory>());
 
             var missing = service.CheckGamePrerequisites(guid.ToString());
-            folder.File("StardewModdingAPI.exe");
+            folder.File("StardewModdingAPI");
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder.Root, "smapi-internal"));
             var installed = service.CheckGamePrerequisites(guid.ToString());
 

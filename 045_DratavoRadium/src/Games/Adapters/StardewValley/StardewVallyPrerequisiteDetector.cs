@@ -38,9 +38,9 @@ namespace Dratavo.Radium.Games.Adapters.StardewValley
         public void Detect(string path)
         {
             string smapiExecutableFile;
-            // Any platform that is not macOS, Linux included, falls through to the Windows
-            // executable name.
-            if (_platformResolver.IsMacOS())
+            // Linux uses the same extensionless executable name as macOS; any other platform
+            // falls through to the Windows executable name.
+            if (_platformResolver.IsMacOS() || _platformResolver.IsLinux())
             {
                 smapiExecutableFile = Path.Combine(path, StardewValleySpecs.SMAPIMacOSFileName);
             }
