@@ -83,8 +83,8 @@ namespace Dratavo.Compression.Zip
 			{
 				prefix = prefix.Substring(0, (prefix.Length - 1));
 			}
-			// For example, "foo/bar" becomes "foo/bar/\*".
-			prefix += $"{forwardSlash}{backslash}*"; // ensures prefix "foo/bar" would match "foo/bar/baz" but not "foo/barbeque/foo.txt"
+			// For example, "foo/bar" becomes "foo/bar/*".
+			prefix += $"{forwardSlash}{asterisk}"; // ensures prefix "foo/bar" would match "foo/bar/baz" but not "foo/barbeque/foo.txt"
 
 			var output = RunZipCommand(workingDirectory: null, timeout: OneMinuteTimeout, args: new[]
 				{

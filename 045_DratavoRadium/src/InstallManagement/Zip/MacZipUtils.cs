@@ -75,9 +75,9 @@ namespace Dratavo.Radium.InstallManagement.Zip
         prefix = prefix.Substring(0, prefix.Length - 1);
       }
 
-      // Targets the entries under that folder: "plugins" becomes "plugins/\*". No shell is
-      // involved, so the backslash reaches zip unchanged.
-      prefix += "/\\*";
+      // Targets the entries under that folder: "plugins" becomes "plugins/*". No shell is
+      // involved, so zip itself expands the wildcard.
+      prefix += "/*";
       var output = RunZipCommand(null, OneMinuteTimeout, zip.FullName, "-d", prefix);
       ThrowIfFailed(string.Format("Failed deleting entries from zip file '{0}' with prefix '{1}'", zip.FullName, prefix), output, ZipType.Zip);
     }
