@@ -253,7 +253,7 @@ namespace Dratavo.Radium.AddonSync
                 try
                 {
                     // Returns null on any failure, which the rediscovery in SyncedGameInstance
-                    // does not guard against.
+                    // treats as no match.
                     return SyncManager.Instance.GetSyncedGameInstancesByGame(GameInstance.GameTypeID);
                 }
                 catch (Exception e)
@@ -291,7 +291,7 @@ namespace Dratavo.Radium.AddonSync
 
                     // Rediscovery matches on both the game instance GUID and this computer's ID,
                     // so a group listing the same instance from another computer is not picked up.
-                    SyncedGameInstance game = SyncedGameInstances.FirstOrDefault(p => { return p.Computers.Exists(c => { return c.InstanceGuid == GameInstance.Guid.ToString() && c.ComputerId == SyncManager.Instance.ComputerID; }); });
+                    SyncedGameInstance game = SyncedGameInstances?.FirstOrDefault(p => { return p.Computers.Exists(c => { return c.InstanceGuid == GameInstance.Guid.ToString() && c.ComputerId == SyncManager.Instance.ComputerID; }); });
                     if (game != null)
                     {
                         _syncProfileID = game.InstanceId;
@@ -660,9 +660,12 @@ namespace Dratavo.Radium.AddonSync
             await SyncManager.Instance.UpdateCacheAsync(false);
 
             SyncedGameInstance syncedGameInstance = SyncedGameInstance;
+            if (syncedGameInstance == null)
+            {
+                return AddonSyncResult.NotReady;
+            }
 
-            // SyncedGameInstance may be null here if the group vanished since IsReady was checked;
-            // the project list is refreshed so file lookups below can resolve.
+            // The project list is refreshed so file lookups below can resolve.
             List<int> projectIds = syncedGameInstance.Addons.Select(p => p.AddonId).ToList();
 
             await BadServiceLocator.Instance.ProjectRepository.UpdateProjectsAsync(projectIds, false);
