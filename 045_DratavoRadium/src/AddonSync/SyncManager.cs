@@ -153,6 +153,7 @@ namespace Dratavo.Radium.AddonSync
                         // The whole list is replaced, so instances removed on the server drop out
                         // of the cache.
                         mSyncedGameInstances = result.ToList();
+                        mCacheDate = DateTime.UtcNow;
 
                         //Find the Game Instances under the current device.
                         var gameInstanceGroups = mSyncedGameInstances.Where(p => p.Computers.Exists(q => q.ComputerName == Environment.MachineName));
@@ -162,8 +163,8 @@ namespace Dratavo.Radium.AddonSync
                         SyncedComputer computer = gameInstanceGroups.Select(p => p.Computers.FirstOrDefault(q => q.ComputerName == Environment.MachineName)).FirstOrDefault();
                         if (computer != null)
                         {
-                            // The cache date is never set on this path, so the ten-second guard
-                            // only applies once mCacheDate is assigned.
+                            // The cache date is set when the list is replaced, so the ten-second
+                            // guard applies whether or not this machine is found.
                             mComputerID = computer.ComputerId;
                         }
                     }
