@@ -150,7 +150,8 @@ namespace Dratavo.Radium.Addons
                 return;
             }
 
-            ProcessRemoteItems(ares);
+            if (ares != null)
+                ProcessRemoteItems(ares);
 
             // The event reason follows the forceUpdate flag, not how many items came back.
             if (forceUpdate)
