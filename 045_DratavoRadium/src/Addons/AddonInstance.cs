@@ -1252,7 +1252,9 @@ namespace Dratavo.Radium.Addons
                 }
 
                 var manifestRelativePath = module.Foldername.Replace("DratavoMod/", "");
-                var manifestPath = "";
+                // The manifest is kept in the game's ModData folder, where the CMOD2 scanner reads it;
+                // the files it lists are relative to the mod folder.
+                var manifestPath = Path.Combine(InstallManagement.Cmod2.CmodUtils.GetModDataFolder(this.GameInstance.Game.Name), manifestRelativePath);
                 if (!File.Exists(manifestPath))
                     return;
 
