@@ -247,7 +247,7 @@ namespace Dratavo.Radium.Addons
 			get
 			{
 				return GameDatabase.Instance.Games.Where(g =>
-					GameInstanceDatabase.Instance.EnabledGamesInstances.Any(i => (i.Game != null && i.Game.ID == g.ID) || GameManager.Instance.IsGameDetected(g.ID)));
+					GameManager.Instance.IsGameDetected(g.ID) || GameInstanceDatabase.Instance.EnabledGamesInstances.Any(i => i.Game != null && i.Game.ID == g.ID));
 			}
 		}
 
@@ -316,9 +316,8 @@ namespace Dratavo.Radium.Addons
 			// A category Id of 0 means no category restriction.
 			if (selectedCategory != null && selectedCategory.Id != 0)
 			{
-				// Reads Categories without a null check here, while the search step below does
-				// check it.
-				if (addon.Categories.Select(c => c.Id).All(id => id != selectedCategory.Id))
+				// An addon with no category list is excluded by a category restriction.
+				if (addon.Categories == null || addon.Categories.Select(c => c.Id).All(id => id != selectedCategory.Id))
 				{
 					return false;
 				}
