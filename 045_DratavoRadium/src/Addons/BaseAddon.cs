@@ -57,11 +57,11 @@ namespace Dratavo.Radium.Addons
 			{
 				var mod = this.Mod;
 
-				// When the mod has a non-empty name, the parent's name wins over the name given at
+				// When the mod has a non-empty name, the mod's name wins over the name given at
 				// construction.
 				if (!string.IsNullOrEmpty(mod?.Name))
 				{
-					return this.ParentAddon.Name;
+					return mod.Name;
 				}
 
 				return _name;
