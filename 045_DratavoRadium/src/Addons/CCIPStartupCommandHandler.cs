@@ -64,7 +64,7 @@ namespace Dratavo.Radium.Addons
 		{
 			try
 			{
-				if (commandText.StartsWith(CCIPExtension))
+				if (commandText.EndsWith(CCIPExtension))
 				{
 					Logger.Info("Command text is a .CCIP editorial pack. " + commandText);
 
