@@ -88,10 +88,10 @@ namespace Dratavo.Radium.Addons
                 registryProtocolClientBasePath.TryDeleteSubKey("shell");
                 registryProtocolClientBasePath.SetValue("", "Properties");
 
-                // Gets the bare executable path with no "%1", unlike the ccip verb below, which
-                // passes the file with a --ccip switch.
+                // Gets the quoted executable path with "%1", like the ccip verb below, which
+                // also passes the file but with a --ccip switch.
                 registryProtocolClientBasePath.OpenOrCreateSubKey(@"open\command", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.SetValue)
-                    .SetValue("", ExecutablePath);
+                    .SetValue("", ExecutableCommandValue);
                 registryProtocolClientBasePath.OpenOrCreateSubKey(@"ccip\command", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.SetValue)
                     .SetValue("", CCIPExecutableCommandValue);
 
