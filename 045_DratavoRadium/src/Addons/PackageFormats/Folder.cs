@@ -178,9 +178,17 @@ namespace Dratavo.Radium.Addons.PackageFormats
 
 				// Include files are expanded only after all files are listed, so the Contains
 				// check can skip files already matched directly.
+				var directMatchCount = matchingFileList.Count;
 				foreach (var includeFile in includeFileList)
 				{
 					ProcessIncludeFile(game, matchingFileList, includeFile, section);
+				}
+
+				// CMOD2 and CTOC sections keep only the direct matches, not the include files walked.
+				if (section.PackageType == GameSectionPackageMapPackageType.Cmod2
+				||  section.PackageType == GameSectionPackageMapPackageType.Ctoc)
+				{
+					matchingFileList.RemoveRange(directMatchCount, matchingFileList.Count - directMatchCount);
 				}
 
 				return matchingFileList;
@@ -210,14 +218,10 @@ namespace Dratavo.Radium.Addons.PackageFormats
 					return;
 				}
 
-				// CMOD2 and CTOC sections do not add the include file itself but still follow its
-				// includes. Those files are never added, so cycles in those sections are not
-				// stopped by the Contains check.
-				if (section.PackageType != GameSectionPackageMapPackageType.Cmod2
-				&&  section.PackageType != GameSectionPackageMapPackageType.Ctoc)
-				{
-					matchingFileList.Add(pIncludeFile.FullName);
-				}
+				// CMOD2 and CTOC sections do not keep the include file itself but still follow its
+				// includes. It is listed while walking so the Contains check stops cycles, and
+				// GetMatchingFiles drops it afterwards for those sections.
+				matchingFileList.Add(pIncludeFile.FullName);
 
 				if (game.FileParsingRules.Count() == 0)
 				{
