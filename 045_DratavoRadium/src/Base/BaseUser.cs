@@ -53,6 +53,7 @@ namespace Dratavo.Radium.Base
             set
             {
                 SetField(ref _gameId, value);
+                _game = null;
 
                 // The status text and game image both derive from the game, so a new game ID must
                 // notify them even though their own setters are not called.
