@@ -360,7 +360,7 @@ namespace Dratavo.Radium.BugReporting
             foreach (var adapater in SystemInformationUtility.GetDisplayAdapaters())
             {
                 // Adapter memory is shown in MB; for example 4294967296 bytes gives 4096.
-                sysDetails += R.Display_Adapter_ + string.Format(R.Drv__0__Mem__1__MB_Date_Version__2___3__RAMDAC__4_____5__BIOS__6_____, adapater.DriverDescription.Trim(' '), adapater.Memory / 1024 / 1024, adapater.DriverDate, adapater.DriverVersion, adapater.BIOSVersion) + Environment.NewLine;
+                sysDetails += R.Display_Adapter_ + string.Format(R.Drv__0__Mem__1__MB_Date_Version__2___3__RAMDAC__4_____5__BIOS__6_____, adapater.DriverDescription.Trim(' '), adapater.Memory / 1024 / 1024, adapater.DriverDate, adapater.DriverVersion, string.Empty, string.Empty, adapater.BIOSVersion) + Environment.NewLine;
             }
 
             sysDetails += R.Install_Data_ + SystemInformationUtility.GetInstallData() + Environment.NewLine;
