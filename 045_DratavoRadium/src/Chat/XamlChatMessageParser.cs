@@ -189,8 +189,15 @@ namespace Dratavo.Radium.Chat
                             // Link text is sanitized for display, but the URI is built from the
                             // raw text. A URI outside the allowed schemes leaves NavigateUri null,
                             // so clicking does nothing.
-                            Uri linkUri = new UriBuilder(text).Uri;
-                            if (IsWebScheme(linkUri))
+                            Uri linkUri = null;
+                            try
+                            {
+                                linkUri = new UriBuilder(text).Uri;
+                            }
+                            catch (UriFormatException)
+                            {
+                            }
+                            if (linkUri != null && IsWebScheme(linkUri))
                             {
                                 link.NavigateUri = linkUri;
                             }
