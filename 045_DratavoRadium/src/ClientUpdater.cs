@@ -199,11 +199,14 @@ namespace Dratavo.Radium
                             Dratavo.Logging.Logger.Error("[Updating] Integrity check failed, hash mismatch:" + file.Name, new { Filename = file.Name, FileHash = fileHash, ServerHash = file.Hash });
                         }
 
-                        FileIntegrity.FileIntegrityDatabase.Instance.AddOrReplace(new FileIntegrity.FileIntegrityCheck()
+                        if (file.Hash == fileHash)
                         {
-                            Filename = file.Name,
-                            LastScanTime = System.DateTime.UtcNow
-                        });
+                            FileIntegrity.FileIntegrityDatabase.Instance.AddOrReplace(new FileIntegrity.FileIntegrityCheck()
+                            {
+                                Filename = file.Name,
+                                LastScanTime = System.DateTime.UtcNow
+                            });
+                        }
                     }
                 }
 
