@@ -42,9 +42,9 @@ namespace Dratavo.Radium.Collections
 
 		public T[] Items
 		{
-			// Exchanging the field with itself returns the current array under a full fence, so
+			// A volatile read returns the current array without writing the field, so
 			// readers always see a whole array published by HandleRefresh.
-			get { return Interlocked.Exchange(ref ViewItems, ViewItems); }
+			get { return Volatile.Read(ref ViewItems); }
 			private set { Interlocked.Exchange(ref ViewItems, value); }
 		}
 
