@@ -214,7 +214,7 @@ namespace Dratavo.Radium.Collections
 
         private static bool CanCompare<TValue>()
         {
-            return typeof(IComparable).IsAssignableFrom(typeof(TValue));
+            return typeof(IComparable).IsAssignableFrom(Nullable.GetUnderlyingType(typeof(TValue)) ?? typeof(TValue));
         }
 
         /// <summary>
