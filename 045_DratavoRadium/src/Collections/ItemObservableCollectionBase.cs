@@ -670,8 +670,11 @@ public abstract class ItemObservableCollectionBase<T> : IList<T>, ICollection<T>
 	{
 		using (WriteLock())
 		{
+			if (!_deferEvents)
+			{
+				_wasDeferred = false;
+			}
 			_deferEvents = true;
-			_wasDeferred = false;
 			return _endDefer ?? (_endDefer = new DisposeAction(EndDefer));
 		}
 	}
