@@ -322,6 +322,11 @@ namespace Dratavo.Radium.Collections {
 		}
 
 		protected override void InsertItem(int index, TItem item) {
+			int existingIndex;
+			var newKey = this._keySelector(item);
+			if(this._dictionary.TryGetValue(newKey, out existingIndex) && (!this.CheckForKeyChanges || this.Comparer.Equals(newKey, this._keySelector(this.Items[existingIndex])))) {
+				throw new ArgumentException("duplicate key");
+			}
 			// update items
 			base.InsertItem(index, item);
 			// update keys
@@ -351,10 +356,10 @@ namespace Dratavo.Radium.Collections {
 			// update dictionary
 			for(int i = index; i < nextIndex; i++) {
 				// The second argument counts down with each key placed; after the loop count is
-				// zero, so the returned value is zero rather than the number inserted.
+				// zero, so the returned value is taken from the inserted range instead.
 				this.InsertItemKey(i, count--);
 			}
-			return count;
+			return nextIndex - index;
 		}
 
 		protected override void RemoveItem(int index) {
@@ -436,8 +441,8 @@ namespace Dratavo.Radium.Collections {
 				var key = this._keySelector(this.Items[i]);
 				// With deduplication, later items with a repeated key are left out of the index
 				// but stay in Items, so only the first one can be found by key.
+				this._keys.Add(key);
 				if((deduplicateItems && this._dictionary.ContainsKey(key)) == false) {
-					this._keys.Add(key);
 					this._dictionary.Add(key, i);
 				}
 			}
