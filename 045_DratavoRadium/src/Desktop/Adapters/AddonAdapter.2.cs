@@ -90,7 +90,7 @@ namespace Dratavo.Radium.Desktop.Adapters
 			// Addon instances whose name contains "repentance" (any case) are dropped before
 			// queuing. A null list becomes an empty array, so the merge step can always SelectMany
 			// over it.
-			var evt = new AddonInstancesChangedEventArgs(reason, gameInstanceID, addedOrUpdatedAddonInstances?.Where(a => !a.Name.Contains("repentance", StringComparison.InvariantCultureIgnoreCase))?.ToArray() ?? new AddonInstanceInfo[0], removedAddonIDs, null);
+			var evt = new AddonInstancesChangedEventArgs(reason, gameInstanceID, addedOrUpdatedAddonInstances?.Where(a => !a.Name.Contains("repentance", StringComparison.InvariantCultureIgnoreCase))?.ToArray() ?? new AddonInstanceInfo[0], removedAddonIDs ?? new int[0], null);
 			_addonInstanceEventBatcher.Enqueue(evt);
 		}
 
