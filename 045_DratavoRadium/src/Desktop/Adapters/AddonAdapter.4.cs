@@ -258,9 +258,9 @@ namespace Dratavo.Radium.Desktop.Adapters
             if (gameVersion != null)
             {
                 // This runs before the null check below, so a null addons array with a game
-                // version throws here. It also reads ParentAddOn without a null check, even though
-                // OrderAddons later drops addons that have none.
-                addons = addons.Where(a => a.ParentAddOn.SupportsGameVersion(gameVersion)).ToArray();
+                // version throws here. Addons without parent data are dropped here, as OrderAddons
+                // would drop them later anyway.
+                addons = addons.Where(a => a.ParentAddOn != null && a.ParentAddOn.SupportsGameVersion(gameVersion)).ToArray();
             }
 
             /// Make sure we have addons at a minimum
