@@ -119,14 +119,15 @@ namespace Dratavo.Radium.Desktop.Adapters
                 // wait on that same renewal.
                 if ( !_renewing )
                 {
-                    RaiseRequestRenewToken();
-                    // The event handlers run while the lock is held, before the flag is set.
+                    // The event handlers run while the lock is held, after the flag is set.
                     _renewing = true;
+                    RaiseRequestRenewToken();
                 }
 
                 // This waits at most 5000 ms for a pulse. If RenewTokenCompleted does not arrive
                 // in that time, the call returns false.
-                Monitor.Wait( _renewToken, 5000 );
+                if ( _renewing && !Monitor.Wait( _renewToken, 5000 ) )
+                    _renewing = false;
 
                 return this._renewSuccessful;
             }
