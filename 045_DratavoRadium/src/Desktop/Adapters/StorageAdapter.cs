@@ -271,6 +271,8 @@ namespace Dratavo.Radium.Desktop.Adapters
                 Logger.Warn("External Write detected. Writing current settings over the top of the new file");
                 return;
             }
+            // The file written below is our own, so a later save is not taken as an outside edit.
+            InternalWrite = true;
             var oldSettings = _settings;
             try
             {
