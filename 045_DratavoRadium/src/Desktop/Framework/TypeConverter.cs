@@ -62,7 +62,7 @@ namespace Dratavo.Radium.Desktop.Framework
                 {
                     // The JValue is rendered as text and re-entered, so it follows the enum or
                     // string paths above.
-                    return ConvertType(jValueSource.ToString(), conversionType);
+                    return ConvertType(jValueSource.ToString(System.Globalization.CultureInfo.InvariantCulture), conversionType);
                 }
                 
                 if(conversionType.IsGenericType)
@@ -89,9 +89,9 @@ namespace Dratavo.Radium.Desktop.Framework
                             foreach(object item in collection)
                             {
                                 JToken itemAsToken = item as JToken;
-                                // JSON tokens are turned into text first so each element goes
-                                // through the string or enum parsing paths.
-                                object newStrItem = itemAsToken != null ? itemAsToken.ToString() : item;
+                                // JSON tokens are passed on as they are, so each element goes
+                                // through the JObject or JValue paths.
+                                object newStrItem = itemAsToken != null ? (object)itemAsToken : item;
                                 list.Add(ConvertType(newStrItem, sourceType));
                             }
                             
