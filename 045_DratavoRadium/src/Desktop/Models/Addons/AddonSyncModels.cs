@@ -136,8 +136,8 @@ namespace Dratavo.Radium.Desktop.Models.Addons
 		/// <param name="profile"></param>
 		public AddonSyncProfileInfo(CSyncProfile profile)
 		{
-			// LastBackupFingerprint, LastBackupScreenWidth, LastBackupScreenHeight and GameID are
-			// never assigned here, so they serialize with their defaults (0) for every profile.
+			// LastBackupFingerprint, LastBackupScreenWidth, LastBackupScreenHeight and GameID come
+			// from the synced game instance and serialize as 0 when there is none.
 			var model = profile.SyncedGameInstance;
 
 			GameInstanceGuid = profile.GameInstanceGuid;
@@ -157,6 +157,10 @@ namespace Dratavo.Radium.Desktop.Models.Addons
 			// SyncedGameInstance may be null; every field read from it (date, ID, name, computers)
 			// falls back to 0 or null so the constructor never dereferences a missing instance.
 			LastBackupDate = (model != null) ? Math.Max(model.LastBackupDate.ToUnixMs(), 0) : 0;
+			LastBackupFingerprint = (model != null) ? model.LastBackupFingerprint : 0;
+			LastBackupScreenWidth = (model != null) ? model.LastBackupScreenWidth : 0;
+			LastBackupScreenHeight = (model != null) ? model.LastBackupScreenHeight : 0;
+			GameID = (model != null) ? model.GameID : 0;
 			DisplayLastBackupDate = profile.DisplayLastBackupDate;
 			// DisplayLastSyncDate is assigned a second time with the same source value; the
 			// earlier assignment already set it.
