@@ -73,14 +73,14 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
         }
 
         /// <summary>
-        /// Gets a list of the fixed drives in the system whose volume label is "/"
+        /// Gets a list of the fixed drives in the system that are ready
         /// </summary>
         /// <returns></returns>
         private List<DriveInfo> GetDrivesInfo()
         {
-            // Only fixed drives whose volume label is exactly "/" are kept. Reading VolumeLabel
-            // can throw for a drive that is not ready, and that exception is not caught here.
-            return DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Fixed && x.VolumeLabel == "/").ToList();
+            // Only fixed drives that are ready are kept, so drives that are not ready are
+            // skipped here rather than throwing later.
+            return DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Fixed && x.IsReady).ToList();
         }
 
         /// <summary>
