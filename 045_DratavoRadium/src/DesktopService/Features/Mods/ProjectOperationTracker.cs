@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.Domain.Events;
 using Dratavo.Domain.Events.Operation;
@@ -21,18 +22,19 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
         public async Task TrackProjectInstallAsync(ProjectOperationContext operationContext, IInstallTask task,
             bool update = false)
         {
-            var inProgressEventPublished = false;
+            var inProgressEventPublished = 0;
             // Every token property change sends a progress event, and the first change also sends
             // a single InProgress status event.
             var propertyChangedHandler = new System.ComponentModel.PropertyChangedEventHandler(async (sender, e) =>
             {
+                var publishInProgress = Interlocked.CompareExchange(ref inProgressEventPublished, 1, 0) == 0;
                 await NotifyTaskProgress(operationContext, (InstallToken)sender, update);
 
-                if (!inProgressEventPublished)
+                if (publishInProgress && Volatile.Read(ref inProgressEventPublished) != 2)
                 {
                     // The flag is set before the await so that later changes that arrive while the
-                    // publish is still pending do not publish InProgress again.
-                    inProgressEventPublished = true;
+                    // publish is still pending do not publish InProgress again, and completion sets
+                    // it to 2 so that InProgress is not published after Completed.
                     await _eventBusService.Publish(new ProjectOperationChangedEvent(new ProjectOperationItem(
                         operationContext.OperationId,
                         operationContext.GameId, 
@@ -57,6 +59,7 @@ namespace Dratavo.Radium.DesktopService.Features.Mods
             completedHandler = async (args) =>
             {
                 task.Completed -= completedHandler;
+                Interlocked.Exchange(ref inProgressEventPublished, 2);
 
                 var token = task.Token;
                 if (token != null)
