@@ -76,6 +76,11 @@ namespace Dratavo.Radium.DesktopService.Features.Mods.Settings.Minecraft
                 ResolutionHeight = settings.ResolutionHeight.Value;
             }
 
+            if (settings.LauncherOverride != null)
+            {
+                LauncherOverride = settings.LauncherOverride;
+            }
+
             if (settings.LauncherVisibility.HasValue)
             {
                 LauncherVisibility = settings.LauncherVisibility.Value;
