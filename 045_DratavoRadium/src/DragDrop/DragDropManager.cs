@@ -231,6 +231,7 @@ namespace Dratavo.Radium.DragDrop
                 }
             };
             // The position is set before Show so the window first appears at the cursor.
+            new WindowInteropHelper(this.dragWindow).EnsureHandle();
             this.UpdateDragWindowPosition();
             this.dragWindow.Show();
         }
@@ -261,10 +262,17 @@ namespace Dratavo.Radium.DragDrop
                     return;
                 }
 
-                // The cursor position is in screen pixels. Subtracting the grab point keeps the
-                // preview under the same spot that was clicked.
-                this.dragWindow.Left = p.X - this.mouseRelativePosition.X;
-                this.dragWindow.Top = p.Y - this.mouseRelativePosition.Y;
+                // The cursor position is in screen pixels and is converted to device-independent
+                // units. Subtracting the grab point keeps the preview under the same spot that was clicked.
+                var point = new System.Windows.Point(p.X, p.Y);
+                var source = PresentationSource.FromVisual(this.dragWindow);
+                if (source != null && source.CompositionTarget != null)
+                {
+                    point = source.CompositionTarget.TransformFromDevice.Transform(point);
+                }
+
+                this.dragWindow.Left = point.X - this.mouseRelativePosition.X;
+                this.dragWindow.Top = point.Y - this.mouseRelativePosition.Y;
             }
         }
 
