@@ -70,8 +70,8 @@ namespace Dratavo.Chat.Processors
                 try
                 {
                     var dataBytes = client.DownloadData(url);
-                    // The bytes are decoded with the system's default ANSI code page, not UTF-8.
-                    var dataString = System.Text.Encoding.Default.GetString(dataBytes);
+                    // The bytes are decoded as UTF-8.
+                    var dataString = System.Text.Encoding.UTF8.GetString(dataBytes);
                     var instance = JsonConvert.DeserializeObject<T>(dataString);
                     return instance;
                 }
