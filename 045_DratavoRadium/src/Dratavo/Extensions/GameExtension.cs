@@ -107,6 +107,11 @@ namespace Dratavo.Extensions
 
         public static IEnumerable<FileInfo> GetAllSettingsFiles(this Game game, string rootPath, bool includeAllFiles)
         {
+            if (game.AddonSettingsStartingFolder == null)
+            {
+                yield break;
+            }
+
             var addonSettingsFolder = GetAddonSettingsFolder(rootPath, game);
             if (!addonSettingsFolder.Exists)
             {
