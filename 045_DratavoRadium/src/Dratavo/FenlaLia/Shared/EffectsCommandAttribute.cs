@@ -18,7 +18,7 @@ namespace Dratavo.FenlaLia.Shared
 		/// </summary>
 		public override object TypeId
 		{
-			get { return _commandName; }
+			get { return (object)_commandName ?? GetType(); }
 		}
 
 		public EffectsCommandAttribute()
