@@ -64,8 +64,8 @@ namespace Dratavo.FenlaLia.Shared
             var tb = new System.Windows.Controls.TextBlock();
             tb.Text = s.ToString();
             tb.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
-            _singleRowHeight = tb.DesiredSize.Height / 2; // Divide by 2 since two lines of text have been added
-            _characterWidth = tb.DesiredSize.Width / 26; // 26 is the amount of characters used
+            _singleRowHeight = tb.DesiredSize.Height; // The sample text holds no newline, so it fills a single line
+            _characterWidth = tb.DesiredSize.Width / s.Length; // s.Length is the amount of characters used
         }
 
 		#endregion
