@@ -80,9 +80,9 @@ namespace Dratavo.Radium.Extensions
                 latestFile = addon.DefaultFile;
                 if (gameVersion != null && !latestFiles.Contains(latestFile))
                 {
-                    // Falls back to the highest release SortIndex, oldest date first among equal
+                    // Falls back to the highest release SortIndex, newest date first among equal
                     // ranks.
-                    latestFile = latestFiles.OrderByDescending(f => f.ReleaseType.SortIndex()).ThenBy(f => f.FileDate).FirstOrDefault();
+                    latestFile = latestFiles.OrderByDescending(f => f.ReleaseType.SortIndex()).ThenByDescending(f => f.FileDate).FirstOrDefault();
                 }
             }
 
@@ -92,16 +92,16 @@ namespace Dratavo.Radium.Extensions
                 {
                     // The alternate is looked up only in LatestFiles; if it is not there, the main
                     // file is kept.
-                    AddOnFile alternateFile = addon.LatestFiles.FirstOrDefault(p => p.Id == latestFile.AlternateFileId);
+                    AddOnFile alternateFile = addon.LatestFiles == null ? null : addon.LatestFiles.FirstOrDefault(p => p.Id == latestFile.AlternateFileId);
                     if (alternateFile != null)
                         latestFile = alternateFile;
                 }
 
                 // Appends the chosen file to LatestFiles so later lookups by id find it; the list
                 // is replaced, not changed in place.
-                if (!addon.LatestFiles.Contains(latestFile))
+                if (addon.LatestFiles == null || !addon.LatestFiles.Contains(latestFile))
                 {
-                    var list = addon.LatestFiles.ToList();
+                    var list = addon.LatestFiles == null ? new List<AddOnFile>() : addon.LatestFiles.ToList();
                     list.Add(latestFile);
                     addon.LatestFiles = list;
                 }

@@ -149,10 +149,10 @@ namespace Dratavo.Radium.Mods
                 latestFile = addon.DefaultFile();
                 // When a version is given, the default file is kept only if it passed the filter;
                 // otherwise the filtered file with the highest release-type sort index wins, with
-                // ties going to the oldest.
+                // ties going to the newest.
                 if (gameVersion != null && latestFiles != null && !latestFiles.Contains(latestFile))
                 {
-                    latestFile = latestFiles.OrderByDescending(f => f.ReleaseType.SortIndex()).ThenBy(f => f.FileDate).FirstOrDefault();
+                    latestFile = latestFiles.OrderByDescending(f => f.ReleaseType.SortIndex()).ThenByDescending(f => f.FileDate).FirstOrDefault();
                 }
             }
 
@@ -165,7 +165,7 @@ namespace Dratavo.Radium.Mods
                 {
                     // Swaps an alternate file for the file it points to, but only if that file is
                     // already in the addon's latest files.
-                    var realFile = addon.LatestFiles.FirstOrDefault(p => p.Id == latestFile.AlternateFileId);
+                    var realFile = addon.LatestFiles == null ? null : addon.LatestFiles.FirstOrDefault(p => p.Id == latestFile.AlternateFileId);
                     if (realFile != null)
                     {
                         latestFile = realFile;
@@ -173,11 +173,11 @@ namespace Dratavo.Radium.Mods
                 }
 
                 // Ensure the latest file is available on the addon
-                if (!addon.LatestFiles.Contains(latestFile))
+                if (addon.LatestFiles == null || !addon.LatestFiles.Contains(latestFile))
                 {
                     // The selected file is added to the addon's list so later lookups can find it
                     // by reference.
-                    var files = addon.LatestFiles.ToList();
+                    var files = addon.LatestFiles == null ? new List<ModFile>() : addon.LatestFiles.ToList();
                     files.Add(latestFile);
                     addon.LatestFiles = files;
                 }

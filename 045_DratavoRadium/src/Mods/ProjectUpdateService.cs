@@ -181,7 +181,7 @@ namespace Dratavo.Radium.Mods
                 LogGetAddonFileResult(addon, "latestFile Null, acceptAny", releasePreference, gameVersion, alternatePreference, acceptAny, gameVersionTypeId, latestFiles, latestFile);
 
                 // With acceptAny, the project's default file is the fallback. If a version was
-                // given and the filtered list lacks that default, the oldest file of the
+                // given and the filtered list lacks that default, the newest file of the
                 // best-ranked release type in the filtered list is used instead.
                 latestFile = addon.DefaultFile();
 
@@ -189,7 +189,7 @@ namespace Dratavo.Radium.Mods
                 {
                     latestFile = latestFiles
                         .OrderByDescending(f => f.ReleaseType.SortIndex())
-                        .ThenBy(f => f.FileDate)
+                        .ThenByDescending(f => f.FileDate)
                         .FirstOrDefault();
                 }
             }
@@ -199,7 +199,7 @@ namespace Dratavo.Radium.Mods
                 // An AlternateFileId of zero means the file has no alternate.
                 if (alternatePreference && latestFile.AlternateFileId != 0)
                 {
-                    ProjectFile alternateFile = addon.LatestFiles.FirstOrDefault(p => p.Id == latestFile.AlternateFileId);
+                    ProjectFile alternateFile = addon.LatestFiles == null ? null : addon.LatestFiles.FirstOrDefault(p => p.Id == latestFile.AlternateFileId);
                     if (alternateFile != null)
                     {
                         // use alternate if available
@@ -209,9 +209,9 @@ namespace Dratavo.Radium.Mods
                 // Keeps the chosen file reachable through LatestFiles, for example when it came
                 // from the per-version lookup. Assigning a new list instead of adding to the
                 // current one leaves any list already handed out unchanged.
-                if (!addon.LatestFiles.Contains(latestFile))
+                if (addon.LatestFiles == null || !addon.LatestFiles.Contains(latestFile))
                 {
-                    var latestFilesClone = addon.LatestFiles.ToList();
+                    var latestFilesClone = addon.LatestFiles == null ? new System.Collections.Generic.List<ProjectFile>() : addon.LatestFiles.ToList();
                     latestFilesClone.Add(latestFile);
                     addon.LatestFiles = latestFilesClone;
                 }
