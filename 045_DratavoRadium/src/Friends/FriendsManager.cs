@@ -149,7 +149,8 @@ namespace Dratavo.Radium.Friends
 			{
 				// Count and TryDequeue are not atomic, and another thread may drain the queue
 				// between them, so a failed dequeue ends the loop instead of spinning.
-				while (this.queuedCommands.Count != 0)
+				int remaining = this.queuedCommands.Count;
+				while (remaining-- > 0 && this.queuedCommands.Count != 0)
 				{
 					global::Dratavo.Radium.Utilities.CommandProcessor.Command command = null;
 					if (!this.queuedCommands.TryDequeue(out command))
