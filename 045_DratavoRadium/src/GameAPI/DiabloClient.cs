@@ -36,7 +36,7 @@ namespace Dratavo.Radium.GameAPI
                 // e.g. "Foo#1234" becomes "foo-1234". A null tag throws and returns null through
                 // the catch.
                 battleTag = battleTag.ToLowerInvariant().Replace('#', '-');
-                var url = string.Format("http://{0}/d3/en/profile/{1}", this.Domain, battleTag);
+                var url = string.Format("http://{0}/api/d3/profile/{1}/", this.Domain, battleTag);
                 var html = this.GetWebData(url);
                 if (html == null)
                 {
