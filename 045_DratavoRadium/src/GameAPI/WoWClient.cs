@@ -182,7 +182,7 @@ namespace Dratavo.Radium.GameAPI
             {
                 // A profile without "thumbnail" throws a null reference here and yields null
                 // through the catch.
-                return this.avatarHome + profile.Value<string>("thumbnail").Replace("avatar.jpg", "profilemain.jpg") + this.GetAssetPath(profile).Replace("avatar.jpg", "-");
+                return this.avatarHome + profile.Value<string>("thumbnail").Replace("avatar.jpg", "profilemain.jpg") + "?" + this.GetAssetPath(profile).Replace("avatar.jpg", "-");
             }
             catch (Exception ex)
             {
@@ -207,7 +207,7 @@ namespace Dratavo.Radium.GameAPI
             {
                 // A missing "thumbnail" is concatenated as an empty string, so the result is still
                 // a URL.
-                return this.avatarHome + profile["thumbnail"] + this.GetAssetPath(profile);
+                return this.avatarHome + profile["thumbnail"] + "?" + this.GetAssetPath(profile);
             }
             catch (Exception ex)
             {
