@@ -74,9 +74,9 @@ namespace Dratavo.Radium.Games
         {
             foreach (var item in items)
             {
-                // The update delegate returns the stored game, so an existing Id keeps its old
-                // entry and the newly fetched copy is ignored.
-                _collection.AddOrUpdate(item.Id, item, (i, game) => game);
+                // The update delegate returns the fetched game, so an existing Id takes the newly
+                // fetched copy in place of its old entry.
+                _collection.AddOrUpdate(item.Id, item, (i, game) => item);
             }
 
             return true;
