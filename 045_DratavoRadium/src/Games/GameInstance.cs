@@ -2735,27 +2735,29 @@ namespace Dratavo.Radium.Games
     public class GameInstanceChangesNotifyAggregation : IDisposable
     {
       private readonly GameInstance<TSelf, TAddon> _gameInstance;
+      private readonly bool _isOuter;
       internal GameInstanceChangesNotifyAggregation(IGameInstance gameInstance)
       {
         _gameInstance = gameInstance as GameInstance<TSelf, TAddon>;
-        _gameInstance?.StartChanges();
+        _isOuter = _gameInstance?.StartChanges() ?? true;
       }
 
       public void Dispose()
       {
         // When the instance passed in is not this generic type, _gameInstance is null and Dispose
-        // throws.
-        _gameInstance.EndChanges();
+        // throws. A nested scope leaves the notification to the outer one.
+        if (_isOuter)
+          _gameInstance.EndChanges();
       }
     }
 
-    internal void StartChanges()
+    internal bool StartChanges()
     {
       // Aggregation is per managed thread. Changes raised on other threads are still notified
-      // immediately, and a nested BeginChange on the same thread discards the earlier collected
+      // immediately, and a nested BeginChange on the same thread adds to the outer scope's
       // reasons.
-      _notificationsAggregation[Thread.CurrentThread.ManagedThreadId]
-        = new GameInstanceChangesInfo();
+      return _notificationsAggregation.TryAdd(Thread.CurrentThread.ManagedThreadId,
+        new GameInstanceChangesInfo());
     }
 
     internal void EndChanges()

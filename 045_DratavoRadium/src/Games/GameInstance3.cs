@@ -829,10 +829,10 @@ namespace Dratavo.Radium.Games
 		public IDisposable BeginChange()
 		{
 			var threadId = Thread.CurrentThread.ManagedThreadId;
-			_notificationsAggregation[threadId] = new GameInstanceChangesInfo();
+			bool isOuter = _notificationsAggregation.TryAdd(threadId, new GameInstanceChangesInfo());
 			return new DisposeAction(() =>
 			{
-				if (_notificationsAggregation.TryRemove(threadId, out var changesInfo) && changesInfo.Reason.Count > 0)
+				if (isOuter && _notificationsAggregation.TryRemove(threadId, out var changesInfo) && changesInfo.Reason.Count > 0)
 				{
 					BadServiceLocator.Instance?.GameInstanceRepository?.NotifyGameInstanceChanged(this, changesInfo);
 				}
