@@ -101,8 +101,7 @@ namespace Dratavo.Radium.Games.GameInstanceGameAdapters.WorldOfWarcraft
 
 		private static String ExtractFlavorStringFromPath(DirectoryInfo installPath)
 		{
-			// A missing folder yields null here, but the bundle scan that follows calls
-			// GetDirectories on the same folder.
+			// A missing folder yields null here, and the bundle scan that follows does the same.
 			if(!installPath.Exists)
 			{
 				return null;
@@ -207,6 +206,11 @@ namespace Dratavo.Radium.Games.GameInstanceGameAdapters.WorldOfWarcraft
 		/// </summary>
 		private static String ExtractFlavorStringFromProcess(DirectoryInfo installPath)
 		{
+			if (!installPath.Exists)
+			{
+				return null;
+			}
+
 			var directories = installPath.GetDirectories();
 
 			foreach (var directory in directories)
