@@ -892,9 +892,16 @@ namespace Dratavo.Radium.Games
 
             _delegate?.OnGameInstanceScanComplete(completedInstance, e.ScanStatus, e.ShowNotificationOnComplete);
 
-            // The queue is looked up by the sender's runtime type. A chain started under another
-            // key, such as typeof(object), is not advanced from here.
+            // The queue is looked up by the sender's runtime type, unless a running chain for all
+            // types, keyed by typeof(object), holds this instance.
             Type type = sender.GetType();
+            List<IGameInstance> allTypesQueue;
+            if (_isChecking.TryGetValue(typeof(object), out bool allTypesChecking) && allTypesChecking
+                && _updateCheckQueues.TryGetValue(typeof(object), out allTypesQueue)
+                && allTypesQueue.Any(p => p.Guid == completedInstance.Guid))
+            {
+                type = typeof(object);
+            }
 
             List<IGameInstance> queue;
             if (!_updateCheckQueues.TryGetValue(type, out queue))
