@@ -168,13 +168,15 @@ namespace Dratavo.Radium.Games
 
             IsScanning = true;
 
+            var cancellationTokenSource = _cancellationTokenSource;
+
             await _exclusiveTaskScheduler.Run(() =>
             {
                 DetectGames(isComprehensive: true, storageDrives: storageDrives);
 
                 // A cancelled comprehensive scan stops here, before it initializes instances or
                 // starts full add-on scans. Those steps only run when detection has finished.
-                if (_cancellationTokenSource.IsCancellationRequested)
+                if (cancellationTokenSource.IsCancellationRequested)
                     return Task.CompletedTask;
 
                 var gameInstances = _gameInstanceRepository.EnabledGamesInstances;
@@ -193,14 +195,15 @@ namespace Dratavo.Radium.Games
                 }
 
                 return Task.CompletedTask;
-            }, _cancellationTokenSource.Token);
+            }, cancellationTokenSource.Token);
 
-            await _eventBusService.Publish(new GamesScanCompletedEvent(true, _cancellationTokenSource.IsCancellationRequested));
+            await _eventBusService.Publish(new GamesScanCompletedEvent(true, cancellationTokenSource.IsCancellationRequested));
 
-            // The source is cleared so the next DetectGames call creates a fresh one through the
-            // null-coalescing assignment. A source that was cancelled would otherwise cancel every
-            // later scan at once.
-            _cancellationTokenSource = null;
+            // The source is cleared so the next DetectGames call creates a fresh one through its
+            // null check. A source that was cancelled would otherwise cancel every
+            // later scan at once. A source that other work has since taken over is left alone.
+            if (_cancellationTokenSource == cancellationTokenSource)
+                _cancellationTokenSource = null;
             IsScanning = false;
 
             // The backing fields are reset directly, not through the properties, so clearing the
@@ -241,9 +244,10 @@ namespace Dratavo.Radium.Games
             }
 
             // An existing source is reused, so a comprehensive scan and any work started in
-            // between share one cancellation token. The source is only replaced when the async
-            // path nulls it or when GetOrRefreshCancellationToken runs.
-            _cancellationTokenSource = _cancellationTokenSource ?? new CancellationTokenSource();
+            // between share one cancellation token. The source is replaced when the async path
+            // nulls it, when GetOrRefreshCancellationToken runs, or when it is cancelled and idle.
+            if (_cancellationTokenSource == null || (_cancellationTokenSource.IsCancellationRequested && !IsScanning))
+                _cancellationTokenSource = new CancellationTokenSource();
 
             _eventBusService.Publish(new GamesScanStartedEvent(isComprehensive));
 

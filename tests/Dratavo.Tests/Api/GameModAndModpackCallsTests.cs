@@ -89,6 +89,32 @@ namespace Dratavo.Tests.Api
         }
 
         [Fact]
+        public async Task AQuickGameScanAfterAPathDetectionWasStoppedStillDetects()
+        {
+            var game = new Game();
+            typeof(Game).GetProperty(nameof(Game.Id)).SetValue(game, (int)GameId.StardewValley);
+            typeof(Game).GetProperty(nameof(Game.GameDetectionHints)).SetValue(game, new GameDetectionHint[0]);
+            var games = new Mock<IGameRepository>();
+            games.SetupGet(g => g.GamesSupportingAddons).Returns(new List<Game> { game });
+            var settings = new Mock<Dratavo.Domain.Settings.ISettingsRepository>();
+            settings.Setup(s => s.GetGameSettings(game.Id)).Returns(new Dratavo.Domain.Settings.GameSettings { GameID = game.Id });
+            var detectors = new Mock<Dratavo.Domain.Games.Detection.IGameDetectorFactory>();
+            var detecting = new TaskCompletionSource<bool>();
+            var scheduler = new Mock<IExclusiveTaskScheduler>();
+            scheduler.Setup(s => s.Run(It.IsAny<Action>())).Returns(detecting.Task);
+            var logger = new RecordingLogger();
+            var service = Make<GameService>(games.Object, settings.Object, detectors.Object, scheduler.Object, logger, new Dratavo.Radium.DesktopService.Features.Mods.DrivesService(logger));
+
+            var detection = service.DetectGameAsync("/some/game");
+            service.StopScan();
+            detecting.SetResult(true);
+            await detection;
+            service.DetectGames();
+
+            detectors.Verify(d => d.Create(GameId.StardewValley));
+        }
+
+        [Fact]
         public async Task RepairingFolderPermissionsAnswersTheInstancesRepairOutcome()
         {
             var guid = Guid.NewGuid();
