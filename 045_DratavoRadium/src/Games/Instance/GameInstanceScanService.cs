@@ -416,7 +416,7 @@ namespace Dratavo.Radium.Games.Instance
 						// installed addon owns a module with this folder name (case-insensitive).
 						// If two addons share e.g. "libs/core", the mismatch may belong to the
 						// other one, so the next module is checked instead.
-						if (gameInstance.InstalledAddonsByModID.Count((AddonInstance p) => p.InstalledFile.Modules.Exists((ModFileModule q) => string.Equals(q.Foldername, sanitizedModuleName, StringComparison.InvariantCultureIgnoreCase))) != 1)
+						if (gameInstance.InstalledAddonsByModID.Count((AddonInstance p) => p.InstalledFile.Modules.Exists((ModFileModule q) => string.Equals(q.Foldername, module.Foldername, StringComparison.InvariantCultureIgnoreCase))) != 1)
 						{
 							continue;
 						}
