@@ -164,8 +164,12 @@ namespace Dratavo.Radium.Games
 
         private static String ExtractFromProcess(DirectoryInfo installPath)
         {
-            // Throws if the folder is missing, since the caller does not check Exists before this
-            // step.
+            // A missing folder yields null so detection falls back to the default flavor.
+            if (!installPath.Exists)
+            {
+                return null;
+            }
+
             DirectoryInfo[] subDirectories = installPath.GetDirectories();
             foreach (DirectoryInfo subDir in subDirectories)
             {
