@@ -556,6 +556,7 @@ namespace Dratavo.Radium.InstallManagement
 					throw new Exception(text2);
 				}
 				SetStatus(InstallTaskStatus.CopyFiles, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_CopyingFiles, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_CopyingFiles);
+				_backupFolder = BackupFiles(addonInstance);
 				addonInstance.DeleteFiles();
 				List<FolderCopyTarget> folderCopyTargets = GetFolderCopyTargets(addonInstance);
 				Logger.Debug("Starting file copy", null);
@@ -768,7 +769,7 @@ namespace Dratavo.Radium.InstallManagement
 				if (item.Target != null)
 				{
 					text = Path.GetFullPath(Path.Combine(directoryInfo.FullName, item.Target));
-					if (!text.StartsWith(directoryInfo.FullName, StringComparison.InvariantCultureIgnoreCase))
+					if (!(text.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(directoryInfo.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
 					{
 						throw new Exception("Install script attempted relative path manipulation. If you see this error please contact the LandeZo team. Aborting.");
 					}
