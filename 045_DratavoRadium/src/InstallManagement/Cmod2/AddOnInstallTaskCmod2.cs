@@ -164,7 +164,7 @@ namespace Dratavo.Radium.InstallManagement.Cmod2
                     ProcessLicenseAgreement(e.Value);
                     break;
                 case InstallTokenUserInputType.SelectValue:
-                    _scriptEngine.PromptChoiceReturn(e.Value);
+                    _scriptEngine?.PromptChoiceReturn(e.Value);
                     break;
                 case InstallTokenUserInputType.Cancel:
                     CancelUserInput();
@@ -709,6 +709,7 @@ namespace Dratavo.Radium.InstallManagement.Cmod2
             {
                 Logger.Error("Dratavo Mod Install - An error occured while installing a mod. Details: {0}",
                     ex.CompleteDetails());
+                throw;
             }
         }
 
