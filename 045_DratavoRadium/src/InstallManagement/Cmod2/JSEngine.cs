@@ -119,9 +119,17 @@ namespace Dratavo.Radium.InstallManagement.Cmod2
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                if (IsRunning)
+                {
+                    this.ScriptEnded(EPackageInstallState.Failed);
+                }
+                return;
             }
 
-            this.ScriptEnded(EPackageInstallState.Successful);
+            if (IsRunning)
+            {
+                this.ScriptEnded(EPackageInstallState.Successful);
+            }
         }
 
         /// <summary>
