@@ -229,7 +229,7 @@ namespace Dratavo.Radium.InstallManagement
 
 		private bool IsTaskAlreadyQueued(IInstallTask installTask)
 		{
-			return _currentTasks.Values.ToArray().Concat(_queue.ToArray()).Any(task => task.IsSameAs(installTask));
+			return _currentTasks.Values.ToArray().Concat(_queue.ToArray().Where(task => task.Token == null || task.Token.IsActive)).Any(task => task.IsSameAs(installTask));
 		}
 
 		public async Task DequeueAsync(IInstallTask installTask)
@@ -241,6 +241,8 @@ namespace Dratavo.Radium.InstallManagement
 				Logger.Error("Failed to get a lock while deleting item from queue.", null);
 				return;
 			}
+
+			var cancelled = false;
 
 			try
 			{
@@ -267,11 +269,16 @@ namespace Dratavo.Radium.InstallManagement
 
 				Logger.Info($"InstallTask cancelled by user {installTask.ID} {installTask.GetType().Name}");
 
-				await installTask.SignalCompletedAsync(new InstallTaskCompletedEventArgs(installTask, OperationCompletionReason.Cancelled));
+				cancelled = true;
 			}
 			finally
 			{
 				Monitor.Exit(_syncRoot);
+			}
+
+			if (cancelled)
+			{
+				await installTask.SignalCompletedAsync(new InstallTaskCompletedEventArgs(installTask, OperationCompletionReason.Cancelled));
 			}
 		}
 
