@@ -179,11 +179,12 @@ namespace Dratavo.Radium.InstallManagement {
                     return new ProjectInstallCompletedEventArgs(installedModInstance, ProjectInstallCode.SuccessSkipWorkingCopy, IsProjectInstalled(Project.ProjectId));
                 }
 
-                // When a local copy of the file is found, no download happens and _unzippedFolder
-                // stays null. The copy step then reads from the local path instead.
+                // When a local copy of a single-file package is found, no download happens and
+                // _unzippedFolder stays null. The copy step then reads from the local path instead.
                 SearchForLocalProjectVersion();
 
-                if (ShouldDownloadProjectVersion()) {
+                if (ShouldDownloadProjectVersion()
+                    || !(_projectSpecifications.ShouldUnzip == false && (Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.CopyFile || Project.ProjectMetadata.PackageType == GameSectionPackageMapPackageType.NoCopyDirectory))) {
                     var query = new FileQueryArgs(
                         Project.ProjectMetadata,
                         Project.GetInternalObject<Radium.Addons.AddonInstance>()?.InstalledFile,
@@ -545,8 +546,7 @@ namespace Dratavo.Radium.InstallManagement {
 
         private async Task DoFileCopyAsync(ProjectInstance newModInstance, ProjectInstance previousInstalledModInstance) {
             var copiedFiles = await DoStandardCopyAsync(newModInstance, previousInstalledModInstance);
-            // An empty result, for example after a restored failure, leaves the instance's file
-            // paths untouched.
+            // An empty result leaves the instance's file paths untouched.
             if (!copiedFiles.IsEmpty()) {
                 newModInstance.SetFilePaths(copiedFiles);
             }
@@ -600,9 +600,9 @@ namespace Dratavo.Radium.InstallManagement {
                     }
 
                     var destFile = Path.Combine(installFolder, fileDestinationName);
-                    // The local copy is preferred. The download path is used only when no local
-                    // source exists.
-                    File.Copy(GetLocalSourcePath() ?? _zippedFilename, destFile, true);
+                    // The local copy is preferred. The downloaded file, which GetAsync returns for a
+                    // package that is not unzipped, is used only when no local source exists.
+                    File.Copy(GetLocalSourcePath() ?? _unzippedFolder, destFile, true);
                     copiedFiles.Add(destFile);
                 }
                 else {
@@ -619,20 +619,18 @@ namespace Dratavo.Radium.InstallManagement {
                     throw new NotEnoughSpaceOnDiskException(ex.Message, OperationErrorReason.NotEnoughSpaceOnTheDisk);
                 }
 
-                // Other copy errors are not rethrown. After an optional restore, the caller gets
-                // an empty list and the install continues to DoFinish. Only a restore failure
-                // propagates.
+                // Other copy errors are rethrown after an optional restore. A restore failure
+                // propagates instead.
                 try {
                     if (_backupFolder != null) {
                         // restore backup
                         await DoFileRestoreAsync(newModInstance);
                     }
-
-                    return Enumerable.Empty<string>();
                 } catch (Exception ex2) {
                     Logger.Error(ex2, "File Restore Failure!");
                     throw;
                 }
+                throw;
             }
             return copiedFiles;
         }
