@@ -217,21 +217,34 @@ namespace Dratavo.Compression.Zip
 			};
 
 			string stderr;
+			var stderrBuilder = new StringBuilder();
 
 			var process = new Process { StartInfo = startInfo };
-			process.Start();
-			// stderr is read to the end before waiting. If the process filled the pipe while
-			// nothing was reading it, WaitForExit could block. stdout is not redirected.
-			using (process.StandardError)
+			process.ErrorDataReceived += (sender, e) =>
 			{
-				stderr = (process.StandardError != null ? process.StandardError.ReadToEnd() : "");
-			}
+				if (e.Data != null)
+				{
+					lock (stderrBuilder)
+					{
+						stderrBuilder.AppendLine(e.Data);
+					}
+				}
+			};
+			process.Start();
+			// stderr is read asynchronously while waiting, so a hung process still times out.
+			// stdout is not redirected.
+			process.BeginErrorReadLine();
 
 			// Either wait for the process to exit or timeout and kill it
 			if (timeout > 0)
 			{
 				// A timeout of zero or less waits with no limit.
 				didTimeout = !process.WaitForExit(timeout);
+				if (!didTimeout)
+				{
+					// Lets the asynchronous stderr reads finish.
+					process.WaitForExit();
+				}
 			}
 			else
 			{
@@ -242,6 +255,11 @@ namespace Dratavo.Compression.Zip
 			if (didTimeout)
 			{
 				process.Kill();
+			}
+
+			lock (stderrBuilder)
+			{
+				stderr = stderrBuilder.ToString();
 			}
 
 			// After Kill the exit code may not be readable, so SafeExitCode returns null in that

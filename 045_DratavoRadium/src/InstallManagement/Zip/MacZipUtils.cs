@@ -182,21 +182,34 @@ namespace Dratavo.Radium.InstallManagement.Zip
         RedirectStandardError = true
       };
 
+      var stdErrBuilder = new StringBuilder();
       var process = new Process { StartInfo = startInfo };
+      process.ErrorDataReceived += (sender, e) =>
+      {
+        if (e.Data != null)
+        {
+          lock (stdErrBuilder)
+          {
+            stdErrBuilder.AppendLine(e.Data);
+          }
+        }
+      };
       process.Start();
 
       string stdErr;
-      // stderr is drained before waiting, so the child cannot block on a full stderr pipe.
-      using (process.StandardError)
-      {
-        stdErr = process.StandardError != null ? process.StandardError.ReadToEnd() : "";
-      }
+      // stderr is read asynchronously while waiting, so the child cannot block on a full stderr pipe.
+      process.BeginErrorReadLine();
 
       var didTimeout = false;
       // A timeout of zero or less waits with no limit.
       if (timeout > 0)
       {
         didTimeout = !process.WaitForExit(timeout);
+        if (!didTimeout)
+        {
+          // Lets the asynchronous stderr reads finish.
+          process.WaitForExit();
+        }
       }
       else
       {
@@ -206,6 +219,11 @@ namespace Dratavo.Radium.InstallManagement.Zip
       if (didTimeout)
       {
         process.Kill();
+      }
+
+      lock (stdErrBuilder)
+      {
+        stdErr = stdErrBuilder.ToString();
       }
 
       var exitCode = ZipUtils.SafeExitCode(process);
