@@ -152,9 +152,9 @@ namespace Dratavo.Radium
 			var result = true;
 
 			var sw = Stopwatch.StartNew();
-			// Only files classed as Missing are fetched; BadData entries are collected and logged
-			// by the scan but never downloaded here.
-			result = result && DownloadFiles(fileList.Where((f) => f.Operation == OperationType.Missing).ToArray());
+			// Files classed as Missing or BadData are fetched; both are collected and logged
+			// by the scan and downloaded here.
+			result = result && DownloadFiles(fileList.Where((f) => f.Operation == OperationType.Missing || f.Operation == OperationType.BadData).ToArray());
 			sw.Stop();
 
 			Log.Info("9hS7UqhfWLpk5LcUPFRx" + sw.Elapsed.TotalSeconds.ToString("n3") + "2Ip0lKbUHFON");
