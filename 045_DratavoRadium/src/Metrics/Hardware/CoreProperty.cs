@@ -347,7 +347,7 @@ namespace Dratavo.Radium.Metrics.Hardware
             {
                 if (Contains(PKEY_Disable_SysFx))
                 {
-                    return (string)this[PKEY_Disable_SysFx].Value;
+                    return Convert.ToString(this[PKEY_Disable_SysFx].Value);
                 }
                 return "Unknown";
             }
@@ -359,7 +359,7 @@ namespace Dratavo.Radium.Metrics.Hardware
             {
                 if (Contains(PKEY_FullRangeSpeakers))
                 {
-                    return (string)this[PKEY_FullRangeSpeakers].Value;
+                    return Convert.ToString(this[PKEY_FullRangeSpeakers].Value);
                 }
                 return "Unknown";
             }
