@@ -18,7 +18,7 @@ namespace Dratavo.Radium.Modpacks.Export
 
     /// <summary>
     /// Sends each call to the concrete strategy registered for the game. An unknown game gets empty
-    /// results and no-ops, except for BuildManifestAsync.
+    /// results and no-ops; BuildManifestAsync completes with a default result.
     /// </summary>
     public class ExportStrategy : IExportStrategy
     {
@@ -44,9 +44,8 @@ namespace Dratavo.Radium.Modpacks.Export
         {
             if (!_strategies.TryGetValue(gameId, out var impl))
             {
-                // Returns a null Task, not a completed one, so awaiting it for an unknown game
-                // throws NullReferenceException.
-                return default;
+                // Returns a completed Task with a default result for an unknown game.
+                return Task.FromResult(default(ManifestBuildResult));
             }
 
             return impl.BuildManifestAsync(instanceId, selectionRoot, tempDir, profileName, packageVersion, imagePath, recommendedRam);
