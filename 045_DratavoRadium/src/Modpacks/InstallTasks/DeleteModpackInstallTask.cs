@@ -27,7 +27,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		/// Matches the rootTask constructor by parameter name. A null parent gives a task with no
 		/// parent.
 		/// </summary>
-		public delegate DeleteModpackInstallTask Factory(IInstallTask parentInstallTask, string modpackId, string operationId);
+		public delegate DeleteModpackInstallTask Factory(IInstallTask rootTask, string modpackId, string operationId);
 
 		private readonly ILogger _logger;
 
@@ -44,7 +44,8 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		private ProjectOperationContext _projectOperationContext;
 
 		/// <summary>
-		/// Used when there is no parent task. Only this constructor sets the status title.
+		/// Used when there is no parent task. It sets the status title, as the rootTask constructor
+		/// does when its parent is null.
 		/// </summary>
 		public DeleteModpackInstallTask(ILogger logger, IModpackInstanceRepository modpackInstancesRepository, IEventBusService eventBusService, string modpackId, string operationId)
 			: base((IInstallTask)null, operationId)
@@ -66,6 +67,10 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 			_modpackInstancesRepository = modpackInstancesRepository;
 			_eventBusService = eventBusService;
 			_modpackId = modpackId;
+			if (rootTask == null)
+			{
+				Token.StatusTitle = Dratavo_Radium_Localization_L.Minecraft_Addon_Deleting;
+			}
 			Initialize();
 		}
 
