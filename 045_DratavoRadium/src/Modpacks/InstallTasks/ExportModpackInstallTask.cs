@@ -110,9 +110,9 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
             try
             {
                 var dir = new DirectoryInfo(_tempDir);
-                // forceKeepParent keeps the temp folder itself and removes only its contents. This
+                // forceKeepParent is off, so the temp folder itself is removed with its contents. This
                 // runs on every completion, and errors are logged so cleanup never fails the task.
-                await DeleteFolderAsync(dir, forceKeepParent: true);
+                await DeleteFolderAsync(dir, forceKeepParent: false);
             }
             catch (Exception e)
             {
@@ -178,12 +178,12 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                     pathExists = true;
                 }
 
-                // After 99 tries the method returns without creating the folder and leaves
-                // _tempDir pointing at an existing directory; later steps then write into that
-                // folder and cleanup empties it.
-                if (i == 99)
+                // After 99 tries without a free numbered folder, a uniquely named folder is used
+                // instead so that no existing directory is reused.
+                if (i == 99 && !pathExists)
                 {
-                    return;
+                    _tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                    break;
                 }
             }
 
@@ -361,11 +361,11 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 CheckCancellation();
                 //Transforms the instances path to a relative path
                 var relativeFilePath = selectedLandezoItem.Path.Substring(_instance.InstallDirectory.FullName
-                    .Length);
+                    .Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 
-                // relativeFilePath keeps its leading separator, so Path.Combine would return it as
-                // a rooted path and drop the override folder. Keep the separator handling in mind
-                // when changing this combine.
+                // relativeFilePath has its leading separator trimmed, so Path.Combine does not treat
+                // it as a rooted path and keeps the override folder. Keep the separator handling in
+                // mind when changing this combine.
                 var newFileName = Path.Combine(overrideDirectory.FullName, relativeFilePath);
                 var fileInfo    = new FileInfo(newFileName);
                 // Creates any missing parent folders so File.Copy can write nested relative paths.
@@ -401,6 +401,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
             // csharpier-ignore-start
             //Gets all the folders that have been installed in games mod directory
             var installedModulePaths = _instance.InstalledProjects
+                                                .Where(project => project.InstalledFile != null)
                                                 .Select(project => project.InstalledFile.Modules.Select(
                                                     module => project.IsEnabled
                                                         ? Path.Combine(modsDirectory, module.Foldername)
