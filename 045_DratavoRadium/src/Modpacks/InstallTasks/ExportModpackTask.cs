@@ -335,12 +335,12 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
             Progress = 0;
             bool isUnique = false;
             int idx = 0;
-            // Probes numbered folders under the system temp path, such as "1", "2" and so on, and
-            // takes the first one that does not exist yet.
+            // Probes randomly named folders under the system temp path and takes the first one
+            // that does not exist yet.
             while (!isUnique)
             {
                 idx++;
-                _tempDir = Path.Combine(Path.GetTempPath(), idx.ToString());
+                _tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
                 if (!Directory.Exists(_tempDir))
                 {
