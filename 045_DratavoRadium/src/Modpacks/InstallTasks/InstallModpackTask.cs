@@ -215,8 +215,8 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
                 }
             }
 
-            // Cancellation publishes no event at all.
-            if (args.Reason == OperationCompletionReason.Cancelled)
+            // A cancellation without an instance publishes no event at all.
+            if (args.Reason == OperationCompletionReason.Cancelled && this._instance == null)
             {
                 return;
             }
