@@ -89,7 +89,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 				Project project = await _projectRepository.GetProjectByIdAsync(mod.ProjectId, true, false);
 				ProjectFile file;
 				// The lookup result is not checked. A file id missing from the fetch leaves file
-				// null, and file.Id then throws.
+				// null, so the requested file id is passed on as is.
 				modFilesDictionary.TryGetValue(mod.FileId, out file);
 				string msg = Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_ModInstallMask.FormatWith(new object[3]
 				{
@@ -108,7 +108,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 					ProgressOnly = _progressOnly
 				}, "installing...", msg, Progress, (string)null, (string)null, (bool?)null, 0L, 0L);
 				await eventBusService.Publish(progressEvent, default(CancellationToken));
-				IInstallTask installProjectTask = _installTaskFactory.CreateProjectInstallTask(this, project, _modpackInstance.Id.ToString(), mod.ProjectId, file.Id, _modpackInstance.ProjectId, mod.IsLocked, mod.Required);
+				IInstallTask installProjectTask = _installTaskFactory.CreateProjectInstallTask(this, project, _modpackInstance.Id.ToString(), mod.ProjectId, mod.FileId, _modpackInstance.ProjectId, mod.IsLocked, mod.Required);
 				// Children run in order, and CheckCancellation between them stops the loop before
 				// the next mod starts.
 				await RunChildAsync(installProjectTask);
