@@ -506,7 +506,10 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
         public void Dispose()
         {
             _source?.Delete();
-            _tempFolder?.Delete(true);
+            if (_tempFolder != null && Directory.Exists(_tempFolder.FullName))
+            {
+                _tempFolder.Delete(true);
+            }
         }
     }
 }
