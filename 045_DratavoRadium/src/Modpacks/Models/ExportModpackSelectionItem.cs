@@ -175,9 +175,12 @@ namespace Dratavo.Radium.Modpacks.Models
 
                     foreach (var dir in info.GetDirectories().Where(IsValidExportDirectory))
                     {
-                        // A subfolder that fails to load gives null and is still added as a child,
-                        // which RefreshNullStates would then dereference.
-                        folderNode.Children.Add(CreateFolderNode(dir));
+                        // A subfolder that fails to load gives null and is left out of the tree.
+                        var childNode = CreateFolderNode(dir);
+                        if (childNode != null)
+                        {
+                            folderNode.Children.Add(childNode);
+                        }
                     }
 
                     foreach(var file in info.GetFiles())
