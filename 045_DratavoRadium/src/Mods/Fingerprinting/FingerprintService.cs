@@ -300,10 +300,10 @@ namespace Dratavo.Radium.Mods.Fingerprinting
                 return false;
             }
 
-            // The match is refused when the file lists this instance's game version type and some
+            // The match is refused when the file does not list this instance's game version type and some
             // installed add-on already has a module whose fingerprint equals this file's package
             // fingerprint.
-            if(installedFile.SortableGameVersion.Any((version) => version?.GameVersionTypeId == gameInstance.GameVersionTypeId)
+            if(!installedFile.SortableGameVersion.Any((version) => version?.GameVersionTypeId == gameInstance.GameVersionTypeId)
                 && gameInstance.InstalledAddonsByModID.Any((installed) => installed.InstalledFile.Modules.Any((module) => module.Fingerprint == installedFile.PackageFingerprint)))
             {
                 this._logger.Error($"CGameInstance: addon file {installedFile.Id} does not match game instance version type id '{gameInstance.GameVersionTypeId}'");
