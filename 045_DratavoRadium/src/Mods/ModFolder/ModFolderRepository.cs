@@ -104,7 +104,7 @@ namespace Dratavo.Radium.Mods.ModFolder
         }
 
         /// <summary>
-        /// Queued actions are not cleared here, so calling this again runs them again.
+        /// Queued actions are cleared once run, so calling this again runs only newly queued ones.
         /// </summary>
         public void SavePendingOperations()
         {
@@ -113,6 +113,7 @@ namespace Dratavo.Radium.Mods.ModFolder
                 action();
             }
 
+            _actions.Clear();
             SaveToDisk();
         }
 
