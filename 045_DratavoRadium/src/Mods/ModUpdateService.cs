@@ -399,8 +399,8 @@ namespace Dratavo.Radium.Mods
                     {
                         if (!addon.Files.ContainsKey(latest.ProjectFileId))
                         {
-                            // The fetched result is cached even when it is null, and a null entry
-                            // is then added to the returned list.
+                            // The fetched result is cached even when it is null, but a null entry
+                            // is not added to the returned list.
                             file = _installedModRepository.GetAddonFileById(addon.Id, latest.ProjectFileId, true);
                             addon.Files[latest.ProjectFileId] = file;
                         }
@@ -410,7 +410,7 @@ namespace Dratavo.Radium.Mods
                         }
                     }
 
-                    latestFiles.Add(file);
+                    if (file != null) latestFiles.Add(file);
                 }
 
                 // An empty result becomes null, so callers only need to check for null.

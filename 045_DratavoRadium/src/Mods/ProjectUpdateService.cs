@@ -411,7 +411,7 @@ namespace Dratavo.Radium.Mods
                 foreach (var latest in versionLatestFiles)
                 {
                     // Files missing from LatestFiles are fetched once and cached in addon.Files. A
-                    // cached or fetched null is still added to the list.
+                    // cached or fetched null is not added to the list.
                     ProjectFile file = addon.LatestFiles == null ? null : addon.LatestFiles.FirstOrDefault(p => p.Id == latest.ProjectFileId);
                     if (file != null)
                     {
@@ -433,7 +433,7 @@ namespace Dratavo.Radium.Mods
                                 file = addon.Files[latest.ProjectFileId];
                             }
                         }
-                        latestFiles.Add(file);
+                        if (file != null) latestFiles.Add(file);
                     }
                 }
                 // An empty result becomes null so callers treat it like no data.
