@@ -38,7 +38,10 @@ namespace Dratavo.Radium.Mods
                 return;
             }
 
-            RemoveGameInstanceProfileImage(gameInstance);
+            if (imagePath != gameInstance.ProfileImagePath)
+            {
+                RemoveGameInstanceProfileImage(gameInstance);
+            }
 
             string profileImageFolder = Path.Combine(gameInstance.InstallPath, "profileImage");
 
