@@ -393,9 +393,9 @@ namespace Dratavo.Radium.Mods
                         continue;
                     }
 
-                    // The lock is on the index entry, not on the dictionary, so two different
-                    // entries can still write to Files at the same time.
-                    lock (latest)
+                    // The lock is on addon.Files, so two different entries cannot write to Files
+                    // at the same time.
+                    lock (addon.Files)
                     {
                         if (!addon.Files.ContainsKey(latest.ProjectFileId))
                         {

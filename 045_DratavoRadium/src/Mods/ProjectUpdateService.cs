@@ -419,9 +419,9 @@ namespace Dratavo.Radium.Mods
                     }
                     else
                     {
-                        // The lock is taken on the per-entry object, not on addon.Files, so it
-                        // does not serialize access across different entries.
-                        lock (latest) 
+                        // The lock is taken on addon.Files, so access to the shared cache is
+                        // serialized across different entries.
+                        lock (addon.Files) 
                         {
                             if (!addon.Files.ContainsKey(latest.ProjectFileId))
                             {
