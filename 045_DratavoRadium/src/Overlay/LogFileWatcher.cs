@@ -37,8 +37,11 @@ namespace Dratavo.Radium.Overlay {
 
             public List<String> GetNewLines() {
                 Int64    length = new FileInfo(filename).Length;
+                if (length < currentAddr) {
+                    Reset();
+                }
                 // Reads at most MaxBufferSize per call; the rest is picked up on the next change.
-                // A file shorter than currentAddr gives a negative amount, so nothing is read.
+                // A file shorter than currentAddr was truncated, so reading restarts from zero.
                 Int32    amt    = Math.Min(MaxBufferSize, (Int32)(length - currentAddr));
                 Int32    read   = 0;
                 // ReadWrite sharing lets the game keep writing while this reads.
