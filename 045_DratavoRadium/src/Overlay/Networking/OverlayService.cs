@@ -74,8 +74,11 @@ namespace Dratavo.Radium.Overlay.Networking
                 {
                     if (!process.Config.NativeInjection)
                     {
-                        // Clients is a plain list added to from concurrent calls without a lock.
-                        Clients.Add(new OverlayClient(process, callback));
+                        // Clients is a plain list, so adds from concurrent calls take its lock.
+                        lock (Clients)
+                        {
+                            Clients.Add(new OverlayClient(process, callback));
+                        }
                     }
 
                     Logger.Debug("Overlay.Register", new { id, name, is64Bit = is64bit, gameName });
