@@ -30,9 +30,8 @@ namespace Dratavo.Radium.Overlay
 					_newSettings.IsLocked = bool.Parse (val);
 				}
 				else if (key == "Dratavo::VoiceToolbar::showInvites") {
-					// The old showInvites value is copied into MessageInvitesHidden without being
-					// inverted.
-					_newSettings.MessageInvitesHidden = bool.Parse (val);
+					// The old showInvites value is inverted into MessageInvitesHidden.
+					_newSettings.MessageInvitesHidden = !bool.Parse (val);
 				} else if (key == "Dratavo::VoiceSession::collapsed") {
 					_newSettings.VoiceSessionCollapsed = bool.Parse (val);
 				} else if (key.Contains(PositionPrefix)) {
