@@ -198,10 +198,11 @@ namespace Dratavo.Radium.PackageFormats
 
 		/// <summary>
 		/// Recursively adds a file and the files its contents include. The Contains check on the
-		/// list stops cycles, but only for package types that add the file itself.
+		/// list stops cycles.
 		/// </summary>
 		private void checkForAndAddFileWithin(Game pGame, List<string> matchingFileList, FileInfo pIncludeFile, CategorySection section)
 		{
+			bool addedForWalkOnly = false;
 			try
 			{
 					if (!pIncludeFile.Exists)
@@ -215,11 +216,16 @@ namespace Dratavo.Radium.PackageFormats
 					}
 
 					// TocFile and FolderPathFingerprint sections hash only the files reached
-					// through includes, not the starting file, and for them the duplicate check
-					// does not block re-entry.
+					// through includes, not the starting file, so for them the file is listed
+					// only while its includes are walked.
 					if (section.PackageType != PackageTypes.TocFile && section.PackageType != PackageTypes.FolderPathFingerprint)
 					{
 						matchingFileList.Add(pIncludeFile.FullName.ToLowerInvariant());
+					}
+					else
+					{
+						matchingFileList.Add(pIncludeFile.FullName.ToLowerInvariant());
+						addedForWalkOnly = true;
 					}
 
 					if (pGame.FileParsingRules.Count == 0)
@@ -281,6 +287,13 @@ namespace Dratavo.Radium.PackageFormats
 			catch (Exception ex)
 			{
 				Logging.Logger.Error(ex);
+			}
+			finally
+			{
+				if (addedForWalkOnly)
+				{
+					matchingFileList.Remove(pIncludeFile.FullName.ToLowerInvariant());
+				}
 			}
 		}
 
