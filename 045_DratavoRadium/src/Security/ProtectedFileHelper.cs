@@ -41,17 +41,23 @@ namespace Dratavo.Radium.Security
         /// </summary>
         public void Delete(string filename)
         {
-            try
+            Action delete = () =>
             {
-                if (File.Exists(filename))
+                try
                 {
-                    File.Delete(filename);
+                    if (File.Exists(filename))
+                    {
+                        File.Delete(filename);
+                    }
                 }
-            }
-            catch (Exception e)
-            {
-                Logger.Error(e, "Unable to delete file", filename);
-            }
+                catch (Exception e)
+                {
+                    Logger.Error(e, "Unable to delete file", filename);
+                }
+            };
+            delete();
+            // Also queued so that writes already queued for this file cannot recreate it.
+            _saveQueue.Enqueue(delete);
         }
 
         public bool Exists(string filename)
