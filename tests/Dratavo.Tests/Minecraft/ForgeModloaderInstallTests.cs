@@ -175,13 +175,19 @@ namespace Dratavo.Tests.Minecraft
             Assert.Contains("--side {SIDE}", File.ReadAllText(java + ".args"));
         }
 
-        [Fact]
-        public async Task ForgeJarInjectsTheArchiveIntoABackupOfTheGameJarAndKeepsItAsTheInstancesJarmod()
+        private MinecraftGameInstance ForgeJarInstance(out MinecraftModLoaderVersion loader)
         {
             var instance = Instance("Old Pack", "1.5.2");
             File.WriteAllText(instance.MinecraftVersionJson, "{\"id\":\"1.5.2\"}");
             Zip(instance.MinecraftVersionJar, "net/minecraft/client/Minecraft.class");
-            var loader = Loader(new { Name = "forge-1.5.2", InstallMethod = ModLoaderInstallMethod.ForgeJarInstall, Filename = "forge-1.5.2.zip", DownloadUrl = "http://127.0.0.1/forge-1.5.2.zip" });
+            loader = Loader(new { Name = "forge-1.5.2", InstallMethod = ModLoaderInstallMethod.ForgeJarInstall, Filename = "forge-1.5.2.zip", DownloadUrl = "http://127.0.0.1/forge-1.5.2.zip" });
+            return instance;
+        }
+
+        [Fact]
+        public async Task ForgeJarInjectsTheArchiveIntoABackupOfTheGameJarAndKeepsItAsTheInstancesJarmod()
+        {
+            var instance = ForgeJarInstance(out var loader);
 
             await _repository.GetInstaller(null, loader, instance).RunImmediatelyAsync();
 
@@ -199,10 +205,7 @@ namespace Dratavo.Tests.Minecraft
         [Fact]
         public async Task ForgeJarWhoseDownloadFailedIsInstalledOnTheNextRun()
         {
-            var instance = Instance("Old Pack", "1.5.2");
-            File.WriteAllText(instance.MinecraftVersionJson, "{\"id\":\"1.5.2\"}");
-            Zip(instance.MinecraftVersionJar, "net/minecraft/client/Minecraft.class");
-            var loader = Loader(new { Name = "forge-1.5.2", InstallMethod = ModLoaderInstallMethod.ForgeJarInstall, Filename = "forge-1.5.2.zip", DownloadUrl = "http://127.0.0.1/forge-1.5.2.zip" });
+            var instance = ForgeJarInstance(out var loader);
 
             _failingDownloads = 1;
             await Assert.ThrowsAnyAsync<WebException>(() => _repository.GetInstaller(null, loader, instance).RunImmediatelyAsync());
