@@ -99,7 +99,7 @@ namespace Dratavo.Radium.Utilities
         // matching title wins.
         foreach (var title in _mainWindowTitles)
         {
-          if (process.MainWindowTitle.ToLowerInvariant().StartsWith( title ))
+          if (process.MainWindowTitle.ToLowerInvariant().StartsWith( title.ToLowerInvariant() ))
           {
             return true;
           }
