@@ -837,6 +837,9 @@ namespace Dratavo.Radium.Voice.Audio
                     return;
                 }
 
+                // OutputLock is taken before the notification lock, matching the order used when
+                // the playback adapter is reset.
+                using(OutputLock.Enter())
                 using(m_LocalPlaybackAddLock.Enter())
                 {
                     m_PlayingSound = true;
