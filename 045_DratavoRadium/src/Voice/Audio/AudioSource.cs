@@ -172,7 +172,7 @@ namespace Dratavo.Radium.Voice.Audio
         public byte[] DecodePacket(byte[] buffer, int start, int length, bool isFirstPacket, bool isLastPacket)
         {
             // decode the frame 
-            byte[] bytes = this.GetDecodedSamples(buffer, 0, length);
+            byte[] bytes = this.GetDecodedSamples(buffer, start, length);
 
             // couldn't decode, just return 
             if (bytes == null)
@@ -290,8 +290,8 @@ namespace Dratavo.Radium.Voice.Audio
             // Is our audio encoded?
             if (this._codec != null)
             {
-                // Decoding always reads from index 0 of the buffer.
-                return this._codec.Decode(@buffer, 0, count);
+                // Decoding reads from the given offset of the buffer.
+                return this._codec.Decode(@buffer, offset, count);
             }
 
             // no? wow, awesome.
