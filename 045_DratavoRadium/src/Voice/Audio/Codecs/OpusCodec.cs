@@ -65,6 +65,11 @@ namespace Dratavo.Radium.Voice.Audio.Codecs {
                 Logger.Warn("Opus encoder was passed a frame that was " + length + " bytes long... discarding.", null);
                 return null;
             }
+            if (offset != 0) {
+                Byte[] frame = new Byte[length];
+                Buffer.BlockCopy(data, offset, frame, 0, length);
+                data = frame;
+            }
             Int32 encodedLength = this.encoder.Encode(data, length, this.opusBuffer);
             Byte[] encoded = new Byte[encodedLength];
             Buffer.BlockCopy(this.opusBuffer, 0, encoded, 0, encodedLength);
@@ -75,6 +80,11 @@ namespace Dratavo.Radium.Voice.Audio.Codecs {
         public Byte[] Decode(Byte[] data, Int32 offset, Int32 length) {
             // Short inputs are padded with zeros up to 4000 bytes before decoding, while length
             // still limits the bytes read.
+            if (data != null && offset != 0) {
+                Byte[] packet = new Byte[length];
+                Buffer.BlockCopy(data, offset, packet, 0, length);
+                data = packet;
+            }
             if (data != null && data.Length < 4000) {
                 Array.Resize<Byte>(ref data, 4000);
             }
