@@ -179,9 +179,8 @@ namespace Dratavo.Radium.Voice.Audio.Opus
 					throw new Exception("OpusAudioDecoder: Unable to decode" + (Errors)samples);
 				}
 			}
-			// This assumes 2 bytes per sample value. With stereo or other bit depths it does not
-			// match the real byte count.
-			decodedLength = samples * 2;
+			// Converts decoded frames to bytes using the configured channel count and bit depth.
+			decodedLength = samples * this.OutputChannels * (this.OutputBitDepth / 8);
 
 			// Remembers whether this call was a loss, so the next call can choose between FEC
 			// recovery and a normal decode.
