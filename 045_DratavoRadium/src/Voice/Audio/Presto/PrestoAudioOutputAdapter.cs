@@ -155,7 +155,11 @@ namespace Dratavo.Radium.Voice.Audio.Presto
 			// DeviceObj stays null.
 			if (DeviceObj != null)
 			{
-				StopPlayback(null);
+				if (DeviceIsActive)
+				{
+					PrestoNative.StopPlayback();
+					DeviceIsActive = false;
+				}
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(DeviceObj);
 				DeviceObj = null;
 			}
