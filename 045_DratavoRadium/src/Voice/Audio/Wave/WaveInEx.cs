@@ -645,6 +645,31 @@ namespace Dratavo.Radium.Voice.Audio.Wave
 				}
 				this.waveInHandle = IntPtr.Zero;
 			}
+			else
+			{
+				WaveInterop.WaveInEx.Reset(this.waveInHandle);
+				for (int i = 0; i < this.buffers.Length; i++)
+				{
+					try
+					{
+						this.buffers[i].Dispose();
+					}
+					catch (Exception exception)
+					{
+						this.log.Warn(exception, arThEnsgbyDUqibKgVO.a80idtsaqf79s4B35XE.CTqqlPPr1ST(51816), null);
+					}
+				}
+				WaveInterop.WaveInEx.Close(this.waveInHandle);
+				this.waveInHandle = IntPtr.Zero;
+				if (this.callbackEvent != null)
+				{
+					this.callbackEvent.Close();
+				}
+				if (this.captureStoppedEvent != null)
+				{
+					this.captureStoppedEvent.Close();
+				}
+			}
 		}
 
 		/// <summary>Cleans up any resources</summary>
