@@ -378,11 +378,14 @@ namespace Dratavo.Radium.Voice
 			finally
 			{
 				// The static slot is cleared however the task ends, whether it joined, was
-				// cancelled or threw.
+				// cancelled or threw, as long as the slot still holds this task's token.
 				using (_handshakeLock.Enter())
 				{
-					_handshakeToken = null;
-					_handshakeObj = null;
+					if (_handshakeToken != null && _handshakeToken.Token == cancelationToken)
+					{
+						_handshakeToken = null;
+						_handshakeObj = null;
+					}
 				}
 			}
 		}
