@@ -382,7 +382,7 @@ namespace Dratavo.Radium.Voice
                             // be broken by a modifier release.
                             return bindingEvent.InputType == (int)inputType &&
                                    (int)bindingEvent.InputModifiers != 0 &&
-                                   !((mods & bindingEvent.InputModifiers) == bindingEvent.InputModifiers);
+                                   !((modifierKeys & bindingEvent.InputModifiers) == bindingEvent.InputModifiers);
                         }
                     }
                     return false;
