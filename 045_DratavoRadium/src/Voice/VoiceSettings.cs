@@ -229,10 +229,10 @@ namespace Dratavo.Radium.Voice
         [MirroredMethod]
         public void SetEnableAutoMatching(bool value)
         {
-            // The value is written straight into both Disable flags, so passing true leaves
-            // EnableAutoMatching reading false and passing false leaves it reading true.
-            this.DisableMatchedPrompts = value;
-            this.DisableUnmatchedPrompts = value;
+            // The inverse of the value is written into both Disable flags, so EnableAutoMatching
+            // reads back the value passed.
+            this.DisableMatchedPrompts = !value;
+            this.DisableUnmatchedPrompts = !value;
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace Dratavo.Radium.Voice
         /// Readonly with no setter, so JSON loading must fill this existing instance; the Reuse
         /// setting below makes it do that.
         /// </summary>
-        private readonly Dictionary<string, bool> _userHasChangedDeviceGainControl;
+        private readonly Dictionary<string, bool> _userHasChangedDeviceGainControl = new Dictionary<string, bool>();
         /// <summary>
         /// Reuse tells Json.NET to add entries into the existing dictionary instead of assigning a
         /// new one, which it could not do without a setter.
