@@ -394,6 +394,7 @@ namespace Dratavo.Radium.Voice
                     if (this.audioSource != null)
                     {
                         this.UpdateGain();
+                        this.audioSource.IsMuted = this.isMuted;
                         // The sequence number is widened before the packet is queued, so the
                         // source orders by a 32-bit value that keeps increasing across 16-bit
                         // wraps.
