@@ -246,9 +246,11 @@ namespace Dratavo.Radium.WebBridge
                 var request = e.Request;
                 var response = e.Response;
 
-                var origin = request.UrlReferrer;
+                Uri parsedOrigin;
+                var origin = Uri.TryCreate(request.Headers.Get("Origin"), UriKind.Absolute, out parsedOrigin) ? parsedOrigin : request.UrlReferrer;
                 response.StatusCode = 200;
-                // The allowed origin is built from the Referer header and drops any port.
+                // The allowed origin is built from the Origin header, or the Referer when Origin
+                // is absent, and drops any port.
                 response.Headers["Access-Control-Allow-Origin"] = origin.Scheme + "://" + origin.Host;
                 response.Headers["Access-Control-Allow-Methods"] = "GET, POST";
                 response.Headers["Access-Control-Allow-Headers"] = "content-type";
@@ -360,6 +362,7 @@ namespace Dratavo.Radium.WebBridge
             {
                 Dratavo.Logging.Logger.Error(ex, "WebBridge Request Failed", new { url });
                 BugReportingHelper.SafelySubmitAutoReport(ex, "WebBridge request failed", "WebBridge-" + ex.GetType().Name);
+                e.Response.StatusCode = 500;
             }
         }
 
