@@ -391,6 +391,7 @@ namespace Dratavo.Radium.WowDB
 			}
 			else
 			{
+				sessionSaveFile.Refresh();
 				if (sessionSaveFile.Exists)
 				{
 					Logger.Info("wow_session_save found - Cancelling operation");
@@ -479,7 +480,7 @@ namespace Dratavo.Radium.WowDB
 		public MemoryStream CreateToMemoryStream(MemoryStream memStreamIn, string zipEntryName)
 		{
 			MemoryStream output = new MemoryStream();
-			ZipOutputStream zipStream = new ZipOutputStream(output);
+			ZipOutputStream zipStream = new ZipOutputStream(output, true);
 
 			zipStream.CompressionLevel = Ionic.Zlib.CompressionLevel.Level3;
 
