@@ -1,5 +1,5 @@
 // Stand-in for the LZMA SDK's SevenZip.Compression.LZMA.Decoder (the 7-Zip LZMA SDK is not
-// served here): the members that 045's ZipUtils.Decompress calls, decoding through the
+// served here): the members that Dratavo.Radium's ZipUtils.Decompress calls, decoding through the
 // SharpCompress package's LZMA stream.
 using System;
 using System.IO;

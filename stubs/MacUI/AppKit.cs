@@ -1,5 +1,5 @@
 // Stand-in for the macOS UI framework's AppKit (a host program that is not here): only the
-// members that 046_DratavoRadiumMac calls. There is no macOS UI to start on this machine.
+// members that Dratavo.Radium.Mac calls. There is no macOS UI to start on this machine.
 using System;
 
 namespace AppKit

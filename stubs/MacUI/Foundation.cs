@@ -1,5 +1,5 @@
 // Stand-in for the macOS UI framework's Foundation (a host program that is not here): only the
-// members that 046_DratavoRadiumMac calls.
+// members that Dratavo.Radium.Mac calls.
 using System;
 
 namespace Foundation

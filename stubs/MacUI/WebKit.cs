@@ -1,5 +1,5 @@
 // Stand-in for the macOS UI framework's WebKit, CoreGraphics and the event monitors of AppKit
-// (a host program that is not here): only the members that 046_DratavoRadiumMac calls. There is no
+// (a host program that is not here): only the members that Dratavo.Radium.Mac calls. There is no
 // web view on this machine: a request is taken and nothing is loaded.
 using System;
 using Foundation;

@@ -1,7 +1,7 @@
 // Stand-in for the CAS part resource reader of the Sims 4 package library (not here). Reading a
 // CAS part needs the game's versioned part layout and its tag catalogue (tag numbers to names),
 // which this stand-in does not hold: constructing one throws NotSupportedException, so the
-// analyzer takes its "no tags" path. Only the members ModFileAnalyzer (028) uses.
+// analyzer takes its "no tags" path. Only the members ModFileAnalyzer (Dratavo.Games.Sims4) uses.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the Sims 4 package (DBPF) reader library that ModFileAnalyzer (028) calls; that
+// Stand-in for the Sims 4 package (DBPF) reader library that ModFileAnalyzer (Dratavo.Games.Sims4) calls; that
 // library is not here. It reads a package's resource index for real and hands out a resource's
 // bytes when they are stored plainly or zlib-deflated; other compressions throw
 // NotSupportedException. Only the members the analyzer uses.

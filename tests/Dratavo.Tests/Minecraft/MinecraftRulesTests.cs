@@ -16,7 +16,7 @@ namespace Dratavo.Tests.Minecraft
     public class MinecraftRulesCollection { }
 
     /// <summary>
-    /// 029's version.json model and patcher, launch profile values, library layout and backup
+    /// Dratavo.Games.Minecraft's version.json model and patcher, launch profile values, library layout and backup
     /// folder naming, on files the tests write.
     /// </summary>
     [Collection(nameof(MinecraftRulesTests))]

@@ -20,7 +20,7 @@ using Xunit;
 namespace Dratavo.Tests.Minecraft
 {
     /// <summary>
-    /// The modloader a modpack manifest names, resolved by 029's ModLoaderRepository through the
+    /// The modloader a modpack manifest names, resolved by Dratavo.Games.Minecraft's ModLoaderRepository through the
     /// add-on service client against the service stand-in on 127.0.0.1 serving a catalogue the
     /// test writes.
     /// </summary>

@@ -18,7 +18,7 @@ using Xunit;
 namespace Dratavo.Tests.Server
 {
     /// <summary>
-    /// The web service clients (035, 031) against an HttpListener on 127.0.0.1 or the addon service
+    /// The web service clients (Dratavo.Server.Communication, Dratavo.ServiceClients) against an HttpListener on 127.0.0.1 or the addon service
     /// stand-in.
     /// </summary>
     public class WebServiceClientTests

@@ -27,7 +27,7 @@ using static Dratavo.Tests.Domain.DomainFixtures;
 namespace Dratavo.Tests.Radium.Modpacks
 {
     /// <summary>
-    /// The modpack API's app services (012 ModpacksAppService, 036 ModpackInstanceService) resolved
+    /// The modpack API's app services (Dratavo.AppService ModpacksAppService, Dratavo.TechService ModpackInstanceService) resolved
     /// beside ModpacksModule as the program registers them.
     /// </summary>
     public class ModpackAppServiceTests : IDisposable

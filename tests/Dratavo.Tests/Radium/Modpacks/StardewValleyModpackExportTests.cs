@@ -26,7 +26,7 @@ using static Dratavo.Tests.Domain.DomainFixtures;
 namespace Dratavo.Tests.Radium.Modpacks
 {
     /// <summary>
-    /// A Stardew Valley modpack's export tree and export through 014's IModpacksExportService, with the
+    /// A Stardew Valley modpack's export tree and export through Dratavo.Domain's IModpacksExportService, with the
     /// game's export service and strategy as StardewValleyModule registers them.
     /// </summary>
     public class StardewValleyModpackExportTests : IDisposable
