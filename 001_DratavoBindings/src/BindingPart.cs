@@ -216,8 +216,7 @@ namespace Dratavo.Bindings
 									return BindingValue<TTo>.TargetNull;
 							}
 
-							var result = new BindingValue<TTo>(propertyValue);
-							return result;
+							return new BindingValue<TTo>(propertyValue);
 						}
 						catch (Exception ex)
 						{

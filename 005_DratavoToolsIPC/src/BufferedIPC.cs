@@ -78,8 +78,7 @@ namespace Dratavo.Tools.IPC
                 Ascii.Append((char)(buf[i] < 32 ? 46 : buf[i]));
             }
 
-            String str = String.Format("{0} : {1}/{2} : {3} : {4}", title, buf.Length, buf.Length, Hex.ToString(), Ascii.ToString());
-            Logger.Info(str);
+            Logger.Info(String.Format("{0} : {1}/{2} : {3} : {4}", title, buf.Length, buf.Length, Hex.ToString(), Ascii.ToString()));
         }
 
 

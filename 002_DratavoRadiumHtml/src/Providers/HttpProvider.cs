@@ -151,8 +151,7 @@ namespace Dratavo.Radium.Html.Providers
 							try{
 								JObject json = JObject.Parse(data);
 
-								string messge = json["message"].ToString();
-								Logger.Info(messge);
+								Logger.Info(json["message"].ToString());
 
 							}
 							catch(Exception ex)

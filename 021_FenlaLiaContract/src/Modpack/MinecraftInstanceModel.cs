@@ -238,8 +238,7 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         void SetLastPlayed(DateTime? lastPlayed)
         {
-            DateTime result = new DateTime();
-            if (lastPlayed == result)
+            if (lastPlayed == default(DateTime))
                 return;
             LastPlayed = lastPlayed;
         }

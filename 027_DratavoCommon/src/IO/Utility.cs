@@ -134,8 +134,7 @@ namespace Dratavo.Common.IO
 				System.Text.RegularExpressions.Match match = regex.Match(value);
 				if (match.Success && match.Groups[1].Success)
 				{
-					int num = System.Convert.ToInt32(match.Groups[1].Value);
-					usedIndices.Add(num);
+					usedIndices.Add(System.Convert.ToInt32(match.Groups[1].Value));
 				}
 			}
 			int index = 1;
@@ -178,8 +177,7 @@ namespace Dratavo.Common.IO
 
 		public static string GetUserProfilePath()
 		{
-			string result = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-			return result;
+			return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 		}
 	}
 }

@@ -209,11 +209,9 @@ namespace Dratavo.Server.Communication.Networking
                     tasks.Add(task);
                 }
 
-                var taskArray = tasks.ToArray();
-                Task.WaitAll(taskArray);
+                Task.WaitAll(tasks.ToArray());
 
-                var result = tasks.Any(task => task.Result);
-                return result;
+                return tasks.Any(task => task.Result);
             }
             catch (Exception)
             {
