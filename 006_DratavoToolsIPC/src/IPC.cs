@@ -94,7 +94,7 @@ namespace Dratavo.Tools.IPC
                 if (ret != 1) return false;
 
                 // Remove non-blocking modifier
-                int fcon = (int)Syscall.fcntl(_fd, FcntlCommand.F_GETFL);
+                int fcon = Syscall.fcntl(_fd, FcntlCommand.F_GETFL);
                 fcon = fcon & ~FCNTL_O_NONBLOCK;
                 Syscall.fcntl(_fd, FcntlCommand.F_SETFL, fcon);
                 return true;
@@ -110,10 +110,10 @@ namespace Dratavo.Tools.IPC
                 int ret = (int)Syscall.read(_fd, baddr, 1);
                 bufhandle.Free();
                 if (ret != 1) return false;
-                if (buf[0] == (byte)0) return false;
+                if (buf[0] == 0) return false;
 
                 // Remove non-blocking modifier
-                int fcon = (int)Syscall.fcntl(_fd, FcntlCommand.F_GETFL);
+                int fcon = Syscall.fcntl(_fd, FcntlCommand.F_GETFL);
                 fcon = fcon & ~FCNTL_O_NONBLOCK;
                 Syscall.fcntl(_fd, FcntlCommand.F_SETFL, fcon);
                 return true;

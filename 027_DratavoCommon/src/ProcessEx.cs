@@ -313,7 +313,7 @@ namespace Dratavo.Common
                 else
                 {
                     var info = QueryProcess(handle);
-                    IntPtr PEBAddress = ReadMemory<IntPtr>(handle, (IntPtr)info.PebBaseAddress + PEBAddressOffset);
+                    IntPtr PEBAddress = ReadMemory<IntPtr>(handle, info.PebBaseAddress + PEBAddressOffset);
                     var infoStructure = ReadMemory<UNICODE_STRING>(handle, PEBAddress + AddressToUnicodeStringOffset);
                     byte[] bytesData = ReadMemory<byte>(handle, infoStructure.Buffer, (int)infoStructure.Length);
                     return Encoding.Unicode.GetString(bytesData);
@@ -861,7 +861,7 @@ namespace Dratavo.Common
             else
             {
                 var info = QueryProcess(handle);
-                IntPtr PEBAddress = ReadMemory<IntPtr>(handle, (IntPtr)info.PebBaseAddress + PEBAddressOffset);
+                IntPtr PEBAddress = ReadMemory<IntPtr>(handle, info.PebBaseAddress + PEBAddressOffset);
                 var infoStructure = ReadMemory<UNICODE_STRING>(handle, PEBAddress + CommandLineOffset);
                 byte[] bytesData = ReadMemory<byte>(handle, infoStructure.Buffer, (int)infoStructure.Length);
                 return Encoding.Unicode.GetString(bytesData);

@@ -33,7 +33,7 @@ namespace Dratavo.Common.Extensions
 		public static DateTime FromEpoch(long milliseconds)
 		{
 			// The result has Kind Unspecified, because Epoch is built without a kind.
-			return Epoch + TimeSpan.FromMilliseconds((double)milliseconds);
+			return Epoch + TimeSpan.FromMilliseconds(milliseconds);
 		}
 
 		/// <param name="value">Point in time</param>
