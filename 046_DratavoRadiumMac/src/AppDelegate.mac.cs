@@ -117,9 +117,9 @@ namespace Dratavo.Radium.Mac
 				// "Unknown" so HandleCrash always gets an exception.
 				AppHelper.Invoke((() => HandleCrash("AppDomain UnhandledException", e.ExceptionObject as Exception ?? new Exception("Unknown"), new { e.IsTerminating })));
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Logger.Error(ex2, "Crash reporter crashed.");
+				Logger.Error(ex, "Crash reporter crashed.");
 			}
 			finally
 			{
@@ -187,9 +187,9 @@ namespace Dratavo.Radium.Mac
 					// A failing report is logged so the finally block still shuts down.
 					BugReportingHelper.SubmitCrashReport(ex, BaseSettings<GlobalSettings>.Instance.Username, "Automatic Crash Report");
 				}
-				catch (Exception ex2)
+				catch (Exception reportException)
 				{
-					Logger.Error(ex2, "Failed to submit crash report!");
+					Logger.Error(reportException, "Failed to submit crash report!");
 				}
 			}
 			finally

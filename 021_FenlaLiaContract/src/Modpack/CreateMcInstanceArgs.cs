@@ -46,8 +46,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static CreateMcInstanceArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<CreateMcInstanceArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<CreateMcInstanceArgs>();
                 } else {
                     return JsonConvert.DeserializeObject<CreateMcInstanceArgs>((string)json);
                 }

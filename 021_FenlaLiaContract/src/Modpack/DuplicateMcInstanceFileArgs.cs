@@ -24,8 +24,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static DuplicateMcInstanceFileArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<DuplicateMcInstanceFileArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<DuplicateMcInstanceFileArgs>();
                 } else {
                     return JsonConvert.DeserializeObject<DuplicateMcInstanceFileArgs>((string)json);
                 }

@@ -30,8 +30,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static GetAvailableInstancePathArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<GetAvailableInstancePathArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<GetAvailableInstancePathArgs>();
                 } else {
                     return JsonConvert.DeserializeObject<GetAvailableInstancePathArgs>((string)json);
                 }

@@ -42,8 +42,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static ImportModpackArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<ImportModpackArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<ImportModpackArgs>();
                 } else {
                     return JsonConvert.DeserializeObject<ImportModpackArgs>((string)json);
                 }

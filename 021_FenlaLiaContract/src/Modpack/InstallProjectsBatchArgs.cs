@@ -59,8 +59,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static InstallProjectsBatchArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<InstallProjectsBatchArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<InstallProjectsBatchArgs>();
                 } else {
                     return JsonConvert.DeserializeObject<InstallProjectsBatchArgs>((string)json);
                 }

@@ -60,8 +60,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static InternalCreateInstanceArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<InternalCreateInstanceArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<InternalCreateInstanceArgs>();
                 } else {
                     return JsonConvert.DeserializeObject<InternalCreateInstanceArgs>((string)json);
                 }

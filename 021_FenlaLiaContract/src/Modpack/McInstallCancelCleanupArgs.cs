@@ -20,8 +20,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static McInstallCancelCleanupArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<McInstallCancelCleanupArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<McInstallCancelCleanupArgs>();
                 } else {
                     return JsonConvert.DeserializeObject<McInstallCancelCleanupArgs>((string)json);
                 }

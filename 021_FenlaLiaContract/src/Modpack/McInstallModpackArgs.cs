@@ -35,8 +35,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static McInstallModpackArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<McInstallModpackArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<McInstallModpackArgs>();
                 }
                 else {
                     return JsonConvert.DeserializeObject<McInstallModpackArgs>((string)json);

@@ -34,8 +34,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static McInstallPrepareArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<McInstallPrepareArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<McInstallPrepareArgs>();
                 }
                 else {
                     return JsonConvert.DeserializeObject<McInstallPrepareArgs>((string)json);

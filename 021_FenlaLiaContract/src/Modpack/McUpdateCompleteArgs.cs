@@ -26,8 +26,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static McUpdateCompleteArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<McUpdateCompleteArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<McUpdateCompleteArgs>();
                 }
                 else {
                     return JsonConvert.DeserializeObject<McUpdateCompleteArgs>((string)json);

@@ -58,8 +58,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static McUpdateInstallModpackArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<McUpdateInstallModpackArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<McUpdateInstallModpackArgs>();
                 }
                 else {
                     return JsonConvert.DeserializeObject<McUpdateInstallModpackArgs>((string)json);

@@ -36,8 +36,8 @@ namespace FenlaLia.Contract.Modpack
         /// </summary>
         public static McUpdateStepArgs FromJson(object json) {
             try {
-                if(json is JObject jO) {
-                    return jO.ToObject<McUpdateStepArgs>();
+                if(json is JObject obj) {
+                    return obj.ToObject<McUpdateStepArgs>();
                 }
                 else {
                     return JsonConvert.DeserializeObject<McUpdateStepArgs>((string)json);

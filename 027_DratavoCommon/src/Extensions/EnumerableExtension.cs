@@ -76,12 +76,12 @@ namespace Dratavo.Common.Extensions
 			return items.Pairs(Tuple.Create);
 		}
 
-		public static IEnumerable<TContainer> Pairs<T, TContainer>(this IEnumerable<T> items, Func<T, T, TContainer> enapsulate)
+		public static IEnumerable<TContainer> Pairs<T, TContainer>(this IEnumerable<T> items, Func<T, T, TContainer> encapsulate)
 		{
 			var itemsArray = items.ToArray();
 			// Each item is paired with its successor: [a, b, c] gives (a, b), (b, c). Fewer than
 			// two items gives nothing.
-			return itemsArray.Zip(itemsArray.Skip(1), enapsulate);
+			return itemsArray.Zip(itemsArray.Skip(1), encapsulate);
 		}
 
 		public static IEnumerable<T> ConcatSingle<T>(this IEnumerable<T> items, T item)

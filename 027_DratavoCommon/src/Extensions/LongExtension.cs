@@ -46,8 +46,8 @@ namespace Dratavo.Common.Extensions
             // sign is put back afterwards, so -1,536 gives -1.5KB. The largest long lands at place
             // 6, "EB".
             int place = Convert.ToInt32( Math.Floor( Math.Log( bytes, 1024 ) ) );
-            double num = Math.Round( bytes / Math.Pow( 1024, place ), 1 );
-            return ( Math.Sign( byteCount ) * num ) + suffix[place];
+            double scaled = Math.Round( bytes / Math.Pow( 1024, place ), 1 );
+            return ( Math.Sign( byteCount ) * scaled ) + suffix[place];
         }
     }
 }

@@ -98,7 +98,7 @@ namespace Dratavo.Common.IO
 				var dirs = info.EnumerateDirectories().Select(d => d.Name);
 				// Only file and folder names that parse as non-negative integers count; e.g.
 				// "3.tmp" and "7" seed the counter at 7.
-				var values = files.Union(dirs).Select(str => int.TryParse(str, out var num) ? num : -1);
+				var values = files.Union(dirs).Select(str => int.TryParse(str, out var number) ? number : -1);
 				// Max throws on an empty folder, which the catch turns into 0.
 				_uniqueNumber = values.Where(value => value >= 0).Max();
 			}
