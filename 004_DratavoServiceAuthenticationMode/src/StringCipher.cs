@@ -123,7 +123,7 @@ namespace Dratavo.ServiceAuthentication.Models
 			byte[] pData  = Convert.FromBase64String(pString);
 			Buffer.BlockCopy(source, 0, state, 0, state.Length);
 			Decrypt(state, pData);
-			return Encoding.UTF8.GetString(pData, 4, pData.Length - 4);
+			return Encoding.UTF8.GetString(pData, PaddingSize, pData.Length - PaddingSize);
 		}
 
 		private static void Encrypt(byte[] pState, byte[] pData)
