@@ -73,9 +73,9 @@ namespace Dratavo.Games.Wow
 		public override void PerformMigration(IGameInstance prevGameInstance)
 		{
 			IGameInstance gameInstance = _gameInstance;
-			bool flag = PatchHelper.CheckIsFlavorConverted(prevGameInstance, gameInstance);
-			gameInstance.ConversionData.IsFlavorConverted = flag;
-			if (flag)
+			bool isFlavorConverted = PatchHelper.CheckIsFlavorConverted(prevGameInstance, gameInstance);
+			gameInstance.ConversionData.IsFlavorConverted = isFlavorConverted;
+			if (isFlavorConverted)
 			{
 				gameInstance.ConversionData.OldFlavor = ((IDomainGameInstance)prevGameInstance).Name;
 			}
@@ -141,18 +141,18 @@ namespace Dratavo.Games.Wow
 		private string FindAvailableInstanceName(string flavorName, IGameInstance gameInstance)
 		{
 			IEnumerable<IGameInstance> all = BadServiceLocator.Instance.GameInstanceRepository.GetAll();
-			bool flag = false;
-			int num = 1;
+			bool isNameAvailable = false;
+			int nameNumber = 1;
 			string proposedName = flavorName;
-			while (!flag)
+			while (!isNameAvailable)
 			{
 				if (!all.Any((IGameInstance instance) => instance != gameInstance && instance.GameTypeID == gameInstance.GameTypeID && ((IDomainGameInstance)instance).Name == proposedName))
 				{
-					flag = true;
+					isNameAvailable = true;
 					break;
 				}
-				num++;
-				proposedName = $"{flavorName} {num}";
+				nameNumber++;
+				proposedName = $"{flavorName} {nameNumber}";
 			}
 			return proposedName;
 		}

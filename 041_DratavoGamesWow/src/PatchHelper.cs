@@ -15,9 +15,9 @@ namespace Dratavo.Games.Wow
 		/// </summary>
 		public static bool CheckIsFlavorConverted(IGameInstance prevInstance, IGameInstance newInstance)
 		{
-			int? gameVersionTypeId = prevInstance.GameVersionTypeId;
-			int? gameVersionTypeId2 = newInstance.GameVersionTypeId;
-			if (gameVersionTypeId.GetValueOrDefault() == gameVersionTypeId2.GetValueOrDefault() && gameVersionTypeId.HasValue == gameVersionTypeId2.HasValue)
+			int? prevGameVersionTypeId = prevInstance.GameVersionTypeId;
+			int? newGameVersionTypeId = newInstance.GameVersionTypeId;
+			if (prevGameVersionTypeId.GetValueOrDefault() == newGameVersionTypeId.GetValueOrDefault() && prevGameVersionTypeId.HasValue == newGameVersionTypeId.HasValue)
 			{
 				return false;
 			}

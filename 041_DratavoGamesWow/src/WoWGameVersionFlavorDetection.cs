@@ -56,10 +56,10 @@ namespace Dratavo.Games.Wow
 
 		public int? FlavorTypeToGameVersionTypeId(FlavorType flavor)
 		{
-			GameFlavor byFlavorType = GameFlavors.GetByFlavorType(flavor);
-			if (byFlavorType != null)
+			GameFlavor gameFlavor = GameFlavors.GetByFlavorType(flavor);
+			if (gameFlavor != null)
 			{
-				return byFlavorType.GameVersionTypeId;
+				return gameFlavor.GameVersionTypeId;
 			}
 			return null;
 		}
@@ -74,16 +74,16 @@ namespace Dratavo.Games.Wow
 			{
 				return null;
 			}
-			string friendlyNameByFlavorBranchName = GetFriendlyNameByFlavorBranchName(gameInstance);
-			if (!string.IsNullOrEmpty(friendlyNameByFlavorBranchName))
+			string friendlyName = GetFriendlyNameByFlavorBranchName(gameInstance);
+			if (!string.IsNullOrEmpty(friendlyName))
 			{
-				return friendlyNameByFlavorBranchName;
+				return friendlyName;
 			}
 			string flavorPathPart = GetFlavorPathPart(((IDomainGameInstance)gameInstance).InstallPath);
-			friendlyNameByFlavorBranchName = GetFriendlyNameByPathPart(flavorPathPart);
-			if (!string.IsNullOrEmpty(friendlyNameByFlavorBranchName))
+			friendlyName = GetFriendlyNameByPathPart(flavorPathPart);
+			if (!string.IsNullOrEmpty(friendlyName))
 			{
-				return friendlyNameByFlavorBranchName;
+				return friendlyName;
 			}
 			return GetFriendlyNameByVersionFlavor(gameInstance.GameVersionTypeId);
 		}
@@ -113,10 +113,10 @@ namespace Dratavo.Games.Wow
 				return null;
 			}
 			string path = installPath.Name.ToLower();
-			ClientEnvironment byPath = _clientEnviromentsRepository.GetByPath(path);
-			if (byPath != null)
+			ClientEnvironment clientEnvironment = _clientEnviromentsRepository.GetByPath(path);
+			if (clientEnvironment != null)
 			{
-				return byPath.Flavor.FlavorType;
+				return clientEnvironment.Flavor.FlavorType;
 			}
 			return null;
 		}
@@ -134,12 +134,12 @@ namespace Dratavo.Games.Wow
 			{
 				return null;
 			}
-			string text = ReadFlavorFromFile(fileInfo);
-			if (string.IsNullOrEmpty(text))
+			string flavorBranch = ReadFlavorFromFile(fileInfo);
+			if (string.IsNullOrEmpty(flavorBranch))
 			{
 				return null;
 			}
-			return text;
+			return flavorBranch;
 		}
 
 		/// <summary>
@@ -166,10 +166,10 @@ namespace Dratavo.Games.Wow
 			{
 				return null;
 			}
-			ClientEnvironment byBranch = _clientEnviromentsRepository.GetByBranch(flavorFromFile);
-			if (byBranch != null)
+			ClientEnvironment clientEnvironment = _clientEnviromentsRepository.GetByBranch(flavorFromFile);
+			if (clientEnvironment != null)
 			{
-				return byBranch.Flavor.FlavorType;
+				return clientEnvironment.Flavor.FlavorType;
 			}
 			return null;
 		}
@@ -184,15 +184,15 @@ namespace Dratavo.Games.Wow
 			{
 				return null;
 			}
-			foreach (FileInfo item in installPath.EnumerateFiles())
+			foreach (FileInfo file in installPath.EnumerateFiles())
 			{
-				foreach (KeyValuePair<string[], FlavorType> item2 in FlavorByFile.kWoWProcessesToFlavorsMappings)
+				foreach (KeyValuePair<string[], FlavorType> mapping in FlavorByFile.kWoWProcessesToFlavorsMappings)
 				{
-					string[] key = item2.Key;
-					string name = item.Name.ToLower();
+					string[] key = mapping.Key;
+					string name = file.Name.ToLower();
 					if (key.Contains(name))
 					{
-						return item2.Value;
+						return mapping.Value;
 					}
 				}
 			}
@@ -216,13 +216,14 @@ namespace Dratavo.Games.Wow
 			string gameVersionFlavor = ReadFlavorBranchFromFile(((IDomainGameInstance)gameInstance).InstallPath);
 			if (gameVersionFlavor != null)
 			{
-				ClientEnvironment byBranch = _clientEnviromentsRepository.GetByBranch(gameVersionFlavor);
-				if (byBranch != null)
+				ClientEnvironment clientEnvironment = _clientEnviromentsRepository.GetByBranch(gameVersionFlavor);
+				if (clientEnvironment != null)
 				{
-					return byBranch.FriendlyName;
+					return clientEnvironment.FriendlyName;
 				}
 			}
-			return null;
+			FlavorType? result = null;
+			return result;
 		}
 
 		/// <summary>
@@ -231,10 +232,10 @@ namespace Dratavo.Games.Wow
 		private string GetFriendlyNameByPathPart(string flavorPathPart)
 		{
 			flavorPathPart = flavorPathPart.ToLower();
-			ClientEnvironment byPath = _clientEnviromentsRepository.GetByPath(flavorPathPart);
-			if (byPath != null)
+			ClientEnvironment clientEnvironment = _clientEnviromentsRepository.GetByPath(flavorPathPart);
+			if (clientEnvironment != null)
 			{
-				return byPath.FriendlyName;
+				return clientEnvironment.FriendlyName;
 			}
 			return null;
 		}
@@ -248,10 +249,10 @@ namespace Dratavo.Games.Wow
 			{
 				return kFlavorFriendlyNameDefault;
 			}
-			GameFlavor byGameVersionTypeId = GameFlavors.GetByGameVersionTypeId(gameVersionTypeId.Value);
-			if (byGameVersionTypeId != null)
+			GameFlavor gameFlavor = GameFlavors.GetByGameVersionTypeId(gameVersionTypeId.Value);
+			if (gameFlavor != null)
 			{
-				return byGameVersionTypeId.FriendlyName;
+				return gameFlavor.FriendlyName;
 			}
 			return kFlavorFriendlyNameDefault;
 		}

@@ -68,38 +68,38 @@ namespace Dratavo.Games.Wow.Versions
 			{
 				return;
 			}
-			List<ClientEnvironmentOverride> list = new List<ClientEnvironmentOverride>();
+			List<ClientEnvironmentOverride> overrides = new List<ClientEnvironmentOverride>();
 			try
 			{
 				// If the JSON has no "clientEnvironments" array, the list comes back null and is
 				// treated as empty.
-				list = JsonConvert.DeserializeObject<ClientEnvironmentOverride.ClientEnvironments>(gameConfig.ToString()).ClientEnvironmentsOverrides ?? new List<ClientEnvironmentOverride>();
+				overrides = JsonConvert.DeserializeObject<ClientEnvironmentOverride.ClientEnvironments>(gameConfig.ToString()).ClientEnvironmentsOverrides ?? new List<ClientEnvironmentOverride>();
 			}
 			catch (System.Exception exception)
 			{
 				_logger.Error("Failed to parse client environments overrides from json", exception);
 				return;
 			}
-			foreach (ClientEnvironmentOverride item in list)
+			foreach (ClientEnvironmentOverride environmentOverride in overrides)
 			{
 				// Only the branch is checked; an entry without a path is not added to the path map.
-				if (string.IsNullOrWhiteSpace(item.Branch))
+				if (string.IsNullOrWhiteSpace(environmentOverride.Branch))
 				{
 					_logger.Warn("Skipping invalid override entry");
 					continue;
 				}
-				GameFlavor byFlavorType = GameFlavors.GetByFlavorType(item.FlavorType);
-				if (byFlavorType == null)
+				GameFlavor flavor = GameFlavors.GetByFlavorType(environmentOverride.FlavorType);
+				if (flavor == null)
 				{
-					_logger.Warn($"Invalid override flavor type: {item.FlavorType}");
+					_logger.Warn($"Invalid override flavor type: {environmentOverride.FlavorType}");
 					continue;
 				}
-				ClientEnvironment clientEnvironment = new ClientEnvironment(item.Name, item.FriendlyName, item.Path, item.Branch, byFlavorType);
+				ClientEnvironment clientEnvironment = new ClientEnvironment(environmentOverride.Name, environmentOverride.FriendlyName, environmentOverride.Path, environmentOverride.Branch, flavor);
 				// A later entry with the same branch or path replaces an earlier one.
-				_overrideEnvironmentsByBranch[item.Branch] = clientEnvironment;
-				if (item.Path != null)
+				_overrideEnvironmentsByBranch[environmentOverride.Branch] = clientEnvironment;
+				if (environmentOverride.Path != null)
 				{
-					_overrideEnvironmentsByPath[item.Path] = clientEnvironment;
+					_overrideEnvironmentsByPath[environmentOverride.Path] = clientEnvironment;
 				}
 			}
 		}

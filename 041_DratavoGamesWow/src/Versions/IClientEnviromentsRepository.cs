@@ -7,6 +7,6 @@ namespace Dratavo.Games.Wow.Versions
 		/// <summary>
 		/// Keys are folder names such as "_retail_"; callers pass them lower-cased.
 		/// </summary>
-		ClientEnvironment GetByPath(string username);
+		ClientEnvironment GetByPath(string path);
 	}
 }
