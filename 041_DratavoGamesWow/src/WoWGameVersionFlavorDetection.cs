@@ -196,8 +196,7 @@ namespace Dratavo.Games.Wow
 					}
 				}
 			}
-			FlavorType? result = null;
-			return result;
+			return null;
 		}
 
 		/// <summary>
@@ -222,8 +221,7 @@ namespace Dratavo.Games.Wow
 					return clientEnvironment.FriendlyName;
 				}
 			}
-			FlavorType? result = null;
-			return result;
+			return null;
 		}
 
 		/// <summary>

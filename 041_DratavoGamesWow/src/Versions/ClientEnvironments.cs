@@ -51,8 +51,7 @@ namespace Dratavo.Games.Wow.Versions
 			// one.
 			kBranchToEnvironment = new Dictionary<string, ClientEnvironment>();
 			kPathToEnvironment = new Dictionary<string, ClientEnvironment>();
-			ClientEnvironment[] array = kEnvironments;
-			foreach (ClientEnvironment clientEnvironment in array)
+			foreach (ClientEnvironment clientEnvironment in kEnvironments)
 			{
 				kBranchToEnvironment[clientEnvironment.Branch] = clientEnvironment;
 				kPathToEnvironment[clientEnvironment.Path] = clientEnvironment;
