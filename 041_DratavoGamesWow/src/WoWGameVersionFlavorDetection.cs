@@ -93,7 +93,7 @@ namespace Dratavo.Games.Wow
 		/// </summary>
 		public bool IsWoW(IGameInstance gameInstance)
 		{
-			return gameInstance.GameTypeID == 1;
+			return gameInstance.GameTypeID == Constants.kWoWGameID;
 		}
 
 		private FlavorType? ExtractFlavorStringFromFlavorFile(IGameInstance gameInstance)

@@ -63,7 +63,7 @@ namespace Dratavo.Games.Wow.Versions
 		{
 			_overrideEnvironmentsByBranch = new Dictionary<string, ClientEnvironment>();
 			_overrideEnvironmentsByPath = new Dictionary<string, ClientEnvironment>();
-			object gameConfig = _settingsRepository.GetGameSettings(1)?.GameConfig;
+			object gameConfig = _settingsRepository.GetGameSettings(Constants.kWoWGameID)?.GameConfig;
 			if (gameConfig == null)
 			{
 				return;
