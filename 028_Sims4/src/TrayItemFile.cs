@@ -128,17 +128,17 @@ public class TrayItemFile
                 }
             }
 
-            int val;
+            int typeValue;
             if ((type == ExchangeItemTypes.InvalidType)
                 && !String.IsNullOrWhiteSpace(trayItem._filename))
             {
                 // Reads the 8 hex digits after "0x" in the name. For example, "0x00000002!0x…"
                 // gives 2. Only 1 to 4 are accepted. A name that is too short throws inside the
                 // try, and the method returns false.
-                if (Int32.TryParse(Path.GetFileName(String.IsNullOrWhiteSpace(trayItem._filename) ? trayItem._relativePath : trayItem._filename).Substring(2, 8), NumberStyles.AllowHexSpecifier, null, out val)
-                && (val > 0) && (val < 5))
+                if (Int32.TryParse(Path.GetFileName(String.IsNullOrWhiteSpace(trayItem._filename) ? trayItem._relativePath : trayItem._filename).Substring(2, 8), NumberStyles.AllowHexSpecifier, null, out typeValue)
+                && (typeValue > 0) && (typeValue < 5))
                 {
-                    type = (ExchangeItemTypes)val;
+                    type = (ExchangeItemTypes)typeValue;
                 }
             }
             if (type != ExchangeItemTypes.InvalidType)
@@ -163,14 +163,14 @@ public class TrayItemFile
         var metadata = new TrayMetadata.SpecificData();
         try
         {
-            ulong val;
+            ulong id;
             if (trayItem.Metadata.Id == 0)
             {
                 // Characters 13 to 28 hold the 16 hex digits after the 13-character
                 // "0x????????!0x" prefix. A null or short file name throws, and Id stays 0.
-                if (UInt64.TryParse(Path.GetFileNameWithoutExtension(trayItem._filename).Substring(13, 16), NumberStyles.AllowHexSpecifier, null, out val))
+                if (UInt64.TryParse(Path.GetFileNameWithoutExtension(trayItem._filename).Substring(13, 16), NumberStyles.AllowHexSpecifier, null, out id))
                 {
-                    trayItem.Metadata.Id = val;
+                    trayItem.Metadata.Id = id;
                 }
             }
             if (trayItem.Metadata.Name == null)

@@ -43,10 +43,10 @@ namespace Dratavo.Games.Sims4
             {
                 // GetValue returns null when the key or value is missing. That case keeps English,
                 // as an exception does.
-                object val = Registry.GetValue(TS4Constants.kTS4RegistryKey, TS4Constants.kTS4LocaleKeyName, null);
-                if (val != null)
+                object localeValue = Registry.GetValue(TS4Constants.kTS4RegistryKey, TS4Constants.kTS4LocaleKeyName, null);
+                if (localeValue != null)
                 {
-                    locale = val.ToString();
+                    locale = localeValue.ToString();
                 }
             }
             catch (Exception e)

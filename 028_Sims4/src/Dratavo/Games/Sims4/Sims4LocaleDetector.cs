@@ -41,8 +41,8 @@ namespace Dratavo.Games.Sims4
 			{
 				// A missing key or value makes GetValue return null, and ToString then throws. The
 				// catch turns that into the English default.
-				string text = Registry.GetValue(TS4Constants.kTS4RegistryKey, TS4Constants.kTS4LocaleKeyName, null).ToString();
-				result = text;
+				string localeValue = Registry.GetValue(TS4Constants.kTS4RegistryKey, TS4Constants.kTS4LocaleKeyName, null).ToString();
+				result = localeValue;
 				return result;
 			}
 			catch (Exception exc)
@@ -57,17 +57,17 @@ namespace Dratavo.Games.Sims4
 			string result = TS4Constants.kTS4ENLocaleKey;
 			try
 			{
-				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-				string path = Path.Combine(folderPath, TS4Constants.kTS4MacPlistLocation);
-				if (!File.Exists(path))
+				string userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+				string plistPath = Path.Combine(userProfilePath, TS4Constants.kTS4MacPlistLocation);
+				if (!File.Exists(plistPath))
 				{
 					return result;
 				}
-				XDocument xDocument = XDocument.Load(path);
+				XDocument plistDocument = XDocument.Load(plistPath);
 				// Within each dict element, every "key" element is paired with the next element
 				// that is not "key". If a key is repeated, ToDictionary throws and the English
 				// default is returned.
-				Dictionary<string, string> dictionary = xDocument.Descendants(TS4Constants.kTS4MacPlistElementsKey).SelectMany((XElement dict) => dict.Elements("key").Zip(from e in dict.Elements()
+				Dictionary<string, string> plistValues = plistDocument.Descendants(TS4Constants.kTS4MacPlistElementsKey).SelectMany((XElement dict) => dict.Elements("key").Zip(from e in dict.Elements()
 						where e.Name != "key"
 						select e, (XElement k, XElement v) => new
 						{
@@ -76,7 +76,7 @@ namespace Dratavo.Games.Sims4
 						})).ToDictionary(i => i.Key.Value, i => i.Value.Value);
 				// On a miss, TryGetValue sets result to null, so the default has to be assigned
 				// again.
-				if (!dictionary.TryGetValue(TS4Constants.kTS4LocaleKeyName, out result))
+				if (!plistValues.TryGetValue(TS4Constants.kTS4LocaleKeyName, out result))
 				{
 					result = TS4Constants.kTS4ENLocaleKey;
 				}

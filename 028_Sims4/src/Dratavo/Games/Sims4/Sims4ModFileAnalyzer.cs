@@ -111,10 +111,10 @@ namespace Dratavo.Games.Sims4
 			// it falls back to the file name and empty strings.
 			string name = trayItemFile?.Metadata?.Name ?? fileName;
 			string creatorName = trayItemFile.Metadata?.CreatorName ?? "";
-			string text = trayItemFile.Metadata?.Description ?? "";
+			string description = trayItemFile.Metadata?.Description ?? "";
 			// The file list keeps only paths that exist on disk and contain no invalid path
 			// characters.
-			TrayItemMetadata trayItemMetadata = new TrayItemMetadata(name, iconPath, files, null, creatorName, text);
+			TrayItemMetadata trayItemMetadata = new TrayItemMetadata(name, iconPath, files, null, creatorName, description);
 			return trayItemMetadata;
 		}
 
@@ -155,10 +155,10 @@ namespace Dratavo.Games.Sims4
 
 		private string SaveImageToFile(Image thumbnailImage, string modName)
 		{
-			string fullName = CreateThumbnailPath(modName);
-			thumbnailImage.SaveToFile(fullName);
-			_logger.Info("Saved THUM to image file at " + fullName);
-			return fullName;
+			string thumbnailPath = CreateThumbnailPath(modName);
+			thumbnailImage.SaveToFile(thumbnailPath);
+			_logger.Info("Saved THUM to image file at " + thumbnailPath);
+			return thumbnailPath;
 		}
 
 		private PackageFile OpenPackage(Stream stream)
@@ -190,28 +190,28 @@ namespace Dratavo.Games.Sims4
 		{
 			try
 			{
-				List<string> list = new List<string>();
+				List<string> tagList = new List<string>();
 				foreach (IResourceIndexE caspEntry in caspEntries)
 				{
 					using (Stream stream = pack.GetResource(caspEntry))
 					{
-						CASPResource cASPResource = new CASPResource(1, stream);
-						foreach (Flag cASFlag in cASPResource.CASFlagList)
+						CASPResource caspResource = new CASPResource(1, stream);
+						foreach (Flag casFlag in caspResource.CASFlagList)
 						{
-							Tag value = cASFlag.CompoundTag.Value;
-							if (!list.Contains(value.Value))
+							Tag tag = casFlag.CompoundTag.Value;
+							if (!tagList.Contains(tag.Value))
 							{
-								list.Add(value.Value);
+								tagList.Add(tag.Value);
 							}
 						}
-						string text = $"BodyType_{cASPResource.BodyType}";
-						if (!list.Contains(text))
+						string bodyTypeTag = $"BodyType_{caspResource.BodyType}";
+						if (!tagList.Contains(bodyTypeTag))
 						{
-							list.Add(text);
+							tagList.Add(bodyTypeTag);
 						}
 					}
 				}
-				return ConvertToCategoryTagList(list);
+				return ConvertToCategoryTagList(tagList);
 			}
 			catch (Exception ex)
 			{
@@ -228,15 +228,15 @@ namespace Dratavo.Games.Sims4
 
 		private IEnumerable<Stream> GetThumbnailsStreamList(PackageFile pack)
 		{
-			List<Stream> list = new List<Stream>();
+			List<Stream> streamList = new List<Stream>();
 			Predicate<IResourceIndexE> match = (IResourceIndexE r) => Sims4Constants.THUMList.Contains(r.ResourceType);
-			List<IResourceIndexE> list2 = pack.FindAll(match);
-			foreach (IResourceIndexE resourceIndexE in list2)
+			List<IResourceIndexE> thumbnailEntries = pack.FindAll(match);
+			foreach (IResourceIndexE thumbnailEntry in thumbnailEntries)
 			{
-				Stream resource = pack.GetResource(resourceIndexE);
-				list.Add(resource);
+				Stream resource = pack.GetResource(thumbnailEntry);
+				streamList.Add(resource);
 			}
-			return list;
+			return streamList;
 		}
 
 		/// <summary>
@@ -246,15 +246,15 @@ namespace Dratavo.Games.Sims4
 		private bool TryGetBestThumbnailImage(IEnumerable<Stream> thumbnailsPathList, out Image bestThumbnailImage)
 		{
 			bestThumbnailImage = null;
-			foreach (Stream item in from streamItem in thumbnailsPathList
+			foreach (Stream stream in from streamItem in thumbnailsPathList
 				orderby streamItem.Length descending
 				select streamItem)
 			{
-				if (item == null)
+				if (stream == null)
 				{
 					continue;
 				}
-				bestThumbnailImage = Image.FromStream(item);
+				bestThumbnailImage = Image.FromStream(stream);
 				if (bestThumbnailImage != null)
 				{
 					return true;
@@ -265,17 +265,17 @@ namespace Dratavo.Games.Sims4
 
 		private List<ModTags> ConvertToCategoryTagList(List<string> tags)
 		{
-			Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
-			foreach (string item in tags)
+			Dictionary<string, List<string>> categoryTagsDictionary = new Dictionary<string, List<string>>();
+			foreach (string resourceTag in tags)
 			{
-				AddTagToCategoryTagsDictionary(dictionary, item);
+				AddTagToCategoryTagsDictionary(categoryTagsDictionary, resourceTag);
 			}
-			List<ModTags> list = new List<ModTags>();
-			foreach (KeyValuePair<string, List<string>> item2 in dictionary)
+			List<ModTags> categoryTags = new List<ModTags>();
+			foreach (KeyValuePair<string, List<string>> categoryTagsResource in categoryTagsDictionary)
 			{
-				list.Add(new ModTags(item2.Key, item2.Value));
+				categoryTags.Add(new ModTags(categoryTagsResource.Key, categoryTagsResource.Value));
 			}
-			return list;
+			return categoryTags;
 		}
 
 		/// <summary>
@@ -288,17 +288,17 @@ namespace Dratavo.Games.Sims4
 			{
 				'_'
 			};
-			string[] array = value.Split(separator, 2, StringSplitOptions.RemoveEmptyEntries);
-			if (array.Length > 1)
+			string[] splittedTags = value.Split(separator, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (splittedTags.Length > 1)
 			{
-				string key = array[0];
-				string item = array[1];
-				if (!tagsDictionary.TryGetValue(key, out List<string> value2))
+				string categoryName = splittedTags[0];
+				string tagValue = splittedTags[1];
+				if (!tagsDictionary.TryGetValue(categoryName, out List<string> addedTagsList))
 				{
-					value2 = new List<string>();
-					tagsDictionary[key] = value2;
+					addedTagsList = new List<string>();
+					tagsDictionary[categoryName] = addedTagsList;
 				}
-				tagsDictionary[key].Add(item);
+				tagsDictionary[categoryName].Add(tagValue);
 			}
 		}
 

@@ -86,19 +86,19 @@ namespace Dratavo.Games.Sims4
 				{
 					string relativeFilePath = GetRelativeFilePath(file, categorySection.Path);
 					ScanResult scanResult = gameInstance.GetScanResult(relativeFilePath);
-					bool flag = false;
+					bool shouldRescan = false;
 					if (scanResult == null)
 					{
-						flag = true;
+						shouldRescan = true;
 					}
 					else if (ScanIsExpired(domainGameInstance.Game, scanResult, file))
 					{
 						// The result was looked up by relative path but is removed by bare file
 						// name. The two differ for files in subfolders.
 						gameInstance.RemoveScanResult(file.Name);
-						flag = true;
+						shouldRescan = true;
 					}
-					if (flag)
+					if (shouldRescan)
 					{
 						scanResult = ScanFile(file, categorySection);
 						if (scanResult != null)
@@ -135,13 +135,13 @@ namespace Dratavo.Games.Sims4
 		private string GetRelativeFilePath(FileInfo file, string directoryPath)
 		{
 			string fullName = file.FullName;
-			string text = directoryPath;
+			string directoryFullPath = directoryPath;
 			char directorySeparatorChar = Path.DirectorySeparatorChar;
-			string text2 = text + directorySeparatorChar;
-			int num = fullName.IndexOf(text2);
-			if (num != -1)
+			string directoryPrefix = directoryFullPath + directorySeparatorChar;
+			int directoryIndex = fullName.IndexOf(directoryPrefix);
+			if (directoryIndex != -1)
 			{
-				return fullName.Remove(num, text2.Length);
+				return fullName.Remove(directoryIndex, directoryPrefix.Length);
 			}
 			return file.Name;
 		}
