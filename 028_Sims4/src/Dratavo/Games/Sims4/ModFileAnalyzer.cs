@@ -53,9 +53,7 @@ namespace Dratavo.Games.Sims4
                         // The recursion gets the name without ".disabled" but keeps the original
                         // path, so later reads still open the file on disk under its disabled
                         // name.
-                        var modMetadata = AnalyzeFile(path, modName, false);
-
-                        return modMetadata;
+                        return AnalyzeFile(path, modName, false);
                     }
 
                 case ".package":
@@ -150,15 +148,13 @@ namespace Dratavo.Games.Sims4
             var author = trayItemFile.Metadata?.CreatorName ?? string.Empty;
             var description = trayItemFile.Metadata?.Description ?? string.Empty;
 
-            var trayItemMetadata = new TrayItemMetadata(name,
+            return new TrayItemMetadata(name,
                 thumbnailPath,
                 files,
                 null,
                 author,
                 description,
                 isEnabled);
-
-            return trayItemMetadata;
         }
 
         private bool IsFilePathValid(string filePath)
@@ -209,9 +205,7 @@ namespace Dratavo.Games.Sims4
 
         private PackageFile OpenPackage(Stream stream)
         {
-            var package = PackageFile.OpenPackage(stream);
-
-            return package;
+            return PackageFile.OpenPackage(stream);
         }
 
         private bool TryGetCASPEntries(PackageFile package, out IEnumerable<IResourceIndexE> caspEntries)
@@ -277,8 +271,7 @@ namespace Dratavo.Games.Sims4
 
         private IEnumerable<Stream> GetThumbnailStreamListFromPackage(PackageFile package)
         {
-            var thumbnailStreamList = GetThumbnailsStreamList(package);
-            return thumbnailStreamList;
+            return GetThumbnailsStreamList(package);
         }
 
         private IEnumerable<Stream> GetThumbnailsStreamList(PackageFile pack)

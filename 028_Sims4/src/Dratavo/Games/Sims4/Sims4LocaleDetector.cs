@@ -41,8 +41,7 @@ namespace Dratavo.Games.Sims4
 			{
 				// A missing key or value makes GetValue return null, and ToString then throws. The
 				// catch turns that into the English default.
-				string localeValue = Registry.GetValue(TS4Constants.kTS4RegistryKey, TS4Constants.kTS4LocaleKeyName, null).ToString();
-				result = localeValue;
+				result = Registry.GetValue(TS4Constants.kTS4RegistryKey, TS4Constants.kTS4LocaleKeyName, null).ToString();
 				return result;
 			}
 			catch (Exception exc)

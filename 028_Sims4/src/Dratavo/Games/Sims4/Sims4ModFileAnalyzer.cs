@@ -114,8 +114,7 @@ namespace Dratavo.Games.Sims4
 			string description = trayItemFile.Metadata?.Description ?? "";
 			// The file list keeps only paths that exist on disk and contain no invalid path
 			// characters.
-			TrayItemMetadata trayItemMetadata = new TrayItemMetadata(name, iconPath, files, null, creatorName, description);
-			return trayItemMetadata;
+			return new TrayItemMetadata(name, iconPath, files, null, creatorName, description);
 		}
 
 		private bool IsFilePathValid(string filePath)
@@ -163,7 +162,7 @@ namespace Dratavo.Games.Sims4
 
 		private PackageFile OpenPackage(Stream stream)
 		{
-			return (PackageFile)PackageFile.OpenPackage(stream);
+			return PackageFile.OpenPackage(stream);
 		}
 
 		private bool TryGetCASPEntries(PackageFile package, out IEnumerable<IResourceIndexE> caspEntries)
@@ -222,8 +221,7 @@ namespace Dratavo.Games.Sims4
 
 		private IEnumerable<Stream> GetThumbnailStreamListFromPackage(PackageFile package)
 		{
-			IEnumerable<Stream> thumbnailsStreamList = GetThumbnailsStreamList(package);
-			return thumbnailsStreamList;
+			return GetThumbnailsStreamList(package);
 		}
 
 		private IEnumerable<Stream> GetThumbnailsStreamList(PackageFile pack)

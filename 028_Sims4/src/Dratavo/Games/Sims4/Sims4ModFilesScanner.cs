@@ -135,9 +135,7 @@ namespace Dratavo.Games.Sims4
 		private string GetRelativeFilePath(FileInfo file, string directoryPath)
 		{
 			string fullName = file.FullName;
-			string directoryFullPath = directoryPath;
-			char directorySeparatorChar = Path.DirectorySeparatorChar;
-			string directoryPrefix = directoryFullPath + directorySeparatorChar;
+			string directoryPrefix = directoryPath + Path.DirectorySeparatorChar;
 			int directoryIndex = fullName.IndexOf(directoryPrefix);
 			if (directoryIndex != -1)
 			{
