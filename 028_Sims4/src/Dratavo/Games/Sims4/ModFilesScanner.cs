@@ -146,14 +146,13 @@ namespace Dratavo.Games.Sims4
         private string GetRelativeFilePath(FileInfo file, string directoryPath)
         {
             var filePathFullPath = file.FullName;
-            var directoryFullPath = directoryPath;
 
             //get relative path for file by removing directory from start of string
-            var dirLength = filePathFullPath.IndexOf($"{directoryFullPath}{Path.DirectorySeparatorChar}");
+            var directoryIndex = filePathFullPath.IndexOf($"{directoryPath}{Path.DirectorySeparatorChar}");
 
-            if (dirLength != -1)
+            if (directoryIndex != -1)
             {
-                return filePathFullPath.Remove(dirLength, $"{directoryFullPath}{Path.DirectorySeparatorChar}".Length);
+                return filePathFullPath.Remove(directoryIndex, $"{directoryPath}{Path.DirectorySeparatorChar}".Length);
             }
 
             return file.Name;
