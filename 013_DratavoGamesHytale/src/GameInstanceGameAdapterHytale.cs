@@ -29,8 +29,7 @@ namespace Dratavo.Games.Hytale
 		{
 			// A prototype has no instance or default adapter; only clones made from it can compute
 			// sections.
-			var prototype = new GameInstanceGameAdapterHytale(null, null, _registryService, _environmentService, _platformResolver, _fileSystemService);
-			return prototype;
+			return new GameInstanceGameAdapterHytale(null, null, _registryService, _environmentService, _platformResolver, _fileSystemService);
 		}
 
 		public int GameId
@@ -40,8 +39,7 @@ namespace Dratavo.Games.Hytale
 
 		public IGameInstanceGameAdapter Clone(IGameInstance gameInstance, IGameInstanceGameAdapter defaultAdapter)
 		{
-			var cloned = new GameInstanceGameAdapterHytale(gameInstance, defaultAdapter, _registryService, _environmentService, _platformResolver, _fileSystemService);
-			return cloned;
+			return new GameInstanceGameAdapterHytale(gameInstance, defaultAdapter, _registryService, _environmentService, _platformResolver, _fileSystemService);
 		}
 
 		public GameInstanceGameAdapterHytale(
