@@ -25,7 +25,7 @@ internal class ProjectFilesScanner : BaseScanner, IGameModFilesScanner
     private readonly IFileSystemService _fileSystemService;
     private readonly ISettingsRepository _settingsRepository;
 
-    public GameId GameId => (GameId)99704;
+    public GameId GameId => GameId.Subnautica2;
 
     public ProjectFilesScanner(ILogger logger, IFileSystemService fileService, ISettingsRepository settingsRepository)
     {

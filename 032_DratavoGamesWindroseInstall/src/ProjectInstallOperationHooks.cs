@@ -12,7 +12,7 @@ namespace Dratavo.Games.Windrose.Install
     {
         private readonly ILogger _logger;
         private readonly IUE4SSManagementService _uE4SSManagementService;
-        public GameId GameId => (GameId)99078;
+        public GameId GameId => GameId.Windrose;
 
         public ProjectInstallOperationHooks(ILogger logger, IUE4SSManagementService uE4SSManagementService)
         {

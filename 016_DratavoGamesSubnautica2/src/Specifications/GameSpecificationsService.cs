@@ -9,7 +9,7 @@ using System;
 
 internal partial class GameSpecificationsService : IConcreteGameSpecificationsService
 {
-    public GameId GameId => (GameId)99704;
+    public GameId GameId => GameId.Subnautica2;
 
     IGameSpecifications IConcreteGameSpecificationsService.GameSpecifications { get; } = new GameSpecifications();
 

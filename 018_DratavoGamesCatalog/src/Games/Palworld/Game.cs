@@ -24,7 +24,7 @@ namespace Dratavo.Games.Catalog.Games.Palworld
         /// is installed only through UE4SS.
         /// </summary>
         internal static readonly GenericGameOptions Options = new GenericGameOptions(
-            gameId: (GameId) 85196,
+            gameId: GameId.Palworld,
             name: "Palworld",
             pakFileAssetTargetPath: new[] { @"Paks\~mods" },
 
@@ -46,7 +46,7 @@ namespace Dratavo.Games.Catalog.Games.Palworld
             },
 
             modloaderOptions: new Ue4ssGameOptions(
-                gameId: (GameId) 85196,
+                gameId: GameId.Palworld,
                 ue4ssRoot: kGameExecutablePath,
                 layout: Ue4ssLayout.Legacy,
                 needsUe4ssCategoryClassIds: new[] { (int) CategoryClasses.LuaCodeMods },

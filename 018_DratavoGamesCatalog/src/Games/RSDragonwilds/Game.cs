@@ -18,7 +18,7 @@ namespace Dratavo.Games.Catalog.Games.RSDragonwilds
         /// UE4SSMods.
         /// </summary>
         internal static readonly GenericGameOptions Options = new GenericGameOptions(
-            gameId: (GameId) 104924,
+            gameId: GameId.RSDragonwilds,
             name: "RSDragonwilds",
             pakFileAssetTargetPath: new[] { @"Paks\~mods" },
 
@@ -38,7 +38,7 @@ namespace Dratavo.Games.Catalog.Games.RSDragonwilds
             },
 
             modloaderOptions: new Ue4ssGameOptions(
-                gameId: (GameId) 104924,
+                gameId: GameId.RSDragonwilds,
                 ue4ssRoot: kUe4ssRootPath,
                 layout: Ue4ssLayout.RootMods,
                 needsUe4ssCategoryClassIds: new[] { (int) CategoryClasses.UE4SSMods },

@@ -9,7 +9,7 @@ namespace Dratavo.Games.Catalog.Games.Solarpunk
         /// The same single category is used as supported, local and preferred, with no modloader.
         /// </summary>
         internal static readonly GenericGameOptions Options = new GenericGameOptions(
-            gameId: (GameId) 101611,
+            gameId: GameId.Solarpunk,
             name: "Solarpunk",
             pakFileAssetTargetPath: new[] { @"Paks\~mods" },
             supportedCategories: new[] { (int) CategoryClasses.Mods },

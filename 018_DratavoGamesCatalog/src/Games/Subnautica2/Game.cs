@@ -22,7 +22,7 @@ namespace Dratavo.Games.Catalog.Games.Subnautica2
         /// This is the only game here with two pak targets and a pinned UE4SS download.
         /// </summary>
         internal static readonly GenericGameOptions Options = new GenericGameOptions(
-            gameId: (GameId) 99704,
+            gameId: GameId.Subnautica2,
             name: "Subnautica2",
             pakFileAssetTargetPath: new[] {
                 @"Paks\~mods",
@@ -51,7 +51,7 @@ namespace Dratavo.Games.Catalog.Games.Subnautica2
             },
 
             modloaderOptions: new Ue4ssGameOptions(
-                gameId: (GameId) 99704,
+                gameId: GameId.Subnautica2,
                 ue4ssRoot: kUe4ssRootPath,
                 layout: Ue4ssLayout.GameSubdir,
                 needsUe4ssCategoryClassIds: new[] {

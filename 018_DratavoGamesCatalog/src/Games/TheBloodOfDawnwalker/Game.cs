@@ -10,7 +10,7 @@ namespace Dratavo.Games.Catalog.Games.TheBloodOfDawnwalker
         /// category goes through the pak target path.
         /// </summary>
         internal static readonly GenericGameOptions Options = new GenericGameOptions(
-            gameId: (GameId) 104883,
+            gameId: GameId.TheBloodOfDawnwalker,
             name: "TheBloodOfDawnwalker",
             pakFileAssetTargetPath: new[] { @"Paks\~mods" },
 

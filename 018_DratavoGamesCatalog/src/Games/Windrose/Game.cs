@@ -15,7 +15,7 @@ namespace Dratavo.Games.Catalog.Games.Windrose
         /// equal.
         /// </summary>
         internal static readonly GenericGameOptions Options = new GenericGameOptions(
-            gameId: (GameId) 99078,
+            gameId: GameId.Windrose,
             name: "Windrose",
             pakFileAssetTargetPath: new[] { @"Paks\~mods" },
 
@@ -38,7 +38,7 @@ namespace Dratavo.Games.Catalog.Games.Windrose
             },
 
             modloaderOptions: new Ue4ssGameOptions(
-                gameId: (GameId) 99078,
+                gameId: GameId.Windrose,
                 ue4ssRoot: kUe4ssRootPath,
                 layout: Ue4ssLayout.RootMods,
                 needsUe4ssCategoryClassIds: new[] { (int) CategoryClasses.UE4SSMods },
