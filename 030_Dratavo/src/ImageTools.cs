@@ -43,8 +43,8 @@ public static class ImageTools
     /// <returns></returns>
     public static Image LoadImageWithAlpha(Stream input, long length = -1L)
     {
-		int num;
-        return ImageTools.LoadImageWithAlpha(input, out num, length);
+		int version;
+        return ImageTools.LoadImageWithAlpha(input, out version, length);
     }
 
 	/// <summary>
