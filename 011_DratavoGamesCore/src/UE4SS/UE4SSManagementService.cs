@@ -55,8 +55,8 @@ internal class UE4SSManagementService : IUE4SSManagementService
                 }
 
                 var builder = new UriBuilder(downloadUrl ?? kDefaultDownloadUrl);
-                var uedp = new UrlEncodingParser(builder.Query);
-                builder.Query = uedp.ToString();
+                var queryParser = new UrlEncodingParser(builder.Query);
+                builder.Query = queryParser.ToString();
 
                 var zippedFilename = Utility.GetNextTempfile(".zip");
                 await _fileDownloadService.DownloadAsync(builder.Uri, zippedFilename);
