@@ -37,12 +37,12 @@ namespace Dratavo.Games.StardewValley.Modpack
 
         public void ChangeProjectActiveState(IProjectInstance projectInstance, bool enable, string modpackId, string modsDirectory)
         {
-            var projectInstanceAsso = projectInstance as ProjectInstance;
-            var currentFolderPaths = projectInstanceAsso.FilePaths.ToArray();
+            var modpackProjectInstance = projectInstance as ProjectInstance;
+            var currentFolderPaths = modpackProjectInstance.FilePaths.ToArray();
             // A set, so modules sharing a folder are renamed only once.
             var foldersToToggle = new System.Collections.Generic.HashSet<string>();
 
-            foreach (var module in projectInstanceAsso.InstalledFile.Modules)
+            foreach (var module in modpackProjectInstance.InstalledFile.Modules)
             {
                 var newFolderName = module.Foldername;
 
@@ -58,13 +58,13 @@ namespace Dratavo.Games.StardewValley.Modpack
 
             if (foldersToToggle.IsEmpty())
             {
-                _logger.Error($"Project: {projectInstanceAsso.InstanceID} does not have files");
-                throw new System.Exception($"Project: {projectInstanceAsso.InstanceID} does not have files");
+                _logger.Error($"Project: {modpackProjectInstance.InstanceID} does not have files");
+                throw new System.Exception($"Project: {modpackProjectInstance.InstanceID} does not have files");
             }
 
             // Starts from the existing paths, so the names before and after renaming both stay
             // recorded.
-            var newFolderPaths = new System.Collections.Generic.HashSet<string>(projectInstanceAsso.FilePaths);
+            var newFolderPaths = new System.Collections.Generic.HashSet<string>(modpackProjectInstance.FilePaths);
 
             foreach (var folderToToggle in foldersToToggle)
             {
@@ -73,10 +73,10 @@ namespace Dratavo.Games.StardewValley.Modpack
                 newFolderPaths.Add(newPath);
             }
 
-            projectInstanceAsso.SetFilePaths(newFolderPaths);
-            projectInstanceAsso.SetIsEnabled(enable);
+            modpackProjectInstance.SetFilePaths(newFolderPaths);
+            modpackProjectInstance.SetIsEnabled(enable);
 
-            _eventBusService.Publish(new ProjectInstanceChangedEvent(projectInstanceAsso, modpackId, InstanceType.ModpackInstance));
+            _eventBusService.Publish(new ProjectInstanceChangedEvent(modpackProjectInstance, modpackId, InstanceType.ModpackInstance));
         }
 
         /// <summary>
