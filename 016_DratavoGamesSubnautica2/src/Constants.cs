@@ -22,7 +22,7 @@ internal class Constants
     /// layout, categories and download.
     /// </summary>
     internal static readonly Ue4ssGameOptions kUe4ssOptions = new(
-        (Domain.Games.GameId)99704,
+        Domain.Games.GameId.Subnautica2,
         kUE4SSRootPath,
         Ue4ssLayout.DirectoryLayout,
         new[] { (int)CategoryClasses.UE4SSMods, (int)CategoryClasses.BlueprintMods },

@@ -10,7 +10,7 @@ using System.IO;
 
 internal class GameInstanceGameAdapterSubnautica2 : GameInstanceGameAdapter, IClonableGameInstanceGameAdapter
 {
-    public int GameId => 99704;
+    public int GameId => (int)Dratavo.Domain.Games.GameId.Subnautica2;
 
     public override bool IsUsingModdingFolder => true;
 

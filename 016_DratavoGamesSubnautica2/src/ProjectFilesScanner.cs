@@ -55,7 +55,7 @@ internal class ProjectFilesScanner : BaseScanner, IGameModFilesScanner
             return false;
         }
 
-        if (categorySection.GameId != 99704)
+        if (categorySection.GameId != (int)GameId.Subnautica2)
         {
             return false;
         }

@@ -11,7 +11,7 @@ namespace Dratavo.Games.Solarpunk
     /// </summary>
     internal class GameInstanceGameAdapterSolarpunk : GameInstanceGameAdapter, IClonableGameInstanceGameAdapter
     {
-        public int GameId => 101611;
+        public int GameId => (int)Dratavo.Domain.Games.GameId.Solarpunk;
 
         public override bool IsUsingModdingFolder => true;
 
