@@ -67,14 +67,14 @@ namespace Dratavo.Radium.Addons {
 			if (name == ".svn") {
 				// For SVN the older "entries" text file is listed before the "wc.db" database;
 				// both are still read as text.
-				RepositoryFileEntry[] registryFileEntry = new RepositoryFileEntry[] { new RepositoryFileEntry("entries", RepositoryFileType.Text), new RepositoryFileEntry("wc.db", RepositoryFileType.Binary) };
-				return RepositoryHelper.getRepositoryHint(folder, RepositoryHelper.sUrlRegex_SVN, registryFileEntry);
+				RepositoryFileEntry[] repositoryFiles = new RepositoryFileEntry[] { new RepositoryFileEntry("entries", RepositoryFileType.Text), new RepositoryFileEntry("wc.db", RepositoryFileType.Binary) };
+				return RepositoryHelper.getRepositoryHint(folder, RepositoryHelper.sUrlRegex_SVN, repositoryFiles);
 			} else if (name == ".git") {
-				RepositoryFileEntry[] registryFileEntry1 = new RepositoryFileEntry[] { new RepositoryFileEntry("config", RepositoryFileType.Text) };
-				return RepositoryHelper.getRepositoryHint(folder, RepositoryHelper.sUrlRegex_GIT, registryFileEntry1);
+				RepositoryFileEntry[] repositoryFiles = new RepositoryFileEntry[] { new RepositoryFileEntry("config", RepositoryFileType.Text) };
+				return RepositoryHelper.getRepositoryHint(folder, RepositoryHelper.sUrlRegex_GIT, repositoryFiles);
 			} else if (name == ".hg") {
-				RepositoryFileEntry[] registryFileEntry2 = new RepositoryFileEntry[] { new RepositoryFileEntry("hgrc", RepositoryFileType.Text) };
-				return RepositoryHelper.getRepositoryHint(folder, RepositoryHelper.sUrlRegex_HG, registryFileEntry2);
+				RepositoryFileEntry[] repositoryFiles = new RepositoryFileEntry[] { new RepositoryFileEntry("hgrc", RepositoryFileType.Text) };
+				return RepositoryHelper.getRepositoryHint(folder, RepositoryHelper.sUrlRegex_HG, repositoryFiles);
 			}
 			return null;
 		}

@@ -530,12 +530,12 @@ public abstract class ItemObservableCollectionBase<T> : IList<T>, ICollection<T>
 		using (WriteLock())
 		{
 			// Only the first equal occurrence is removed.
-			int num = _items.IndexOf(item);
-			if (num < 0)
+			int index = _items.IndexOf(item);
+			if (index < 0)
 			{
 				return false;
 			}
-			RemoveItem(num);
+			RemoveItem(index);
 			return true;
 		}
 	}
@@ -562,12 +562,12 @@ public abstract class ItemObservableCollectionBase<T> : IList<T>, ICollection<T>
 		{
 			// Only the first match is replaced. Returns false and raises nothing when no item
 			// matches.
-			int num = Items.FindIndex(match);
-			if (num < 0)
+			int index = Items.FindIndex(match);
+			if (index < 0)
 			{
 				return false;
 			}
-			SetItem(num, newItem);
+			SetItem(index, newItem);
 			return true;
 		}
 	}
@@ -722,12 +722,12 @@ public abstract class ItemObservableCollectionBase<T> : IList<T>, ICollection<T>
 	{
 		CheckReentrancy();
 		// Read before removal so the event can report the removed item at the index it had.
-		T val = this[index];
-		RemoveListener(val);
+		T removedItem = this[index];
+		RemoveListener(removedItem);
 		_items.RemoveAt(index);
 		OnPropertyChanged("Count");
 		OnPropertyChanged("Item[]");
-		OnCollectionChanged(NotifyCollectionChangedAction.Remove, val, index);
+		OnCollectionChanged(NotifyCollectionChangedAction.Remove, removedItem, index);
 	}
 
 	protected virtual void InsertItem(int index, T item)
@@ -744,13 +744,13 @@ public abstract class ItemObservableCollectionBase<T> : IList<T>, ICollection<T>
 	{
 		CheckReentrancy();
 		// The length of the incoming sequence is unknown, so the added count is taken from the
-		// change in size. With 3 items and 2 inserted at index 1, num is 2 and indices 1 and 2 get
+		// change in size. With 3 items and 2 inserted at index 1, addedCount is 2 and indices 1 and 2 get
 		// listeners.
 		int count = _items.Count;
 		_items.InsertRange(index, items);
-		int num = _items.Count - count;
-		int num2 = index + num;
-		for (int i = index; i < num2; i++)
+		int addedCount = _items.Count - count;
+		int endIndex = index + addedCount;
+		for (int i = index; i < endIndex; i++)
 		{
 			AddListener(_items[i]);
 		}
@@ -759,20 +759,20 @@ public abstract class ItemObservableCollectionBase<T> : IList<T>, ICollection<T>
 		// A range insert is reported as Reset, not Add. An empty range still raises all three
 		// events.
 		OnCollectionReset();
-		return num;
+		return addedCount;
 	}
 
 	protected virtual void SetItem(int index, T item)
 	{
 		CheckReentrancy();
-		T val = this[index];
+		T oldItem = this[index];
 		// Detaching before overwriting stops the old item from forwarding changes. Count is
 		// unchanged, so only Item[] is raised.
-		RemoveListener(val);
+		RemoveListener(oldItem);
 		_items[index] = item;
 		AddListener(item);
 		OnPropertyChanged("Item[]");
-		OnCollectionChanged(NotifyCollectionChangedAction.Replace, val, item, index);
+		OnCollectionChanged(NotifyCollectionChangedAction.Replace, oldItem, item, index);
 	}
 
 	/// <summary>
@@ -781,11 +781,11 @@ public abstract class ItemObservableCollectionBase<T> : IList<T>, ICollection<T>
 	protected virtual void MoveItem(int oldIndex, int newIndex)
 	{
 		CheckReentrancy();
-		T val = this[oldIndex];
+		T movedItem = this[oldIndex];
 		_items.RemoveAt(oldIndex);
-		_items.Insert(newIndex, val);
+		_items.Insert(newIndex, movedItem);
 		OnPropertyChanged("Item[]");
-		OnCollectionChanged(NotifyCollectionChangedAction.Move, val, newIndex, oldIndex);
+		OnCollectionChanged(NotifyCollectionChangedAction.Move, movedItem, newIndex, oldIndex);
 	}
 
 	protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)

@@ -91,11 +91,11 @@ namespace Dratavo.Radium.DragDrop
         /// <returns></returns>
         public static T GetData<T>(this IDataObject data)
         {
-            T val;
+            T value;
             // The result is ignored. When nothing matches, this returns default(T), which is null
             // for reference types and zero for value types.
-            TryGetData(data, out val);
-            return val;
+            TryGetData(data, out value);
+            return value;
         }
     }
 }

@@ -44,13 +44,13 @@ namespace Dratavo.Radium.GameAPI
                 }
 
                 // A non-JSON body throws and is handled by the catch.
-                var obj = JObject.Parse(html);
-                if (obj == null)
+                var profile = JObject.Parse(html);
+                if (profile == null)
                 {
                     return null;
                 }
 
-                var heroes = obj["heroes"];
+                var heroes = profile["heroes"];
                 // The match is exact and case-sensitive. A profile without "heroes", or a hero
                 // without "name", throws and yields null.
                 var hero = heroes.Children().FirstOrDefault(p => p["name"].ToString() == name);

@@ -18,14 +18,14 @@ namespace Dratavo.Radium.Minecraft
 			{
 				return ModLoaderType.Any;
 			}
-			string text = modloaderName.Split('-').First();
-			if (string.IsNullOrEmpty(text))
+			string loaderName = modloaderName.Split('-').First();
+			if (string.IsNullOrEmpty(loaderName))
 			{
 				return ModLoaderType.Any;
 			}
 			// ToTitleCase uses the current culture, so the result can vary with the user's locale.
-			text = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(text.ToLower());
-			if (Enum.TryParse<ModLoaderType>(text, out var result))
+			loaderName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(loaderName.ToLower());
+			if (Enum.TryParse<ModLoaderType>(loaderName, out var result))
 			{
 				return result;
 			}
@@ -86,12 +86,12 @@ namespace Dratavo.Radium.Minecraft
 		/// </summary>
 		public static string ExtractModLoaderName(string name)
 		{
-			string[] array = name.Split('-');
-			if (array == null || array.Length < 3)
+			string[] parts = name.Split('-');
+			if (parts == null || parts.Length < 3)
 			{
 				return name;
 			}
-			return array[0] + "-" + array[1];
+			return parts[0] + "-" + parts[1];
 		}
 	}
 }

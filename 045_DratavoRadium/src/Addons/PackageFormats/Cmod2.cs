@@ -201,19 +201,19 @@ namespace Dratavo.Radium.Addons.PackageFormats
 			matchingFileList.Sort();
 			var fileFingerprints = new List<Int64>();
 
-			foreach (var file2 in matchingFileList)
+			foreach (var matchingFile in matchingFileList)
 			{
 				Int64 murmurHash = 0;
 				try
 				{
-					if (!File.Exists(file2))
+					if (!File.Exists(matchingFile))
 					{
 						// Listed files that are missing are skipped silently and do not fail the
 						// scan.
 						continue;
 					}
 
-					murmurHash = MurmurHash2.ComputeNormalizedFileHash(file2);
+					murmurHash = MurmurHash2.ComputeNormalizedFileHash(matchingFile);
 				}
 				catch (System.Security.SecurityException ex)
 				{

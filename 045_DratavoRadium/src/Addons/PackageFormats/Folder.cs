@@ -508,13 +508,13 @@ namespace Dratavo.Radium.Addons.PackageFormats
 
 			// Sorted hashes are concatenated without a separator before hashing, so different
 			// lists can give the same string, e.g. [1,23] and [12,3].
-			string str = string.Empty;
+			string joinedFingerprints = string.Empty;
 			foreach (Int64 item in fileFingerprints)
 			{
-				str += item.ToString();
+				joinedFingerprints += item.ToString();
 			}
 
-			byte[] buffer = Encoding.ASCII.GetBytes(str);
+			byte[] buffer = Encoding.ASCII.GetBytes(joinedFingerprints);
 			scanResult.Fingerprint = MurmurHash2.ComputeHash(buffer, false);
 
 			scanResult.Status = ScanResultStatus.Success;

@@ -103,23 +103,23 @@ namespace Dratavo.Radium.Desktop.Framework
 			// each group is kept and the rest are logged as an error.
 			Type type = typeof(T);
 			IEnumerable<DesktopAdapterActionInfo> actions = GetActions(type);
-			IGrouping<string, DesktopAdapterActionInfo>[] source = (from a in actions
+			IGrouping<string, DesktopAdapterActionInfo>[] actionGroups = (from a in actions
 				group a by a.Name).ToArray();
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (IGrouping<string, DesktopAdapterActionInfo> grouping in from g in source
+			foreach (IGrouping<string, DesktopAdapterActionInfo> grouping in from g in actionGroups
 				where g.Count() > 1
 				select g)
 			{
 				stringBuilder.AppendLine(string.Format("DAI274", grouping.Key, type.Name));
 			}
-			string text = stringBuilder.ToString();
-			if (!string.IsNullOrWhiteSpace(text))
+			string duplicateReport = stringBuilder.ToString();
+			if (!string.IsNullOrWhiteSpace(duplicateReport))
 			{
-				Dratavo.Logging.Logger.Error(text, null);
+				Dratavo.Logging.Logger.Error(duplicateReport, null);
 			}
 			// First() keeps whichever overload reflection listed first, which is not a fixed
 			// order, so overloads should be avoided on adapters.
-			return from g in source
+			return from g in actionGroups
 				select g.First();
 		}
 

@@ -75,11 +75,11 @@ namespace Dratavo.Radium.Desktop.Framework
         [MethodImpl(MethodImplOptions.NoInlining)]
         public object Call(object instance, IDictionary<string, object> parameterValues)
         {
-            var parameterValues2 = GetParameterValues(parameterValues);
+            var matchedValues = GetParameterValues(parameterValues);
             // Parameters are matched by name, not by position. An empty argument array is sent as
             // null, which reflection takes as a call with no parameters. Extra dictionary keys
             // with no matching parameter are ignored.
-            var result = method.Invoke(instance, parameterValues2.Length > 0 ? parameterValues2.Select(p => p.Value).ToArray() : null);
+            var result = method.Invoke(instance, matchedValues.Length > 0 ? matchedValues.Select(p => p.Value).ToArray() : null);
             return result;
         }
 
@@ -127,12 +127,12 @@ namespace Dratavo.Radium.Desktop.Framework
             var results = new List<ParameterValue>();
             foreach (var p in ParameterInfos)
             {
-                object a;
+                object suppliedValue;
                 // Lookup follows the dictionary's own key comparer, so case sensitivity depends on
                 // the dictionary the caller passes.
-                if (parameterValues.TryGetValue(p.Name, out a))
+                if (parameterValues.TryGetValue(p.Name, out suppliedValue))
                 {
-                    var converted = ConvertValue(a, p.ParameterType);
+                    var converted = ConvertValue(suppliedValue, p.ParameterType);
                     results.Add(new ParameterValue(p, converted));
                 }
                 else if (p.IsOptional)

@@ -34,25 +34,25 @@ namespace Dratavo.Radium.Desktop.Framework
 			{
 				// Empty segments are dropped, so "/a//b/" resolves the same as "a/b"; segments
 				// after the second are ignored.
-				string[] array = endpoint.Split('/').Where((string p) => !string.IsNullOrWhiteSpace(p)).ToArray();
-				string text = array.FirstOrDefault();
-				if (text == null)
+				string[] segments = endpoint.Split('/').Where((string p) => !string.IsNullOrWhiteSpace(p)).ToArray();
+				string adapterName = segments.FirstOrDefault();
+				if (adapterName == null)
 				{
 					throw new Exception(string.Format("RD0", endpoint));
 				}
 				// Adapter lookup is case-sensitive because the dictionary uses the default
 				// comparer.
-				IDesktopAdapterInfo valueOrDefault = _adapterInfos.GetValueOrDefault(text);
-				if (valueOrDefault == null)
+				IDesktopAdapterInfo adapterInfo = _adapterInfos.GetValueOrDefault(adapterName);
+				if (adapterInfo == null)
 				{
-					throw new Exception(string.Format("RD59", text));
+					throw new Exception(string.Format("RD59", adapterName));
 				}
-				string text2 = array.Skip(1).FirstOrDefault();
-				if (text2 == null)
+				string methodName = segments.Skip(1).FirstOrDefault();
+				if (methodName == null)
 				{
 					throw new Exception(string.Format("RD118", endpoint));
 				}
-				object data2 = valueOrDefault.Call(text2, data);
+				object data2 = adapterInfo.Call(methodName, data);
 				return ServiceCallResult.Success(data2);
 			}
 			catch (Exception ex)

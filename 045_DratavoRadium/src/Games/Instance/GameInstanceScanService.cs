@@ -159,9 +159,9 @@ namespace Dratavo.Radium.Games.Instance
 				{
 					await gameInstance.SyncProfile.ApplySnapshotAsync();
 				}
-				catch (Exception e2)
+				catch (Exception e)
 				{
-					_logger.Error(e2, "GameInstance - Failed to apply AddonSync snapshot");
+					_logger.Error(e, "GameInstance - Failed to apply AddonSync snapshot");
 				}
 			}
 			if (gameInstance.SupportsAddonSync && gameInstance.SyncProfile != null && gameInstance.SyncProfile.IsReady && gameInstance.SyncProfile.PreferenceBackupSavedVariables)
@@ -170,9 +170,9 @@ namespace Dratavo.Radium.Games.Instance
 				{
 					await gameInstance.SyncProfile.AutoSaveBackupAsync();
 				}
-				catch (Exception e3)
+				catch (Exception e)
 				{
-					_logger.Error(e3, "GameInstance - Failed to backup addon settings");
+					_logger.Error(e, "GameInstance - Failed to backup addon settings");
 				}
 			}
 			gameInstance.UpdateAutoUpdatable();
@@ -292,10 +292,10 @@ namespace Dratavo.Radium.Games.Instance
 			Stopwatch sw = Stopwatch.StartNew();
 			AddonInstance[] invalidInstalls = gameInstance.InstalledMods.Where((AddonInstance addon) => !addon.IsValidInstall()).ToArray();
 			AddonInstance[] array = invalidInstalls;
-			foreach (AddonInstance addon2 in array)
+			foreach (AddonInstance addon in array)
 			{
-				gameInstance.RemoveInstalledMod(addon2);
-				gameInstance.TriggerModUninstalledEvent(addon2);
+				gameInstance.RemoveInstalledMod(addon);
+				gameInstance.TriggerModUninstalledEvent(addon);
 			}
 			Dratavo.Logging.Logger.Info($"Processed {invalidInstalls.Length} invalid installed mods for {gameInstance.Name}. Operation took {sw.ElapsedMilliseconds} ms");
 		}
@@ -394,14 +394,14 @@ namespace Dratavo.Radium.Games.Instance
 						// without it, so it is stripped before lookup.
 						sanitizedModuleName = sanitizedModuleName.Replace("DratavoMod/", "");
 					}
-					ScanResult scanResult2 = gameInstance.CachedScanResults.GetValueOrDefault(sanitizedModuleName.ToPlatformSeparators());
-					if (scanResult2 == null)
+					ScanResult moduleScanResult = gameInstance.CachedScanResults.GetValueOrDefault(sanitizedModuleName.ToPlatformSeparators());
+					if (moduleScanResult == null)
 					{
 						// A disabled module is renamed with a ".disabled" suffix, so it is looked
 						// up under that key too before being treated as missing.
-						scanResult2 = gameInstance.CachedScanResults.GetValueOrDefault(sanitizedModuleName.ToPlatformSeparators() + ".disabled");
+						moduleScanResult = gameInstance.CachedScanResults.GetValueOrDefault(sanitizedModuleName.ToPlatformSeparators() + ".disabled");
 					}
-					if (scanResult2 == null)
+					if (moduleScanResult == null)
 					{
 						_logger.Warn("Marking installed project " + installedMod.Name + " as modified because scan result is null");
 						installedMod.SetIsModified(isModified: true);
@@ -409,9 +409,9 @@ namespace Dratavo.Radium.Games.Instance
 						// mod are not checked.
 						break;
 					}
-					if (module.Fingerprint != scanResult2.Fingerprint)
+					if (module.Fingerprint != moduleScanResult.Fingerprint)
 					{
-						_logger.Warn($"Marking installed project {installedMod.Name} as modified because module fingerprint does not match scan result. {module.Fingerprint} != {scanResult2.Fingerprint}");
+						_logger.Warn($"Marking installed project {installedMod.Name} as modified because module fingerprint does not match scan result. {module.Fingerprint} != {moduleScanResult.Fingerprint}");
 						// A changed fingerprint only marks this mod modified when exactly one
 						// installed addon owns a module with this folder name (case-insensitive).
 						// If two addons share e.g. "libs/core", the mismatch may belong to the
@@ -471,13 +471,13 @@ namespace Dratavo.Radium.Games.Instance
 					invalidInstalls.Add(addon);
 				}
 			}
-			foreach (AddonInstance addon2 in invalidInstalls)
+			foreach (AddonInstance addon in invalidInstalls)
 			{
-				gameInstance.RemoveInstalledMod(addon2);
+				gameInstance.RemoveInstalledMod(addon);
 				if (gameInstance.SupportsAddonSync)
 				{
 					// Removal is recorded as an uninstall so add-on sync propagates it.
-					gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Delete, addon2.ModID, 0);
+					gameInstance.SyncProfile.SaveTransaction(SyncTransactionType.Delete, addon.ModID, 0);
 				}
 			}
 		}
@@ -537,14 +537,14 @@ namespace Dratavo.Radium.Games.Instance
 
 		private bool RemoveLocalModsOwnedByLandeZo(IGameInstance gameInstance, HashSet<string> landeZoFilePaths)
 		{
-			AddonInstance[] array = gameInstance.InstalledMods.Where((AddonInstance mod) => mod.IsLocal && mod.InstalledFilePath != null && landeZoFilePaths.Contains(Path.GetFullPath(mod.InstalledFilePath))).ToArray();
-			AddonInstance[] array2 = array;
+			AddonInstance[] ownedLocalMods = gameInstance.InstalledMods.Where((AddonInstance mod) => mod.IsLocal && mod.InstalledFilePath != null && landeZoFilePaths.Contains(Path.GetFullPath(mod.InstalledFilePath))).ToArray();
+			AddonInstance[] array2 = ownedLocalMods;
 			foreach (AddonInstance item in array2)
 			{
 				gameInstance.RemoveInstalledMod(item);
 				gameInstance.TriggerModUninstalledEvent(item);
 			}
-			return array.Length != 0;
+			return ownedLocalMods.Length != 0;
 		}
 
 		private static bool IsUnchangedLocalMod(AddonInstance existingModInstance, ModMetadata modMetadata, ScanResult result)

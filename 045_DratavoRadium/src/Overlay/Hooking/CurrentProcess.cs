@@ -61,10 +61,10 @@ namespace Dratavo.Radium.Overlay.Hooking
 				StringBuilder stringBuilder = new StringBuilder(260);
 				// A zero module handle asks for the file name of the executable that started the
 				// process.
-				uint num = CurrentProcess.GetModuleFileName(IntPtr.Zero, stringBuilder, (uint)stringBuilder.Capacity);
+				uint length = CurrentProcess.GetModuleFileName(IntPtr.Zero, stringBuilder, (uint)stringBuilder.Capacity);
 				// When the returned length equals the buffer size, the name did not fit; the
 				// truncated text is still returned after logging.
-				if ((ulong)num == (ulong)((long)stringBuilder.Capacity))
+				if ((ulong)length == (ulong)((long)stringBuilder.Capacity))
 				{
 					Logger.Error("The module file name was truncated.", (object)null);
 				}
