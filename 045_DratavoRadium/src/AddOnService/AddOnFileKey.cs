@@ -73,25 +73,25 @@ namespace Dratavo.Radium.AddOnService {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             add {
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedHandler = this.propertyChangedField;
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedHandler2;
+                System.ComponentModel.PropertyChangedEventHandler currentHandler = this.propertyChangedField;
+                System.ComponentModel.PropertyChangedEventHandler expectedHandler;
                 do {
-                    PropertyChangedHandler2 = PropertyChangedHandler;
-                    System.ComponentModel.PropertyChangedEventHandler PropertyChangedHandler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(PropertyChangedHandler2, value)));
-                    PropertyChangedHandler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, PropertyChangedHandler3, PropertyChangedHandler2);
+                    expectedHandler = currentHandler;
+                    System.ComponentModel.PropertyChangedEventHandler updatedHandler = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(expectedHandler, value)));
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, updatedHandler, expectedHandler);
                 }
-                    while ((PropertyChangedHandler != PropertyChangedHandler2));
+                    while ((currentHandler != expectedHandler));
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             remove {
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedHandler = this.propertyChangedField;
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedHandler2;
+                System.ComponentModel.PropertyChangedEventHandler currentHandler = this.propertyChangedField;
+                System.ComponentModel.PropertyChangedEventHandler expectedHandler;
                 do {
-                    PropertyChangedHandler2 = PropertyChangedHandler;
-                    System.ComponentModel.PropertyChangedEventHandler PropertyChangedHandler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(PropertyChangedHandler2, value)));
-                    PropertyChangedHandler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, PropertyChangedHandler3, PropertyChangedHandler2);
+                    expectedHandler = currentHandler;
+                    System.ComponentModel.PropertyChangedEventHandler updatedHandler = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(expectedHandler, value)));
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, updatedHandler, expectedHandler);
                 }
-                    while ((PropertyChangedHandler != PropertyChangedHandler2));
+                    while ((currentHandler != expectedHandler));
             }
         }
         
