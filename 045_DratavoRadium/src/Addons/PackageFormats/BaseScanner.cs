@@ -231,8 +231,7 @@ namespace Dratavo.Radium.Addons.PackageFormats
                     return 0;
                 }
 
-                var result = MurmurHash2.ComputeHash(Encoding.ASCII.GetBytes(file.LastWriteTimeUtc.Ticks.ToString()), false);
-                return result;
+                return MurmurHash2.ComputeHash(Encoding.ASCII.GetBytes(file.LastWriteTimeUtc.Ticks.ToString()), false);
             }
             catch (Exception exception)
             {

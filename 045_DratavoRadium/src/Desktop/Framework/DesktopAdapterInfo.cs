@@ -79,8 +79,7 @@ namespace Dratavo.Radium.Desktop.Framework
             // Parameters are matched by name, not by position. An empty argument array is sent as
             // null, which reflection takes as a call with no parameters. Extra dictionary keys
             // with no matching parameter are ignored.
-            var result = method.Invoke(instance, matchedValues.Length > 0 ? matchedValues.Select(p => p.Value).ToArray() : null);
-            return result;
+            return method.Invoke(instance, matchedValues.Length > 0 ? matchedValues.Select(p => p.Value).ToArray() : null);
         }
 
         private class ParameterValue

@@ -52,8 +52,7 @@ namespace Dratavo.Radium.Desktop.Framework
 				{
 					throw new Exception(string.Format("RD118", endpoint));
 				}
-				object data2 = adapterInfo.Call(methodName, data);
-				return ServiceCallResult.Success(data2);
+				return ServiceCallResult.Success(adapterInfo.Call(methodName, data));
 			}
 			catch (Exception ex)
 			{

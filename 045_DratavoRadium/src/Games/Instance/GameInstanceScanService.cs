@@ -197,8 +197,7 @@ namespace Dratavo.Radium.Games.Instance
 
 		private void ProcessModsFilePaths(IGameInstance gameInstance, ScanResult[] copyOfCachedScanResults)
 		{
-			AddonInstance[] installedMods = gameInstance.InstalledMods;
-			foreach (AddonInstance modInstance in installedMods)
+			foreach (AddonInstance modInstance in gameInstance.InstalledMods)
 			{
 				if (modInstance.ModFolderDir == null)
 				{
@@ -270,8 +269,7 @@ namespace Dratavo.Radium.Games.Instance
 
 		private static void RefreshWorkingCopies(IGameInstance gameInstance)
 		{
-			AddonInstance[] installedAddonsByModID = gameInstance.InstalledAddonsByModID;
-			foreach (AddonInstance addonInstance in installedAddonsByModID)
+			foreach (AddonInstance addonInstance in gameInstance.InstalledAddonsByModID)
 			{
 				addonInstance.RefreshIsWorkingCopy();
 			}
@@ -291,8 +289,7 @@ namespace Dratavo.Radium.Games.Instance
 		{
 			Stopwatch sw = Stopwatch.StartNew();
 			AddonInstance[] invalidInstalls = gameInstance.InstalledMods.Where((AddonInstance addon) => !addon.IsValidInstall()).ToArray();
-			AddonInstance[] array = invalidInstalls;
-			foreach (AddonInstance addon in array)
+			foreach (AddonInstance addon in invalidInstalls)
 			{
 				gameInstance.RemoveInstalledMod(addon);
 				gameInstance.TriggerModUninstalledEvent(addon);
@@ -446,8 +443,7 @@ namespace Dratavo.Radium.Games.Instance
 			{
 				return;
 			}
-			AddonInstance[] installedAddonsByModID = gameInstance.InstalledAddonsByModID;
-			foreach (AddonInstance addon in installedAddonsByModID)
+			foreach (AddonInstance addon in gameInstance.InstalledAddonsByModID)
 			{
 				addon.RefreshStatus();
 			}
@@ -466,8 +462,7 @@ namespace Dratavo.Radium.Games.Instance
 				}
 				else if (addon.InstalledFile.IsProjectStatusRejected())
 				{
-					string message2 = $"Detected a rejected install: {addon.Name} ({addon.ModID})";
-					_logger.Info(message2);
+					_logger.Info($"Detected a rejected install: {addon.Name} ({addon.ModID})");
 					invalidInstalls.Add(addon);
 				}
 			}
@@ -538,8 +533,7 @@ namespace Dratavo.Radium.Games.Instance
 		private bool RemoveLocalModsOwnedByLandeZo(IGameInstance gameInstance, HashSet<string> landeZoFilePaths)
 		{
 			AddonInstance[] ownedLocalMods = gameInstance.InstalledMods.Where((AddonInstance mod) => mod.IsLocal && mod.InstalledFilePath != null && landeZoFilePaths.Contains(Path.GetFullPath(mod.InstalledFilePath))).ToArray();
-			AddonInstance[] array2 = ownedLocalMods;
-			foreach (AddonInstance item in array2)
+			foreach (AddonInstance item in ownedLocalMods)
 			{
 				gameInstance.RemoveInstalledMod(item);
 				gameInstance.TriggerModUninstalledEvent(item);

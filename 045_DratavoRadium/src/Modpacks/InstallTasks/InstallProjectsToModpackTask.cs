@@ -81,8 +81,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 			// still running.
 			Progress = 0;
 			int iter = 0;
-			ProjectToIntallInfo[] projectsToInstall = _projectsToInstall;
-			foreach (ProjectToIntallInfo mod in projectsToInstall)
+			foreach (ProjectToIntallInfo mod in _projectsToInstall)
 			{
 				iter++;
 				CheckCancellation();
