@@ -99,7 +99,7 @@ namespace Dratavo.Radium.AddonSync
             {
                 // Compared as object so that any overloaded equality operator on the type is
                 // bypassed.
-                if ((object)_syncedGameInstance == null)
+                if (_syncedGameInstance == null)
                 {
                     _syncedGameInstance = SyncManager.Instance.GetSyncedGameInstance(_syncProfileID);
                 }

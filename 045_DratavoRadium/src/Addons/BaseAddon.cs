@@ -38,7 +38,7 @@ namespace Dratavo.Radium.Addons
 			{
 				// Reference comparison, so an equal but distinct token still replaces the stored
 				// one.
-				if ((object)_installToken != (object)value)
+				if (_installToken != value)
 					_installToken = value;
 			}
 		}

@@ -74,7 +74,7 @@ namespace Dratavo.Radium.Utilities
                 }
                 catch (Exception e)
                 {
-                    Logger.Error("Error while trying to get stream libraries: " + e.Message, (object)e);
+                    Logger.Error("Error while trying to get stream libraries: " + e.Message, e);
                     // On any failure the cache holds an empty list, so later calls return empty
                     // until force is used.
                     _steamGamesFolders = new List<string>();

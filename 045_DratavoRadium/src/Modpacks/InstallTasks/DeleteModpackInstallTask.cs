@@ -48,7 +48,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		/// does when its parent is null.
 		/// </summary>
 		public DeleteModpackInstallTask(ILogger logger, IModpackInstanceRepository modpackInstancesRepository, IEventBusService eventBusService, string modpackId, string operationId)
-			: base((IInstallTask)null, operationId)
+			: base(null, operationId)
 		{
 			_logger = logger;
 			_modpackInstancesRepository = modpackInstancesRepository;
@@ -81,7 +81,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 		/// </summary>
 		protected override async Task<object> OnRunAsync()
 		{
-			await _eventBusService.Publish<ProjectOperationProgressEvent>(new ProjectOperationProgressEvent(_projectOperationContext, "deleting...", "Deleting Modpack...", 0, (string)null, (string)null, (bool?)null, 0L, 0L), default(CancellationToken));
+			await _eventBusService.Publish<ProjectOperationProgressEvent>(new ProjectOperationProgressEvent(_projectOperationContext, "deleting...", "Deleting Modpack...", 0, null, null, null, 0L, 0L), default(CancellationToken));
 			// Read-only files would make the folder delete fail, so the attribute is cleared
 			// before deleting.
 			FolderUtility.RemoveReadonlyAttribute(_instance.InstallDirectory);
@@ -94,9 +94,9 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 			if (!_instance.InstallPath.Equals(ElectronSettingsManager.Instance.GetSetting<string>((ElectronSettings s) => s.MinecraftSettings.InstanceRoot, null, false), StringComparison.InvariantCultureIgnoreCase))
 			{
 				SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_DeletingFiles, "Deleting files...");
-				await _eventBusService.Publish<ProjectOperationProgressEvent>(new ProjectOperationProgressEvent(_projectOperationContext, "deleting...", "Deleting Modpack files...", 95, (string)null, (string)null, (bool?)null, 0L, 0L), default(CancellationToken));
-				Logger.Info("Deleting all files in modpack instance at: " + _instance.InstallDirectory.FullName, (object)null);
-				await DeleteFolderAsync(_instance.InstallDirectory, null, false, (bool?)null, (ProgressReportType?)null, false, 20);
+				await _eventBusService.Publish<ProjectOperationProgressEvent>(new ProjectOperationProgressEvent(_projectOperationContext, "deleting...", "Deleting Modpack files...", 95, null, null, null, 0L, 0L), default(CancellationToken));
+				Logger.Info("Deleting all files in modpack instance at: " + _instance.InstallDirectory.FullName);
+				await DeleteFolderAsync(_instance.InstallDirectory, null, false, null, null, false, 20);
 				// DirectoryInfo caches its state. Without Refresh, Exists would still report the
 				// folder from before the delete.
 				_instance.InstallDirectory.Refresh();
@@ -105,7 +105,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 					throw new InstallTaskFailedException(new IOException(), null, "Failed to delete instance files.");
 				}
 			}
-			Logger.Info("Deleting modpack instance at " + _instance.InstallPath, (object)null);
+			Logger.Info("Deleting modpack instance at " + _instance.InstallPath);
 			ModpackInstance storedInstance;
 			// The record is looked up again because it may already be gone. In that case
 			// _projectId stays 0 in the completion event.
@@ -132,7 +132,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 			ModpackInstance modpackInstance;
 			if (!_modpackInstancesRepository.TryGet(_modpackId, out modpackInstance))
 			{
-				_logger.Info("Modpack " + _modpackId + " does not exist in database", (object)null);
+				_logger.Info("Modpack " + _modpackId + " does not exist in database");
 				throw new InvalidDataException("Modpack " + _modpackId + " does not exist in database");
 			}
 			_instance = modpackInstance;
@@ -140,7 +140,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 			// refer to one operation.
 			_projectOperationContext = new ProjectOperationContext(OperationContext.OperationId, new ProjectCollection(_modpackId, (InstanceType)1), (int)_instance.GameId, _instance.ProjectId, _instance.FileId, (ProjectOperationType)3, (ProjectType)1, _instance.Name, _instance.ProfileImagePath, null);
 			// Published without awaiting, because the constructor cannot await.
-			_eventBusService.Publish<ProjectOperationProgressEvent>(new ProjectOperationProgressEvent(_projectOperationContext, "deleting...", Dratavo_Radium_Localization_L.Status_Pending, 0, (string)null, (string)null, (bool?)null, 0L, 0L), default(CancellationToken));
+			_eventBusService.Publish<ProjectOperationProgressEvent>(new ProjectOperationProgressEvent(_projectOperationContext, "deleting...", Dratavo_Radium_Localization_L.Status_Pending, 0, null, null, null, 0L, 0L), default(CancellationToken));
 		}
 	}
 }

@@ -160,7 +160,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 
                 this._modpackInstanceRepository.SaveToDisk();
 
-                instance = this._instance as object;
+                instance = this._instance;
             }
             catch (Exception e) when (e is NotEnoughSpaceOnDiskException || e is InstallTaskFailedException || e is OperationCanceledException)
             {

@@ -105,7 +105,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 				{
 					// Lets listeners treat this as a progress update only.
 					ProgressOnly = _progressOnly
-				}, "installing...", msg, Progress, (string)null, (string)null, (bool?)null, 0L, 0L);
+				}, "installing...", msg, Progress, null, null, null, 0L, 0L);
 				await eventBusService.Publish(progressEvent, default(CancellationToken));
 				IInstallTask installProjectTask = _installTaskFactory.CreateProjectInstallTask(this, project, _modpackInstance.Id.ToString(), mod.ProjectId, mod.FileId, _modpackInstance.ProjectId, mod.IsLocked, mod.Required);
 				// Children run in order, and CheckCancellation between them stops the loop before

@@ -111,7 +111,7 @@ namespace Dratavo.Radium.Mods.FileScan
         // scanner means every section takes the default path.
         if (modFilesScanner != null && modFilesScanner.SupportsCategoryClass(section))
         {
-          modFilesScanner.ScanForModFiles((IDomainGameInstance)gameInstance, section);
+          modFilesScanner.ScanForModFiles(gameInstance, section);
           continue;
         }
 

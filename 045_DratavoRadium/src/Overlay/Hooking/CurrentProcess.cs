@@ -66,7 +66,7 @@ namespace Dratavo.Radium.Overlay.Hooking
 				// truncated text is still returned after logging.
 				if ((ulong)length == (ulong)((long)stringBuilder.Capacity))
 				{
-					Logger.Error("The module file name was truncated.", (object)null);
+					Logger.Error("The module file name was truncated.", null);
 				}
 				return stringBuilder.ToString();
 			}
