@@ -138,7 +138,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 			_instance = modpackInstance;
 			// The same context is reused for every progress event in this task, so all of them
 			// refer to one operation.
-			_projectOperationContext = new ProjectOperationContext(OperationContext.OperationId, new ProjectCollection(_modpackId, (InstanceType)1), (int)_instance.GameId, _instance.ProjectId, _instance.FileId, (ProjectOperationType)3, (ProjectType)1, _instance.Name, _instance.ProfileImagePath, null);
+			_projectOperationContext = new ProjectOperationContext(OperationContext.OperationId, new ProjectCollection(_modpackId, InstanceType.ModpackInstance), (int)_instance.GameId, _instance.ProjectId, _instance.FileId, ProjectOperationType.Delete, ProjectType.Modpack, _instance.Name, _instance.ProfileImagePath, null);
 			// Published without awaiting, because the constructor cannot await.
 			_eventBusService.Publish<ProjectOperationProgressEvent>(new ProjectOperationProgressEvent(_projectOperationContext, "deleting...", Dratavo_Radium_Localization_L.Status_Pending, 0, null, null, null, 0L, 0L), default(CancellationToken));
 		}

@@ -99,9 +99,9 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 				// For example, with 3 mods the steps give 33, 67 and 100. The float division keeps
 				// the result from being truncated to 0.
 				Progress = Convert.ToInt32(100f / _projectsToInstall.Length * iter);
-				await _eventBusService.Publish<ProjectOperationChangedEvent>(new ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, (int)_modpackInstance.GameId, _modpackInstance.ProjectId, _modpackInstance.FileId, _modpackInstance.Name, (ProjectOperationStatus)2, _modpackInstance.Authors?.FirstOrDefault()?.Name, _modpackInstance.ProfileImagePath, _modpackInstance.Id, (ProjectType)0, null, false, (ProjectOperationType)1), null), default(CancellationToken));
+				await _eventBusService.Publish<ProjectOperationChangedEvent>(new ProjectOperationChangedEvent(new ProjectOperationItem(OperationContext.OperationId, (int)_modpackInstance.GameId, _modpackInstance.ProjectId, _modpackInstance.FileId, _modpackInstance.Name, ProjectOperationStatus.InProgress, _modpackInstance.Authors?.FirstOrDefault()?.Name, _modpackInstance.ProfileImagePath, _modpackInstance.Id, ProjectType.Mod, null, false, ProjectOperationType.Install), null), default(CancellationToken));
 				IEventBusService eventBusService = _eventBusService;
-				ProjectOperationProgressEvent progressEvent = new ProjectOperationProgressEvent(new ProjectOperationContext(OperationContext.OperationId, new ProjectCollection(_modpackInstance.Id.ToString(), (InstanceType)1), (int)_modpackInstance.GameId, _modpackInstance.ProjectId, _modpackInstance.FileId, (ProjectOperationType)1, (ProjectType)1, _modpackInstance.Name, _modpackInstance.ProfileImagePath, _modpackInstance.Authors?.FirstOrDefault()?.Name)
+				ProjectOperationProgressEvent progressEvent = new ProjectOperationProgressEvent(new ProjectOperationContext(OperationContext.OperationId, new ProjectCollection(_modpackInstance.Id.ToString(), InstanceType.ModpackInstance), (int)_modpackInstance.GameId, _modpackInstance.ProjectId, _modpackInstance.FileId, ProjectOperationType.Install, ProjectType.Modpack, _modpackInstance.Name, _modpackInstance.ProfileImagePath, _modpackInstance.Authors?.FirstOrDefault()?.Name)
 				{
 					// Lets listeners treat this as a progress update only.
 					ProgressOnly = _progressOnly
