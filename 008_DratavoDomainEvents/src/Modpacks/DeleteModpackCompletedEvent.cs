@@ -9,10 +9,10 @@ namespace Dratavo.Domain.Events.Modpacks
         /// The completion reason is turned into its enum name with ToString, so Reason is text
         /// rather than the enum value.
         /// </summary>
-        public DeleteModpackCompletedEvent(string modpackId, int mopdackProjectId, string operationId, OperationCompletionReason reason,
+        public DeleteModpackCompletedEvent(string modpackId, int modpackProjectId, string operationId, OperationCompletionReason reason,
             string errorMessage = null) {
             ModpackId = modpackId;
-            ModpackProjectId = mopdackProjectId;
+            ModpackProjectId = modpackProjectId;
             OperationId = operationId;
             Reason = reason.ToString();
             ErrorMessage = errorMessage;

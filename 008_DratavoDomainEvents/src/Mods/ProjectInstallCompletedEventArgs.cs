@@ -11,9 +11,9 @@ namespace Dratavo.Domain.Events.Mods
         /// <summary>
         /// Message defaults to null, so handlers must not assume text is present even on failure.
         /// </summary>
-        public ProjectInstallCompletedEventArgs(ProjectInstance projectInsatnce, ProjectInstallCode code, bool isUpdate, string message = null)
+        public ProjectInstallCompletedEventArgs(ProjectInstance projectInstance, ProjectInstallCode code, bool isUpdate, string message = null)
         {
-            ProjectInstance = projectInsatnce;
+            ProjectInstance = projectInstance;
             Code = code;
             IsUpdate = isUpdate;
             Message = message;

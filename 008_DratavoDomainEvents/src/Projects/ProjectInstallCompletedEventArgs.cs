@@ -14,9 +14,9 @@ namespace Dratavo.Domain.Events.Projects
         /// Message defaults to null; Code and IsUpdate are the only outcome data that is always
         /// set. All members are set only here, so the object is fixed after construction.
         /// </summary>
-        public ProjectInstallCompletedEventArgs(ProjectInstance projectInsatnce, ProjectInstallCode code,
+        public ProjectInstallCompletedEventArgs(ProjectInstance projectInstance, ProjectInstallCode code,
             bool isUpdate, string message = null) {
-            ProjectInstance = projectInsatnce;
+            ProjectInstance = projectInstance;
             Code = code;
             IsUpdate = isUpdate;
             Message = message;

@@ -19,12 +19,12 @@ namespace Dratavo.TechService.Mappers
     /// </summary>
     internal class ModMapper : IModMapper
     {
-        private readonly IGameRepository _gameRepsitory;
+        private readonly IGameRepository _gameRepository;
         private readonly IModelMapper _modelMapper;
 
-        public ModMapper(IGameRepository gameRepsitory, IModelMapper modelMapper)
+        public ModMapper(IGameRepository gameRepository, IModelMapper modelMapper)
         {
-            _gameRepsitory = gameRepsitory;
+            _gameRepository = gameRepository;
             _modelMapper = modelMapper;
         }
 
@@ -36,7 +36,7 @@ namespace Dratavo.TechService.Mappers
             }
             // The game must be known locally; an unknown GameId throws, which also aborts
             // MapToModList for the whole batch.
-            var game = this._gameRepsitory.Get(mod.GameId);
+            var game = this._gameRepository.Get(mod.GameId);
             if (game == null)
             {
                 throw new ArgumentNullException(nameof(game));

@@ -79,7 +79,7 @@ namespace Dratavo.Domain.Mods.Files
                 return ProjectFileStatus.MalwareDetected;
 
             // A rejected project hides all its files, whatever the file status.
-            if (ProjectStatus == ProjectStatus.Rejected || _legacyDeletedFileStatues.Contains(FileStatus))
+            if (ProjectStatus == ProjectStatus.Rejected || _legacyDeletedFileStatuses.Contains(FileStatus))
                 return ProjectFileStatus.Deleted;
 
             // Alpha restriction hides only alpha files; AlphaAndBeta also hides beta files.
@@ -126,7 +126,7 @@ namespace Dratavo.Domain.Mods.Files
         /// <summary>
         /// File statuses that always map to Deleted once the earlier checks pass.
         /// </summary>
-        private static List<ProjectFileStatus> _legacyDeletedFileStatues = new List<ProjectFileStatus>() {
+        private static List<ProjectFileStatus> _legacyDeletedFileStatuses = new List<ProjectFileStatus>() {
             ProjectFileStatus.Rejected, ProjectFileStatus.Deleted
         };
 

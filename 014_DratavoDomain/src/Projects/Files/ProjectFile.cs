@@ -43,7 +43,7 @@ namespace Dratavo.Domain.Projects.Files
       /// <summary>
       /// Raw statuses that map to Deleted for older files.
       /// </summary>
-      private static List<ProjectFileStatus> _legacyDeletedFileStatues = new List<ProjectFileStatus>
+      private static List<ProjectFileStatus> _legacyDeletedFileStatuses = new List<ProjectFileStatus>
       {
          ProjectFileStatus.Rejected,
          ProjectFileStatus.Deleted
@@ -70,7 +70,7 @@ namespace Dratavo.Domain.Projects.Files
             return ProjectFileStatus.MalwareDetected;
          }
          else if (ProjectStatus == ProjectStatus.Rejected ||
-            _legacyDeletedFileStatues.Contains(FileStatus))
+            _legacyDeletedFileStatuses.Contains(FileStatus))
          {
             return ProjectFileStatus.Deleted;
          }
