@@ -44,9 +44,9 @@ namespace Dratavo.Db.Database
         {
             // Only the stored label falls back to "unknown". The upsert check still receives the
             // original value, so a null or empty version yields false.
-            var v = string.IsNullOrEmpty(version) ? "unknown" : version;
+            var versionLabel = string.IsNullOrEmpty(version) ? "unknown" : version;
             return new SqliteCapabilities(
-                version: v,
+                version: versionLabel,
                 supportsUpsert: IsVersionAtLeast(version, 3, 24),
                 isWalEnabled: string.Equals(journalMode, "wal", StringComparison.OrdinalIgnoreCase));
         }

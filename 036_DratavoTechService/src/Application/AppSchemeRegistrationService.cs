@@ -27,9 +27,9 @@ namespace Dratavo.TechService.Application
             var schemeCommandPath = Path.Combine(schemeShellPath, "command");
             
 
-            var co = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            var localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             // appId appears both in the executable path and as the -launchapp argument.
-            var executablePath = Path.Combine(co, "Ixnevia\\PackagesCache", appId);
+            var executablePath = Path.Combine(localAppDataPath, "Ixnevia\\PackagesCache", appId);
             var executableNamePath=Path.Combine(executablePath, "LandeZo.exe");
             
             // Example: scheme X and app A give

@@ -391,9 +391,9 @@ public class ModpackInstanceService : IModpackInstanceService
             {
                 _fileSystemService.DeleteFolder(modpacksInstallFolder, true);
             }
-            catch (Exception ex2)
+            catch (Exception deleteEx)
             {
-                _logger.Error(ex2, "Failed to delete modpack instance at " + modpacksInstallFolder, contentPath);
+                _logger.Error(deleteEx, "Failed to delete modpack instance at " + modpacksInstallFolder, contentPath);
             }
 
             throw new ReasonException(ModpackInstallCode.GeneralFailure.ToString(), "Failed to install modpack");
