@@ -33,7 +33,7 @@ namespace Dratavo.TechService.Games
 		/// <summary>
 		/// Game id 432 is excluded here. The result is rebuilt from GetAll on every access.
 		/// </summary>
-		public HashSet<int> NonMinecraftAddonGameIDs => new HashSet<int>(GamesSupportingAddons.Where((Game g) => g.Id != 432).Select((Game g) => g.Id));
+		public HashSet<int> NonMinecraftAddonGameIDs => new HashSet<int>(GamesSupportingAddons.Where((Game g) => g.Id != (int)GameId.Minecraft).Select((Game g) => g.Id));
 
 		public GameRepository(Dratavo.Logging.ILogger logger, IModelMapper modelMapper, IAddonServiceClient addonServiceClient, ILocalGamesCache localGamesCache)
 		{
