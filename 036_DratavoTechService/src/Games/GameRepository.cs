@@ -65,8 +65,7 @@ namespace Dratavo.TechService.Games
 			// An empty cache reports DateTime.MinValue so any server timestamp counts as newer.
 			if (_collection == null || _collection.Count <= 0)
 			{
-				DateTime minValue = DateTime.MinValue;
-				return Task.FromResult((DateTime?)minValue.ToUniversalTime());
+				return Task.FromResult((DateTime?)DateTime.MinValue.ToUniversalTime());
 			}
 			DateTime dateModified = (from g in _collection.Values
 				orderby g.DateModified descending

@@ -34,11 +34,9 @@ namespace Dratavo.TechService.Games
                 
 
             _logger.Info($"Loading games from local cache at {localGamesFilePath}");
-            var dat = File.ReadAllText(localGamesFilePath);
+            var json = File.ReadAllText(localGamesFilePath);
             // Can return null if the file holds JSON null.
-            var data = JsonConvert.DeserializeObject<List<Server.Contract.Games.Game>>(dat);
-
-            return data;
+            return JsonConvert.DeserializeObject<List<Server.Contract.Games.Game>>(json);
         }
 
         public bool TrySave(IEnumerable<Server.Contract.Games.Game> gamesList)

@@ -51,8 +51,7 @@ public class FileArchiveService : IFileArchiveService
             using (var entryStream = entry.Open())
             using (var streamReader = new StreamReader(entryStream))
             {
-                var content = streamReader.ReadToEnd();
-                return content;
+                return streamReader.ReadToEnd();
             }
         }
     }

@@ -83,8 +83,6 @@ public class ProcessRunner : IProcessRunner
             exitCode = exited ? process.ExitCode : (int?)null;
         }
 
-        var runResult = new RunProcessResult(process, process.Id, stdout, stderr, exitCode);
-
-        return runResult;
+        return new RunProcessResult(process, process.Id, stdout, stderr, exitCode);
     }
 }

@@ -26,14 +26,12 @@ namespace Dratavo.Domain.Analytics.TheSims4
         /// </summary>
         public IEnumerable<IAnalyticsPropertyPair> ToPropertyPairs()
         {
-            List<AnalyticsPropertyStringPair> ret = new List<AnalyticsPropertyStringPair>
+            return new List<AnalyticsPropertyStringPair>
             {
                 new AnalyticsPropertyStringPair(){Name = SimsModType.Package, Value = Package.ToString()},
                 new AnalyticsPropertyStringPair(){Name = SimsModType.TS4Script, Value = Script.ToString()},
                 new AnalyticsPropertyStringPair(){Name = SimsModType.Tray, Value = TrayItem.ToString()},
             };
-
-            return ret;
         }
     }
 
