@@ -438,10 +438,10 @@ namespace Dratavo.Domain.Projects
 
 			// Holds fingerprints present on only one side; duplicates collapse, so the count check
 			// above catches repeated fingerprints.
-			var GetAValueNotInBValueNotInA = new HashSet<long>(InstalledFile.Modules.Select(p => p.Fingerprint));
-			GetAValueNotInBValueNotInA.SymmetricExceptWith(file.Modules.Select(p => p.Fingerprint));
+			var unmatchedFingerprints = new HashSet<long>(InstalledFile.Modules.Select(p => p.Fingerprint));
+			unmatchedFingerprints.SymmetricExceptWith(file.Modules.Select(p => p.Fingerprint));
 
-			if (GetAValueNotInBValueNotInA.Count > 0)
+			if (unmatchedFingerprints.Count > 0)
 				return true;
 
 			return false;

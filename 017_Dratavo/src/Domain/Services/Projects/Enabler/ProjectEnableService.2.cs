@@ -75,7 +75,7 @@ namespace Dratavo.Domain.Services.Projects.Enabler
 
             // Only required dependencies are followed when enabling; other relation types never
             // enable another mod.
-            var embeddedAddonIds = new HashSet<int>(project.InstalledFile.Dependencies
+            var requiredAddonIds = new HashSet<int>(project.InstalledFile.Dependencies
                 .Where(d => d.Type == ProjectFileRelationType.RequiredDependency)
                 .Select(d => d.AddonId));
 
@@ -86,7 +86,7 @@ namespace Dratavo.Domain.Services.Projects.Enabler
                     continue;
 
                 // Enabling pulls in the disabled mods this mod requires.
-                if (enable && !modToConsiderEnabling.GetIsEnabled() && embeddedAddonIds.Contains(modToConsiderEnabling.ModID))
+                if (enable && !modToConsiderEnabling.GetIsEnabled() && requiredAddonIds.Contains(modToConsiderEnabling.ModID))
                 {
                     ChangeActiveState(gameId, modpackId, modToConsiderEnabling, installMods, enable, modsDirectory, stackCount + 1);
                 }
