@@ -176,14 +176,14 @@ namespace Dratavo.Domain.Projects
                     // Longest paths first, so nested folders are deleted before their parents.
                     var directories = projectInstance.FilePaths.Where(Directory.Exists).OrderByDescending(f => f.Length).ToList();
                     var files = projectInstance.FilePaths.Where(File.Exists).ToList();
-                    foreach (var file in directories)
+                    foreach (var directory in directories)
                     {
-                        _pathExService.RemoveReadOnlyAttributeFromPath(file);
+                        _pathExService.RemoveReadOnlyAttributeFromPath(directory);
                         // Checked again because deleting a parent may already have removed this
                         // folder.
-                        if (Directory.Exists(file))
+                        if (Directory.Exists(directory))
                         {
-                            Directory.Delete(file, true);
+                            Directory.Delete(directory, true);
                         }
                     }
 
