@@ -12,11 +12,6 @@ using Dratavo.Domain.Operation;
 using Dratavo.Extensions;
 using Dratavo.Radium.Utilities;
 using ICSharpCode.SharpZipLib.Tar;
-using ZipCompressionLevel = System.IO.Compression.CompressionLevel;
-using ZipCompressionMethod = System.IO.Compression.ZipArchiveMode;
-using DotNetZipArchive = System.IO.Compression.ZipFile;
-using DotNetZipArchiveEntry = System.IO.Compression.ZipArchiveEntry;
-using DotNetZipFileExtensions = System.IO.Compression.ZipFileExtensions;
 using RuntimeInformation = System.Runtime.InteropServices.RuntimeInformation;
 using OSPlatform = System.Runtime.InteropServices.OSPlatform;
 
@@ -60,9 +55,9 @@ public class FileArchiveService : IFileArchiveService
     /// Directory entries are added recursively, relative to their parent, so the folder name itself
     /// appears in the archive.
     /// </summary>
-    public void ZipEntries(string zipFilePath, IEnumerable<ZipEntry> entries, ZipCompressionLevel compressionLevel = ZipCompressionLevel.Fastest)
+    public void ZipEntries(string zipFilePath, IEnumerable<ZipEntry> entries, CompressionLevel compressionLevel = CompressionLevel.Fastest)
     {
-        using (var zip = DotNetZipArchive.Open(zipFilePath, ZipCompressionMethod.Create))
+        using (var zip = ZipFile.Open(zipFilePath, ZipArchiveMode.Create))
         {
             foreach (var entry in entries)
             {
@@ -75,7 +70,7 @@ public class FileArchiveService : IFileArchiveService
                 {
                     // With no ArchivePath the file goes at the archive root.
                     var archiveEntryPath = string.IsNullOrEmpty(entry.ArchivePath) ? entry.Name : Path.Combine(entry.ArchivePath, entry.Name);
-                    DotNetZipFileExtensions.CreateEntryFromFile(zip, entry.SourcePath, archiveEntryPath, compressionLevel);
+                    ZipFileExtensions.CreateEntryFromFile(zip, entry.SourcePath, archiveEntryPath, compressionLevel);
                 }
             }
         }
@@ -232,7 +227,7 @@ public class FileArchiveService : IFileArchiveService
         var targetRootWithSep = targetRoot + Path.DirectorySeparatorChar;
 
         var extractedFiles = new List<string>();
-        using (var archive = DotNetZipArchive.OpenRead(filePath))
+        using (var archive = ZipFile.OpenRead(filePath))
         {
             foreach (var entry in archive.Entries)
             {
@@ -265,7 +260,7 @@ public class FileArchiveService : IFileArchiveService
                     {
                         Directory.CreateDirectory(parentDir);
                     }
-                    DotNetZipFileExtensions.ExtractToFile(entry, destinationPath, true);
+                    ZipFileExtensions.ExtractToFile(entry, destinationPath, true);
                     extractedFiles.Add(destinationPath);
                 }
             }
@@ -383,14 +378,14 @@ public class FileArchiveService : IFileArchiveService
         return false;
     }
 
-    private void AddDirectoryToArchive(string sourceDir, ZipArchive archive, string baseDir, ZipCompressionLevel compressionLevel)
+    private void AddDirectoryToArchive(string sourceDir, ZipArchive archive, string baseDir, CompressionLevel compressionLevel)
     {
         foreach (var file in Directory.EnumerateFiles(sourceDir))
         {
             // Entry names are made relative to baseDir and use forward slashes, as zip paths
             // require.
             var relativePath = file.Substring(baseDir.Length).TrimStart(Path.DirectorySeparatorChar).ToForwardSlashSeparators();
-            DotNetZipFileExtensions.CreateEntryFromFile(archive, file, relativePath, compressionLevel);
+            ZipFileExtensions.CreateEntryFromFile(archive, file, relativePath, compressionLevel);
         }
 
         foreach (var directory in Directory.EnumerateDirectories(sourceDir))
