@@ -33,7 +33,7 @@ namespace Dratavo.TechService.Games
 		/// <summary>
 		/// Game id 432 is excluded here. The result is rebuilt from GetAll on every access.
 		/// </summary>
-		public HashSet<int> NonMinecraftAddonGameIDs => new HashSet<int>(GamesSupportingAddons.Where((Game g) => g.Id != 432).Select((Game g) => g.Id));
+		public HashSet<int> NonMinecraftAddonGameIDs => new HashSet<int>(GamesSupportingAddons.Where((Game g) => g.Id != (int)GameId.Minecraft).Select((Game g) => g.Id));
 
 		public GameRepository(Dratavo.Logging.ILogger logger, IModelMapper modelMapper, IAddonServiceClient addonServiceClient, ILocalGamesCache localGamesCache)
 		{
@@ -65,8 +65,7 @@ namespace Dratavo.TechService.Games
 			// An empty cache reports DateTime.MinValue so any server timestamp counts as newer.
 			if (_collection == null || _collection.Count <= 0)
 			{
-				DateTime minValue = DateTime.MinValue;
-				return Task.FromResult((DateTime?)minValue.ToUniversalTime());
+				return Task.FromResult((DateTime?)DateTime.MinValue.ToUniversalTime());
 			}
 			DateTime dateModified = (from g in _collection.Values
 				orderby g.DateModified descending
