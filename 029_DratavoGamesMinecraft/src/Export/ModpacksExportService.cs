@@ -74,7 +74,7 @@ namespace Dratavo.Games.Minecraft.Export
 			this.SelectFolder(exportModpackSelectionItem, "datapacks");
 			this.SelectFolder(exportModpackSelectionItem, "shaderpacks");
 			this.SelectFolder(exportModpackSelectionItem, "config");
-			if (minecraftGameInstance.IsModInstalled(238086))
+			if (minecraftGameInstance.IsModInstalled(MCConstants.KubeJSProjectId))
 			{
 				this.SelectFolder(exportModpackSelectionItem, "kubejs");
 			}
@@ -105,7 +105,7 @@ namespace Dratavo.Games.Minecraft.Export
 						exportModpackSelectionItem2.IsValid = (installedFile.IsAvailable || installedFile.FileStatus == ProjectFileStatus.Archived);
 						exportModpackSelectionItem2.IsUnknown = false;
 						exportModpackSelectionItem2.AllowModDistribution = installedMod.AllowModDistribution;
-						if (installedMod.CategoryClassID == 6)
+						if (installedMod.CategoryClassID == MCConstants.MinecraftModSectionID)
 						{
 							exportModpackSelectionItem2.EnvironmentType = this.GetFileEnvironmentType(installedFile);
 						}

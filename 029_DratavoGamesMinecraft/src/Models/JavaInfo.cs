@@ -5,6 +5,7 @@ using System.Reflection;
 using Dratavo.Extensions;
 using Dratavo.Games.Minecraft.Utility;
 using Dratavo.Logging;
+using Dratavo.Radium.Minecraft;
 using Newtonsoft.Json;
 
 namespace Dratavo.Games.Minecraft.Models
@@ -36,7 +37,7 @@ namespace Dratavo.Games.Minecraft.Models
                 Stopwatch sw = Stopwatch.StartNew();
                 // The 15000 ms limit stops a hung runtime from blocking detection; the trailing
                 // true is passed as-is to ShellOutput.
-                var output = JavaFinder.ShellOutput(path, "-version", true, 15000);
+                var output = JavaFinder.ShellOutput(path, "-version", true, MCConstants.JavaDetectionTimeout);
                 long elapsedTime = sw.ElapsedMilliseconds;
                 sw.Stop();
                 // Empty or null output means no usable runtime, so the caller gets null rather
