@@ -119,8 +119,8 @@ namespace Dratavo.Games.Minecraft
                 var manifestFileBody = File.ReadAllText(file);
                 // Captures the rest of the Main-Class line. A file with CRLF line endings may
                 // leave a trailing carriage return in the result.
-                var rMainclass = new Regex(@"(?<=Main-Class: ).*", RegexOptions.Multiline);
-                return rMainclass.Match(manifestFileBody)?.Value;
+                var mainClassRegex = new Regex(@"(?<=Main-Class: ).*", RegexOptions.Multiline);
+                return mainClassRegex.Match(manifestFileBody)?.Value;
             }
             finally
             {

@@ -633,8 +633,8 @@ namespace Dratavo.Games.Minecraft
 		{
 			using (_fileLock.Enter())
 			{
-				var mimG = BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstanceLocalDatabaseModel>(this);
-				var json = JsonConvert.SerializeObject(mimG, Formatting.None);
+				var localDatabaseModel = BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstanceLocalDatabaseModel>(this);
+				var json = JsonConvert.SerializeObject(localDatabaseModel, Formatting.None);
 
 				// An empty result would overwrite the settings file with nothing, so the save is
 				// aborted instead.
@@ -661,8 +661,8 @@ namespace Dratavo.Games.Minecraft
 
 		public static MinecraftGameInstance DeserializeFromJson(String json)
 		{
-			var mgDeserialized = JsonConvert.DeserializeObject<MinecraftGameInstanceLocalDatabaseModel>(json);
-			return BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstance>(mgDeserialized);
+			var localDatabaseModel = JsonConvert.DeserializeObject<MinecraftGameInstanceLocalDatabaseModel>(json);
+			return BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstance>(localDatabaseModel);
 		}
 
 		/// <summary>

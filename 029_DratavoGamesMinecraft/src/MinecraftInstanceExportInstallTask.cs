@@ -103,8 +103,8 @@ namespace Dratavo.Games.Minecraft
             // result.
             try
             {
-                var directoryIno = new DirectoryInfo(_tempDir);
-                await DeleteFolderAsync(directoryIno, null, true);
+                var tempDirectory = new DirectoryInfo(_tempDir);
+                await DeleteFolderAsync(tempDirectory, null, true);
             }
             catch(Exception err)
             {
@@ -501,9 +501,9 @@ namespace Dratavo.Games.Minecraft
                     }
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                Logger.Error(e2);
+                Logger.Error(ex);
             }
         }
 

@@ -68,25 +68,25 @@ namespace Dratavo.Games.Minecraft.Export
 		{
 			this._logger.Info("Getting game instance export items tree " + minecraftGameInstanceId, null);
 			MinecraftGameInstance minecraftGameInstance = this._gameInstanceRepository.Get<MinecraftGameInstance>(minecraftGameInstanceId);
-			ExportModpackSelectionItem exportModpackSelectionItem = ExportModpackSelectionItem.ExportModpackSelectionModel.BuildTree(minecraftGameInstance.InstallPath) ?? throw new Exception("Failed getting modpack export tree");
-			this.SelectFolder(exportModpackSelectionItem, "mods");
-			this.SelectFolder(exportModpackSelectionItem, "resourcepacks");
-			this.SelectFolder(exportModpackSelectionItem, "datapacks");
-			this.SelectFolder(exportModpackSelectionItem, "shaderpacks");
-			this.SelectFolder(exportModpackSelectionItem, "config");
+			ExportModpackSelectionItem exportTree = ExportModpackSelectionItem.ExportModpackSelectionModel.BuildTree(minecraftGameInstance.InstallPath) ?? throw new Exception("Failed getting modpack export tree");
+			this.SelectFolder(exportTree, "mods");
+			this.SelectFolder(exportTree, "resourcepacks");
+			this.SelectFolder(exportTree, "datapacks");
+			this.SelectFolder(exportTree, "shaderpacks");
+			this.SelectFolder(exportTree, "config");
 			if (minecraftGameInstance.IsModInstalled(MCConstants.KubeJSProjectId))
 			{
-				this.SelectFolder(exportModpackSelectionItem, "kubejs");
+				this.SelectFolder(exportTree, "kubejs");
 			}
 			// This refreshes availability before the loop reads installedFile.IsAvailable.
 			await this._gameInstanceService.UpdateInstalledFileAvailabilityAsync(minecraftGameInstance);
 			// Every file directly under the top-level mods folder starts as unknown. The loop
 			// below clears the flag only for files matched to an installed mod, so files with no
 			// match stay unknown.
-			this.MarkModFilesAsUnknown(exportModpackSelectionItem);
+			this.MarkModFilesAsUnknown(exportTree);
 			// This runs after the SelectFolder calls so that a locked folder ends up deselected
 			// even if it was preselected by name above.
-			this.ExcludeUnexportableFolders(exportModpackSelectionItem);
+			this.ExcludeUnexportableFolders(exportTree);
 			foreach (AddonInstance installedMod in minecraftGameInstance.InstalledMods)
 			{
 				ProjectFile installedFile = installedMod.InstalledFile;
@@ -95,19 +95,19 @@ namespace Dratavo.Games.Minecraft.Export
 					string path = Path.Combine(installedMod.ModFolderDir.ToString(), installedMod.FileNameOnDisk);
 					// SingleOrDefault throws if two nodes share the same path, and returns null
 					// when the file is not in the tree.
-					ExportModpackSelectionItem exportModpackSelectionItem2 = (from t in exportModpackSelectionItem.Children.SelectNestedChildren((ExportModpackSelectionItem t) => t.Children, false)
+					ExportModpackSelectionItem matchingItem = (from t in exportTree.Children.SelectNestedChildren((ExportModpackSelectionItem t) => t.Children, false)
 					where t.Path == path
 					select t).SingleOrDefault();
-					if (exportModpackSelectionItem2 != null)
+					if (matchingItem != null)
 					{
-						exportModpackSelectionItem2.IsSelected = true;
+						matchingItem.IsSelected = true;
 						// An archived file still counts as valid even when it is not available.
-						exportModpackSelectionItem2.IsValid = (installedFile.IsAvailable || installedFile.FileStatus == ProjectFileStatus.Archived);
-						exportModpackSelectionItem2.IsUnknown = false;
-						exportModpackSelectionItem2.AllowModDistribution = installedMod.AllowModDistribution;
+						matchingItem.IsValid = (installedFile.IsAvailable || installedFile.FileStatus == ProjectFileStatus.Archived);
+						matchingItem.IsUnknown = false;
+						matchingItem.AllowModDistribution = installedMod.AllowModDistribution;
 						if (installedMod.CategoryClassID == MCConstants.MinecraftModSectionID)
 						{
-							exportModpackSelectionItem2.EnvironmentType = this.GetFileEnvironmentType(installedFile);
+							matchingItem.EnvironmentType = this.GetFileEnvironmentType(installedFile);
 						}
 					}
 				}
@@ -115,23 +115,23 @@ namespace Dratavo.Games.Minecraft.Export
 			this.EnsureExportFolder();
 			// The root is valid only when no descendant is invalid. A tree with no children is
 			// valid.
-			exportModpackSelectionItem.IsValid = (from c in exportModpackSelectionItem.Children.SelectNestedChildren((ExportModpackSelectionItem t) => t.Children, false)
+			exportTree.IsValid = (from c in exportTree.Children.SelectNestedChildren((ExportModpackSelectionItem t) => t.Children, false)
 			where c.IsValid.Equals(false)
 			select c).Count().Equals(0);
-			return this.ToExportItemModel(exportModpackSelectionItem);
+			return this.ToExportItemModel(exportTree);
 		}
 
-		private void SelectFolder(ExportModpackSelectionItem minecraftExportSelectionItem, string folderName)
+		private void SelectFolder(ExportModpackSelectionItem root, string folderName)
 		{
 			// This takes the first node with this name at any depth. A nested folder with the same
 			// name as a top-level one can be the one selected.
-			ExportModpackSelectionItem exportModpackSelectionItem = (from t in minecraftExportSelectionItem.Children.SelectNestedChildren((ExportModpackSelectionItem t) => t.Children, true)
+			ExportModpackSelectionItem folder = (from t in root.Children.SelectNestedChildren((ExportModpackSelectionItem t) => t.Children, true)
 			where t.Name == folderName
 			select t).FirstOrDefault();
-			if (exportModpackSelectionItem != null)
+			if (folder != null)
 			{
-				exportModpackSelectionItem.IsSelected = true;
-				exportModpackSelectionItem.SelectChildren(true);
+				folder.IsSelected = true;
+				folder.SelectChildren(true);
 			}
 		}
 
@@ -139,12 +139,12 @@ namespace Dratavo.Games.Minecraft.Export
 		{
 			// Only the top-level mods folder is looked at, and only its direct file children are
 			// marked.
-			ExportModpackSelectionItem exportModpackSelectionItem = exportSelectionItem.Children.FirstOrDefault((ExportModpackSelectionItem child) => child.Type == FolderSelectionType.Folder && child.Name == "mods");
-			if (exportModpackSelectionItem == null)
+			ExportModpackSelectionItem modsFolder = exportSelectionItem.Children.FirstOrDefault((ExportModpackSelectionItem child) => child.Type == FolderSelectionType.Folder && child.Name == "mods");
+			if (modsFolder == null)
 			{
 				return;
 			}
-			foreach (ExportModpackSelectionItem item in exportModpackSelectionItem.Children)
+			foreach (ExportModpackSelectionItem item in modsFolder.Children)
 			{
 				if (item.Type == FolderSelectionType.File)
 				{

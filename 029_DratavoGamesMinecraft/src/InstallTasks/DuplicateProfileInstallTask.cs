@@ -109,10 +109,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // Only the display name changes; every other setting from the source file is carried
             // into the new file as is.
             sourceLocalDatabaseInstance.Name = _name;
-            var str = JsonConvert.SerializeObject(_modelMapper.Map<MinecraftGameInstanceLocalDatabaseModel>(sourceLocalDatabaseInstance),
+            var instanceSettingsJson = JsonConvert.SerializeObject(_modelMapper.Map<MinecraftGameInstanceLocalDatabaseModel>(sourceLocalDatabaseInstance),
                 Formatting.None);
 
-            if (str.IsNullOrEmpty())
+            if (instanceSettingsJson.IsNullOrEmpty())
             {
                 throw new Exception("Unable to serialize duplicate instance settings file. Serialized value is null.");
             }
@@ -120,7 +120,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             var instanceSettingsFileDestOutput = Path.Combine(dest, "minecraftinstance.json");
 
             Logger.Info($"Creating instance settings file at: {instanceSettingsFileDestOutput}");
-            File.WriteAllText(instanceSettingsFileDestOutput, str);
+            File.WriteAllText(instanceSettingsFileDestOutput, instanceSettingsJson);
             return;
         }
 

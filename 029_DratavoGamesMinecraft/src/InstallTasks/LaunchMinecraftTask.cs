@@ -152,10 +152,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             Token.IsActive = false;
 
             // If this runs too fast windows "loses track of time" and the launcher opens maximized.
-            var ms = MinimumLaunchSeconds * 1000 - sw.ElapsedMilliseconds;
-            if (ms > 0)
+            var remainingMilliseconds = MinimumLaunchSeconds * 1000 - sw.ElapsedMilliseconds;
+            if (remainingMilliseconds > 0)
             {
-                System.Threading.Thread.Sleep((int)ms);
+                System.Threading.Thread.Sleep((int)remainingMilliseconds);
             }
 
             // This check runs after the launcher has already started, so the task can fail with
@@ -599,7 +599,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     return;
 
                 // Double avoids integer division. With 4 files, progress reads 25, 50, 75, 100.
-                var c = (double)files.Length;
+                var fileCount = (double)files.Length;
                 var i = 0;
                 // Later archives are injected over earlier ones, so GetFiles order decides which
                 // entries win.
@@ -608,7 +608,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
                     i++;
                     if (ReportsNumericProgress)
                     {
-                        Progress = (int)((i / c) * 100.0);
+                        Progress = (int)((i / fileCount) * 100.0);
                     }
                     CheckCancellation();
                     JarHelper.InjectArchive(_minecraftInstance.MinecraftVersionJar, jar);

@@ -76,20 +76,20 @@ namespace Dratavo.Games.Minecraft.Installers
 			SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallStep_Downloading_Modloader.FormatWith(_modloader.Name), "Downloading modloader...");
 			string urlText = _modloader.DownloadUrl.FixBadCdnDomain();
 			await _fileDownloadService.DownloadAsync(new Uri(urlText, UriKind.Absolute), DownloadFilePath, base.OperationContext);
-			FileInfo fileInfo = new FileInfo(DownloadFilePath);
-			FileInfo fileInfo2 = new FileInfo(_jarDestinationPath);
+			FileInfo downloadedFile = new FileInfo(DownloadFilePath);
+			FileInfo destinationFile = new FileInfo(_jarDestinationPath);
 			// Checked again after the download because the destination may have appeared
 			// meanwhile; the downloaded file is then left at DownloadFilePath.
-			if (fileInfo2.Exists)
+			if (destinationFile.Exists)
 			{
 				return;
 			}
-			if (fileInfo2.Directory != null && !fileInfo2.Directory.Exists)
+			if (destinationFile.Directory != null && !destinationFile.Directory.Exists)
 			{
-				fileInfo2.Directory.Create();
+				destinationFile.Directory.Create();
 			}
 			SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallTask_Step_InstallingMask.FormatWith(_modloader.Name), "Installing modloader...");
-			fileInfo.MoveTo(fileInfo2.FullName);
+			downloadedFile.MoveTo(destinationFile.FullName);
 		}
 
 		private async Task InstallLibsAsync()

@@ -141,8 +141,8 @@ namespace Dratavo.Games.Minecraft.Installers
                 instance.CreateDefaultSubFolders();
             }
 
-            var forgeTask = _minecraftInstallTaskFactory.CreateMinecraftInstallTask(this, instance);
-            await RunChildAsync(forgeTask);
+            var minecraftTask = _minecraftInstallTaskFactory.CreateMinecraftInstallTask(this, instance);
+            await RunChildAsync(minecraftTask);
 
             // Validation runs after the base game task and before any mod loader installer, so a
             // missing project or required dependency aborts the install before loaders or mods are
@@ -150,8 +150,8 @@ namespace Dratavo.Games.Minecraft.Installers
             await DoValidateManifestAsync();
             if (modloader is not null)
             {
-                var forgeTask2 = ModLoaderRepository.Instance.GetInstaller(this, modloader, instance);
-                await RunChildAsync(forgeTask2);
+                var modloaderTask = ModLoaderRepository.Instance.GetInstaller(this, modloader, instance);
+                await RunChildAsync(modloaderTask);
             }
 
             if (instance.AdditionalModLoaders is not null)

@@ -64,11 +64,11 @@ namespace Dratavo.Games.Minecraft.Models
  
                 // "1.8.0_201" splits to 1, 8, 0, 201, and "17.0.2" to 17, 0, 2 with Build 0. A
                 // non-numeric piece makes int.Parse throw, and the catch below returns null.
-                var vSplit = javaInfo.Version.Split(new[] { ".", "_", "-" }, StringSplitOptions.RemoveEmptyEntries);
-                javaInfo.Major = int.Parse(vSplit[0]);
-                javaInfo.Minor = vSplit.Length > 1 ? int.Parse(vSplit[1]) : 0;
-                javaInfo.Revision = vSplit.Length > 2 ? int.Parse(vSplit[2]) : 0;
-                javaInfo.Build = vSplit.Length > 3 ? int.Parse(vSplit[3]) : 0;
+                var versionParts = javaInfo.Version.Split(new[] { ".", "_", "-" }, StringSplitOptions.RemoveEmptyEntries);
+                javaInfo.Major = int.Parse(versionParts[0]);
+                javaInfo.Minor = versionParts.Length > 1 ? int.Parse(versionParts[1]) : 0;
+                javaInfo.Revision = versionParts.Length > 2 ? int.Parse(versionParts[2]) : 0;
+                javaInfo.Build = versionParts.Length > 3 ? int.Parse(versionParts[3]) : 0;
                 javaInfo.SupportedVersion = true;
  
                 Logger.Info($"Java version {javaInfo.Major}.{javaInfo.Minor}.{javaInfo.Revision} found at {javaInfo.Path} taking {elapsedTime}ms");

@@ -29,17 +29,17 @@ namespace Dratavo.Games.Minecraft.InstallTasks.McLaunch
 				// Known failure
 				throw;
 			}
-			catch (UnauthorizedAccessException ex2)
+			catch (UnauthorizedAccessException ex)
 			{
-				Logger.Error(ex2, $"Failed validating Minecraft Version. {LaunchMinecraftTaskFailureReason.FileAccessDenied}", null);
-				sentryService.CaptureException(ex2);
-				throw new InstallTaskFailedException(ex2, LaunchMinecraftTaskFailureReason.FileAccessDenied, ex2.Message);
+				Logger.Error(ex, $"Failed validating Minecraft Version. {LaunchMinecraftTaskFailureReason.FileAccessDenied}", null);
+				sentryService.CaptureException(ex);
+				throw new InstallTaskFailedException(ex, LaunchMinecraftTaskFailureReason.FileAccessDenied, ex.Message);
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				Logger.Error(ex3, $"Failed validating Minecraft Version. {LaunchMinecraftTaskFailureReason.CannotVerifyMinecraftVersion}", null);
-				sentryService.CaptureException(ex3);
-				throw new InstallTaskFailedException(ex3, LaunchMinecraftTaskFailureReason.CannotVerifyMinecraftVersion, "Could not verify Minecraft version.");
+				Logger.Error(ex, $"Failed validating Minecraft Version. {LaunchMinecraftTaskFailureReason.CannotVerifyMinecraftVersion}", null);
+				sentryService.CaptureException(ex);
+				throw new InstallTaskFailedException(ex, LaunchMinecraftTaskFailureReason.CannotVerifyMinecraftVersion, "Could not verify Minecraft version.");
 			}
 		}
 	}

@@ -21,14 +21,14 @@ namespace Dratavo.Games.Minecraft.Modpack.Backup
 
 		public long? TryGetUnixTimestampFromFolderName(string folderName)
 		{
-			var nameSpliitIndex = folderName.LastIndexOf('_');
-			if(nameSpliitIndex < 0)
+			var nameSplitIndex = folderName.LastIndexOf('_');
+			if(nameSplitIndex < 0)
 			{
 				 return null;
 			}
 
 			// Negative numbers parse too; a suffix with letters gives null.
-			if(!long.TryParse(folderName.Substring(nameSpliitIndex + 1), out var timestamp))
+			if(!long.TryParse(folderName.Substring(nameSplitIndex + 1), out var timestamp))
 			{
 				return null;
 			}
