@@ -19,17 +19,17 @@ namespace Dratavo.Radium.Minecraft
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var obj = JObject.Load(reader);
+            var manifestJson = JObject.Load(reader);
             // An explicit JSON null is read by JObject.Load as an error rather than as null, so
             // this branch does not catch it.
-            if (obj == null)
+            if (manifestJson == null)
             {
                 return null;
             }
 
             // manifestType must be present and must exactly match an enum member name. Otherwise
             // Enum.Parse throws.
-            var manifestType = (ManifestType)Enum.Parse(typeof(ManifestType), obj["manifestType"].Value<string>());
+            var manifestType = (ManifestType)Enum.Parse(typeof(ManifestType), manifestJson["manifestType"].Value<string>());
 
             serializer.MissingMemberHandling = MissingMemberHandling.Ignore;
             serializer.NullValueHandling = NullValueHandling.Ignore;
@@ -39,14 +39,14 @@ namespace Dratavo.Radium.Minecraft
                 case ManifestType.minecraftModpack:
                     // ToObject is called without the serializer, so the settings set above are not
                     // applied to this conversion.
-                    return obj.ToObject<MinecraftModpackManifest>();
+                    return manifestJson.ToObject<MinecraftModpackManifest>();
 
                 case ManifestType.minecraftLegacyFTBModpack:
-                    return obj.ToObject<MinecraftModpackManifest>();
+                    return manifestJson.ToObject<MinecraftModpackManifest>();
 
                 default:
                     // Other known types are returned as the raw JObject, not as a manifest model.
-                    return obj;
+                    return manifestJson;
             }
         }
 

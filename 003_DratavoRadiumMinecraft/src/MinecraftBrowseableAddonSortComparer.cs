@@ -30,26 +30,26 @@ namespace Dratavo.Radium.Minecraft
 
 		public int Compare(object x, object y)
 		{
-			BrowsableAddon ba1 = x as BrowsableAddon;
-			BrowsableAddon ba2 = y as BrowsableAddon;
+			BrowsableAddon firstAddon = x as BrowsableAddon;
+			BrowsableAddon secondAddon = y as BrowsableAddon;
 			// Items that are not add-ons compare as equal, so they keep no defined order.
-			if (ba1 == null || ba2 == null)
+			if (firstAddon == null || secondAddon == null)
 				return 0;
 
 			// Add-ons without a display index get int.MaxValue, so featured add-ons sort ahead;
 			// e.g. indexes 2 and 5 come before any unlisted one.
-			int baD1id = _addonDisplayIndexItems.ContainsKey(ba1.ID) ? _addonDisplayIndexItems[ba1.ID] : int.MaxValue;
-			int baD2id = _addonDisplayIndexItems.ContainsKey(ba2.ID) ? _addonDisplayIndexItems[ba2.ID] : int.MaxValue;
+			int firstDisplayIndex = _addonDisplayIndexItems.ContainsKey(firstAddon.ID) ? _addonDisplayIndexItems[firstAddon.ID] : int.MaxValue;
+			int secondDisplayIndex = _addonDisplayIndexItems.ContainsKey(secondAddon.ID) ? _addonDisplayIndexItems[secondAddon.ID] : int.MaxValue;
 
-			if (baD1id != baD2id)
-				return baD1id.CompareTo(baD2id);
+			if (firstDisplayIndex != secondDisplayIndex)
+				return firstDisplayIndex.CompareTo(secondDisplayIndex);
 			
 			foreach (SortDescription sortDescription in _sortDescriptions)
 			{
 				Type firstValueType;
-				object firstValue = FollowPropertyPath(ba1, sortDescription.PropertyName, out firstValueType);
+				object firstValue = FollowPropertyPath(firstAddon, sortDescription.PropertyName, out firstValueType);
 				Type secondValueType;
-				object secondValue = FollowPropertyPath(ba2, sortDescription.PropertyName, out secondValueType);
+				object secondValue = FollowPropertyPath(secondAddon, sortDescription.PropertyName, out secondValueType);
 				double firstValueDouble;
 				double secondValueDouble;
 				int result;

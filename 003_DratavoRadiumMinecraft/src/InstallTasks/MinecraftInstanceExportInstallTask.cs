@@ -363,9 +363,9 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
                 // Entries the addon database cannot resolve are left out of the list silently.
                 if(addon != null && fileData != null)
                 {
-                    var link1 = string.Format("{0} (by {1})", addon.Name, addon.PrimaryAuthor);
-                    var link2 = link1.WrapHtmlTag($@"a href=""{addon.WebSiteURL}""");
-                    var listItem = link2.WrapHtmlTag("li");
+                    var addonLabel = string.Format("{0} (by {1})", addon.Name, addon.PrimaryAuthor);
+                    var addonLink = addonLabel.WrapHtmlTag($@"a href=""{addon.WebSiteURL}""");
+                    var listItem = addonLink.WrapHtmlTag("li");
 
                     builder.AppendLine(listItem);
                 }

@@ -137,8 +137,8 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 		{
 			string versionRoot = ElectronSettingsManager.Instance.GetSetting(s => s.MinecraftSettings).RuntimeRoot;
 
-			var sub = GetJRESubFolderName();
-			return System.IO.Path.Combine(versionRoot, sub);
+			var subfolder = GetJRESubFolderName();
+			return System.IO.Path.Combine(versionRoot, subfolder);
 		}
 	}
 }

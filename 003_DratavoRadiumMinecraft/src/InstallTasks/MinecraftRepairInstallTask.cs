@@ -93,8 +93,8 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 			// The folder name is stamped to the second, so two repairs within the same second
 			// would pick the same target name, and Directory.Move fails when the destination
 			// already exists.
-			string dynNow = DateTime.Now.ToString("yyyy_MM_ddHHmmss");
-			var backupFolder = Path.Combine(installsBackups.FullName, dynNow + "_Install");
+			string timestamp = DateTime.Now.ToString("yyyy_MM_ddHHmmss");
+			var backupFolder = Path.Combine(installsBackups.FullName, timestamp + "_Install");
 			return backupFolder;
 		}
 

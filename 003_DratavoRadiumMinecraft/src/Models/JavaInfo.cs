@@ -34,29 +34,29 @@ namespace Dratavo.Radium.Minecraft.Models
                 {
                     return null;
                 }
-                var obj = new JavaInfo();
+                var javaInfo = new JavaInfo();
 
                 // parse info from string
                 var stringV = execOutput.Split('\"');
                 // Takes the first quoted token, e.g. java version "1.8.0_201" gives 1.8.0_201;
                 // with no quote it falls back to 0.0.0_00.
-                obj.Version = stringV.Length < 2 ? "0.0.0_00" : stringV[1];
-                obj.OrigVersion = obj.Version;
+                javaInfo.Version = stringV.Length < 2 ? "0.0.0_00" : stringV[1];
+                javaInfo.OrigVersion = javaInfo.Version;
                 // Bitness is guessed from any "64-" in the output, as in "64-Bit Server VM".
-                obj.Is64Bit = execOutput.ToUpper().Contains("64-");
-                obj.Path = javaPath;
+                javaInfo.Is64Bit = execOutput.ToUpper().Contains("64-");
+                javaInfo.Path = javaPath;
 
                 // parse individual version attributes
-                var stringVersion = obj.Version.Split(new[] { ".", "_", "-" } , StringSplitOptions.RemoveEmptyEntries);
-                obj.Major = int.Parse( stringVersion[0] );
-                obj.Minor = stringVersion.Length > 1 ? int.Parse( stringVersion[1] ) : 0;
-                obj.Revision = stringVersion.Length > 2 ? int.Parse( stringVersion[2] ) : 0;
-                obj.Build = stringVersion.Length > 3 ?int.Parse( stringVersion[3] ) : 0;
+                var stringVersion = javaInfo.Version.Split(new[] { ".", "_", "-" } , StringSplitOptions.RemoveEmptyEntries);
+                javaInfo.Major = int.Parse( stringVersion[0] );
+                javaInfo.Minor = stringVersion.Length > 1 ? int.Parse( stringVersion[1] ) : 0;
+                javaInfo.Revision = stringVersion.Length > 2 ? int.Parse( stringVersion[2] ) : 0;
+                javaInfo.Build = stringVersion.Length > 3 ?int.Parse( stringVersion[3] ) : 0;
                 // Reached only when parsing succeeded; a non-numeric part throws and the whole
                 // result becomes null.
-                obj.SupportedVersion = true;
-                Logger.Info( $"Java version {obj.Major}.{obj.Minor}.{obj.Revision} found at {obj.Path} taking {execRuntime}ms");
-                return obj;
+                javaInfo.SupportedVersion = true;
+                Logger.Info( $"Java version {javaInfo.Major}.{javaInfo.Minor}.{javaInfo.Revision} found at {javaInfo.Path} taking {execRuntime}ms");
+                return javaInfo;
             }
             catch ( Exception e )
             {

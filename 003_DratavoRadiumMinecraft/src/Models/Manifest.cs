@@ -23,10 +23,10 @@ namespace Dratavo.Radium.Minecraft.Models
         {
             try
             {
-                var o = JObject.Parse(File.ReadAllText(path));
+                var manifestJson = JObject.Parse(File.ReadAllText(path));
                 // A missing manifestType makes SelectToken return null, which lands in the catch
                 // below.
-                return o.SelectToken("manifestType").Value<string>();
+                return manifestJson.SelectToken("manifestType").Value<string>();
             }
             catch (System.Exception e)
             {

@@ -90,10 +90,10 @@ namespace Dratavo.Radium.Minecraft.Utility
 
 		private bool ValidateUnicodeChar()
 		{
-			string s = _directory.FullName;
-			for (int i = 0; i < s.Length; i++)
+			string path = _directory.FullName;
+			for (int i = 0; i < path.Length; i++)
 			{
-				char c = s[i];
+				char c = path[i];
 				// Any char above 255 (outside Latin-1) fails; for example, 'é' (233) passes but
 				// 'ł' (322) fails. The offending char is reported.
 				if (c > 255)
@@ -109,10 +109,10 @@ namespace Dratavo.Radium.Minecraft.Utility
 		private bool ValidatePathChars()
 		{
 			var invalidPathChars = Path.GetInvalidPathChars();
-			string s = _directory.FullName;
-			for (int i = 0; i < s.Length; i++)
+			string path = _directory.FullName;
+			for (int i = 0; i < path.Length; i++)
 			{
-				char c = s[i];
+				char c = path[i];
 				if (invalidPathChars.Contains(c))
 				{
 					Result = new MinecraftLauncherFolderValidityResult(MinecraftLauncherFolderValidityCode.InvalidBadPathChars, $"{c}");

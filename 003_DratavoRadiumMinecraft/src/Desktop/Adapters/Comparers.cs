@@ -18,9 +18,9 @@ namespace Dratavo.Radium.Minecraft.Desktop.Adapters
             // parse, such as an empty string.
             if (x.GameVersion != y.GameVersion)
             {
-                int val = VersionComparer.Default.Compare(new Version(x.GameVersion), new Version(y.GameVersion));
-                if (val != 0)
-                    return val;
+                int comparison = VersionComparer.Default.Compare(new Version(x.GameVersion), new Version(y.GameVersion));
+                if (comparison != 0)
+                    return comparison;
             }
 
             // Two null names count as equal, and a null name sorts before any named entry.
