@@ -53,7 +53,7 @@ internal class MinecraftInstanceMapper : IMinecraftInstanceMapper
             }
 
             var guid = minecraftGameInstance.Guid;
-            var sGuid = guid.ToString();
+            var guidString = guid.ToString();
 
             var installToken = minecraftGameInstance.InstallToken;
             // The result can be null. GetDefaultImageAttachmentInfo handles null, so a missing
@@ -78,7 +78,7 @@ internal class MinecraftInstanceMapper : IMinecraftInstanceMapper
             MinecraftMemoryAllocatedType memoryAllocatedType = GetMinecraftMemoryAllocatedType(minecraftGameInstance.IsMemoryOverride, minecraftGameInstance.MemoryAllocatedType, recommendedAllocatedMemory);
             var recommendedJavaVersion = minecraftGameInstance.GetRecommendedJavaVersion();
 
-            return new MinecraftInstanceModel(sGuid, minecraftGameInstance.Name, logoImage, minecraftGameInstance.InstallPath, minecraftGameInstance.GameTypeID, minecraftGameInstance.IsEnabled,
+            return new MinecraftInstanceModel(guidString, minecraftGameInstance.Name, logoImage, minecraftGameInstance.InstallPath, minecraftGameInstance.GameTypeID, minecraftGameInstance.IsEnabled,
                 (global::FenlaLia.Contract.Project.ProjectFileReleaseType)minecraftGameInstance.PreferenceReleaseType, minecraftGameInstance.PreferenceAlternateFile, minecraftGameInstance.PreferenceDeleteOrphanedDependencies,
                 minecraftGameInstance.PreferenceDeleteSavedVariables, minecraftGameInstance.PreferenceAutoInstallUpdates, minecraftGameInstance.PreferenceModdingFolderPath,
                 minecraftGameInstance.GameVersion, minecraftGameInstance.SyncProfile?.ToAddonSyncProfileModel(), minecraftGameInstance.InstalledModsCount,

@@ -314,13 +314,13 @@ namespace Dratavo.AppService.Mods
                     // The installed file is captured before Uninstall, so its id and name can
                     // still be reported afterwards.
                     var installedFile = installedMod.InstalledFile;
-                    var res = installedMod.Uninstall(false, gameInstance.PreferenceDeleteOrphanedDependencies, false, true);
+                    var isUninstalled = installedMod.Uninstall(false, gameInstance.PreferenceDeleteOrphanedDependencies, false, true);
                     var response = new UninstallAddonResponse()
                     {
-                        success = res,
+                        success = isUninstalled,
                         modName = installedMod.Name,
                         modId = installedMod.ModID,
-                        error = res ? null : "internal error",
+                        error = isUninstalled ? null : "internal error",
                         installedModId = installedModId,
                         fileId = installedFile?.Id,
                         fileName = installedFile?.FileName

@@ -16,11 +16,11 @@ namespace Dratavo.Radium.DesktopService.Features.Mods.Extensions
             if (profile == null)
                 return null;
 
-            var sgi = profile.SyncedGameInstance;
+            var syncedGameInstance = profile.SyncedGameInstance;
 
             // An absent synced instance gives id 0 and a null name rather than throwing.
-            var instanceId = sgi?.InstanceId ?? 0;
-            var instanceName = sgi?.InstanceName;
+            var instanceId = syncedGameInstance?.InstanceId ?? 0;
+            var instanceName = syncedGameInstance?.InstanceName;
 
             var isReady = profile.IsReady;
             var isConfigured = profile.IsConfigured;
@@ -37,12 +37,12 @@ namespace Dratavo.Radium.DesktopService.Features.Mods.Extensions
 
             // With no synced game instance there is no backup date, and 0 stands in for it, as it
             // does for a clamped date.
-            var lastBackupDate = sgi != null ? Math.Max(sgi.LastBackupDate.ToUnixMs(), 0) : 0;
+            var lastBackupDate = syncedGameInstance != null ? Math.Max(syncedGameInstance.LastBackupDate.ToUnixMs(), 0) : 0;
             var displayBackupDate = profile.DisplayLastBackupDate;
 
             // Stays null when the profile has no synced instance or that instance has no computer
             // list. It is not an empty array.
-            var computers = sgi?.Computers?.ToAddonSyncComputerModels();
+            var computers = syncedGameInstance?.Computers?.ToAddonSyncComputerModels();
 
             return new AddonSyncProfileModel(
                 profile.GameInstanceGuid,
