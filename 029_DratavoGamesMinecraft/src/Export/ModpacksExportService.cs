@@ -240,23 +240,23 @@ namespace Dratavo.Games.Minecraft.Export
 			System.Collections.Generic.List<string> gameVersion = file.GameVersion;
 			if (gameVersion.IsEmpty<string>())
 			{
-				return new FileEnvironmentType?(FileEnvironmentType.Unknown);
+				return FileEnvironmentType.Unknown;
 			}
 			// The combined check must come before the single-tag checks, or a file with both tags
 			// would be reported as Client only.
 			if (gameVersion.Contains("Server") && gameVersion.Contains("Client"))
 			{
-				return new FileEnvironmentType?(FileEnvironmentType.ClientAndServer);
+				return FileEnvironmentType.ClientAndServer;
 			}
 			if (gameVersion.Contains("Client"))
 			{
-				return new FileEnvironmentType?(FileEnvironmentType.Client);
+				return FileEnvironmentType.Client;
 			}
 			if (gameVersion.Contains("Server"))
 			{
-				return new FileEnvironmentType?(FileEnvironmentType.Server);
+				return FileEnvironmentType.Server;
 			}
-			return new FileEnvironmentType?(FileEnvironmentType.Unknown);
+			return FileEnvironmentType.Unknown;
 		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Dratavo.Games.Minecraft.Installers
 
 		public override bool IsPrimary => true;
 
-		public override string GetProfileName() => string.Format("{0}", (object)_modloader.Name);
+		public override string GetProfileName() => string.Format("{0}", _modloader.Name);
 
 		public ForgeInstallerProvider_v1(ModLoader.IForgeSerialExecutionQueue forgeSerialExecutionQueue, IFakeLuxorProjectDownloadService fakeLuxorProjectDownloadService, IFileDownloadService fileDownloadService, IInstallTask rootInstallTask, MinecraftModLoaderVersion modLoader, MinecraftGameInstance instance)
 			: base(fileDownloadService, rootInstallTask, modLoader, instance)
