@@ -240,8 +240,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 					string launcherMetaTxt = wc.DownloadString(kLauncherMetaUrl);
 					var launcherMeta = JObject.Parse(launcherMetaTxt);
 
-					string launcherUrl = (string)launcherMeta["windows"]["applink"];
-					return launcherUrl;
+					return (string)launcherMeta["windows"]["applink"];
 				}
 			}
 			catch (Exception exception)

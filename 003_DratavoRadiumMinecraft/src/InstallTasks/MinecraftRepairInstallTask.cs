@@ -94,8 +94,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 			// would pick the same target name, and Directory.Move fails when the destination
 			// already exists.
 			string timestamp = DateTime.Now.ToString("yyyy_MM_ddHHmmss");
-			var backupFolder = Path.Combine(installsBackups.FullName, timestamp + "_Install");
-			return backupFolder;
+			return Path.Combine(installsBackups.FullName, timestamp + "_Install");
 		}
 
 		void OnCompleted(InstallTaskCompletedEventArgs args)

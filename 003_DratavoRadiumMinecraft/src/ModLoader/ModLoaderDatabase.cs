@@ -199,8 +199,7 @@ namespace Dratavo.Radium.Minecraft.ModLoader
         {
             try
             {
-                var timestamp = await _addonServiceClient.GetModloadersDatabaseTimestampAsync();
-                return timestamp;
+                return await _addonServiceClient.GetModloadersDatabaseTimestampAsync();
             }
             catch (Exception e)
             {

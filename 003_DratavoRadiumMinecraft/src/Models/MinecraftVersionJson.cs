@@ -265,8 +265,7 @@ namespace Dratavo.Radium.Minecraft.Models
         {
             // Unlike Save, this writes nulls and does not indent, except for properties marked to
             // ignore nulls.
-            var json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
     }
 }

@@ -230,8 +230,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         private static string GetLauncherBinary(MinecraftSettings settings)
         {
             var executableName = "minecraft-launcher";
-            string file = Path.Combine(settings.InstallRoot, executableName);
-            return file;
+            return Path.Combine(settings.InstallRoot, executableName);
         }
 
         /// <summary>

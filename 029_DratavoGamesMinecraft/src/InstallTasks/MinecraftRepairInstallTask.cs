@@ -164,8 +164,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             // Second resolution, so two repairs within the same second produce the same path, e.g.
             // 2024_03_05142233_Install.
             var date = DateTime.Now.ToString("yyyy_MM_ddHHmmss");
-            var path = Path.Combine(installsBackups.FullName, $"{date}_Install");
-            return path;
+            return Path.Combine(installsBackups.FullName, $"{date}_Install");
         }
 
         private async Task<string> BackupLauncherFilesAsync(DirectoryInfo installDir)
