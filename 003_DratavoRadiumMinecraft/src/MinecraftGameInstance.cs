@@ -1071,7 +1071,7 @@ namespace Dratavo.Radium.Minecraft
             return
                 GetUnmatchedScans(scans)
                 .Where(s => s != null)
-                .Where(s => s.SectionID == 6)
+                .Where(s => s.SectionID == MCConstants.MinecraftModSectionID)
                 .Where(s => s.Foldername != null && s.Foldername.EndsWithAny(".jar", ".zip", ".disabled"));
         }
         #endregion

@@ -70,7 +70,7 @@ namespace Dratavo.Games.Minecraft
 
 		public MinecraftGameInstance(String name, String installPath, String gameVersion,
 			Int32 modpackProjectID, ProjectFile modpackAddonFile, String groupId)
-			: base(432, name, installPath)
+			: base((int)GameId.Minecraft, name, installPath)
 		{
 			// The game version is required because path and version properties are derived from
 			// it.
@@ -592,7 +592,7 @@ namespace Dratavo.Games.Minecraft
 		{
 			// Instances registered this way start with "Unknown" as the game version, which
 			// GameVersionNumeric cannot parse, so it yields null.
-			BadServiceLocator.Instance.GameInstanceRepository.RegisterGameType(typeof(MinecraftGameInstance), (id, name, path) => new MinecraftGameInstance(name, path, "Unknown", 0, null, null), new[] { 432 });
+			BadServiceLocator.Instance.GameInstanceRepository.RegisterGameType(typeof(MinecraftGameInstance), (id, name, path) => new MinecraftGameInstance(name, path, "Unknown", 0, null, null), new[] { (int)GameId.Minecraft });
 		}
 
 		public override Boolean DetermineIsValid()

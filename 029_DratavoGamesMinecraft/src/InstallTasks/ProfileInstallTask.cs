@@ -213,7 +213,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 			await _eventBusService.Publish(new ProjectOperationChangedEvent(
 				new ProjectOperationItem(
 					OperationContext.OperationId,
-					432,
+					(int)GameId.Minecraft,
 					_addonProjectId,
 					0,
 					_requestedProfileName,
@@ -266,7 +266,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 			return new ProjectOperationContext(
 				OperationContext.OperationId,
 				ProjectCollection.CreateForModpackInstance(_minecraftGameInstance.Guid.ToString()),
-				432,
+				(int)GameId.Minecraft,
 				_addonProjectId,
 				0,
 				ProjectOperationType.Install,
@@ -281,7 +281,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 			_eventBusService.Publish(new ProjectOperationChangedEvent(
 				new ProjectOperationItem(
 					OperationContext.OperationId,
-					432,
+					(int)GameId.Minecraft,
 					_addonProjectId,
 					0,
 					_requestedProfileName,
