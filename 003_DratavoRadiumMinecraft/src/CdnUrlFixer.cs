@@ -14,10 +14,10 @@ namespace Dratavo.Radium.Minecraft
 		/// </summary>
 		public static string FixBadCdnDomain( this string data )
 		{
-			return InernalFixBadCdnDomain( data );
+			return InternalFixBadCdnDomain( data );
 		}
 
-		private static string InernalFixBadCdnDomain( string data )
+		private static string InternalFixBadCdnDomain( string data )
 		{
 			try
 			{

@@ -69,7 +69,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 
 			//Load some information from our database...
 			MinecraftGameVersion gameVersion = MinecraftVersionDatabase.Instance.GetByKey(_instance.GameVersion);
-			var jarDownladUri = new Uri(gameVersion.JarDownloadUrl);
+			var jarDownloadUri = new Uri(gameVersion.JarDownloadUrl);
 			var jsonDownloadUri = new Uri(gameVersion.JsonDownloadUrl);
 
 			if (!File.Exists(jarFileName))
@@ -77,7 +77,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 				SetStatus(Dratavo_Radium_Localization_L.Minecraft_InstallStep_Install_Jarfile.FormatWith(_instance.GameVersion), "Downloading jar...");
 				// Each file is checked on its own, so an existing jar is not downloaded again when
 				// only the json is missing.
-				Download(jarDownladUri, jarFileName, null, null, 2, 1);
+				Download(jarDownloadUri, jarFileName, null, null, 2, 1);
 			}
 
 			if (!File.Exists(jsonFileName))

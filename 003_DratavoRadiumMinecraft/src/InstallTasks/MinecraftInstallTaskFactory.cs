@@ -20,7 +20,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
         /// SetInstance is called.
         /// </summary>
         private static MinecraftInstallTaskFactory _instance;
-        private readonly MinecraftModpackInstallerProvider.Factory _minecraftModpackInstllerProviderFactory;
+        private readonly MinecraftModpackInstallerProvider.Factory _minecraftModpackInstallerProviderFactory;
         private readonly MinecraftInstanceImportInstallTask.Factory _minecraftInstanceImportInstallTaskFactory;
         private readonly LaunchMinecraftTask.Factory _launchMinecraftTaskFactory;
         private readonly MinecraftInstallTask.Factory _minecraftInstallTaskFactory;
@@ -46,7 +46,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
         /// class never resolves tasks itself.
         /// </summary>
         public MinecraftInstallTaskFactory(
-            MinecraftModpackInstallerProvider.Factory minecraftModpackInstllerProviderFactory,
+            MinecraftModpackInstallerProvider.Factory minecraftModpackInstallerProviderFactory,
             MinecraftInstanceImportInstallTask.Factory minecraftInstanceImportInstallTaskFactory,
             LaunchMinecraftTask.Factory launchMinecraftTaskFactory,
             MinecraftInstallTask.Factory minecraftInstallTaskFactory,
@@ -58,7 +58,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
             LaunchVanillaMinecraftTask.Factory launchVanillaMinecraftTaskFactory,
             MinecraftInstanceExportInstallTask.Factory minecraftInstanceExportInstallTaskFactory)
         {
-            _minecraftModpackInstllerProviderFactory = minecraftModpackInstllerProviderFactory;
+            _minecraftModpackInstallerProviderFactory = minecraftModpackInstallerProviderFactory;
             _minecraftInstanceImportInstallTaskFactory = minecraftInstanceImportInstallTaskFactory;
             _launchMinecraftTaskFactory = launchMinecraftTaskFactory;
             _minecraftInstallTaskFactory = minecraftInstallTaskFactory;
@@ -86,7 +86,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
         /// </summary>
         public ModpackInstallerProvider CreateMinecraftModpackInstallerProvider(IInstallTask installTask, DirectoryInfo source, BaseAddon addon, MinecraftGameInstance instance, DirectoryInfo backupDirectory, ModpackInstallOptions options = ModpackInstallOptions.None, bool allowModloaderlessInstalls = false)
         {
-            return _minecraftModpackInstllerProviderFactory(installTask, source, addon, instance, backupDirectory, options, allowModloaderlessInstalls);
+            return _minecraftModpackInstallerProviderFactory(installTask, source, addon, instance, backupDirectory, options, allowModloaderlessInstalls);
         }
 
         public IInstallTask CreateMinecraftInstanceImportInstallTask(string fileName)

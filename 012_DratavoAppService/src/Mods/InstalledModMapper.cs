@@ -32,7 +32,7 @@ namespace Dratavo.AppService.Mods
         /// Project ids compared against ModID in IsRequired, one for each loader that has a
         /// required API mod.
         /// </summary>
-        private readonly int kFarbicAPIProjectId = 306612;
+        private readonly int kFabricAPIProjectId = 306612;
         private readonly int kQuiltAPIProjectId = 634179;
 
         public InstalledModMapper(ILogger logger, IModFileMapper modFileMapper, IModelMapper modelMapper, ISentryService sentryService, IGameSpecificationsService gameSpecificationsService)
@@ -266,7 +266,7 @@ namespace Dratavo.AppService.Mods
         {
             if(installedMod.GameInstance?.BaseModLoader?.Type == ModLoaderType.Fabric)
             {
-                return installedMod.ModID == kFarbicAPIProjectId;
+                return installedMod.ModID == kFabricAPIProjectId;
             }
             else if (installedMod.GameInstance?.BaseModLoader?.Type == ModLoaderType.Quilt)
             {

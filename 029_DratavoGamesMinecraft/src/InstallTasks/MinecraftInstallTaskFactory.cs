@@ -20,7 +20,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
     internal class MinecraftInstallTaskFactory : IMinecraftInstallTaskFactory
     {
         private static MinecraftInstallTaskFactory _instance;
-        private readonly MinecraftModpackInstallerProvider.Factory _minecraftModpackInstllerProviderFactory;
+        private readonly MinecraftModpackInstallerProvider.Factory _minecraftModpackInstallerProviderFactory;
         private readonly MinecraftInstallTask.Factory _minecraftInstallTaskFactory;
         private readonly MinecraftLauncherInstallTask.Factory _minecraftLauncherInstallTaskFactory;
         private readonly CloneModpackTask.Factory _cloneModpackTaskFactory;
@@ -41,7 +41,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
         public static MinecraftInstallTaskFactory Instance => _instance;
 
         public MinecraftInstallTaskFactory (
-            MinecraftModpackInstallerProvider.Factory minecraftModpackInstllerProviderFactory,
+            MinecraftModpackInstallerProvider.Factory minecraftModpackInstallerProviderFactory,
             MinecraftInstallTask.Factory minecraftInstallTaskFactory,
             MinecraftLauncherInstallTask.Factory minecraftLauncherInstallTaskFactory,
             CloneModpackTask.Factory cloneModpackTaskFactory, 
@@ -56,7 +56,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             MinecraftRepairInstallTask.Factory minecraftRepairInstallTaskFactory,
             DuplicateProfileInstallTask.Factory duplicateProfileInstallTaskFactory)
         {
-            _minecraftModpackInstllerProviderFactory = minecraftModpackInstllerProviderFactory;
+            _minecraftModpackInstallerProviderFactory = minecraftModpackInstallerProviderFactory;
             _minecraftInstallTaskFactory = minecraftInstallTaskFactory;
             _minecraftLauncherInstallTaskFactory = minecraftLauncherInstallTaskFactory;
             _cloneModpackTaskFactory = cloneModpackTaskFactory;
@@ -88,7 +88,7 @@ namespace Dratavo.Games.Minecraft.InstallTasks
             IReadOnlyList<string> excludedFiles = null,
             bool? replaceExistingWorlds = null)
         {
-            return _minecraftModpackInstllerProviderFactory.Invoke(installTask, source, addonInstance, instance, backupDirectory, options, allowModloaderlessInstalls, excludedFiles, replaceExistingWorlds);
+            return _minecraftModpackInstallerProviderFactory.Invoke(installTask, source, addonInstance, instance, backupDirectory, options, allowModloaderlessInstalls, excludedFiles, replaceExistingWorlds);
         }
 
         public IInstallTask CreateMinecraftInstallTask(IInstallTask installTask, MinecraftGameInstance instance)

@@ -96,7 +96,7 @@ namespace Dratavo.Games.Minecraft.Utility
             return null;
         }
 
-        private static string GetPlatfromDefaultJavaRuntimeLocation()
+        private static string GetPlatformDefaultJavaRuntimeLocation()
         {
             return "bin/java";
         }
@@ -188,7 +188,7 @@ namespace Dratavo.Games.Minecraft.Utility
                 return null;
             }
 
-            return Path.Combine(javaRoot, $"Jre_21/{GetPlatfromDefaultJavaRuntimeLocation()}");
+            return Path.Combine(javaRoot, $"Jre_21/{GetPlatformDefaultJavaRuntimeLocation()}");
         }
     }
 }

@@ -14,14 +14,14 @@ namespace Dratavo.Games.Minecraft.DesktopService.Extensions {
         /// </summary>
         public static string FixBadCdnDomain(this string data)
         {
-            return InernalFixBadCdnDomain(data);
+            return InternalFixBadCdnDomain(data);
         }
 
         /// <summary>
         /// Null or empty input comes back unchanged; any failure also returns the input, so this
         /// never throws.
         /// </summary>
-        private static string InernalFixBadCdnDomain(string data)
+        private static string InternalFixBadCdnDomain(string data)
         {
             try
             {

@@ -260,7 +260,7 @@ namespace Dratavo.Games.Minecraft.Launcher.Profiles
         {
             // Only format 1 stores visibility as text on the profile; formats 2 and 3 use a
             // boolean in Settings.
-            profile.LauncherVisibilityOnGameClose = GetLaucherVisibilty(_launcherVisibility);
+            profile.LauncherVisibilityOnGameClose = GetLauncherVisibility(_launcherVisibility);
             lp.Profiles.Clear();
             // When no Java path is given, JavaDir stays unset and, with nulls ignored, is left out
             // of the file.
@@ -332,13 +332,13 @@ namespace Dratavo.Games.Minecraft.Launcher.Profiles
         #region private helpers
 
         /// <summary>
-        /// Gets the laucher visibilty option for the Minecraft profile depending on the type
+        /// Gets the launcher visibility option for the Minecraft profile depending on the type
         /// </summary>
-        /// <param name="launcherVisibilitype">The launcher visibilty type</param>
-        private string GetLaucherVisibilty(MinecraftLauncherVisibilityOption launcherVisibilitype)
+        /// <param name="launcherVisibility">The launcher visibility type</param>
+        private string GetLauncherVisibility(MinecraftLauncherVisibilityOption launcherVisibility)
         {
             // Unknown option values get the same text as CloseLauncherWhenGameStart.
-            switch (launcherVisibilitype)
+            switch (launcherVisibility)
             {
                 case MinecraftLauncherVisibilityOption.Keep:
                     return "keep the launcher open";

@@ -32,7 +32,7 @@ namespace Dratavo.Games.Minecraft.Launcher.Profiles.Version1
         public string PlayerUuid { get; set; }
 
         /// <summary>
-        /// Holds one of the three phrases from GetLaucherVisibilty.
+        /// Holds one of the three phrases from GetLauncherVisibility.
         /// </summary>
         [JsonProperty(PropertyName = "launcherVisibilityOnGameClose")]
         public string LauncherVisibilityOnGameClose { get; set; }
