@@ -3,6 +3,7 @@ using Dratavo.Domain.Projects;
 using Dratavo.Domain.Projects.Files;
 using Dratavo.Games.Minecraft.InstallTasks;
 using Dratavo.Logging;
+using Dratavo.Radium.Addons;
 using System;
 using System.Threading.Tasks;
 
@@ -25,7 +26,7 @@ namespace Dratavo.Games.Minecraft
         /// </summary>
         public async Task FakeDownloadForgeLuxorProject(MinecraftGameInstance instance)
         {
-            ProjectFile luxorFile = await MinecraftInstallTaskHelper.GetLatestModFileAsync(instance, 890573, ModLoaderType.Forge, true);
+            ProjectFile luxorFile = await MinecraftInstallTaskHelper.GetLatestModFileAsync(instance, AddonConstants.kForgeLuxorProject, ModLoaderType.Forge, true);
 
             // No matching file means nothing to register, so this logs and returns instead of
             // throwing.

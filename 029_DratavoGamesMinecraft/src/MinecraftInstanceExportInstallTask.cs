@@ -282,8 +282,8 @@ namespace Dratavo.Games.Minecraft
             var modloaderType = MinecraftModloaderHelpers.GetModloaderTypeFromName(modloaderItem.ID);
             // If the manifest already lists a file from either of these projects, nothing more is
             // added. This keeps the loader API mod from appearing twice.
-            if (resources.Any(item => item.ProjectID == 306612 ||
-                                      item.ProjectID == 634179))
+            if (resources.Any(item => item.ProjectID == AddonConstants.kFabricApiModpackId ||
+                                      item.ProjectID == AddonConstants.kQuiltApiModpackId))
             {
                 return resources;
             }

@@ -285,8 +285,8 @@ namespace Dratavo.Games.Minecraft
             // If either of these project ids is already in the collection, no mod is suggested. A
             // null collection skips this check.
             if (existingProjectIds != null &&
-                (existingProjectIds.Contains(306612) ||
-                 existingProjectIds.Contains(634179)))
+                (existingProjectIds.Contains(AddonConstants.kFabricApiModpackId) ||
+                 existingProjectIds.Contains(AddonConstants.kQuiltApiModpackId)))
             {
                 return null;
             }

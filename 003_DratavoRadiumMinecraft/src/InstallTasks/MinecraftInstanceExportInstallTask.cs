@@ -274,7 +274,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
                 return resources;
 
             // Add Fabric API mod
-            bool hasFabricApi = resources.Any(item => item.ProjectID == 306612);
+            bool hasFabricApi = resources.Any(item => item.ProjectID == AddonConstants.kFabricApiModpackId);
             // An existing Fabric API entry is kept as is, so the user's chosen file is not
             // replaced by the latest one.
             if (hasFabricApi)
@@ -286,7 +286,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 
             resources.Add(new ManifestResource
             {
-                ProjectID = 306612,
+                ProjectID = AddonConstants.kFabricApiModpackId,
                 FileID = latestFabricFile.Id,
                 Required = true
             });

@@ -154,7 +154,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
             }
 
             var addOnFile = MinecraftInstallTaskHelper.GetLatestFabricApiFile(instance);
-            instance.InstallAddOn(306612, addOnFile, false, InstallSource.NORMAL);
+            instance.InstallAddOn(AddonConstants.kFabricApiModpackId, addOnFile, false, InstallSource.NORMAL);
         }
 
         #region Helpers

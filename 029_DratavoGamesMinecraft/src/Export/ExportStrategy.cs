@@ -235,7 +235,7 @@ namespace Dratavo.Games.Minecraft.Export
             // Any file already in the list from project 306612 or 634179 counts as the loader's
             // API mod being present, so nothing is added then; this check runs before the
             // loader-specific lookup.
-            var hasForgeApiFiles = resources.Any(item => item.ProjectID is 306612 or 634179);
+            var hasForgeApiFiles = resources.Any(item => item.ProjectID is AddonConstants.kFabricApiModpackId or AddonConstants.kQuiltApiModpackId);
             if (hasForgeApiFiles)
             {
                 return resources;
