@@ -70,7 +70,7 @@ namespace Dratavo.Games.Minecraft
 
 		public MinecraftGameInstance(String name, String installPath, String gameVersion,
 			Int32 modpackProjectID, ProjectFile modpackAddonFile, String groupId)
-			: base(432, name, installPath)
+			: base((int)GameId.Minecraft, name, installPath)
 		{
 			// The game version is required because path and version properties are derived from
 			// it.
@@ -592,7 +592,7 @@ namespace Dratavo.Games.Minecraft
 		{
 			// Instances registered this way start with "Unknown" as the game version, which
 			// GameVersionNumeric cannot parse, so it yields null.
-			BadServiceLocator.Instance.GameInstanceRepository.RegisterGameType(typeof(MinecraftGameInstance), (id, name, path) => new MinecraftGameInstance(name, path, "Unknown", 0, null, null), new[] { 432 });
+			BadServiceLocator.Instance.GameInstanceRepository.RegisterGameType(typeof(MinecraftGameInstance), (id, name, path) => new MinecraftGameInstance(name, path, "Unknown", 0, null, null), new[] { (int)GameId.Minecraft });
 		}
 
 		public override Boolean DetermineIsValid()
@@ -633,8 +633,8 @@ namespace Dratavo.Games.Minecraft
 		{
 			using (_fileLock.Enter())
 			{
-				var mimG = BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstanceLocalDatabaseModel>(this);
-				var json = JsonConvert.SerializeObject(mimG, Formatting.None);
+				var localDatabaseModel = BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstanceLocalDatabaseModel>(this);
+				var json = JsonConvert.SerializeObject(localDatabaseModel, Formatting.None);
 
 				// An empty result would overwrite the settings file with nothing, so the save is
 				// aborted instead.
@@ -661,8 +661,8 @@ namespace Dratavo.Games.Minecraft
 
 		public static MinecraftGameInstance DeserializeFromJson(String json)
 		{
-			var mgDeserialized = JsonConvert.DeserializeObject<MinecraftGameInstanceLocalDatabaseModel>(json);
-			return BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstance>(mgDeserialized);
+			var localDatabaseModel = JsonConvert.DeserializeObject<MinecraftGameInstanceLocalDatabaseModel>(json);
+			return BadServiceLocator.Instance.ModelMapper.Map<MinecraftGameInstance>(localDatabaseModel);
 		}
 
 		/// <summary>

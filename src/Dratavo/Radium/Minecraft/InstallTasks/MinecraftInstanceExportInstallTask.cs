@@ -274,7 +274,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
                 return resources;
 
             // Add Fabric API mod
-            bool hasFabricApi = resources.Any(item => item.ProjectID == 306612);
+            bool hasFabricApi = resources.Any(item => item.ProjectID == AddonConstants.kFabricApiModpackId);
             // An existing Fabric API entry is kept as is, so the user's chosen file is not
             // replaced by the latest one.
             if (hasFabricApi)
@@ -286,7 +286,7 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
 
             resources.Add(new ManifestResource
             {
-                ProjectID = 306612,
+                ProjectID = AddonConstants.kFabricApiModpackId,
                 FileID = latestFabricFile.Id,
                 Required = true
             });
@@ -363,9 +363,9 @@ namespace Dratavo.Radium.Minecraft.InstallTasks
                 // Entries the addon database cannot resolve are left out of the list silently.
                 if(addon != null && fileData != null)
                 {
-                    var link1 = string.Format("{0} (by {1})", addon.Name, addon.PrimaryAuthor);
-                    var link2 = link1.WrapHtmlTag($@"a href=""{addon.WebSiteURL}""");
-                    var listItem = link2.WrapHtmlTag("li");
+                    var addonLabel = string.Format("{0} (by {1})", addon.Name, addon.PrimaryAuthor);
+                    var addonLink = addonLabel.WrapHtmlTag($@"a href=""{addon.WebSiteURL}""");
+                    var listItem = addonLink.WrapHtmlTag("li");
 
                     builder.AppendLine(listItem);
                 }
