@@ -21,7 +21,7 @@ namespace Dratavo.Plugin.App.Services
         /// <summary>
         /// Instances of this game type are never checked for updates at startup.
         /// </summary>
-        private const int Ue4ssGameTypeId = 432;
+        private const int MinecraftGameTypeId = 432;
 
         private readonly ILogger _logger;
         private readonly IGameInstanceDatabaseDelegate _gameInstanceDatabaseDelegate;
@@ -92,7 +92,7 @@ namespace Dratavo.Plugin.App.Services
             _gameInstanceService.InitializeInstance(gameInstance);
 
             // Initialize update service for instance addons
-            if (gameInstance.GameTypeID != Ue4ssGameTypeId && _networkManager.IsOnline)
+            if (gameInstance.GameTypeID != MinecraftGameTypeId && _networkManager.IsOnline)
             {
                 // Skipped while offline, so startup does not wait on network calls.
                 await _gameInstanceService.CheckForUpdatesAsync(gameInstance);
