@@ -52,10 +52,10 @@ namespace Dratavo.Plugin.Host
                 Converters = { new StringEnumConverter() }
             });
 
-            ValiateApiImplementation();
+            ValidateApiImplementation();
         }
 
-        void ValiateApiImplementation()
+        void ValidateApiImplementation()
         {
             try
             {
