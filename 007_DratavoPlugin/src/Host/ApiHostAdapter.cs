@@ -45,11 +45,11 @@ namespace Dratavo.Plugin.Host
         {
             // Each public event on APIAdapter gets its own handler and its own
             // ExclusiveTaskScheduler.
-            foreach (EventInfo eve in _api.GetType().GetEvents())
+            foreach (EventInfo eventInfo in _api.GetType().GetEvents())
             {
                 // Nothing stores this instance. The delegate added to the event keeps it reachable
                 // for as long as the API holds the subscription.
-                var eh = new GenericEventHandler(this, _api, eve);
+                new GenericEventHandler(this, _api, eventInfo);
             }
         }
 
