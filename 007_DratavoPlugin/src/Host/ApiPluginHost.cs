@@ -46,8 +46,7 @@ namespace Dratavo.Plugin.Host
         /// </summary>
         private void Init(string appDataPath, string clientID)
         {
-            var id = ClientIdentifiers.Has(clientID);
-            if (!id)
+            if (!ClientIdentifiers.Has(clientID))
             {
                 throw new InvalidOperationException("Unknown client identifier " + clientID);
             }

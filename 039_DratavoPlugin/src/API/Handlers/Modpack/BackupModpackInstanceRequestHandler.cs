@@ -25,13 +25,12 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
         protected override async Task HandleRequest(BackupModpackInstanceRequest request, CancellationToken cancellationToken)
         {
             BackupModpackInstanceArgs args = BackupModpackInstanceArgs.FromJson(request.Args);
-            var callback = request.Callback;
 
             // The callback runs only after the backup finishes, so an exception here means the
             // callback never receives a result.
             ModpackBackupResult result = await _modpackInstanceService.InternalBackupModpackInstanceAsync(args.ModpackId, args.OperationId);
             
-            callback(new CallbackResult<ModpackBackupResult>(result));
+            request.Callback(new CallbackResult<ModpackBackupResult>(result));
         }
     }
 }
