@@ -27,10 +27,8 @@ namespace Dratavo.Plugin.API.Handlers.IO
         protected override Task HandleRequest(GetFileInfoRequest request, CancellationToken cancellationToken)
         {
             var fileInfo = _fileSystemService.GetFileInfo(request.Path);
-            // Convert.ToInt64 rounds the millisecond value to a whole number; halves round to the
-            // even neighbour.
-            var lastModified = Convert.ToInt64(fileInfo.LastWriteTime.ToUnixMs());
-            var created = Convert.ToInt64(fileInfo.CreationTime.ToUnixMs());
+            var lastModified = fileInfo.LastWriteTime.ToUnixMs();
+            var created = fileInfo.CreationTime.ToUnixMs();
             // FileInfo.Length throws FileNotFoundException when the path is not an existing file.
             var size = fileInfo.Length;
 
