@@ -149,7 +149,7 @@ namespace Dratavo.Plugin.Host
         {
             // A null Args gives a null config. An empty array throws IndexOutOfRangeException,
             // which is answered as an error.
-            var config = message.Args?.GetValue(0) ?? null;
+            var config = message.Args?.GetValue(0);
             _api.init(config, res => InvokeCallback(message, res));
         }
 
@@ -173,13 +173,13 @@ namespace Dratavo.Plugin.Host
         {
             // Args.First() throws on a null or empty Args, even though message itself is
             // null-checked.
-            object args = message?.Args.First() ?? null;
+            object args = message?.Args.First();
             _api.updateAddonsSettings(args, res => InvokeCallback(message, res));
         }
 
         void updateAdvancedSettings(ExecuteMethodMessage message)
         {
-            object settings = message?.Args.First() ?? null;
+            object settings = message?.Args.First();
             _api.updateAdvancedSettings(settings, res => InvokeCallback(message, res));
         }
 
@@ -473,7 +473,7 @@ namespace Dratavo.Plugin.Host
         {
             // Same null handling as init: a missing Args gives null settings, and an empty array
             // throws.
-            var settings = message.Args?.GetValue(0) ?? null;
+            var settings = message.Args?.GetValue(0);
             _api.updateMinecraftSettings(settings, res => InvokeCallback(message, res));
         }
 
