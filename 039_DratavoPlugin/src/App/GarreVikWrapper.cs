@@ -49,7 +49,7 @@ namespace Dratavo.Plugin.App
         private readonly IDatabaseInitializationService _databaseInitializationService;
         private readonly IProjectOperationStartupService _projectOperationStartupService;
         private readonly ISentryService _sentryService;
-        private PeriodicTasks periodicTasks;
+        private PeriodicTasks _periodicTasks;
         private readonly IModPeriodicTasks _modPeriodicTasks;
         private readonly IAddonServiceClient _addonServiceClient;
         private readonly IProjectRepository _projectRepository;
@@ -104,7 +104,7 @@ namespace Dratavo.Plugin.App
             _modpackInstanceInitializationService = modpackInstanceInitializationService;
             _databaseInitializationService = databaseInitializationService;
             _projectOperationStartupService = projectOperationStartupService;
-            this.periodicTasks = periodicTasks;
+            _periodicTasks = periodicTasks;
             _modPeriodicTasks = modPeriodicTasks;
             _addonServiceClient = addonServiceClient;
             _projectRepository = projectRepository;
@@ -280,8 +280,8 @@ namespace Dratavo.Plugin.App
                 RunAction = async () => await _modPeriodicTasks.DoPeriodicTasksAsync()
             };
             
-            periodicTasks.Implementation.RegisterTask(modsPeriodicTask);
-            periodicTasks.StartTimer();
+            _periodicTasks.Implementation.RegisterTask(modsPeriodicTask);
+            _periodicTasks.StartTimer();
         }
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace Dratavo.Plugin.App
         {
             try
             {
-                periodicTasks.Exit();
+                _periodicTasks.Exit();
             }
             catch (Exception e)
             {
