@@ -189,7 +189,7 @@ namespace Dratavo.Plugin
             // then throws.
             _logger.Error(exception, $"An error occurred during {callerName}");
 
-            if (!_filteredExceptions.Any(ExportedType => ExportedType.IsInstanceOfType(exception)))
+            if (!_filteredExceptions.Any(filteredType => filteredType.IsInstanceOfType(exception)))
                 _sentryService.CaptureException(exception);
 
             if (callback != null)
