@@ -18,9 +18,9 @@ namespace Dratavo.Plugin.Analytics
     {
         private IGameInstanceRepository _gameInstanceRepository;
         private IAnalyticsService _analyticsService;
-        public ModsPortfolioService(IGameInstanceRepository gameInstanceService, IAnalyticsService analyticsService)
+        public ModsPortfolioService(IGameInstanceRepository gameInstanceRepository, IAnalyticsService analyticsService)
         {
-            _gameInstanceRepository = gameInstanceService;
+            _gameInstanceRepository = gameInstanceRepository;
             _analyticsService = analyticsService;
     
         }
