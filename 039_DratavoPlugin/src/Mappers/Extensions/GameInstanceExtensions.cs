@@ -34,11 +34,11 @@ namespace Dratavo.Plugin.Mappers.Extensions
             InstanceMigrationInfoModel migrationInfo = new(instance.ConversionData.IsFlavorConverted, instance.ConversionData.OldFlavor);
             // Game may be null, which leaves the tile URL null even though it is passed on as if
             // always set.
-            string? game = instance.Game?.AssetUrl("Tile");
+            string? imageUrl = instance.Game?.AssetUrl("Tile");
             GameInstanceModel model = new(
                 instance.Guid.ToString(),
                 instance.Name!,
-                game!,
+                imageUrl!,
                 instance.InstallPath,
                 instance.GameTypeID,
                 instance.IsEnabled,
