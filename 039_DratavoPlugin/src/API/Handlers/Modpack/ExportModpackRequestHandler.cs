@@ -36,13 +36,13 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
 
         protected override async Task HandleRequest(ExportModpackRequest request, CancellationToken cancellationToken)
         {
-            ExportModpackRequestModel exportModpackCommandJson = null;
+            ExportModpackRequestModel requestModel = null;
 
             try
             {
                 // Malformed export data is answered through the callback with the parse error
                 // message and nothing is exported.
-                exportModpackCommandJson = BaseServiceRequest<ExportModpackRequestModel>.FromJson(request.ExportData);
+                requestModel = BaseServiceRequest<ExportModpackRequestModel>.FromJson(request.ExportData);
             }
             catch (System.Exception ex)
             {
@@ -50,7 +50,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
                 return;
             }
 
-            var exportModpackCommand = _modelMapper.Map<ExportModpackCommand>(exportModpackCommandJson);
+            var exportModpackCommand = _modelMapper.Map<ExportModpackCommand>(requestModel);
             // The package name is checked before any export work starts.
             if (!_customProfileNameValidator.IsValidate(exportModpackCommand.PackageName))
             {
@@ -62,7 +62,7 @@ namespace Dratavo.Plugin.API.Handlers.Modpack
             {
                 // GameId comes from the parsed JSON model, while everything else comes from the
                 // mapped command.
-                await _modpacksExportService.ExportModpack(exportModpackCommandJson.GameId, exportModpackCommand, request.OperationId);
+                await _modpacksExportService.ExportModpack(requestModel.GameId, exportModpackCommand, request.OperationId);
                 request.Callback(new CallbackResult(true));
             }
             catch (System.OperationCanceledException operationCanceledException)
