@@ -30,15 +30,15 @@ internal class ChangeProjectActiveStateRequestRequestHandler : AsyncApiRequestHa
     
     protected override Task HandleRequest(UpdateInstalledProjectActiveStateRequest request, CancellationToken cancellationToken)
     {
-        UpdateInstalledProjectsActiveStateRequest installRequest = UpdateInstalledProjectsActiveStateRequest.FromJson(request.DataObj);
+        UpdateInstalledProjectsActiveStateRequest activeStateRequest = UpdateInstalledProjectsActiveStateRequest.FromJson(request.DataObj);
         List<UpdateInstalledProjectActiveStateResponse> responses = new List<UpdateInstalledProjectActiveStateResponse>();
         // Each add-on is changed on its own, so one failure does not stop the rest; an empty list
         // still sends a callback with an empty array.
-        foreach (string projectId in installRequest.ProjectsIds)
+        foreach (string projectId in activeStateRequest.ProjectsIds)
         {
             try
             {
-                _modpacksAppService.ChangeProjectActiveState(installRequest.GameId, installRequest.InstanceId, projectId, installRequest.Enabled);
+                _modpacksAppService.ChangeProjectActiveState(activeStateRequest.GameId, activeStateRequest.InstanceId, projectId, activeStateRequest.Enabled);
                 responses.Add(new UpdateInstalledProjectActiveStateResponse
                 {
                     success = true,
