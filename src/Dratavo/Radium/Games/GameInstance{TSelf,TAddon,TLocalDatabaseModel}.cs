@@ -736,10 +736,10 @@ namespace Dratavo.Radium.Games
 
 		#region Lifetime and persistence
 
-		/// <summary>Gives the instance its sync profile when it has none (GameInstance3.Sync.cs).</summary>
+		/// <summary>Gives the instance its sync profile when it has none (GameInstance{TSelf,TAddon,TLocalDatabaseModel}.Sync.cs).</summary>
 		partial void InitializeSyncProfile();
 
-		/// <summary>Records an install, update or removal for add-on sync (GameInstance3.Sync.cs).</summary>
+		/// <summary>Records an install, update or removal for add-on sync (GameInstance{TSelf,TAddon,TLocalDatabaseModel}.Sync.cs).</summary>
 		partial void RecordSyncTransaction(SyncTransactionType type, int addonID, int fileID);
 
 		public virtual void Initialize()
