@@ -1093,20 +1093,20 @@ namespace Dratavo.Radium.Games
         {
           using (GameInstance<TSelf, TAddon>._fileLock.Enter())
           {
-            TSelf[] array = GameInstance<TSelf, TAddon>.GetAllInstances().ToArray<TSelf>();
-            foreach (TSelf gameInstance in array)
+            TSelf[] instances = GameInstance<TSelf, TAddon>.GetAllInstances().ToArray<TSelf>();
+            foreach (TSelf gameInstance in instances)
               gameInstance.PrepareForSerialization();
             // The type name is only used in the log messages. It falls back to "GameInstance" when
             // there are no instances to save.
-            string str = array.Any<TSelf>() ? ((object) array.First<TSelf>()).GetType().Name : "GameInstance";
+            string typeName = instances.Any<TSelf>() ? ((object) instances.First<TSelf>()).GetType().Name : "GameInstance";
             Stopwatch stopwatch = Stopwatch.StartNew();
-            GameInstance<TSelf, TAddon>.Logger.Info(string.Format("GameInstance.SaveInstancesToDisk: Saving {0} DB with {1} items", (object) str, (object) array.Length), (object) null);
+            GameInstance<TSelf, TAddon>.Logger.Info(string.Format("GameInstance.SaveInstancesToDisk: Saving {0} DB with {1} items", (object) typeName, (object) instances.Length), (object) null);
             // The file lock is entered a second time on the same thread while already held; this
             // nesting only works because SmartLock is re-entered by the owning thread.
             using (GameInstance<TSelf, TAddon>._fileLock.Enter())
             {
               Directory.CreateDirectory(Path.GetDirectoryName(GameInstance<TSelf, TAddon>._fullFilePath));
-              string contents = JsonConvert.SerializeObject((object) array, Formatting.Indented);
+              string contents = JsonConvert.SerializeObject((object) instances, Formatting.Indented);
               // An empty serialization is rejected before the atomic write, so the file on disk is
               // never replaced with nothing. For an empty array the serializer produces "[]",
               // which is not rejected.
@@ -1115,7 +1115,7 @@ namespace Dratavo.Radium.Games
               FileEx.AtomicWriteAllText(GameInstance<TSelf, TAddon>._fullFilePath, contents);
             }
             stopwatch.Stop();
-            GameInstance<TSelf, TAddon>.Logger.Info(string.Format("GameInstance.SaveInstancesToDisk: Saved {0} DB, which took {1}ms", (object) str, (object) stopwatch.ElapsedMilliseconds), (object) null);
+            GameInstance<TSelf, TAddon>.Logger.Info(string.Format("GameInstance.SaveInstancesToDisk: Saved {0} DB, which took {1}ms", (object) typeName, (object) stopwatch.ElapsedMilliseconds), (object) null);
             // Handlers of InstancesSaved run while _fileLock is still held, so a handler that
             // waits on another thread which needs the lock will deadlock.
             GameInstance<TSelf, TAddon>.RaiseInstancesSaved();
@@ -1243,28 +1243,28 @@ namespace Dratavo.Radium.Games
 
     protected string GetDefaultStatusText()
     {
-      List<string> stringList = new List<string>();
+      List<string> statusParts = new List<string>();
       // A DisplayedAddonsCount of -1 means no matches. A count of 0, or one that covers all
       // addons, shows the full summary. Anything else shows "X of N shown".
       if (this.DisplayedAddonsCount == -1)
-        stringList.Add("No addon matches found");
+        statusParts.Add("No addon matches found");
       else if (this.DisplayedAddonsCount == 0 || this.InstalledAddonsByID.Count <= this.DisplayedAddonsCount)
       {
-        stringList.Add(this.InstalledAddonsByID.Count.ToSingularOrPlural("{0} addon installed", "{0} addons installed"));
+        statusParts.Add(this.InstalledAddonsByID.Count.ToSingularOrPlural("{0} addon installed", "{0} addons installed"));
         if (this.OutOfDateCount > 0)
-          stringList.Add(this.OutOfDateCount.ToSingularOrPlural("{0} update available", "{0} updates available"));
+          statusParts.Add(this.OutOfDateCount.ToSingularOrPlural("{0} update available", "{0} updates available"));
       }
       else
-        stringList.Add(this.DisplayedAddonsCount.ToString() + " of " + this.InstalledAddonsByID.Count.ToSingularOrPlural("{0} addon", "{0} addons") + " shown");
+        statusParts.Add(this.DisplayedAddonsCount.ToString() + " of " + this.InstalledAddonsByID.Count.ToSingularOrPlural("{0} addon", "{0} addons") + " shown");
       int runningCount = GameInstance<TSelf, TAddon>.InstallTaskManager.RunningCount;
       if (runningCount > 0)
-        stringList.Add(runningCount.ToString() + " updating");
+        statusParts.Add(runningCount.ToString() + " updating");
       int queueCount = GameInstance<TSelf, TAddon>.InstallTaskManager.QueueCount;
       // The queued count is added only when tasks are running. When tasks are queued but none are
       // running, the queue is not shown.
       if (runningCount > 0)
-        stringList.Add(queueCount.ToString() + " queued");
-      return string.Join(", ", stringList.ToArray());
+        statusParts.Add(queueCount.ToString() + " queued");
+      return string.Join(", ", statusParts.ToArray());
     }
 
     public ScanResult GetScanResultByFingerprint(long fingerprint)
@@ -1316,7 +1316,7 @@ namespace Dratavo.Radium.Games
         }
         else
         {
-          bool flag = false;
+          bool writeMetaFile = false;
           if (File.Exists(metaFilePath))
           {
             // An existing meta file with a different Guid is replaced, so the folder becomes bound
@@ -1324,12 +1324,12 @@ namespace Dratavo.Radium.Games
             if (GameManager.GetExistingGuid(this.InstallPath) != this._guid.ToString())
             {
               File.Delete(metaFilePath);
-              flag = true;
+              writeMetaFile = true;
             }
           }
           else
-            flag = true;
-          if (flag)
+            writeMetaFile = true;
+          if (writeMetaFile)
           {
             using (StreamWriter streamWriter = new StreamWriter(metaFilePath, false))
               streamWriter.Write((object) this.Guid);
@@ -1615,9 +1615,9 @@ namespace Dratavo.Radium.Games
             bool? autoInstallUpdates = p.PreferenceAutoInstallUpdates;
             // A null per-addon auto-install preference counts as false, so an addon is
             // auto-updated only after it explicitly opts in.
-            int num = autoInstallUpdates.HasValue ? (autoInstallUpdates.Value ? 1 : 0) : 0;
-            if (num != 0)
-              return num != 0;
+            int autoInstall = autoInstallUpdates.HasValue ? (autoInstallUpdates.Value ? 1 : 0) : 0;
+            if (autoInstall != 0)
+              return autoInstall != 0;
           }
           return false;
         })));
@@ -1709,17 +1709,17 @@ namespace Dratavo.Radium.Games
           GameInstance<TSelf, TAddon>.Logger.Error(ex, "GameInstance - Failed to save AddonSync transactions", (object) null);
         }
       }
-      bool flag1 = false;
+      bool hasChanges = false;
       foreach (CategorySection categorySection in this.Sections)
       {
         bool didUpdate = false;
         if (!this.ProcessMatches(categorySection, out didUpdate))
         {
-          flag1 |= didUpdate;
+          hasChanges |= didUpdate;
         }
         else
         {
-          flag1 |= didUpdate;
+          hasChanges |= didUpdate;
           if (this.SupportsAddonSync && this.SyncProfile != null)
           {
             if (this.SyncProfile.IsReady && this.SyncProfile.PreferenceAutoSync)
@@ -1755,14 +1755,14 @@ namespace Dratavo.Radium.Games
       }
       // PostProcessMatches clears the cached scans. Everything that relies on the scan results has
       // to run before this call.
-      flag1 |= this.PostProcessMatches();
+      hasChanges |= this.PostProcessMatches();
       this.ProcessRejectedInstalls();
       foreach (TAddon addon in this.InstalledAddons)
         addon.RefreshLatestFile();
       this.LastRefreshAttempt = DateTime.Now;
       // The instance is saved only when some step reported a change in the addon set or modified
       // flags.
-      if (!flag1)
+      if (!hasChanges)
         return;
       this.SaveToDisk();
     }
@@ -1848,7 +1848,7 @@ namespace Dratavo.Radium.Games
 
     protected bool ProcessDirtyInstalls()
     {
-      bool flag = false;
+      bool modifiedChanged = false;
       foreach (TAddon addon in Enumerable.Where<TAddon>((IEnumerable<TAddon>) this.InstalledAddonsByID.Values, (Func<TAddon, bool>) (p => !p.IsWorkingCopy)))
       {
         bool isModified = addon.IsModified;
@@ -1864,7 +1864,7 @@ namespace Dratavo.Radium.Games
           else if (addon.CurrentFile.PackageFingerprint != valueOrDefault.Fingerprint)
             addon.IsModified = true;
           if (isModified != addon.IsModified)
-            flag = true;
+            modifiedChanged = true;
         }
         else
         {
@@ -1896,10 +1896,10 @@ namespace Dratavo.Radium.Games
               addon.ManifestName = moduleName;
           }
           if (isModified != addon.IsModified)
-            flag = true;
+            modifiedChanged = true;
         }
       }
-      return flag;
+      return modifiedChanged;
     }
 
     protected List<ScanResult> GetUnmatchedScans(FingerprintMatchResult result)
@@ -1915,15 +1915,15 @@ namespace Dratavo.Radium.Games
         return;
 
       var matchedAddOns = exactFingerprintMatches.Select(n => n.Id).Union(partialFingerprintMatches.Select(n => n.Id)).Union(fuzzyMatches.Select(n => n.Id)).Union(repositoryMatches.Select(n => n.Id)).ToList<int>();
-      var list = this.InstalledAddonsByID.Values.Where(n => !matchedAddOns.Exists(q => q == n.ID)).ToList<TAddon>();
-      if (list.Count == 0)
+      var unmatchedAddons = this.InstalledAddonsByID.Values.Where(n => !matchedAddOns.Exists(q => q == n.ID)).ToList<TAddon>();
+      if (unmatchedAddons.Count == 0)
       {
         this._lastPreviousMatchUpdate = DateTime.UtcNow;
       }
       else
       {
-        this.AddonDatabase.UpdateCache(list.Select(n => n.ID).ToList<int>(), true);
-        foreach (TAddon addon in list)
+        this.AddonDatabase.UpdateCache(unmatchedAddons.Select(n => n.ID).ToList<int>(), true);
+        foreach (TAddon addon in unmatchedAddons)
         {
           BrowsableAddon addonById = this.AddonDatabase.GetAddonById(addon.ID, true);
           if ((object) addonById != null && (object) addon.ParentAddon != (object) addonById.ParentAddon)
@@ -1961,7 +1961,7 @@ namespace Dratavo.Radium.Games
       var repositoryMatches = new List<RepositoryMatch>();
       if (searchPath.Count == 0)
         return repositoryMatches;
-      var list = new List<RepositoryHint>();
+      var repositoryHints = new List<RepositoryHint>();
       foreach (ScanResult scanResult in searchPath)
       {
         DirectoryInfo repoFolder = scanResult.GetRepoFolder(categorySection.Directory);
@@ -1969,14 +1969,14 @@ namespace Dratavo.Radium.Games
         {
           var repositoryHint = RepositoryHelper.GetRepositoryHint(repoFolder);
           if (repositoryHint != null)
-            list.Add(repositoryHint);
+            repositoryHints.Add(repositoryHint);
         }
         catch (Exception ex)
         {
           GameInstance<TSelf, TAddon>.Logger.Warn(ex, (string) null, (object) null);
         }
       }
-      foreach (RepositoryHint repositoryHint in list)
+      foreach (RepositoryHint repositoryHint in repositoryHints)
       {
         try
         {
@@ -1994,31 +1994,31 @@ namespace Dratavo.Radium.Games
 
     protected void ProcessRejectedInstalls()
     {
-      List<int> intList = new List<int>();
+      List<int> rejectedAddonIds = new List<int>();
       foreach (TAddon addon in (IEnumerable<TAddon>)this.InstalledAddonsByID.Values)
       {
         if (addon.InstalledFile == null || addon.FullPath == null)
         {
-          intList.Add(addon.ID);
+          rejectedAddonIds.Add(addon.ID);
         }
         else if (addon.InstalledFile.IsLegacyDeleted())
         {
           string str = string.Format("Detected a rejected install: {0} ({1})", (object) addon.Name, (object) addon.ID);
           GameInstance<TSelf, TAddon>.Logger.Info(str, (object) null);
-          intList.Add(addon.ID);
+          rejectedAddonIds.Add(addon.ID);
         }
       }
-      foreach (int num in intList)
+      foreach (int addonId in rejectedAddonIds)
       {
-        this.RemoveAddOn(num);
+        this.RemoveAddOn(addonId);
         if (this.SupportsAddonSync)
-          this.SyncProfile.SaveTransaction(SyncTransactionType.Remove, num, 0);
+          this.SyncProfile.SaveTransaction(SyncTransactionType.Remove, addonId, 0);
       }
     }
 
     protected void ProcessMissingInstalls()
     {
-      List<int> intList = new List<int>();
+      List<int> missingAddonIds = new List<int>();
       IEnumerator<TAddon> enumerator = this.InstalledAddonsByID.Values.GetEnumerator();
       try
       {
@@ -2027,7 +2027,7 @@ namespace Dratavo.Radium.Games
           TAddon current = enumerator.Current;
           if (current.InstalledFile == null || current.FullPath == null)
           {
-            intList.Add(current.ID);
+            missingAddonIds.Add(current.ID);
           }
           else
           {
@@ -2045,7 +2045,7 @@ namespace Dratavo.Radium.Games
                   return false;
                 })) && !current.InstalledFile.HasInstallScript)
                 {
-                  intList.Add(current.ID);
+                  missingAddonIds.Add(current.ID);
                   continue;
                 }
                 continue;
@@ -2058,7 +2058,7 @@ namespace Dratavo.Radium.Games
                   return false;
                 })))
                 {
-                  intList.Add(current.ID);
+                  missingAddonIds.Add(current.ID);
                   continue;
                 }
                 continue;
@@ -2069,14 +2069,14 @@ namespace Dratavo.Radium.Games
                 // ".disabled" suffix.
                 if (File.Exists(path) || File.Exists(path + ".disabled"))
                   continue;
-                intList.Add(current.ID);
+                missingAddonIds.Add(current.ID);
                 continue;
               default:
                 string path2 = Path.GetFileName(current.InstalledFile.DownloadUrl);
                 string path3 = Path.Combine(current.FullPath.FullName, path2);
                 if (!File.Exists(path3))
                 {
-                  intList.Add(current.ID);
+                  missingAddonIds.Add(current.ID);
                   continue;
                 }
                 continue;
@@ -2089,11 +2089,11 @@ namespace Dratavo.Radium.Games
         if (enumerator != null)
           enumerator.Dispose();
       }
-      foreach (int num in intList)
+      foreach (int addonId in missingAddonIds)
       {
-        this.RemoveAddOn(num);
+        this.RemoveAddOn(addonId);
         if (this.SupportsAddonSync)
-          this.SyncProfile.SaveTransaction(SyncTransactionType.Remove, num, 0);
+          this.SyncProfile.SaveTransaction(SyncTransactionType.Remove, addonId, 0);
       }
     }
 
@@ -2105,7 +2105,7 @@ namespace Dratavo.Radium.Games
         return;
       foreach (FingerprintMatch match in matches)
       {
-        int num = 0;
+        int presentModules = 0;
         double numAllReq = match.File.Modules.Count;
         double numAll = match.File.Modules.Count;
         // Three or more modules need 75% of them present on disk, rounded half away from zero. For
@@ -2117,17 +2117,17 @@ namespace Dratavo.Radium.Games
         }
         try
         {
-          num = match.File.Modules.Count<AddonFileModule>((Func<AddonFileModule, bool>) (p => Directory.Exists(Path.Combine(rootPath, p.Foldername))));
+          presentModules = match.File.Modules.Count<AddonFileModule>((Func<AddonFileModule, bool>) (p => Directory.Exists(Path.Combine(rootPath, p.Foldername))));
         }
         catch {}
         try
         {
           // Module names are counted both as folders and as files, so a module that exists either
           // way adds to the total.
-          num += match.File.Modules.Count<AddonFileModule>((Func<AddonFileModule, bool>) (p => File.Exists(Path.Combine(rootPath, p.Foldername))));
+          presentModules += match.File.Modules.Count<AddonFileModule>((Func<AddonFileModule, bool>) (p => File.Exists(Path.Combine(rootPath, p.Foldername))));
         }
         catch { }
-        if ((double) num < numAllReq)
+        if ((double) presentModules < numAllReq)
           incorrectMatchIds.Add(match.Id);
       }
       matches.RemoveAll((Predicate<FingerprintMatch>) (p => incorrectMatchIds.Contains(p.Id)));
@@ -2138,7 +2138,7 @@ namespace Dratavo.Radium.Games
       List<FuzzyMatch> fuzzyMatchList = new List<FuzzyMatch>((IEnumerable<FuzzyMatch>) matches);
       // Fuzzy matches already covered by an exact or partial fingerprint match are dropped.
       fuzzyMatchList.RemoveAll((Predicate<FuzzyMatch>) (p => result.ExactMatches.Exists((Predicate<FingerprintMatch>) (q => q.Id == p.Id)) || result.PartialMatches.Exists((Predicate<FingerprintMatch>) (q => q.Id == p.Id))));
-      List<int> intList = new List<int>();
+      List<int> incompleteMatchIds = new List<int>();
       foreach (FuzzyMatch fuzzyMatch in matches)
       {
         foreach (AddonFileModule module in fuzzyMatch.File.Modules)
@@ -2146,12 +2146,12 @@ namespace Dratavo.Radium.Games
           // A fuzzy match whose module folders are not all present in the section is removed.
           if (!Directory.Exists(Path.Combine(categorySection.Directory.FullName, module.Foldername)))
           {
-            intList.Add(fuzzyMatch.Id);
+            incompleteMatchIds.Add(fuzzyMatch.Id);
             break;
           }
         }
       }
-      fuzzyMatchList.RemoveAll((Predicate<FuzzyMatch>) (p => intList.Contains(p.Id)));
+      fuzzyMatchList.RemoveAll((Predicate<FuzzyMatch>) (p => incompleteMatchIds.Contains(p.Id)));
       return fuzzyMatchList.ToArray();
     }
 
@@ -2291,10 +2291,10 @@ namespace Dratavo.Radium.Games
     {
       try
       {
-        bool flag = this.ProcessDirtyInstalls();
+        bool hasChanges = this.ProcessDirtyInstalls();
         this.UpdatAddonStatus();
         this.ClearScanResults();
-        return flag;
+        return hasChanges;
       }
       catch (Exception ex)
       {
@@ -2404,15 +2404,15 @@ namespace Dratavo.Radium.Games
 
     protected TAddon UpsertAddOn(TAddon addon)
     {
-      bool flag = this.InstalledAddonsByID.ContainsKey(addon.ID);
+      bool wasInstalled = this.InstalledAddonsByID.ContainsKey(addon.ID);
       // The new instance always replaces an existing one. AddonLoaded is raised only for IDs that
       // were not present before.
-      TAddon val = this.InstalledAddonsByID.AddOrUpdate(addon.ID, addon, (Func<int, TAddon, TAddon>) ((i, instance) => addon));
-      if (!flag)
+      TAddon storedAddon = this.InstalledAddonsByID.AddOrUpdate(addon.ID, addon, (Func<int, TAddon, TAddon>) ((i, instance) => addon));
+      if (!wasInstalled)
       {
         EventHandler<CEventArgs<AddonInstance>> addonLoaded = this.AddonLoaded;
         if (addonLoaded != null)
-          addonLoaded((object) this, new CEventArgs<AddonInstance>((AddonInstance) val));
+          addonLoaded((object) this, new CEventArgs<AddonInstance>((AddonInstance) storedAddon));
       }
       return addon;
     }
@@ -2654,21 +2654,21 @@ namespace Dratavo.Radium.Games
     {
       try
       {
-        string str = string.Empty;
-        str = str + "Game Type: " + (this.Game != null ? this.Game.Name : string.Empty) + Environment.NewLine;
-        str = str + "Game Label: " + this.Name + Environment.NewLine;
-        str = str + "Game Path: " + this.InstallPath + Environment.NewLine;
+        string details = string.Empty;
+        details = details + "Game Type: " + (this.Game != null ? this.Game.Name : string.Empty) + Environment.NewLine;
+        details = details + "Game Label: " + this.Name + Environment.NewLine;
+        details = details + "Game Path: " + this.InstallPath + Environment.NewLine;
         if (!this.HasSufficientPermissions)
-          str = str + "Has Sufficient Permissions: " + this.HasSufficientPermissions.ToString() + Environment.NewLine;
+          details = details + "Has Sufficient Permissions: " + this.HasSufficientPermissions.ToString() + Environment.NewLine;
         if (!this.IsValid)
-          str = str + "Is Valid: " + this.IsValid.ToString() + Environment.NewLine;
+          details = details + "Is Valid: " + this.IsValid.ToString() + Environment.NewLine;
         if (!this.IsEnabled)
-          str = str + "Is Enabled: " + this.IsEnabled.ToString() + Environment.NewLine;
+          details = details + "Is Enabled: " + this.IsEnabled.ToString() + Environment.NewLine;
         if (this.CachedScanResults.Values.Count > 0)
-          str = str + "Folder Count: " + this.CachedScanResults.Values.Count.ToString() + Environment.NewLine;
+          details = details + "Folder Count: " + this.CachedScanResults.Values.Count.ToString() + Environment.NewLine;
         if (this.InstalledAddons.Length != 0)
-          str = str + "Addon Count: " + this.InstalledAddons.Length.ToString() + Environment.NewLine;
-        return str;
+          details = details + "Addon Count: " + this.InstalledAddons.Length.ToString() + Environment.NewLine;
+        return details;
       }
       catch (Exception ex)
       {
