@@ -2003,8 +2003,7 @@ namespace Dratavo.Radium.Games
         }
         else if (addon.InstalledFile.IsLegacyDeleted())
         {
-          string str = string.Format("Detected a rejected install: {0} ({1})", (object) addon.Name, (object) addon.ID);
-          GameInstance<TSelf, TAddon>.Logger.Info(str, (object) null);
+          GameInstance<TSelf, TAddon>.Logger.Info(string.Format("Detected a rejected install: {0} ({1})", (object) addon.Name, (object) addon.ID), (object) null);
           rejectedAddonIds.Add(addon.ID);
         }
       }
