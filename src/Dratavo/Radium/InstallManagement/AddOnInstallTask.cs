@@ -167,7 +167,7 @@ namespace Dratavo.Radium.InstallManagement
 					throw new InvalidOperationException("You cannot install an addon to a non-existent game instance!");
 				}
 				AttachUpdateFailureHandler();
-				List<BrowsableAddon> list = null;
+				List<BrowsableAddon> manualDependencies = null;
 				if (_addonFileID == 0)
 				{
 					SetStatus(InstallTaskStatus.DeterminingFile, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_FindingLatest, "Determining file...");
@@ -189,7 +189,7 @@ namespace Dratavo.Radium.InstallManagement
 				}
 				if (_installDependencies)
 				{
-					list = DoInstallDependencies();
+					manualDependencies = DoInstallDependencies();
 				}
 				if (!IsRootTask && InstallFile != null && InstallFile.Modules.Any((AddonFileModule module) => module.IsWorkingCopy(_installPath.ToString())))
 				{
@@ -202,9 +202,9 @@ namespace Dratavo.Radium.InstallManagement
 				DoGetScriptOverride(installedInstance);
 				DoFileCopy(installedInstance);
 				DoFinish(installedInstance, successful: true);
-				if (list != null && list.Any())
+				if (manualDependencies != null && manualDependencies.Any())
 				{
-					string message = $"Install successful, but incomplete.\r\n\r\nThe following dependencies must be installed manually: \r\n\r\n- {string.Join("\r\n- ", list.Select((BrowsableAddon d) => d.WebSiteURL).Select((string l) => $"<Hyperlink>{l}</Hyperlink>"))}";
+					string message = $"Install successful, but incomplete.\r\n\r\nThe following dependencies must be installed manually: \r\n\r\n- {string.Join("\r\n- ", manualDependencies.Select((BrowsableAddon d) => d.WebSiteURL).Select((string l) => $"<Hyperlink>{l}</Hyperlink>"))}";
 					return new AddonInstallCompletedEventArgs(installedInstance, AddonInstallCode.SuccessMissingDependencyFiles, GameInstance.IsAddonInstalled(Addon.ID), message);
 				}
 				return new AddonInstallCompletedEventArgs(installedInstance, AddonInstallCode.Success, GameInstance.IsAddonInstalled(Addon.ID), null);
@@ -279,11 +279,11 @@ namespace Dratavo.Radium.InstallManagement
 
 		private List<BrowsableAddon> DoInstallDependencies()
 		{
-			AddonFileDependency[] array = InstallFile.Dependencies.Where((AddonFileDependency a) => a.AddonId != Addon.ID).ToArray();
-			List<int> item = array.Select((AddonFileDependency p) => p.AddonId).ToList();
-			GameInstance.AddonDatabase.UpdateCache(item, false);
-			List<BrowsableAddon> list = new List<BrowsableAddon>();
-			AddonFileDependency[] array2 = array;
+			AddonFileDependency[] dependencies = InstallFile.Dependencies.Where((AddonFileDependency a) => a.AddonId != Addon.ID).ToArray();
+			List<int> dependencyIds = dependencies.Select((AddonFileDependency p) => p.AddonId).ToList();
+			GameInstance.AddonDatabase.UpdateCache(dependencyIds, false);
+			List<BrowsableAddon> manualDependencies = new List<BrowsableAddon>();
+			AddonFileDependency[] array2 = dependencies;
 			foreach (AddonFileDependency addonFileDependency in array2)
 			{
 				if (!GameInstance.IsAddonInstalled(addonFileDependency.AddonId) && addonFileDependency.IsAcceptable(InstallFile))
@@ -296,7 +296,7 @@ namespace Dratavo.Radium.InstallManagement
 					AddonFile latestFile = GameInstance.GetLatestFile(addonById, includePreview: true);
 					if (latestFile == null)
 					{
-						list.Add(addonById);
+						manualDependencies.Add(addonById);
 						if (!InstallFile.IsAlternate)
 						{
 							Exception reason = new Exception("Install failed. Unable to install the following addon dependency:\r\n\t'" + addonById.Name + "' - " + addonById.WebSiteURL);
@@ -310,7 +310,7 @@ namespace Dratavo.Radium.InstallManagement
 					}
 				}
 			}
-			return list;
+			return manualDependencies;
 		}
 
 		private TAddon DoCreateAddonInstance()
@@ -369,41 +369,41 @@ namespace Dratavo.Radium.InstallManagement
 
 		private string BackupFiles(AddonInstance addon)
 		{
-			string text = Path.Combine(Utility.TempPath, Utility.UniqueNumber.ToString());
+			string backupPath = Path.Combine(Utility.TempPath, Utility.UniqueNumber.ToString());
 			AddonFileModule[] modules = InstallFile.Modules;
 			foreach (AddonFileModule addonFileModule in modules)
 			{
-				string text2 = Path.Combine(addon.FullPath.FullName, addonFileModule.Foldername);
-				if (Directory.Exists(text2))
+				string moduleFolder = Path.Combine(addon.FullPath.FullName, addonFileModule.Foldername);
+				if (Directory.Exists(moduleFolder))
 				{
-					FileUtility.CopyFolder(text2, text + Path.DirectorySeparatorChar + addonFileModule.Foldername, false, true);
+					FileUtility.CopyFolder(moduleFolder, backupPath + Path.DirectorySeparatorChar + addonFileModule.Foldername, false, true);
 				}
 			}
-			return text;
+			return backupPath;
 		}
 
 		private void DoGetScriptOverride(AddonInstance addon)
 		{
-			string text = string.Empty;
+			string scriptJson = string.Empty;
 			if (InstallFile.HasInstallScript)
 			{
-				text = InstallFile.InstallMetadata;
+				scriptJson = InstallFile.InstallMetadata;
 			}
 			if (_unzippedFolder != null)
 			{
 				string path = Path.Combine(_unzippedFolder, AddonConstants.AddonFileInstallMetadataScriptName);
 				if (File.Exists(path))
 				{
-					text = File.ReadAllText(path);
+					scriptJson = File.ReadAllText(path);
 				}
 			}
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(scriptJson))
 			{
 				return;
 			}
 			try
 			{
-				_installScript = JsonConvert.DeserializeObject<AddonFileInstallMetadata>(text);
+				_installScript = JsonConvert.DeserializeObject<AddonFileInstallMetadata>(scriptJson);
 			}
 			catch (Exception ex)
 			{
@@ -436,12 +436,12 @@ namespace Dratavo.Radium.InstallManagement
 				DirectoryInfo fullPath = addon.FullPath;
 				if (fullPath == null)
 				{
-					string text = "Unable to install addon, due to a missing install path!";
-					Logger.Warn(text, new
+					string missingPathMessage = "Unable to install addon, due to a missing install path!";
+					Logger.Warn(missingPathMessage, new
 					{
 						addonID = Addon.ID
 					});
-					throw new Exception(text);
+					throw new Exception(missingPathMessage);
 				}
 				string fullName = fullPath.FullName;
 				SetStatus(InstallTaskStatus.CopyFiles, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_CopyingFiles, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_CopyingFiles);
@@ -451,24 +451,24 @@ namespace Dratavo.Radium.InstallManagement
 					{
 						File.Delete(addon.InstalledFilePath);
 					}
-					string text2 = Path.GetFileName(InstallFile.DownloadUrl) ?? string.Empty;
+					string fileName = Path.GetFileName(InstallFile.DownloadUrl) ?? string.Empty;
 					if (_installDisabled)
 					{
-						text2 += ".disabled";
+						fileName += ".disabled";
 					}
 					if (!Directory.Exists(fullName))
 					{
 						Directory.CreateDirectory(fullName);
 					}
 					DeleteExistingMCJarFile(addon);
-					string text3 = Path.Combine(fullName, text2);
-					if (File.Exists(text3))
+					string targetFile = Path.Combine(fullName, fileName);
+					if (File.Exists(targetFile))
 					{
-						Logger.Info($"File {text2} already exists...skipping", null);
+						Logger.Info($"File {fileName} already exists...skipping", null);
 					}
 					else
 					{
-						File.Copy(_zippedFilename, text3);
+						File.Copy(_zippedFilename, targetFile);
 					}
 				}
 				else if (Addon.ParentAddon.PackageType == GameSectionPackageMapPackageType.Scenario)
@@ -539,21 +539,21 @@ namespace Dratavo.Radium.InstallManagement
 				CheckCancellation();
 				if (Addon.ParentAddon.PackageType != GameSectionPackageMapPackageType.Folder)
 				{
-					string text = "Can only execute install scripts on folder type packages.";
-					Logger.Warn(text, new
+					string wrongTypeMessage = "Can only execute install scripts on folder type packages.";
+					Logger.Warn(wrongTypeMessage, new
 					{
 						addonID = Addon.ID
 					});
-					throw new Exception(text);
+					throw new Exception(wrongTypeMessage);
 				}
 				if (addonInstance.FullPath == null)
 				{
-					string text2 = "Unable to install addon, due to a missing install path!";
-					Logger.Warn(text2, new
+					string missingPathMessage = "Unable to install addon, due to a missing install path!";
+					Logger.Warn(missingPathMessage, new
 					{
 						addonID = Addon.ID
 					});
-					throw new Exception(text2);
+					throw new Exception(missingPathMessage);
 				}
 				SetStatus(InstallTaskStatus.CopyFiles, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_CopyingFiles, Dratavo_Radium_Localization_L.Addon_InstallTask_Status_CopyingFiles);
 				_backupFolder = BackupFiles(addonInstance);
@@ -564,20 +564,20 @@ namespace Dratavo.Radium.InstallManagement
 				{
 					if (item.Source.IsFile())
 					{
-						string text3 = Path.GetFileName(item.Source.ToString());
+						string fileName = Path.GetFileName(item.Source.ToString());
 						if (item.InstallItem.As != null)
 						{
-							text3 = item.InstallItem.As;
+							fileName = item.InstallItem.As;
 						}
-						Logger.Debug("Copying file " + text3, null);
-						string text4 = CombineWithinTarget(item.Target, text3);
-						string directoryName = Path.GetDirectoryName(text4);
+						Logger.Debug("Copying file " + fileName, null);
+						string targetPath = CombineWithinTarget(item.Target, fileName);
+						string directoryName = Path.GetDirectoryName(targetPath);
 						if (!Directory.Exists(directoryName))
 						{
 							Directory.CreateDirectory(directoryName);
 						}
-						((FileInfo)item.Source).CopyTo(text4, overwrite: true);
-						addonInstance.InstalledTargets.Add(text4);
+						((FileInfo)item.Source).CopyTo(targetPath, overwrite: true);
+						addonInstance.InstalledTargets.Add(targetPath);
 					}
 					else
 					{
@@ -608,33 +608,33 @@ namespace Dratavo.Radium.InstallManagement
 
 		private void DoFilteredFolderCopy(AddonInstance addonInstance, DirectoryInfo source, DirectoryInfo target, string rootFolderRename = null, List<string> filter = null, List<string> filter_regexp = null)
 		{
-			string text = CombineWithinTarget(target.FullName, string.IsNullOrEmpty(rootFolderRename) ? source.Name : rootFolderRename);
-			if (!Directory.Exists(text))
+			string targetFolder = CombineWithinTarget(target.FullName, string.IsNullOrEmpty(rootFolderRename) ? source.Name : rootFolderRename);
+			if (!Directory.Exists(targetFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(targetFolder);
 			}
 			DirectoryInfo[] directories = source.GetDirectories();
 			foreach (DirectoryInfo directoryInfo in directories)
 			{
 				if (!IsItemFiltered(directoryInfo.Name.ToLower(), filter, filter_regexp))
 				{
-					DoFilteredFolderCopy(addonInstance, directoryInfo, new DirectoryInfo(text), null, filter, filter_regexp);
+					DoFilteredFolderCopy(addonInstance, directoryInfo, new DirectoryInfo(targetFolder), null, filter, filter_regexp);
 				}
 			}
 			FileInfo[] files = source.GetFiles();
 			if (files.Length != 0)
 			{
-				Directory.CreateDirectory(text);
-				addonInstance.InstalledTargets.Add(text);
+				Directory.CreateDirectory(targetFolder);
+				addonInstance.InstalledTargets.Add(targetFolder);
 			}
 			FileInfo[] array = files;
 			foreach (FileInfo fileInfo in array)
 			{
 				if (!IsItemFiltered(fileInfo.Name.ToLower(), filter, filter_regexp))
 				{
-					string text2 = Path.Combine(text, fileInfo.Name);
-					fileInfo.CopyTo(text2, overwrite: true);
-					addonInstance.InstalledTargets.Add(text2);
+					string targetFile = Path.Combine(targetFolder, fileInfo.Name);
+					fileInfo.CopyTo(targetFile, overwrite: true);
+					addonInstance.InstalledTargets.Add(targetFile);
 				}
 			}
 		}
@@ -658,11 +658,11 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			if (filter_regexp != null)
 			{
-				foreach (string item2 in filter_regexp)
+				foreach (string pattern in filter_regexp)
 				{
-					if (Regex.IsMatch(item, item2))
+					if (Regex.IsMatch(item, pattern))
 					{
-						Logger.Debug("Skipping item " + item + " due to filter expression '" + item2 + "'", null);
+						Logger.Debug("Skipping item " + item + " due to filter expression '" + pattern + "'", null);
 						return true;
 					}
 				}
@@ -727,11 +727,11 @@ namespace Dratavo.Radium.InstallManagement
 				if (item.FindRegexp != null)
 				{
 					DirectoryInfo[] directories = directoryInfo.GetDirectories("*", SearchOption.AllDirectories);
-					foreach (DirectoryInfo directoryInfo2 in directories)
+					foreach (DirectoryInfo directory in directories)
 					{
-						if (Regex.IsMatch(directoryInfo2.Name, item.FindRegexp))
+						if (Regex.IsMatch(directory.Name, item.FindRegexp))
 						{
-							fileSystemInfo = directoryInfo2;
+							fileSystemInfo = directory;
 							break;
 						}
 					}
@@ -765,16 +765,16 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			try
 			{
-				string text = default(string);
+				string targetPath = default(string);
 				if (item.Target != null)
 				{
-					text = Path.GetFullPath(Path.Combine(directoryInfo.FullName, item.Target));
-					if (!(text.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(directoryInfo.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
+					targetPath = Path.GetFullPath(Path.Combine(directoryInfo.FullName, item.Target));
+					if (!(targetPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(directoryInfo.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
 					{
 						throw new Exception("Install script attempted relative path manipulation. If you see this error please contact the LandeZo team. Aborting.");
 					}
 				}
-				return text;
+				return targetPath;
 			}
 			catch (Exception ex2)
 			{
