@@ -283,8 +283,7 @@ namespace Dratavo.Radium.InstallManagement
 			List<int> dependencyIds = dependencies.Select((AddonFileDependency p) => p.AddonId).ToList();
 			GameInstance.AddonDatabase.UpdateCache(dependencyIds, false);
 			List<BrowsableAddon> manualDependencies = new List<BrowsableAddon>();
-			AddonFileDependency[] array2 = dependencies;
-			foreach (AddonFileDependency addonFileDependency in array2)
+			foreach (AddonFileDependency addonFileDependency in dependencies)
 			{
 				if (!GameInstance.IsAddonInstalled(addonFileDependency.AddonId) && addonFileDependency.IsAcceptable(InstallFile))
 				{
@@ -407,8 +406,7 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			catch (Exception ex)
 			{
-				Exception exception = ex;
-				Logger.Warn(exception, "client_script.json found, but it contains invalid data", null);
+				Logger.Warn(ex, "client_script.json found, but it contains invalid data", null);
 			}
 		}
 		
@@ -487,8 +485,7 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			catch (Exception ex)
 			{
-				Exception exception = ex;
-				Logger.Error(exception, "File Copy Failure!");
+				Logger.Error(ex, "File Copy Failure!");
 				try
 				{
 					if (_backupFolder != null)
@@ -496,10 +493,9 @@ namespace Dratavo.Radium.InstallManagement
 						DoFileRestore(addon);
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception restoreEx)
 				{
-					Exception exception2 = ex2;
-					Logger.Error(exception2, "File Restore Failure!");
+					Logger.Error(restoreEx, "File Restore Failure!");
 				}
 				throw;
 			}
@@ -527,8 +523,7 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			catch (Exception ex)
 			{
-				Exception exception = ex;
-				Logger.Error(exception, "Install mod task: delete existing Minecraft jar file error");
+				Logger.Error(ex, "Install mod task: delete existing Minecraft jar file error");
 			}
 		}
 
@@ -588,8 +583,7 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			catch (Exception ex)
 			{
-				Exception exception = ex;
-				Logger.Error(exception, "File Copy Failure!");
+				Logger.Error(ex, "File Copy Failure!");
 				try
 				{
 					if (_backupFolder != null)
@@ -597,10 +591,9 @@ namespace Dratavo.Radium.InstallManagement
 						DoFileRestore(addonInstance);
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception restoreEx)
 				{
-					Exception exception2 = ex2;
-					Logger.Error(exception2, "File Restore Failure!");
+					Logger.Error(restoreEx, "File Restore Failure!");
 				}
 				throw;
 			}
@@ -627,8 +620,7 @@ namespace Dratavo.Radium.InstallManagement
 				Directory.CreateDirectory(targetFolder);
 				addonInstance.InstalledTargets.Add(targetFolder);
 			}
-			FileInfo[] array = files;
-			foreach (FileInfo fileInfo in array)
+			foreach (FileInfo fileInfo in files)
 			{
 				if (!IsItemFiltered(fileInfo.Name.ToLower(), filter, filter_regexp))
 				{
@@ -710,8 +702,7 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			catch (Exception ex)
 			{
-				Exception exception = ex;
-				Logger.Error(exception, "Could not get root folder " + _unzippedFolder);
+				Logger.Error(ex, "Could not get root folder " + _unzippedFolder);
 				throw;
 			}
 			try
@@ -739,10 +730,9 @@ namespace Dratavo.Radium.InstallManagement
 				}
 				return fileSystemInfo;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Exception exception2 = ex2;
-				throw new InstallTaskFailedException(exception2, item, "Error fetching installation source");
+				throw new InstallTaskFailedException(ex, item, "Error fetching installation source");
 			}
 		}
 
@@ -759,8 +749,7 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			catch (Exception ex)
 			{
-				Exception exception = ex;
-				Logger.Error(exception, "Error determining root folder for installation target");
+				Logger.Error(ex, "Error determining root folder for installation target");
 				throw;
 			}
 			try
@@ -776,10 +765,9 @@ namespace Dratavo.Radium.InstallManagement
 				}
 				return targetPath;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Exception exception2 = ex2;
-				throw new InstallTaskFailedException(exception2, item, "Error determining installation target");
+				throw new InstallTaskFailedException(ex, item, "Error determining installation target");
 			}
 		}
 
@@ -848,26 +836,23 @@ namespace Dratavo.Radium.InstallManagement
 			}
 			catch (Exception ex)
 			{
-				Exception exception = ex;
-				Logger.Error(exception, "Unable to delete downloaded package");
+				Logger.Error(ex, "Unable to delete downloaded package");
 			}
 			try
 			{
 				DoCleanupBackup();
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Exception exception2 = ex2;
-				Logger.Error(exception2, "Unable to delete backup folder");
+				Logger.Error(ex, "Unable to delete backup folder");
 			}
 			try
 			{
 				DoCleanupUnzipped();
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				Exception exception3 = ex3;
-				Logger.Error(exception3, "Unable to delete unzipped folder");
+				Logger.Error(ex, "Unable to delete unzipped folder");
 			}
 		}
 
