@@ -79,18 +79,18 @@ namespace Dratavo.Radium.Collections
 		{
 			// Anything that is not a single-item edit with a known index (Reset, several items, or
 			// index -1) can't be replayed, so a full snapshot is taken instead.
-			bool flag = a.Action == NotifyCollectionChangedAction.Reset || (a.OldItems != null && (a.OldItems.Count > 1 || a.OldStartingIndex < 0)) || (a.NewItems != null && (a.NewItems.Count > 1 || a.NewStartingIndex < 0));
-			bool flag2 = this.status == DispatchedObservableCollection<T>.Status.None;
+			bool needsSnapshot = a.Action == NotifyCollectionChangedAction.Reset || (a.OldItems != null && (a.OldItems.Count > 1 || a.OldStartingIndex < 0)) || (a.NewItems != null && (a.NewItems.Count > 1 || a.NewStartingIndex < 0));
+			bool isFirstEvent = this.status == DispatchedObservableCollection<T>.Status.None;
 			// The first event after construction also takes a snapshot, because the initial copy
 			// may not have run yet. Item property events never take one.
-			T[] array = (((flag || flag2) && !(a is ItemPropertyChangedEventArgs)) ? this.internalCollectionLink.ToArray<T>() : null);
+			T[] snapshot = (((needsSnapshot || isFirstEvent) && !(a is ItemPropertyChangedEventArgs)) ? this.internalCollectionLink.ToArray<T>() : null);
 			using (this.syncLock.Enter("DispatchedObservableCollection.Receive"))
 			{
 				// If the queued edit applied to Items already equals the snapshot, the cheaper
 				// incremental edit is kept and the snapshot is dropped.
-				if (array != null && !flag && this.Delayed(a, array))
+				if (snapshot != null && !needsSnapshot && this.Delayed(a, snapshot))
 				{
-					array = null;
+					snapshot = null;
 				}
 				// A drain is queued only when both buffers are empty, so at most one HandleChange
 				// is pending at a time.
@@ -98,11 +98,11 @@ namespace Dratavo.Radium.Collections
 				{
 					AppHelper.BeginInvoke(DispatcherPriority.DataBind, new Action(this.HandleChange), null);
 				}
-				if (array != null)
+				if (snapshot != null)
 				{
 					// A snapshot replaces any queued edits, since it already contains their
 					// effect.
-					this.Full = array;
+					this.Full = snapshot;
 					this.PartialChanges = null;
 				}
 				else
@@ -116,9 +116,9 @@ namespace Dratavo.Radium.Collections
 			}
 			// Setting Status here stops the constructor's pending initial copy from overwriting
 			// later incremental state.
-			if (flag2)
+			if (isFirstEvent)
 			{
-				this.status = ((array != null) ? DispatchedObservableCollection<T>.Status.Snapshot : DispatchedObservableCollection<T>.Status.Incremental);
+				this.status = ((snapshot != null) ? DispatchedObservableCollection<T>.Status.Snapshot : DispatchedObservableCollection<T>.Status.Incremental);
 			}
 		}
 
@@ -126,11 +126,11 @@ namespace Dratavo.Radium.Collections
 		{
 			long ticks = DateTime.UtcNow.Ticks;
 			T[] full;
-			List<NotifyCollectionChangedEventArgs> list;
+			List<NotifyCollectionChangedEventArgs> pendingChanges;
 			using (this.syncLock.Enter("DispatchedObservableCollection.HandleChange"))
 			{
 				full = this.Full;
-				list = this.PartialChanges;
+				pendingChanges = this.PartialChanges;
 				this.Full = null;
 				this.PartialChanges = null;
 			}
@@ -150,15 +150,15 @@ namespace Dratavo.Radium.Collections
 				}
 				this.status = DispatchedObservableCollection<T>.Status.Incremental;
 			}
-			if (list != null)
+			if (pendingChanges != null)
 			{
-				int num = 0;
+				int processed = 0;
 				// Draining stops after 1,000,000 ticks (100 ms) so the UI thread is not starved.
 				// The first edit always runs when no snapshot is being applied, so each pass makes
 				// progress.
-				while (num < list.Count && ((num <= 0 && full == null) || DateTime.UtcNow.Ticks - ticks <= 1000000L))
+				while (processed < pendingChanges.Count && ((processed <= 0 && full == null) || DateTime.UtcNow.Ticks - ticks <= 1000000L))
 				{
-					NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs = list[num];
+					NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs = pendingChanges[processed];
 					ItemPropertyChangedEventArgs itemPropertyChangedEventArgs = notifyCollectionChangedEventArgs as ItemPropertyChangedEventArgs;
 					if (itemPropertyChangedEventArgs == null)
 					{
@@ -178,14 +178,14 @@ namespace Dratavo.Radium.Collections
 					{
 						this.HandleItemPropertyChange(itemPropertyChangedEventArgs);
 					}
-					num++;
+					processed++;
 				}
 				// Unprocessed edits are put back in front of any edits that arrived meanwhile,
 				// keeping their order. They are dropped if a new snapshot has arrived, since it
 				// supersedes them.
-				if (num < list.Count)
+				if (processed < pendingChanges.Count)
 				{
-					list.RemoveRange(0, num);
+					pendingChanges.RemoveRange(0, processed);
 					using (this.syncLock.Enter("DispatchedObservableCollection.HandleChange.PartialChanges"))
 					{
 						if (this.Full == null)
@@ -198,9 +198,9 @@ namespace Dratavo.Radium.Collections
 							}
 							else
 							{
-								list.AddRange(this.PartialChanges);
+								pendingChanges.AddRange(this.PartialChanges);
 							}
-							this.PartialChanges = list;
+							this.PartialChanges = pendingChanges;
 						}
 					}
 				}

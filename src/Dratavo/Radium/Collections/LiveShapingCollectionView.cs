@@ -34,11 +34,11 @@ namespace Dratavo.Radium.Collections
 				base.CustomSort = customSort;
 				if (customSortPropertyNames != null)
 				{
-					foreach (string text in customSortPropertyNames)
+					foreach (string propertyName in customSortPropertyNames)
 					{
 						// The listed names are cached as sort-relevant up front, because a custom
 						// comparer has no SortDescriptions to inspect.
-						this.SortNameFilteredCache[text] = true;
+						this.SortNameFilteredCache[propertyName] = true;
 					}
 				}
 			}
@@ -91,10 +91,10 @@ namespace Dratavo.Radium.Collections
 
 		public void AddFilterExpressions<TClass>(params Expression<Func<TClass, object>>[] expressions)
 		{
-			foreach (string text in from e in expressions
+			foreach (string propertyName in from e in expressions
 			select e.GetMemberName<TClass, object>())
 			{
-				this.filterableProperties.Add(text);
+				this.filterableProperties.Add(propertyName);
 			}
 		}
 
@@ -132,22 +132,22 @@ namespace Dratavo.Radium.Collections
 				}
 				this.GroupNameFilteredCache.Clear();
 			}
-			bool flag;
+			bool isGroupProperty;
 			using (this.syncLock.Enter("LiveShapingCollectionView.IsGroupFiltered"))
 			{
-				if (!this.GroupNameFilteredCache.TryGetValue(name, out flag))
+				if (!this.GroupNameFilteredCache.TryGetValue(name, out isGroupProperty))
 				{
-					flag = this.GroupDescriptions.Any(delegate(GroupDescription d)
+					isGroupProperty = this.GroupDescriptions.Any(delegate(GroupDescription d)
 					{
 						PropertyGroupDescription propertyGroupDescription = d as PropertyGroupDescription;
 						// Group descriptions that are not property-based can depend on anything,
 						// so every property counts for them.
 						return propertyGroupDescription == null || LiveShapingCollectionView.IsPropertyMatch(propertyGroupDescription.PropertyName, name);
 					});
-					this.GroupNameFilteredCache[name] = flag;
+					this.GroupNameFilteredCache[name] = isGroupProperty;
 				}
 			}
-			return flag;
+			return isGroupProperty;
 		}
 
 		private bool IsSortFiltered(string name)
@@ -162,16 +162,16 @@ namespace Dratavo.Radium.Collections
 				}
 				this.SortNameFilteredCache.Clear();
 			}
-			bool flag;
+			bool isSortProperty;
 			using (this.syncLock.Enter("LiveShapingCollectionView.IsSortFiltered"))
 			{
-				if (!this.SortNameFilteredCache.TryGetValue(name, out flag))
+				if (!this.SortNameFilteredCache.TryGetValue(name, out isSortProperty))
 				{
-					flag = this.SortDescriptions.Any((SortDescription s) => LiveShapingCollectionView.IsPropertyMatch(s.PropertyName, name));
-					this.SortNameFilteredCache[name] = flag;
+					isSortProperty = this.SortDescriptions.Any((SortDescription s) => LiveShapingCollectionView.IsPropertyMatch(s.PropertyName, name));
+					this.SortNameFilteredCache[name] = isSortProperty;
 				}
 			}
-			return flag;
+			return isSortProperty;
 		}
 
 		private static bool IsPropertyMatch(string property, string name)
