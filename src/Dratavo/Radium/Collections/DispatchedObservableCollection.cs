@@ -225,17 +225,17 @@ namespace Dratavo.Radium.Collections
 			switch (a.Action)
 			{
 			case NotifyCollectionChangedAction.Add:
-				list.Insert(a.NewStartingIndex, (T)((object)a.NewItems[0]));
+				list.Insert(a.NewStartingIndex, (T)a.NewItems[0]);
 				return true;
 			case NotifyCollectionChangedAction.Remove:
 				list.RemoveAt(a.OldStartingIndex);
 				return true;
 			case NotifyCollectionChangedAction.Replace:
-				list[a.NewStartingIndex] = (T)((object)a.NewItems[0]);
+				list[a.NewStartingIndex] = (T)a.NewItems[0];
 				return true;
 			case NotifyCollectionChangedAction.Move:
 				list.RemoveAt(a.OldStartingIndex);
-				list.Insert(a.NewStartingIndex, (T)((object)a.NewItems[0]));
+				list.Insert(a.NewStartingIndex, (T)a.NewItems[0]);
 				return true;
 			}
 			return false;
