@@ -84,13 +84,13 @@ namespace Dratavo.Radium.Base
 			{
 				long localCacheTimestamp = this.GetLocalCacheTimestamp();
 				// Strictly greater: equal timestamps mean the local copy is current.
-				bool flag = remoteCacheTimestamp > localCacheTimestamp;
-				this._logger.Info(flag ? "Remote update found!" : "No remote update found.", new
+				bool isExpired = remoteCacheTimestamp > localCacheTimestamp;
+				this._logger.Info(isExpired ? "Remote update found!" : "No remote update found.", new
 				{
 					LocalCacheTimestamp = localCacheTimestamp,
 					RemoteCacheTimestamp = remoteCacheTimestamp
 				});
-				result = flag;
+				result = isExpired;
 			}
 			catch (Exception exception)
 			{

@@ -84,7 +84,7 @@ namespace Dratavo.Radium.InstallManagement
         private TCollection FeedUpdateRequest(Uri feedUrl)
         {
             // Kept as the error thrown if the host list is empty.
-            var ex = new Exception("no servers available");
+            var lastError = new Exception("no servers available");
             string tmpFile = Utility.GetNextTempfile("list-download");
             foreach (var baseUrl in ServiceConstants.OrderedHosts)
             {
@@ -110,10 +110,10 @@ namespace Dratavo.Radium.InstallManagement
 
                     return items;
                 }
-                catch (Exception ex2)
+                catch (Exception hostError)
                 {
                     // The failure is remembered and the next host is tried.
-                    ex = ex2;
+                    lastError = hostError;
                 }
                 finally
                 {
@@ -126,14 +126,14 @@ namespace Dratavo.Radium.InstallManagement
                             File.Delete(tmpFile);
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception deleteError)
                     {
-                        Logger.Error(ex2, "Could not delete temporary file", null);
+                        Logger.Error(deleteError, "Could not delete temporary file", null);
                     }
                 }
             }
 
-            throw ex;
+            throw lastError;
         }
 
         public override object Run()
