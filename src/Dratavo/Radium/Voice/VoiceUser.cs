@@ -415,16 +415,16 @@ namespace Dratavo.Radium.Voice
             ushort sequence = (ushort)transmission.SequenceNumber;
             if (this.hasSequence)
             {
-                int num = sequence - this.lastSequence;
+                int delta = sequence - this.lastSequence;
                 uint high;
                 // The packet is from before the last wrap, for example 65530 arriving after 3
                 // gives a difference of 65527. It is tagged with the previous high half and does
                 // not move the state.
-                if (num > 32767)
+                if (delta > 32767)
                 {
                     high = this.sequenceHigh - 1u;
                 }
-                else if (num < -32768)
+                else if (delta < -32768)
                 {
                     high = (this.sequenceHigh += 1u);
                     this.lastSequence = sequence;
@@ -434,7 +434,7 @@ namespace Dratavo.Radium.Voice
                     high = this.sequenceHigh;
                     // Only newer packets advance lastSequence, so late or duplicate packets in the
                     // same window keep the current reference.
-                    if (num > 0)
+                    if (delta > 0)
                     {
                         this.lastSequence = sequence;
                     }

@@ -1214,9 +1214,9 @@ namespace Dratavo.Radium.Voice.Audio
                 {
                     PlaybackVolume = null;
                 }
-                catch (Exception ex2)
+                catch (Exception volumeResetEx)
                 {
-                    Log.Error(ex2);
+                    Log.Error(volumeResetEx);
                 }
             }
         }
@@ -1486,9 +1486,9 @@ namespace Dratavo.Radium.Voice.Audio
                 {
                     this.RecordingVolume = null;
                 }
-                catch (Exception ex2)
+                catch (Exception volumeResetEx)
                 {
-                    Log.Error(ex2);
+                    Log.Error(volumeResetEx);
                 }
             }
         }
