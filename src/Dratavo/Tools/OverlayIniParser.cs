@@ -86,13 +86,13 @@ namespace Dratavo.Tools {
                     // Empty pieces are removed, so "=x" stores key "x" with value "", and anything
                     // after a second "=" is dropped.
                     string[] split = line.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                    string value1 = split[0].Trim();
-                    string value2 = (split.Length >= 2 ? split[1].Trim() : "");
+                    string key = split[0].Trim();
+                    string value = (split.Length >= 2 ? split[1].Trim() : "");
 
                     foreach (Section s in lastSections) {
                         // A key repeated within one section throws; rows before any header are
                         // dropped.
-                        s.Rows.Add(value1, value2);
+                        s.Rows.Add(key, value);
                     }
                     
                 } else {
