@@ -7,6 +7,7 @@ using Dratavo.Games.Minecraft;
 using Dratavo.Plugin.API.Requests.Minecraft.Server;
 using Dratavo.Plugin.App.Services;
 using Dratavo.Plugin.Request;
+using Newtonsoft.Json;
 
 namespace Dratavo.Plugin.API.Handlers.Minecraft.Server;
 
@@ -35,7 +36,9 @@ internal class MinecraftAddServerRequestHandler : AsyncApiRequestHandlerBase<Min
 			ModpackFileId = server.modpackFileId,
 			ModpackName = server.modpackName,
 			ThumbnailUrl = server.thumbnailUrl,
-			GameVersion = server.gameVersion
+			GameVersion = server.gameVersion,
+			Owned = server.owned,
+			Categories = JsonConvert.SerializeObject(server.categories ?? new string[0])
 		};
 		await _minecraftServerRepository.AddAsync(minecraftServer);
 
