@@ -571,6 +571,7 @@ namespace Dratavo.Radium.Overlay
             var list = GetConfigList(processName);
 
             // Look for existing ProcessConfig with same gameID.  
+            var replaced = false;
             for (int i = 0; i < list.Count; ++i)
             {
                 ProcessConfig.Entry existing = list[i];
@@ -578,13 +579,15 @@ namespace Dratavo.Radium.Overlay
                 {
                     // update existing entry
                     list[i] = new ProcessConfig.Entry(existing.Matcher, config);
-                    // Returning here means push command paths from a replacing config are not
-                    // collected.
-                    return;
+                    replaced = true;
+                    break;
                 }
             }
             // just add it with no process matching
-            list.Add(new ProcessConfig.Entry(null, config));
+            if (!replaced)
+            {
+                list.Add(new ProcessConfig.Entry(null, config));
+            }
 
             if (config.SupportsGameCommandPush && config.GameCommandPaths != null)
             {
