@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using Dratavo.Radium.Collections;
 using Dratavo.Domain.Projects.Operation;
 using Dratavo.Radium.InstallManagement;
 using Dratavo.TechService.Operation;
@@ -52,6 +55,38 @@ namespace Dratavo.Tests.Radium
         public void LimitsBelowOneAreRejected(int queueLimit, int threadLimit)
         {
             Assert.Throws<ArgumentException>(() => new InstallTaskManagerConfig(queueLimit, threadLimit));
+        }
+
+        private class Keyed
+        {
+            public int Id { get; set; }
+        }
+
+        [Fact]
+        public void KeyLookupsFromManyThreadsWithKeyChecksOnFindEveryItem()
+        {
+            var collection = new KeyedItemObservableCollection<int, Keyed>(k => k.Id, Enumerable.Range(0, 2000).Select(i => new Keyed { Id = i })) { CheckForKeyChanges = true };
+            var failures = 0;
+
+            // A missing key rebuilds the key index while the other threads read it.
+            var run = Task.Run(() => Parallel.For(0, 8, t =>
+            {
+                for (var n = 0; n < 200; n++)
+                {
+                    try
+                    {
+                        collection.TryGetValue(-1 - n, out _);
+                        if (collection[n * 7 + t].Id != n * 7 + t) Interlocked.Increment(ref failures);
+                    }
+                    catch (Exception)
+                    {
+                        Interlocked.Increment(ref failures);
+                    }
+                }
+            }));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(60)));
+            Assert.Equal(0, failures);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Dratavo.Radium.Collections {
 				if(key == null) {
 					throw new ArgumentNullException("key");
 				}
-				using(this.ReadLock()) {
+				using(this.CheckForKeyChanges ? this.WriteLock() : this.ReadLock()) {
 					var index = this.IndexOf(key);
 					if(index < 0) {
 						throw new KeyNotFoundException();
@@ -219,7 +219,7 @@ namespace Dratavo.Radium.Collections {
 			if(key == null) {
 				throw new ArgumentNullException("key");
 			}
-			using(this.ReadLock()) {
+			using(this.CheckForKeyChanges ? this.WriteLock() : this.ReadLock()) {
 				var index = this.IndexOf(key);
 				if(index < 0) {
 					item = default(TItem);
@@ -286,7 +286,7 @@ namespace Dratavo.Radium.Collections {
 			if(key == null) {
 				throw new ArgumentNullException("key");
 			}
-			using(this.ReadLock()) {
+			using(this.CheckForKeyChanges ? this.WriteLock() : this.ReadLock()) {
 				return this.IndexOf(key) >= 0;
 			}
 		}
