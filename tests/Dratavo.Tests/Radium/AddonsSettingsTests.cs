@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Dratavo.Radium.Desktop.Framework;
 using Dratavo.Radium.DesktopService.Features.Mods.Settings.Addons;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -27,6 +29,17 @@ namespace Dratavo.Tests.Radium
 
             Assert.Contains("simultaneousDownloads", ex.Message);
             Assert.NotNull(ex.InnerException);
+        }
+
+        [Fact]
+        public void ACollectionConvertsToAnArrayAndNamesTheCauseForOtherCollectionTargets()
+        {
+            Assert.Equal(new[] { 1, 2 }, TypeConverter.ConvertType(JArray.Parse("[1,2]"), typeof(int[])));
+
+            var ex = Assert.Throws<Exception>(() => TypeConverter.ConvertType(JArray.Parse("[1,2]"), typeof(HashSet<int>)));
+
+            Assert.Contains("HashSet", ex.Message);
+            Assert.IsType<InvalidCastException>(ex.InnerException);
         }
     }
 }

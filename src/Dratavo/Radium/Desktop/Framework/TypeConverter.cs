@@ -100,11 +100,11 @@ namespace Dratavo.Radium.Desktop.Framework
                     }
                 }
                 
-                // Handle IEnumerable types; typically Dictionaries or Arrays.
+                // Handle IEnumerable sources for array targets; other targets take the simple type convert below.
                 {
                     // Check if the source object is a collection, if not, assume it's a single item.
                     System.Collections.IEnumerable enumerable = value as System.Collections.IEnumerable;
-                    if(enumerable != null)
+                    if(enumerable != null && conversionType.IsArray)
                     {
                         // Convert individual elements, populate and create a new array.
                         object[] items = enumerable.OfType<object>()
