@@ -195,8 +195,8 @@ namespace Dratavo.Radium.Desktop.Models.Addons
             // value not in a guid format throws FormatException, and the object is never built.
             this.InstanceGuid = new Guid(computer.InstanceGuid);
             this.InstanceLabel = computer.InstanceLabel;
-            // IsCurrent is not set here, so it stays false for every computer built by this
-            // constructor, and it also carries no JsonProperty attribute.
+            // The current computer is the one named like this machine, as the sync manager finds it.
+            this.IsCurrent = computer.ComputerName == Environment.MachineName;
             this.DisplayLabel = computer.DisplayLabel;
         }
     }
