@@ -151,7 +151,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 				_manifest.GameVersion,
 				_manifest.GameVersionTypeId,
 				_manifest.ProfileImagePath,
-				(int)_instance.GameID);
+				_manifest.GameId);
 
 			var result = await RunChildAsync(task);
 			_instance = result as ModpackInstance;

@@ -91,7 +91,7 @@ namespace Dratavo.Radium.Modpacks.InstallTasks
 				modpackDirectory.Create();
 			}
 
-			return null;
+			return _modpackInstance;
 		}
 
 		public void Initialize()
