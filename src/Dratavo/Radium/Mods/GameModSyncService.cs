@@ -34,10 +34,10 @@ namespace Dratavo.Radium.Mods
 
         private void SyncFolders(IModFolderRepository installedModFileRepository, IEnumerable<InstalledModFile> installedModFiles, IEnumerable<AddonInstance> gameInstanceAddons, bool shouldUnzipModFile)
         {
-            // Adds and updates are queued before deletes, and both are queued before anything is
-            // saved.
-            ProcessAddedOrUpdatedMods(installedModFileRepository, installedModFiles, gameInstanceAddons, shouldUnzipModFile);
+            // Deletes are queued before adds and updates, so a file that fails its hash is removed
+            // before its fresh copy lands, and both are queued before anything is saved.
             ProcessDeletedMods(installedModFileRepository, installedModFiles, gameInstanceAddons);
+            ProcessAddedOrUpdatedMods(installedModFileRepository, installedModFiles, gameInstanceAddons, shouldUnzipModFile);
 
             installedModFileRepository.SavePendingOperations();
         }

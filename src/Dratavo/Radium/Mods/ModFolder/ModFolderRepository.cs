@@ -61,8 +61,8 @@ namespace Dratavo.Radium.Mods.ModFolder
                     // Every file taken from the archive is recorded under the same modId. Each one
                     // replaces the last in the index, so only the final file stays recorded.
                     var tempFolder = Unzip(sourceFilePath);
-                    var filesCopied = _fileSystemService.CopyFolder(tempFolder, _modFolderPath);
-                    _fileSystemService.DeleteFolder(tempFolder);
+                    var filesCopied = _fileSystemService.CopyFolder(tempFolder, _modFolderPath, true);
+                    _fileSystemService.DeleteFolder(tempFolder, true);
 
                     foreach (var filePath in filesCopied)
                     {
@@ -71,7 +71,7 @@ namespace Dratavo.Radium.Mods.ModFolder
                 }
                 else
                 {
-                    var destinationFilePath = _fileSystemService.CopyFileToFolder(sourceFilePath, _modFolderPath);
+                    var destinationFilePath = _fileSystemService.CopyFileToFolder(sourceFilePath, _modFolderPath, true);
                     AddToGameModRecords(CreateInstalledModRecord(modId, fileId, destinationFilePath));
                 }
             });
