@@ -113,5 +113,51 @@ namespace Dratavo.Tests.Radium
             Assert.Equal(("Retail", 517), (instance.Name, instance.GameVersionTypeId));
             Assert.Equal((true, "Classic"), (instance.ConversionData.IsFlavorConverted, instance.ConversionData.OldFlavor));
         }
+
+        [Fact]
+        public void EachFileOfAZippedModIsSyncedIntoTheModsFolderRestoredUpdatedAndRemovedWithIt()
+        {
+            new Dratavo.Compression.Zip.ZipUtils(new Dratavo.Tests.Services.RecordingSentry());
+            var cache = Folder("cache");
+            var mods = Path.Combine(_root, "mods");
+            var instance = new Mock<Dratavo.Radium.IGameInstance>();
+            AddonInstance Mod(int fileId, string content)
+            {
+                var file = Dratavo.Tests.Domain.DomainFixtures.File(fileId, DateTime.UtcNow);
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(Path.Combine(cache, file.FileName))))
+                {
+                    foreach (var name in new[] { "a.pak", "b.pak" })
+                    {
+                        zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(name));
+                        zip.Write(System.Text.Encoding.ASCII.GetBytes(content), 0, content.Length);
+                    }
+                }
+                return new AddonInstance(file, instance.Object, null, null, Guid.Empty, cache, "mod", "author", true);
+            }
+            var installed = new[] { Mod(1, "v1") };
+            instance.Setup(i => i.InstalledMods).Returns(() => installed);
+            var repository = new Mock<Dratavo.Radium.Games.Instance.IGameInstanceRepository>();
+            repository.Setup(r => r.Get("game")).Returns(instance.Object);
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Dratavo.Radium.Mods.ModsModule>();
+            builder.RegisterInstance(repository.Object).As<Dratavo.Radium.Games.Instance.IGameInstanceRepository>();
+            builder.RegisterInstance(GameFolder.Logger).As<ILogger>();
+            builder.RegisterType<Dratavo.TechService.IO.FileSystemService>().As<IFileSystemService>();
+            using var container = builder.Build();
+            string[] Sync()
+            {
+                container.Resolve<Dratavo.Domain.Projects.IGameModSyncService>().SyncGameMods("game", mods, true);
+                return Directory.GetFiles(mods, "*.pak").Select(f => Path.GetFileName(f) + "=" + File.ReadAllText(f)).OrderBy(f => f).ToArray();
+            }
+
+            Assert.Equal(new[] { "a.pak=v1", "b.pak=v1" }, Sync());
+            File.WriteAllText(Path.Combine(mods, "b.pak"), "changed");
+            Assert.Equal(new[] { "a.pak=v1", "b.pak=v1" }, Sync());
+            Assert.Equal(new[] { "a.pak=v1", "b.pak=v1" }, Sync());
+            installed = new[] { Mod(2, "v2") };
+            Assert.Equal(new[] { "a.pak=v2", "b.pak=v2" }, Sync());
+            installed = new AddonInstance[0];
+            Assert.Empty(Sync());
+        }
     }
 }

@@ -44,17 +44,14 @@ namespace Dratavo.Radium.Mods
 
         private void ProcessAddedOrUpdatedMods(IModFolderRepository installedModFileRepository, IEnumerable<InstalledModFile> installedModFiles, IEnumerable<AddonInstance> gameInstanceAddons, bool shouldUnzipModFile)
         {
-            // ToDictionary throws on duplicate ModIds, so a folder holding two files for one mod
-            // fails the whole sync.
-            Dictionary<int, InstalledModFile> installedModsLookup = installedModFiles.ToDictionary(g => g.ModId);
+            // A mod unpacked from an archive has one entry for each of its files.
+            ILookup<int, InstalledModFile> installedModsLookup = installedModFiles.ToLookup(g => g.ModId);
             
             foreach (AddonInstance addonInstance in gameInstanceAddons)
             {
-                // A missing entry leaves installedFile null, which IsModFileSynched treats as not
-                // synced.
-                installedModsLookup.TryGetValue(addonInstance.ModID, out InstalledModFile installedFile);
-
-                if (IsModFileSynched(addonInstance.InstalledFile, installedFile, installedModFileRepository) == false)
+                // A mod with no entry yields a single null installedFile, which IsModFileSynched
+                // treats as not synced; so does any one of its files that is not synced.
+                if (installedModsLookup[addonInstance.ModID].DefaultIfEmpty().Any(installedFile => IsModFileSynched(addonInstance.InstalledFile, installedFile, installedModFileRepository) == false))
                 {
                     installedModFileRepository.EnqueueAddOrUpdate(addonInstance.InstalledFilePath, addonInstance.ModID, addonInstance.InstalledFile.Id, shouldUnzipModFile);
                 }

@@ -16,7 +16,7 @@ namespace Dratavo.Radium.Mods.ModFolder
 {
     /// <summary>
     /// Tracks mod files copied into one mod folder. Changes are queued and applied in order by
-    /// SavePendingOperations, then written to CFModFileRecords.json. One record is kept per mod id.
+    /// SavePendingOperations, then written to CFModFileRecords.json. One record is kept per file.
     /// </summary>
     internal class ModFolderRepository : IModFolderRepository
     {
@@ -32,7 +32,7 @@ namespace Dratavo.Radium.Mods.ModFolder
         private readonly ILogger _logger;
         private readonly IFileSystemService _fileSystemService;
         private readonly Func<string, Common.IO.IJsonFile<InstalledModFileRecord>> _jsonFileFactory;
-        private readonly Dictionary<int, InstalledModFileRecord> _modFileIndex;
+        private readonly Dictionary<string, InstalledModFileRecord> _modFileIndex;
 
         public ModFolderRepository(string modFolderPath, ILogger logger, IFileSystemService fileService, Func<string, Common.IO.IJsonFile<InstalledModFileRecord>> jsonFileFactory)
         {
@@ -42,8 +42,8 @@ namespace Dratavo.Radium.Mods.ModFolder
             _logger = logger;
             _actions = new List<Action>();
 
-            // ToDictionary throws if the file holds two records with the same ModId.
-            _modFileIndex = SafeLoadFromDisk().ToDictionary(x => x.ModId);
+            // ToDictionary throws if the file holds two records with the same FileName.
+            _modFileIndex = SafeLoadFromDisk().ToDictionary(x => x.FileName);
         }
 
         public IEnumerable<InstalledModFile> Get()
@@ -58,8 +58,8 @@ namespace Dratavo.Radium.Mods.ModFolder
             {
                 if (shouldUnzipModFile)
                 {
-                    // Every file taken from the archive is recorded under the same modId. Each one
-                    // replaces the last in the index, so only the final file stays recorded.
+                    // Every file taken from the archive is recorded under the same modId, each
+                    // with its own record.
                     var tempFolder = Unzip(sourceFilePath);
                     var filesCopied = _fileSystemService.CopyFolder(tempFolder, _modFolderPath, true);
                     _fileSystemService.DeleteFolder(tempFolder, true);
@@ -146,12 +146,12 @@ namespace Dratavo.Radium.Mods.ModFolder
 
         private void AddToGameModRecords(InstalledModFileRecord installedModFileRecord)
         {
-            _modFileIndex[installedModFileRecord.ModId] = installedModFileRecord;
+            _modFileIndex[installedModFileRecord.FileName] = installedModFileRecord;
         }
 
         private void RemoveFromGameModRecords(InstalledModFileRecord installedModFileRecord)
         {
-            _modFileIndex.Remove(installedModFileRecord.ModId);
+            _modFileIndex.Remove(installedModFileRecord.FileName);
         }
 
 #region Disk I/O
