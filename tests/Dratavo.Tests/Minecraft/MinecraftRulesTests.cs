@@ -78,6 +78,10 @@ namespace Dratavo.Tests.Minecraft
                 new[] { new KeyValuePair<string, string>("mainClass", "x") }));
             Assert.Equal(before, File.ReadAllText(path));
             Assert.ThrowsAny<Exception>(() => MinecraftVersionJson.Load(Path.Combine(_dir, "missing.json")));
+            // A write that fails (the file is open for reading only) throws too.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.ThrowsAny<IOException>(() => MinecraftVersionJsonPatcher.WriteFields(path,
+                    new[] { new KeyValuePair<string, string>(MinecraftVersionJsonPatcher.kJar, "1.20.2") }));
         }
 
         private class Package : MavenPackageStringBase

@@ -254,8 +254,7 @@ namespace Dratavo.Games.Minecraft.Models
         }
 
         /// <summary>
-        /// Unlike Load, errors here are logged and swallowed, so a failed write is silent to the
-        /// caller.
+        /// Like Load, logs and rethrows, so callers still see a failed write.
         /// </summary>
         public void Save(string path)
         {
@@ -275,6 +274,7 @@ namespace Dratavo.Games.Minecraft.Models
             catch (Exception e)
             {
                 Logger.Error(e, "Error serializing Minecraft version.json");
+                throw;
             }
         }
 
