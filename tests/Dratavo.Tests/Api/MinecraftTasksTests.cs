@@ -50,6 +50,7 @@ namespace Dratavo.Tests.Api
         private readonly Mock<IProjectEnablerService> _enabler = new Mock<IProjectEnablerService>();
         private readonly Mock<Dratavo.Server.Communication.IAddonServiceClient> _addons = new Mock<Dratavo.Server.Communication.IAddonServiceClient>();
         private readonly Mock<Dratavo.Domain.Projects.IProjectRepository> _projects = new Mock<Dratavo.Domain.Projects.IProjectRepository>();
+        private readonly Mock<Dratavo.Domain.Events.IEventBusService> _events = new Mock<Dratavo.Domain.Events.IEventBusService>();
         private readonly InstallTaskManagerProvider _managers = new InstallTaskManagerProvider(new OperationRepository(new RecordingLogger()));
         private readonly ElectronSettingsManager _previousSettings = ElectronSettingsManager.Instance;
         private readonly BadServiceLocator _previousLocator = BadServiceLocator.Instance;
@@ -61,7 +62,7 @@ namespace Dratavo.Tests.Api
             var settings = new ElectronSettingsManager();
             settings.UpdateSettings(new ElectronSettings { MinecraftSettings = new MinecraftSettings { MinecraftRoot = _dir } });
             ElectronSettingsManager.SetInstance(settings);
-            BadServiceLocator.SetInstance(new BadServiceLocator(null, null, null, _instances.Object, null, null, _managers, null, null, null, null));
+            BadServiceLocator.SetInstance(new BadServiceLocator(null, _events.Object, null, _instances.Object, null, null, _managers, null, null, null, null));
             _launcher.Setup(l => l.IsValid).Returns(true);
 
             var builder = new ContainerBuilder();
@@ -85,7 +86,9 @@ namespace Dratavo.Tests.Api
             builder.RegisterInstance(_projects.Object).As<Dratavo.Domain.Projects.IProjectRepository>();
             builder.RegisterInstance(new Mock<Dratavo.Domain.Settings.ISettingsRepository>().Object).As<Dratavo.Domain.Settings.ISettingsRepository>();
             builder.RegisterInstance(new Mock<Dratavo.Domain.Games.Instance.IGameInstanceScanService>().Object).As<Dratavo.Domain.Games.Instance.IGameInstanceScanService>();
-            builder.RegisterInstance(new Mock<Dratavo.Domain.Events.IEventBusService>().Object).As<Dratavo.Domain.Events.IEventBusService>();
+            builder.RegisterInstance(_events.Object).As<Dratavo.Domain.Events.IEventBusService>();
+            builder.RegisterInstance(new Mock<Dratavo.Radium.Mods.IProfileImageService>().Object).As<Dratavo.Radium.Mods.IProfileImageService>();
+            builder.RegisterInstance(new Mock<IProjectOperationTracker>().Object).As<IProjectOperationTracker>();
             builder.RegisterInstance(new Mock<Dratavo.Domain.Modpacks.Journal.IInstallJournalService>().Object).As<Dratavo.Domain.Modpacks.Journal.IInstallJournalService>();
             _services = builder.Build();
             // What the app service takes and these calls do not reach is a mock (or null for a class).
@@ -201,6 +204,21 @@ namespace Dratavo.Tests.Api
             // The pack's file is not served here: the install runs on and ends in an error.
             Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(TimeSpan.FromSeconds(20))));
             _instances.Verify(r => r.AddGameInstance(It.Is<IGameInstance>(i => i.Name == "Pack One"), true, true));
+        }
+
+        [Fact]
+        public async Task ACustomInstanceWhoseInstallFailsIsRemovedAndNotAnnouncedAsInstalled()
+        {
+            var done = new TaskCompletionSource<bool>();
+            _managers.MinecraftInstallTaskManager.QueueItemFinished += (s, e) => done.TrySetResult(true);
+
+            // The version is not served here: the install fails.
+            var result = await Send(cb => new MinecraftTaskCreateCustomInstanceRequest("{\"name\":\"Pack\",\"gameVersion\":\"1.20.1\"}", cb));
+
+            Assert.True(result.success, result.error);
+            Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(TimeSpan.FromSeconds(20))));
+            _instances.Verify(r => r.Remove(It.IsAny<Guid>()));
+            _events.Verify(e => e.Publish(It.IsAny<Dratavo.Domain.Events.Modpacks.ModpackInstalledEvent>(), default), Times.Never);
         }
 
         [Fact]

@@ -229,10 +229,10 @@ namespace Dratavo.Games.Minecraft.InstallTasks
 				var errorReason = GetOperationErrorReason(args);
 				MinecraftPubSub.RaiseMinecraftInstanceTaskCompleted(this, new MinecraftInstanceTaskCompletedEventArgs(args.Reason, args.Exception?.Message ?? string.Empty, minecraftInstanceGuid: instance.Guid.ToString(), minecraftGameInstance: instance, errorReason: errorReason));
 
-				await _eventBusService.Publish(new ModpackInstalledEvent(instance.GameTypeID, ID.ToString(), instance.Guid.ToString(), instance.ModpackProjectID, null, instance.Name, instance.ProfileImagePath));
-
 				if (args.Reason == OperationCompletionReason.Successful)
 				{
+					await _eventBusService.Publish(new ModpackInstalledEvent(instance.GameTypeID, ID.ToString(), instance.Guid.ToString(), instance.ModpackProjectID, null, instance.Name, instance.ProfileImagePath));
+
 					// The loader API mod is only added after success, once the completion events
 					// are out, so its install is not part of this task's progress or cleanup.
 					await InstallModloaderApiIfNeededAsync(instance);
