@@ -89,6 +89,9 @@ namespace Dratavo.Tests.Api
             builder.RegisterInstance(_events.Object).As<Dratavo.Domain.Events.IEventBusService>();
             builder.RegisterInstance(new Mock<Dratavo.Radium.Mods.IProfileImageService>().Object).As<Dratavo.Radium.Mods.IProfileImageService>();
             builder.RegisterInstance(new Mock<IProjectOperationTracker>().Object).As<IProjectOperationTracker>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Analytics.IAnalyticsService>().Object).As<Dratavo.Domain.Analytics.IAnalyticsService>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Projects.IInstalledProjectVerifier>().Object).As<Dratavo.Domain.Projects.IInstalledProjectVerifier>();
+            builder.RegisterInstance(new Mock<Dratavo.Domain.Projects.Files.Integrity.IModFileVerificationService>().Object).As<Dratavo.Domain.Projects.Files.Integrity.IModFileVerificationService>();
             builder.RegisterInstance(new Mock<Dratavo.Domain.Modpacks.Journal.IInstallJournalService>().Object).As<Dratavo.Domain.Modpacks.Journal.IInstallJournalService>();
             _services = builder.Build();
             // What the app service takes and these calls do not reach is a mock (or null for a class).
@@ -219,6 +222,19 @@ namespace Dratavo.Tests.Api
             Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(TimeSpan.FromSeconds(20))));
             _instances.Verify(r => r.Remove(It.IsAny<Guid>()));
             _events.Verify(e => e.Publish(It.IsAny<Dratavo.Domain.Events.Modpacks.ModpackInstalledEvent>(), default), Times.Never);
+        }
+
+        [Fact]
+        public void BothMinecraftModpackManifestVariantsGetTheModpackInstaller()
+        {
+            var instance = Instance();
+            Directory.CreateDirectory(instance.InstallPath);
+            foreach (var type in new[] { "minecraftModpack", "minecraftLegacyFTBModpack" })
+            {
+                File.WriteAllText(Path.Combine(instance.InstallPath, "manifest.json"), "{\"manifestType\":\"" + type + "\"}");
+                Assert.IsType<Dratavo.Games.Minecraft.Installers.MinecraftModpackInstallerProvider>(
+                    Dratavo.Games.Minecraft.Installers.ModpackInstallerProvider.GetProvider(null, instance, instance.InstallDirectory, null, null));
+            }
         }
 
         [Fact]

@@ -68,6 +68,7 @@ namespace Dratavo.Games.Minecraft.Installers {
                 // Both modpack manifest variants share one installer; localSourceDirectory is
                 // passed as the factory's backupDirectory argument.
                 case ManifestType.minecraftModpack:
+                case ManifestType.minecraftLegacyFTBModpack:
                     return MinecraftInstallTaskFactory.Instance.CreateMinecraftModpackInstallerProvider(rootInstallTask,
                                                                                                         installDirectory,
                                                                                                         addOn,
