@@ -5,7 +5,7 @@ namespace Dratavo.Radium.Minecraft.DesktopService
 {
 	public class GetInstalledJavaVersionsRequest : DesktopServiceRequest
 	{
-		private bool ForceRescan { get; set; }
+		public bool ForceRescan { get; set; }
 
 		public GetInstalledJavaVersionsRequest()
 		{
