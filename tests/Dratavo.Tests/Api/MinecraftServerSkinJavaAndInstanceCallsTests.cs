@@ -144,6 +144,19 @@ namespace Dratavo.Tests.Api
             Assert.Null(missing.data);
         }
 
+        [Fact]
+        public void InstalledJavaVersionsRequestAndResponseKeepTheirValuesInTheDesktopServicesJson()
+        {
+            // The desktop service's serializer: Json.NET with camel-cased names.
+            var camel = new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver() };
+            var request = Newtonsoft.Json.JsonConvert.DeserializeObject<Dratavo.Radium.Minecraft.DesktopService.GetInstalledJavaVersionsRequest>("{\"forceRescan\":true}", camel);
+            var response = Newtonsoft.Json.JsonConvert.DeserializeObject<Dratavo.Radium.Minecraft.DesktopService.GetInstalledJavaVersionsResponse>(
+                "{\"minecraftJavaVersions\":{\"javaInfo\":{\"path\":\"/opt/java\"},\"sortIndex\":1}}", camel);
+
+            Assert.Contains("\"forceRescan\":true", Newtonsoft.Json.JsonConvert.SerializeObject(request, camel));
+            Assert.Contains("\"path\":\"/opt/java\"", Newtonsoft.Json.JsonConvert.SerializeObject(response, camel));
+        }
+
         /// <summary>Runs the body with a Minecraft instance (no mods) under a Minecraft root in the test folder.</summary>
         private async Task WithInstance(Func<MinecraftGameInstance, string, Task> body)
         {

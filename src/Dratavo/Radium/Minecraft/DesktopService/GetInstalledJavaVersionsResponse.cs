@@ -5,7 +5,7 @@ namespace Dratavo.Radium.Minecraft.DesktopService
 {
 	public class GetInstalledJavaVersionsResponse : DesktopServiceResponse
 	{
-		private MinecraftJavaInfoModel MinecraftJavaVersions { get; set; }
+		public MinecraftJavaInfoModel MinecraftJavaVersions { get; set; }
 
 		public GetInstalledJavaVersionsResponse()
 		{
