@@ -116,6 +116,21 @@ namespace Dratavo.Tests.Minecraft
             Assert.False(Directory.Exists(Path.Combine(instance.InstallPath, "overrides")));
         }
 
+        [Fact]
+        public void FailedOperation_IntoAnInstanceIsRetryableForAModButNotForAModpackFileItDoesNotHold()
+        {
+            var instance = new MinecraftGameInstance("My Pack", Path.Combine(_settings.InstanceRoot, "My Pack"), "1.20.1", 0, null, null);
+            Directory.CreateDirectory(instance.InstallPath);
+            var games = new Moq.Mock<Dratavo.Radium.Games.Instance.IGameInstanceRepository>();
+            games.Setup(g => g.TryGet(Moq.It.IsAny<string>(), out instance)).Returns(true);
+            var mapper = new Dratavo.AppService.Operation.ProjectOperationItemMapper(games.Object, null);
+            Dratavo.Domain.Projects.Operation.ProjectOperationItem Failed(Dratavo.Domain.Projects.ProjectType type) => new Dratavo.Domain.Projects.Operation.ProjectOperationItem(
+                "op", 432, 10, 20, "Mod", Dratavo.Domain.Projects.Operation.ProjectOperationStatus.Failed, null, null, "id", type, canRetry: true);
+
+            Assert.True(mapper.Map(Failed(Dratavo.Domain.Projects.ProjectType.Mod)).CanRetry);
+            Assert.False(mapper.Map(Failed(Dratavo.Domain.Projects.ProjectType.Modpack)).CanRetry);
+        }
+
         private LauncherProfilesHelper Helper(MinecraftLauncherVisibilityOption visibility) =>
             new LauncherProfilesHelper(new FileSystemService(), null, _settings, visibility, true, 720, 12000, "-Xmx4G", null);
 

@@ -60,7 +60,8 @@ namespace Dratavo.AppService.Operation
 
         /// <summary>
         /// Retry needs all of these: a failed, retryable operation; an install path that still
-        /// exists; and, for Minecraft instances, an unchanged modpack file id.
+        /// exists; and, for Minecraft instances and all but mod operations, an unchanged modpack
+        /// file id.
         /// </summary>
         private bool CanRetryOperation(ProjectOperationItem operation)
         {
@@ -73,9 +74,9 @@ namespace Dratavo.AppService.Operation
             if (string.IsNullOrEmpty(instanceInstallPath) || !Directory.Exists(instanceInstallPath))
                 return false;
 
-            // When the instance is not a Minecraft game instance, this file id check is skipped
-            // and the retry is still allowed.
-            if (_gameInstanceRepository.TryGet(operation.InstanceId, out MinecraftGameInstance gameInstance))
+            // When the operation is a mod's or the instance is not a Minecraft game instance, this
+            // file id check is skipped and the retry is still allowed.
+            if (operation.ProjectType != Dratavo.Domain.Projects.ProjectType.Mod && _gameInstanceRepository.TryGet(operation.InstanceId, out MinecraftGameInstance gameInstance))
             {
                 // For modpack operations, check if the modpack file has changed
                 if (gameInstance.ModpackFileID != operation.FileId)
