@@ -32,7 +32,8 @@ namespace Dratavo.Tests.Server
             listener.Stop();
 
             Assert.Equal(new byte[] { 3, 10, 11, 12 }, result.ResponseBytes);
-            Assert.NotNull(result.ElapsedMs);
+            // The handshake time of a loopback reply, without the wait before the follow-up.
+            Assert.InRange(result.ElapsedMs.Value, 0, 99);
             Assert.NotNull(result.FollowUpRoundTripMs);
             Assert.Null(result.CancellationReason);
         }

@@ -51,11 +51,11 @@ namespace Dratavo.Server.Communication.Networking
 					return new TcpRoundTripResult(null, firstResponse, null, null);
 				}
 
-				// Waiting for player count and stuff
-				await Task.Delay(100);
-
 				// Stop measuring handshake response time
 				sw.Stop();
+
+				// Waiting for player count and stuff
+				await Task.Delay(100);
 
 				// Measure ping responsetime
 				int? followUpRoundTripMs = await MeasureFollowUpRoundTripAsync(stream, followUpBytes, cts.Token);
