@@ -37,5 +37,14 @@ namespace Dratavo.Tests.Common
             Assert.False("/games/wow/".IsSubPathOf("/games/wow"));
             Assert.True("/games/wow/".IsSubPathOf("/games/wow", includingSamePath: true));
         }
+
+        [Fact]
+        public void RelativePathNeedsAWholeFolderNameAndHasNoLeadingSeparator()
+        {
+            var sep = System.IO.Path.DirectorySeparatorChar;
+
+            Assert.Equal("Pack" + sep + "mods", Dratavo.Common.IO.FileUtility.GetRelativePath("/games/Instances", "/games/Instances/Pack/mods"));
+            Assert.Equal(string.Empty, Dratavo.Common.IO.FileUtility.GetRelativePath("/games/Instances", "/games/Instances2/Pack"));
+        }
     }
 }

@@ -127,11 +127,12 @@ namespace Dratavo.Common.IO
 
 		public static string GetRelativePath(string root, string path)
 		{
-			var fullRoot = Path.GetFullPath(root);
+			var fullRoot = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			var fullPath = Path.GetFullPath(path);
 
-			// The match is by prefix, so root "C:\\a" also matches "C:\\ab\\x" and returns "b\\x";
-			// a path outside the root gives an empty string.
+			// The match is by whole folder names, so root "C:\\a" matches "C:\\a\\b\\x" and returns
+			// "b\\x" without a leading separator; the root itself or a path outside it, such as
+			// "C:\\ab\\x", gives an empty string.
 			if (fullPath.StartsWith(fullRoot, StringComparison.InvariantCultureIgnoreCase))
 			{
 				return fullPath.Substring(fullRoot.Length);
