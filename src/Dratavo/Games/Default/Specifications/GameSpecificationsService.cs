@@ -14,7 +14,7 @@ namespace Dratavo.Games.Default.Specifications {
         /// We don't know what this game's ID is. :)
         /// </remarks>
         public GameId GameId => (GameId) (-1);
-        IGameSpecifications IConcreteGameSpecificationsService.GameSpecifications { get; }
+        IGameSpecifications IConcreteGameSpecificationsService.GameSpecifications { get; } = new GameSpecifications();
 
 
         /// <summary>
