@@ -26,13 +26,13 @@ namespace Dratavo.Common.Win.Reg
         /// <param name="keyName">Registry key name</param>
         /// <param name="valueName">Value to retrieve from the specified registry key</param>
         /// <param name="defaultValue">A default value to return when the value does not exist</param>
-        /// <returns>A string containing the value of the given key or Null if it does not exist</returns>
+        /// <returns>A string containing the value of the given key or the default value if it does not exist</returns>
 		public string GetStringValue(string keyName, string valueName, string defaultValue)
 		{
-			// keyName must begin with a root name such as HKEY_CURRENT_USER. The result is null
-			// when the key is missing, and also when the value exists but is not a string, such as
-			// a DWORD.
-			return (Registry.GetValue(keyName, valueName, defaultValue) as string);
+			// keyName must begin with a root name such as HKEY_CURRENT_USER. The result is the
+			// default value when the key is missing, and also when the value exists but is not a
+			// string, such as a DWORD.
+			return (Registry.GetValue(keyName, valueName, defaultValue) as string) ?? defaultValue;
 		}
 
         /// <summary>
