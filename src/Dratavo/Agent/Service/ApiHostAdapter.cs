@@ -51,7 +51,7 @@ namespace Dratavo.Agent.Service {
             : this() {
             _sender = sender;
             _api = new APIAdapter();
-            _apiMethodInvoker = new ApiMethodInvoker(_api, _sender);
+            _apiMethodInvoker = new ApiMethodInvoker(_api, _sender, shutdownToken);
             RegisterToAllEvents();
         }
 
