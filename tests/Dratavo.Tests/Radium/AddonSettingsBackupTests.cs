@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -7,6 +8,7 @@ using Dratavo.Compression.Zip;
 using Dratavo.Domain.Games;
 using Dratavo.Domain.ModSync;
 using Dratavo.Radium;
+using Dratavo.Radium.Addons;
 using Dratavo.Radium.AddonSync;
 using Dratavo.Radium.Core;
 using Dratavo.Radium.Games.Instance;
@@ -65,6 +67,40 @@ namespace Dratavo.Tests.Radium
             var entry = Assert.Single(zip.Cast<ZipEntry>());
             Assert.Equal("Account/ME/SavedVariables/ModA.lua", entry.Name.Replace('\\', '/'));
             Assert.Equal("ModA_DB = {}", new StreamReader(zip.GetInputStream(entry)).ReadToEnd());
+        }
+
+        [Fact]
+        public async Task JoiningWithPushKeepsPushingWhenTheFirstAttemptFindsNoGroup()
+        {
+            var guid = Guid.NewGuid();
+            var instance = new Mock<IGameInstance>();
+            instance.SetupGet(i => i.Guid).Returns(guid);
+            instance.SetupGet(i => i.InstalledMods).Returns(new AddonInstance[0]);
+            IGameInstance found = instance.Object;
+            var instances = new Mock<IGameInstanceRepository>();
+            instances.Setup(r => r.TryGet(guid, out found)).Returns(true);
+            var client = new Mock<IAddonServiceClient>();
+            client.SetupSequence(c => c.JoinSyncGroupAsync(7, Environment.MachineName, guid.ToString(), It.IsAny<string>()))
+                .ReturnsAsync(JoinSyncGroupStatus.GroupNotFound)
+                .ReturnsAsync(JoinSyncGroupStatus.Success);
+            client.Setup(c => c.SaveSyncSnapshotAsync(7, It.IsAny<List<SyncedAddon>>()))
+                .ReturnsAsync(new ServiceResponse<SaveSyncSnapshotStatus>(HttpStatusCode.OK) { Response = SaveSyncSnapshotStatus.Success });
+            var previousLocator = BadServiceLocator.Instance;
+            var previousSync = SyncManager.Instance;
+            try
+            {
+                BadServiceLocator.SetInstance(new BadServiceLocator(null, null, null, instances.Object, client.Object, null, null, null, null, null, null));
+                SyncManager.SetInstance(new SyncManager(null));
+
+                Assert.Equal(JoinSyncGroupStatus.Success, await new CSyncProfile(guid).JoinGroupAsync(7, false, false));
+            }
+            finally
+            {
+                BadServiceLocator.SetInstance(previousLocator);
+                SyncManager.SetInstance(previousSync);
+            }
+
+            client.Verify(c => c.SaveSyncSnapshotAsync(7, It.IsAny<List<SyncedAddon>>()), Times.Once);
         }
     }
 }

@@ -150,11 +150,11 @@ namespace Dratavo.Games.Generic
 				(GameId)GameId,
 				ContentFolderName,
 				ScanPathSuffixes,
-				unzip: Select(contentTypes, t => t.Unzip),
-				keepTargetPath: Select(contentTypes, t => t.KeepTargetPath),
-				scanned: Select(contentTypes, t => t.Scanned),
+				unzipCategoryClassIds: Select(contentTypes, t => t.Unzip),
+				keepTargetPathCategoryClassIds: Select(contentTypes, t => t.KeepTargetPath),
+				scannedCategoryClassIds: Select(contentTypes, t => t.Scanned),
 				scannedSectionIds: ScannedSectionIds,
-				installPaths: contentTypes
+				dedicatedModdingFolders: contentTypes
 					.Where(t => t.InstallPath != null)
 					.ToDictionary(t => t.CategoryClassId, t => t.InstallPath),
 				ue4ss: ToUe4ssOptions(contentTypes));
@@ -183,8 +183,8 @@ namespace Dratavo.Games.Generic
 				(GameId)GameId,
 				Ue4ss.RootPath,
 				ParseLayout(Ue4ss.Layout),
-				needsUe4ss: Select(contentTypes, t => t.NeedsUe4ss == true),
-				modsTxtEntry: Select(contentTypes, t => t.ModsTxtEntry == true),
+				needsUe4ssCategoryClassIds: Select(contentTypes, t => t.NeedsUe4ss == true),
+				modsTxtEntryCategoryClassIds: Select(contentTypes, t => t.ModsTxtEntry == true),
 				downloadUrl: Ue4ss.DownloadUrl,
 				fallbackUrl: Ue4ss.FallbackUrl,
 				settingsOverrides: ToSettingsOverrides(Ue4ss.SettingsOverrides));

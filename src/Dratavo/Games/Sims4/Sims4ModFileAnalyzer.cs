@@ -42,7 +42,7 @@ namespace Dratavo.Games.Sims4
 				return new ScriptMetadata(name, Sims4Constants.TS4ScriptFileType, new string[1]
 				{
 					path
-				});
+				}, true);
 			case ".trayitem":
 				return ProcessTrayItemFile(path, name);
 			default:
@@ -86,7 +86,7 @@ namespace Dratavo.Games.Sims4
 			return new PackageMetadata(modName, iconQualifiedPath, new string[1]
 			{
 				path
-			}, tags);
+			}, tags, true);
 		}
 
 		private TrayItemMetadata ProcessTrayItemFile(string path, string fileName)

@@ -490,12 +490,12 @@ namespace Dratavo.Radium.AddonSync
         {
             JoinSyncGroupStatus response = await SyncManager.Instance.JoinGroupAsync(instanceID, Environment.MachineName, GameInstance.Guid.ToString(), GameInstance.Name);
 
-            // One retry on GameNotFound, always pulling from the server on that retry; isRetry
-            // stops further recursion. Note the retry ignores the caller's pullFromServer choice.
+            // One retry on GroupNotFound, keeping the caller's pullFromServer choice; isRetry
+            // stops further recursion.
             if (!isRetry && response == JoinSyncGroupStatus.GroupNotFound)
             {
                 // we might be colliding with another instance which linked it
-                return await JoinGroupAsync(instanceID, true, true);
+                return await JoinGroupAsync(instanceID, true, pullFromServer);
             }
 
             if (response == JoinSyncGroupStatus.Success)

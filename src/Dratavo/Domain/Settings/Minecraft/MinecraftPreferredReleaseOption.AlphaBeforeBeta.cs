@@ -6,7 +6,7 @@ namespace Dratavo.Domain.Settings.Minecraft
     public enum MinecraftPreferredReleaseOption
     {
         Release,
-        Alpha,
-        Beta,
+        Alpha = 2,
+        Beta = 1,
     }
 }
